@@ -1,0 +1,12 @@
+/// <summary>
+/// Values follow declaration order, so inserting a member renumbers later ones.
+/// </summary>
+public enum ChatMsgType
+{
+	PlayerLocal,
+	SystemLog,
+	SystemDebug,
+	SystemError,
+	PlayerRemote_Ourselves,
+	PlayerRemote
+}

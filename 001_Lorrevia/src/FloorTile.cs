@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// An empty marker component.
+/// </summary>
+class FloorTile : MonoBehaviour
+{
+
+}

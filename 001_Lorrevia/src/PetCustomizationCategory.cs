@@ -1,0 +1,10 @@
+/// <summary>
+/// Count stays last and equals the number of categories, 3.
+/// </summary>
+public enum PetCustomizationCategory
+{
+	Pet,
+	Collar,
+	Tag,
+	Count
+}

@@ -1,0 +1,358 @@
+using Lorrevia.Input;
+using Lorrevia.Utils;
+using System;
+using System.Collections;
+using System.IO;
+using UnityEngine;
+
+public partial class PhotoMode : MonoBehaviour
+{
+    public event Action<string> OnPictureTaken;
+
+    private GameObject _camera;
+
+    private float defaultFOV;
+
+    private float currentFOV;
+
+    private float targetFOV;
+
+    private float fovLerp;
+
+    private const float MinFOV = 20f;
+
+    private const float MaxFOV = 90f;
+
+    private const float CastRadius = 0.2f;
+
+    private const float MaxPlayerDistance = 15f;
+
+    private const float SmoothTime = 0.15f;
+
+    public Vector3 CenterPosition
+    {
+        get
+        {
+            return this.centerPosition;
+        }
+    }
+
+    public bool ShowHUD
+    {
+        get
+        {
+            return this.showHUD;
+        }
+    }
+
+    public void Start()
+    {
+        this._camera = StageScript.Instance.LocalPlayer.Controller.ThirdPersonCamera.gameObject;
+        CameraScript component = this._camera.GetComponent<CameraScript>();
+        component.SetPhotoMode(true);
+        StageScript.Instance.SetPhotoMode(true, this);
+        // The camera's own field of view is saved so OnDestroy can restore it. Photo mode then
+        // starts from a fixed 45.
+        this.targetFOV = (this.currentFOV = (this.defaultFOV = this._camera.GetComponent<Camera>().fieldOfView));
+        this.targetFOV = (this.currentFOV = 45f);
+        this.centerPosition = (this.targetCenterPosition = StageScript.Instance.LocalPlayer.transform.position + Vector3.up * 1f);
+        this.orbitDistance = (this.desiredOrbitDistance = 3f);
+        StageScript.Instance.LocalPlayer.Controller.ThirdPersonCamera.enabled = false;
+        this.inputGroup = InputManager.Instance.CreateInputGroup();
+        this.inputGroup.AddInput<Axis2InputState>(0, new GamepadAxis2Input(Stick.Left));
+        this.inputGroup.AddInput<Axis2InputState>(0, new KeyboardAxis2Input(KeyCode.A, KeyCode.D, KeyCode.S, KeyCode.W));
+        this.inputGroup.AddInput<AxisInputState>(1, new KeyboardAxisInput(KeyCode.Q, KeyCode.E));
+        this.inputGroup.AddInput<AxisInputState>(1, new GamepadButtonAxisInput(Buttons.LeftShoulder, Buttons.RightShoulder));
+        this.inputGroup.AddInput<Axis2InputState>(2, new GamepadAxis2Input(Stick.Right));
+        this.inputGroup.AddInput<TriggerInputState>(3, new GamepadTriggerInput(Trigger.Right));
+        this.inputGroup.AddInput<TriggerInputState>(3, new MouseButton2TriggerInput(0));
+        this.inputGroup.AddInput<TriggerInputState>(4, new GamepadTriggerInput(Trigger.Left));
+        this.inputGroup.AddInput<TriggerInputState>(4, new MouseButton2TriggerInput(1));
+        this.inputGroup.AddInput<ButtonInputState>(5, new GamepadButtonInput(Buttons.Y));
+        this.inputGroup.AddInput<ButtonInputState>(5, new KeyboardButtonInput(KeyCode.Z));
+        this.inputGroup.AddInput<ButtonInputState>(6, new KeyboardButtonInput(KeyCode.Space));
+        this.inputGroup.AddInput<ButtonInputState>(6, new GamepadButtonInput(Buttons.A));
+        this.inputGroup.AddInput<ButtonInputState>(7, new KeyboardButtonInput(KeyCode.Return));
+        this.inputGroup.AddInput<ButtonInputState>(7, new GamepadButtonInput(Buttons.X));
+        InputManager.Instance.AddInputGroup(this.inputGroup);
+        this.targetTransform = new GameObject("TargetTransform");
+        this.targetTransform.transform.parent = base.transform;
+        this.autoDisabler = StageScript.Instance.FarmScript.FarmDataView.AutoDisabler;
+        this.autoDisabler.RefTransform = this.targetTransform.transform;
+        // Objects stay enabled 25% further than normal around a proxy point in front of the
+        // camera. Faster updates and up to 25 activations per frame let scenery appear as the
+        // camera roams.
+        this.enableRadius = (this.autoDisabler.EnableRadius = StageScript.Instance.FarmScript.FarmDataView.GetEnableRadius() * 1.25f);
+        this.baseUpdateRate = this.autoDisabler.UpdateRate;
+        this.autoDisabler.UpdateRate = 1f;
+        this.baseActivationsPerFrame = this.autoDisabler.MaxActivationsPerFrame;
+        this.autoDisabler.MaxActivationsPerFrame = 25;
+        this.StartCoroutine(this.UpdateCoroutine());
+    }
+
+    private void OnDestroy()
+    {
+        bool flag = this._camera != null;
+        if (flag)
+        {
+            // Every setting changed in Start is undone here. Each object is null-checked because
+            // this can run during scene teardown.
+            MilkThirdPersonCamera component = this._camera.GetComponent<MilkThirdPersonCamera>();
+            bool flag2 = component != null;
+            if (flag2)
+            {
+                component.enabled = true;
+            }
+            CameraScript component2 = this._camera.GetComponent<CameraScript>();
+            bool flag3 = component2 != null;
+            if (flag3)
+            {
+                component2.SetPhotoMode(false);
+            }
+            Camera component3 = this._camera.GetComponent<Camera>();
+            bool flag4 = component3 != null;
+            if (flag4)
+            {
+                component3.fieldOfView = this.defaultFOV;
+            }
+            bool flag5 = StageScript.Instance != null;
+            if (flag5)
+            {
+                StageScript.Instance.SetPhotoMode(false, null);
+                bool flag6 = this.autoDisabler != null;
+                if (flag6)
+                {
+                    bool flag7 = StageScript.Instance.Player != null;
+                    if (flag7)
+                    {
+                        // The proxy reference goes back to the player, and the radius back to its
+                        // unscaled value.
+                        this.autoDisabler.RefTransform = StageScript.Instance.Player.transform;
+                    }
+                    bool flag8 = StageScript.Instance.FarmScript != null && StageScript.Instance.FarmScript.FarmDataView != null;
+                    if (flag8)
+                    {
+                        this.autoDisabler.EnableRadius = StageScript.Instance.FarmScript.FarmDataView.GetEnableRadius();
+                    }
+                    this.autoDisabler.UpdateRate = this.baseUpdateRate;
+                    this.autoDisabler.MaxActivationsPerFrame = this.baseActivationsPerFrame;
+                }
+            }
+            bool flag9 = InputManager.Instance != null;
+            if (flag9)
+            {
+                InputManager.Instance.RemoveGroup(this.inputGroup);
+            }
+        }
+    }
+
+    private IEnumerator UpdateCoroutine()
+    {
+        base.transform.position = this._camera.transform.position;
+        base.transform.rotation = this._camera.transform.rotation;
+        for (;;)
+        {
+            if (this.inputGroup.IsPressed(6))
+            {
+                this.showHUD = !this.showHUD;
+            }
+
+            Vector2 vector = this.inputGroup.GetAxis2Value(0);
+            Vector2 vector2 = this.inputGroup.GetAxis2Value(2);
+            // Stick input is scaled to degrees per second, and higher sensitivity settings give
+            // faster turning.
+            vector2 *= Mathf.Lerp(68.75494f, 257.83102f, Config.GameConfig.GameConfigSection.GamepadSensitivity) * Time.unscaledDeltaTime;
+            float triggerValue = this.inputGroup.GetTriggerValue(3);
+            float triggerValue2 = this.inputGroup.GetTriggerValue(4);
+            float axisValue = this.inputGroup.GetAxisValue(1);
+            vector2.x += Input.GetAxisRaw("Mouse X") * Config.GameConfig.GameConfigSection.MouseSensitivity;
+            vector2.y += Input.GetAxisRaw("Mouse Y") * Config.GameConfig.GameConfigSection.MouseSensitivity;
+            GestureIndex gestureIndex;
+            switch (StageScript.Instance.LocalPlayer.State)
+            {
+                case PlayerScript.PlayerState.Idle:
+                    // Gestures stay usable in photo mode so the player can be posed. A looped
+                    // gesture is ended by pressing the gesture input again.
+                    if (StageScript.Instance.LocalPlayer.Input.Gesture(out gestureIndex))
+                    {
+                        StageScript.Instance.LocalPlayer.StartGesture(gestureIndex);
+                    }
+                    break;
+                case PlayerScript.PlayerState.Gesture:
+                    if (StageScript.Instance.LocalPlayer.CurrentGesture.IsLooped && StageScript.Instance.LocalPlayer.Input.Gesture(out gestureIndex))
+                    {
+                        StageScript.Instance.LocalPlayer.EndGesture();
+                    }
+                    break;
+            }
+            // Below 85% stick deflection, or with no vertical input, the acceleration timer keeps
+            // resetting. Pan speed ramps from 0.8 by 1.2 per second up to 20, and is scaled from
+            // 0.8 to 1.2 times by orbit distance.
+            if (vector.magnitude < 0.85f && axisValue == 0f)
+            {
+                this.speedStartTime = Time.time;
+            }
+            if (triggerValue == 0f && triggerValue2 == 0f)
+            {
+                this.zoomStartTime = Time.time;
+            }
+            this.desiredOrbitAngle += Vector2.Scale(vector2, new Vector2(0.5f, -0.5f));
+            // Pitch is limited to between -10 and 60 degrees, so the view can't flip over the top
+            // or go far under the ground.
+            this.desiredOrbitAngle.y = Mathf.Clamp(this.desiredOrbitAngle.y, -10f, 60f);
+            float num = Mathf.Min(0.8f + (Time.time - this.speedStartTime) * 1.2f, 20f) * Mathf.Lerp(0.8f, 1.2f, Mathf.InverseLerp(0.6f, 25f, this.orbitDistance));
+            Vector3 vector3 = new Vector3(vector.x, axisValue, vector.y) * Time.unscaledDeltaTime * num;
+            float num2 = Mathf.Min(0.8f + (Time.time - this.zoomStartTime) * 1.6f, 8f);
+            this.desiredOrbitDistance += (triggerValue2 - triggerValue) * Time.unscaledDeltaTime * num2;
+            this.orbitAngle.x = Mathf.SmoothDampAngle(this.orbitAngle.x, this.desiredOrbitAngle.x, ref this.orbitAngleLerp.x, 0.15f);
+            this.orbitAngle.y = Mathf.SmoothDampAngle(this.orbitAngle.y, this.desiredOrbitAngle.y, ref this.orbitAngleLerp.y, 0.15f);
+            Quaternion quaternion = Quaternion.Euler(this.orbitAngle.y, this.orbitAngle.x, 0f);
+            Vector3 vector4 = quaternion * Vector3.forward;
+            Vector3 vector5 = quaternion * Vector3.right;
+            Vector3 up = Vector3.up;
+            // Forward movement uses the yaw's flat forward direction, so tilting the camera
+            // doesn't push the center into the ground or sky.
+            Vector3 vector6 = Vector3.Cross(vector5, up);
+            vector6 = vector6.normalized;
+            this.targetCenterPosition += up * vector3.y + vector5 * vector3.x + vector6 * vector3.z;
+            if (!StageScript.Instance.LocalPlayer.IsInHouse)
+            {
+                // On the farm the center stays inside the world bounds and 0.25 to 6 units high
+                // above the tile under it. Zoom is limited to 0.6 to 20.
+                this.targetCenterPosition.x = Mathf.Clamp(this.targetCenterPosition.x, 0f, GameGlobals.FarmWorldSize.x);
+                this.targetCenterPosition.z = Mathf.Clamp(this.targetCenterPosition.z, 0f, GameGlobals.FarmWorldSize.y);
+                FarmTileId posToTile = Logic.Farm.FarmData.GetPosToTile(this.targetCenterPosition);
+                float num3 = StageScript.Instance.FarmData.GetTileHeight(posToTile) + 0.25f;
+                this.targetCenterPosition.y = Mathf.Clamp(this.targetCenterPosition.y, num3, 6f);
+                this.desiredOrbitDistance = Mathf.Clamp(this.desiredOrbitDistance, 0.6f, 20f);
+            }
+            else
+            {
+                // Inside, the center is held within the house chunk and 0.25 to 2 high, with zoom
+                // up to 5.
+                this.targetCenterPosition.x = Mathf.Clamp(this.targetCenterPosition.x, GameGlobals.House_BaseChunkPosition.x, GameGlobals.House_BaseChunkPosition.x + (float)StageScript.Instance.LocalPlayer.House.HouseData.ChunkDefinition.Size.x * 1f);
+                this.targetCenterPosition.z = Mathf.Clamp(this.targetCenterPosition.z, GameGlobals.House_BaseChunkPosition.z, GameGlobals.House_BaseChunkPosition.z + (float)StageScript.Instance.LocalPlayer.House.HouseData.ChunkDefinition.Size.y * 1f);
+                this.targetCenterPosition.y = Mathf.Clamp(this.targetCenterPosition.y, 0.25f, 2f);
+                this.desiredOrbitDistance = Mathf.Clamp(this.desiredOrbitDistance, 0.6f, 5f);
+            }
+            this.centerPosition = Vector3.SmoothDamp(this.centerPosition, this.targetCenterPosition, ref this.centerPositionLerp, 0.15f);
+            this.orbitDistance = Mathf.SmoothDamp(this.orbitDistance, this.desiredOrbitDistance, ref this.orbitDistanceLerp, 0.15f);
+            RaycastHit raycastHit;
+            // A sphere cast from the center backwards pulls the camera in front of terrain or
+            // water, so it never clips through them.
+            if (Physics.SphereCast(this.centerPosition, 0.2f, -vector4, out raycastHit, this.desiredOrbitDistance, 1 << GameGlobals.LayerDefault | 1 << GameGlobals.LayerWater) && this.orbitDistance > raycastHit.distance)
+            {
+                this.orbitDistance = raycastHit.distance;
+            }
+            // The proxy sits horizontally ahead of the camera, 90% of the enable radius, so the
+            // active area covers what is in view.
+            this.targetTransform.transform.position = this.centerPosition + GameMath._X0Z(vector4) * (-this.orbitDistance + this.enableRadius * 0.9f);
+            base.transform.position = this.centerPosition - vector4 * this.orbitDistance;
+            base.transform.rotation = quaternion;
+            this._camera.transform.position = base.transform.position;
+            this._camera.transform.rotation = base.transform.rotation;
+            bool buttonValue = this.inputGroup.GetButtonValue(5);
+            if (buttonValue && !StageScript.Instance.LocalPlayer.IsCurrentGestureSlotted)
+            {
+                Vector3 vector7 = base.transform.position - StageScript.Instance.LocalPlayer.transform.position;
+                // Turns the player toward the camera. The 90-minus-angle conversion matches the
+                // controller's rotation convention, and the lerp of 0.2 per frame eases the turn.
+                float num4 = 90f - GameMath.VectorAngle(GameMath._XZ(vector7)) * 57.29578f;
+                float num5 = Mathf.LerpAngle(StageScript.Instance.LocalPlayer.Controller.Rotation, num4, 0.2f);
+                StageScript.Instance.LocalPlayer.Controller.SetRotation(num5);
+            }
+
+            // The capture is handled after rendering, so HUD and quality changes take effect one
+            // frame later.
+            yield return new WaitForEndOfFrame();
+
+            if (this.inputGroup.IsPressed(7))
+            {
+                bool previousShowHUD = this.showHUD;
+                this._camera.GetComponent<CameraEffects>().ApplySettings(true);
+                int qualityLevel = QualitySettings.GetQualityLevel();
+                // Quality level 4 and the capture effects are forced, and the HUD hidden, for a
+                // frame plus 50 ms, so the shot is rendered with them.
+                QualitySettings.SetQualityLevel(4, true);
+                this.showHUD = false;
+                yield return null;
+                yield return new WaitForSecondsRealtime(0.05f);
+                string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/" + Application.productName + "/";
+                // Invalid filename characters from the date and time are replaced with dashes, so
+                // the name is valid on every platform's locale.
+                string text = Application.productName + "-" + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + ".png";
+                char[] invalidFileNameChars = Path.GetInvalidFileNameChars();
+                for (int j = 0; j < invalidFileNameChars.Length; j++)
+                {
+                    char oldChar = invalidFileNameChars[j];
+                    text = text.Replace(oldChar, '-');
+                }
+                Directory.CreateDirectory(folderPath);
+                // CaptureScreenshot writes the file later. The callback gets the path before the
+                // file exists on disk.
+                ScreenCapture.CaptureScreenshot(folderPath + text, 1);
+                Action<string> onPictureTaken = this.OnPictureTaken;
+                if (onPictureTaken != null)
+                {
+                    onPictureTaken(folderPath + text);
+                }
+                yield return null;
+                this._camera.GetComponent<CameraEffects>().ApplySettings(false);
+                // Quality and effects are restored first, then the HUD a frame later, returning to
+                // whatever the user had before.
+                QualitySettings.SetQualityLevel(qualityLevel, true);
+                yield return null;
+                this.showHUD = previousShowHUD;
+            }
+        }
+    }
+
+    private bool showHUD = true;
+
+    private float speedStartTime;
+
+    private float zoomStartTime;
+
+    private Vector2 orbitAngle;
+
+    private Vector2 desiredOrbitAngle;
+
+    private Vector2 orbitAngleLerp;
+
+    private float orbitDistance;
+
+    private float desiredOrbitDistance;
+
+    private float orbitDistanceLerp;
+
+    private InputGroup inputGroup;
+
+    private GameObject targetTransform;
+
+    private AutoDisabler autoDisabler;
+
+    private float baseUpdateRate;
+
+    private int baseActivationsPerFrame;
+
+    private float enableRadius;
+
+    private enum PhotoInputActions
+    {
+        Movement,
+
+        UpDown,
+
+        Aim,
+
+        ZoomIn,
+
+        ZoomOut,
+
+        LookHere,
+
+        ToggleHUD,
+
+        TakePicture
+    }
+}

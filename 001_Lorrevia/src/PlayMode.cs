@@ -1,0 +1,9 @@
+/// <summary>
+/// Local is 0, the default for an unset mode.
+/// </summary>
+public enum PlayMode
+{
+	Local,
+	Private,
+	Public
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// Values rise from None, 0, to Full, 5.
+/// </summary>
+public enum PlayerPermissions
+{
+	None,
+	Harvest,
+	Quests,
+	Plant,
+	Build,
+	Full
+}

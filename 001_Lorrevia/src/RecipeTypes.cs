@@ -1,0 +1,13 @@
+/// <summary>
+/// Count stays last and equals the number of recipe types, 6.
+/// </summary>
+public enum RecipeTypes
+{
+	Food,
+	Workbench,
+	Songs,
+	Paintings,
+	Clothes,
+	Books,
+	Count
+}
