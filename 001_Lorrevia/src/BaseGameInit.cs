@@ -2,7 +2,6 @@ using Logic.Mode;
 using Lorrevia;
 using Lorrevia.Game;
 using Lorrevia.Game.Network;
-using Lorrevia.Game.Network.Session;
 using Lorrevia.Game.Steam;
 using Lorrevia.Game.Steam.Network;
 using Lorrevia.Game.Storage;
@@ -408,10 +407,10 @@ public abstract partial class BaseGameInit : MonoBehaviour
     {
         // Throws to abort Awake; the catch there records the error and disables this component.
         SteamPlatformInterface.InitResult initResult = SteamPlatformInterface.Init(this, (uint)SteamAppId);
-        if (initResult == SteamPlatformInterface.InitResult.SteamNotRunning)
+        if (initResult == SteamPlatformInterface.InitResult.ErrorInitializing)
             throw new Exception("Error initializing Steam. Start steam before running the game.");
 
-        else if (initResult == SteamPlatformInterface.InitResult.Escaped)
+        else if (initResult == SteamPlatformInterface.InitResult.CloseProcess)
         {
             Debug.Log("Steam asked the game to close, closing!");
             // Quit only takes effect at the end of the frame, so the throw stops the rest of the

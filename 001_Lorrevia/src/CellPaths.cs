@@ -326,7 +326,7 @@ class CellPaths : IEqualityComparer<FarmTileId>
 		FarmTileId fromTile = cellList[from];
 		FarmTileId toTile = cellList[to];
 
-		FarmTileId offset = fromTile - toTile;
+		var offset = fromTile - toTile;
 		
 		// adjacency by sum diff
 		int sum = offset.SumAbsCoords;

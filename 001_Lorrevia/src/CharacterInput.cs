@@ -3,7 +3,7 @@ using Lorrevia;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Input;
 using Lorrevia.Input.Controller;
-using Lorrevia.Input.Gamepad;
+using static Lorrevia.Input.Gamepad;
 using Lorrevia.Utils;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Lorrevia.Game.Core;
 using Lorrevia.GameUtils.Stage;
 using System;
 using System.Collections;

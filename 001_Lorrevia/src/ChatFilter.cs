@@ -1,10 +1,9 @@
-using FWFNetworkLogic;
-using Localization;
+using static FWFNetworkLogic;
 using Logic.Mode;
 using Lorrevia.Game;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Utils;
-using MilkUIChat;
+using static MilkUIChat;
 using System;
 using UnityEngine;
 
@@ -64,17 +63,17 @@ public class ChatFilter : MonoBehaviour, MilkUIChatFilter
                 else
                     msgType = ChatMsgType.PlayerRemote;
 
-                MilkUIChat.MilkUIChat.PostMessage(entry.Gamertag + ": " + entry.Text, (int)msgType);
+                MilkUIChat.PostMessage(entry.Gamertag + ": " + entry.Text, (int)msgType);
 
                 break;
             case ChatMsgTypes.Connected:
-                MilkUIChat.MilkUIChat.PostMessage(string.Format(Localization.Localization.Get("Chat_PlayerJoinedLobby"), entry.Gamertag), (int)ChatMsgType.Server);
+                MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_PlayerJoinedLobby"), entry.Gamertag), (int)ChatMsgType.Server);
                 break;
             case ChatMsgTypes.Disconnected:
-                MilkUIChat.MilkUIChat.PostMessage(string.Format(Localization.Localization.Get("Chat_PlayerLeftLobby"), entry.Gamertag), (int)ChatMsgType.Server);
+                MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_PlayerLeftLobby"), entry.Gamertag), (int)ChatMsgType.Server);
                 break;
             case ChatMsgTypes.ChatLimitWarning:
-                MilkUIChat.MilkUIChat.PostMessage(string.Format(Localization.Localization.Get("Chat_LimitReached"), entry.Gamertag), (int)ChatMsgType.Server);
+                MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_LimitReached"), entry.Gamertag), (int)ChatMsgType.Server);
                 break;
         }
     }

@@ -3,6 +3,8 @@ using UnityEngine.Networking;
 
 public class ChatNetworkMsg : MessageBase {
 
+	public const short MessageID = FWFMsgType.FWF_ChatMsg;
+
 	public ChatNetworkMsg() {
 		this.slot = 0;
 		this.text = string.Empty;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Lorrevia.Config;
-using Lorrevia.Game.Core;
 using Lorrevia.Localization;
 using Lorrevia.Utils;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Lorrevia.Utils.Workers;
 using Lorrevia;
 using UnityEngine;
 using System.Collections.Generic;
@@ -27,7 +26,7 @@ public static class ControllerBindsText {
                     return "Switch_";
                 // Unknown gamepad types fall through to the Xbox One sprites.
                 default:
-                case GamepadTypes.XboxOne:
+                case GamepadTypes.XBoxOne:
                     return "XboxOne_";
             }
         }
@@ -110,10 +109,10 @@ public static class ControllerBindsText {
             switch (controller) {
                 case Controller.Keyboard:
                     switch (gameControllerInputCode.Type) {
-                        case InputType.AlternativeButtons:
+                        case InputType.Axis:
                             str += GetCodeText(bind.IdDown) + ", " + GetCodeText(bind.IdUp);
                             break;
-                        case InputType.Digital2DPad:
+                        case InputType.Quad:
                             // Common arrow and WSAD layouts show one combined sprite instead of
                             // four keys.
                             if (bind.IdUp == (int) KeyCode.UpArrow && bind.IdDown == (int) KeyCode.DownArrow &&
@@ -131,7 +130,7 @@ public static class ControllerBindsText {
                             break;
                     }
                     break;
-                case Controller.GamePad:
+                case Controller.Gamepad:
 
                     switch (bind.InputCodeType) {
                         case GameControllerBind.InputCodeTypes.analogue1DButton:
@@ -266,8 +265,8 @@ public static class ControllerBindsText {
         bool gamePadInput = GameInit.Instance.GamepadInput;
         GameController controller = hasPlayer ? GameControllerManager.Instance.GetPlayerController(playerIndex.Value) : GameControllerManager.Instance.GetDefaultController();
 
-        // Covers actions from Move up to, not including, Exit1.
-        for (var inputAction = CharacterInput.InputActions.Move; inputAction < CharacterInput.InputActions.Exit1; inputAction++) {
+        // Covers actions from Move up to, not including, Count.
+        for (var inputAction = CharacterInput.InputActions.Move; inputAction < CharacterInput.InputActions.Count; inputAction++) {
             var bind = controller.GetBinds((int)inputAction);
             var snippetKey = string.Format(ActionFormat, inputAction.ToString());
 
@@ -278,7 +277,7 @@ public static class ControllerBindsText {
 
             List<GameControllerBind> controllers = null;
 
-            Controller showController = Controller.GamePad;
+            Controller showController = Controller.Gamepad;
             // Without gamepad input, mouse binds win over keyboard when both exist.
             if (!gamePadInput) {
                 controllers = bind.GetBindList(Controller.Mouse);

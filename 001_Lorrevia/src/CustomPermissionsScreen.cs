@@ -102,7 +102,7 @@ class CustomPermissionsScreen : MilkPanel
         var nameText = nameObj.GetComponentInChildren<TMPro.TextMeshProUGUI>();
         nameText.text = gamer.Gamertag;
 
-        var texture = gamer.GetTexture(Lorrevia.Game.GamerTextureSize.Small) as Texture2D;
+        var texture = gamer.GetTexture(Lorrevia.Game.GamerTextureSize.Medium) as Texture2D;
         if (texture != null)
         {
             var avatarImage = button.GetComponentInChildrenWithSuffix<Image>("Avatar");
@@ -115,7 +115,7 @@ class CustomPermissionsScreen : MilkPanel
 
         var permsObj = button.GetChildWithSuffix("Permissions");
         var permissionsText = permsObj.GetComponentInChildren<TextMeshProUGUI>();
-        permissionsText.text = Localization.Localization.Get("Permission" + player.Permissions.ToString());
+        permissionsText.text = Localization.Get("Permission" + player.Permissions.ToString());
 
         var mainButton = button.GetComponent<Button>();
 

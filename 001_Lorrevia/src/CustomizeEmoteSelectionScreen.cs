@@ -37,9 +37,9 @@ public class CustomizeEmoteSelectionScreen : MilkPanel
             TextMeshProUGUI text = copy.GetComponentInChildren<TextMeshProUGUI>();
             if (text != null)
             {
-                // Assumes EMOTE_1..EMOTE_4 are consecutive enum values, so slot i maps to EMOTE_1
+                // Assumes Gesture1..Gesture4 are consecutive enum values, so slot i maps to Gesture1
                 // + i.
-                int inputAction = (int)CharacterInput.InputActions.EMOTE_1 + i;
+                int inputAction = (int)CharacterInput.InputActions.Gesture1 + i;
                 text.text = ControllerBindsText.Get((CharacterInput.InputActions)inputAction);
             }
 

@@ -1,7 +1,5 @@
 using Lorrevia.Utils;
-using Lorrevia.Utils.GameMath;
 using UnityEngine;
-using Random = Lorrevia.Utils.GameMath.Random;
 
 /// <summary>
 /// Farmhand body picker; only the Body category is offered, and the outfit comes from a seeded
@@ -18,8 +16,8 @@ public class CustomizeFarmhandScreen : CustomizeBaseScreen
     public override void Start()
     {
         // Fixed seed 10 makes the generated farmhand look the same every time the screen opens.
-        Random.Randomize(10);
-        randomValue = Random.CurrentSeed;
+        GameMath.Random.Randomize(10);
+        randomValue = GameMath.Random.CurrentSeed;
 
         clothesDefinition = Resources.Load<FarmhandClothesDefinition>("FarmhandClothes");
         farmhandSelection = new FarmhandSelection(Logic.Mode.FarmManager.Instance.Farmhand);

@@ -32,7 +32,7 @@ public class DLCListScreen : MilkPanel
         // ownership and visited state from it.
         if (Logic.Mode.FarmManager.Instance == null)
         {
-            Logic.Mode.FarmManager.Initialize(PlayerIndex.PlayerOne);
+            Logic.Mode.FarmManager.Initialize(PlayerIndex.One);
         }
     }
 

@@ -83,7 +83,7 @@ class EditWelcomeMessageScreen : MilkPanel
         var nameText = nameObj.GetComponentInChildren<TextMeshProUGUI>();
         if (lineData != null)
             nameText.text = lineData.GetText();
-        else nameText.text = Localization.Localization.Get("Empty");
+        else nameText.text = Localization.Get("Empty");
 
         var mainButton = button.GetComponent<Button>();
 

@@ -89,9 +89,9 @@ public class FWFNetworkLogic
     {
         if (player != null && player.Gamer != null)
         {
-            if (msgType == ChatMsgTypes.QuickText && player.Muted >= NetworkPlayerDataMuted.Text)
+            if (msgType == ChatMsgTypes.QuickText && player.Muted >= MilkNetworkPlayerBehaviour.MuteLevels.MuteEverything)
                 return;
-            if (msgType == ChatMsgTypes.Text && player.Muted >= NetworkPlayerDataMuted.Emote)
+            if (msgType == ChatMsgTypes.Text && player.Muted >= MilkNetworkPlayerBehaviour.MuteLevels.MuteTextAndVoice)
                 return;
             AddChatEntry(msgType, player.Gamer.Gamertag, player.isLocalPlayer, text);
         }

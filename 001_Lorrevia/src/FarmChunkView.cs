@@ -285,7 +285,6 @@ public class FarmChunkView : MonoBehaviour
         return groupY * MergeGroups.x + groupX;
     }
 
-    [Button()]
     void TestMerge()
     {
         MergeTiles();

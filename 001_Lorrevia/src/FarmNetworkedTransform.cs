@@ -87,6 +87,12 @@ public partial class FarmNetworkedTransform : NetworkBehaviour {
 
     private const float TeleportDistance = 5f;
 
+    private PlayerSnapshot lastSnapshot;
+    private Vector3 simulatedPosition;
+    private Vector3 positionLerp;
+    private Vector3 simulatedRotation;
+    private Vector3 rotationLerp;
+
     #endregion
 
     /// <summary>
@@ -167,6 +173,15 @@ public partial class FarmNetworkedTransform : NetworkBehaviour {
             //Interpolate
             ApplyTransform();
         }
+    }
+
+    [System.Serializable]
+    public struct PlayerSnapshot
+    {
+        public Vector3 position;
+        public Vector3 speed;
+        public Quaternion rotation;
+        public Vector3 rotationSpeed;
     }
 
     /// <summary>

@@ -6,7 +6,6 @@ using Logic.Player;
 using Logic.Progress;
 using LogicNetwork.Commands;
 using LogicNetwork.IPackage;
-using PlatformInterface.Utils;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -17,18 +17,18 @@ public class FarmSettingsScreen : MilkPanel
         // Option order must match the PlayerPermissions values, since the selector index is cast
         // directly to and from the enum. Friends get six levels, guests only the first four.
         var friendList = new List<string>();
-        friendList.Add(Localization.Localization.Get("PermissionNone"));
-        friendList.Add(Localization.Localization.Get("PermissionHarvest"));
-        friendList.Add(Localization.Localization.Get("PermissionQuests"));
-        friendList.Add(Localization.Localization.Get("PermissionPlant"));
-        friendList.Add(Localization.Localization.Get("PermissionBuild"));
-        friendList.Add(Localization.Localization.Get("PermissionFull"));
+        friendList.Add(Localization.Get("PermissionNone"));
+        friendList.Add(Localization.Get("PermissionHarvest"));
+        friendList.Add(Localization.Get("PermissionQuests"));
+        friendList.Add(Localization.Get("PermissionPlant"));
+        friendList.Add(Localization.Get("PermissionBuild"));
+        friendList.Add(Localization.Get("PermissionFull"));
 
         var guestList = new List<string>();
-        guestList.Add(Localization.Localization.Get("PermissionNone"));
-        guestList.Add(Localization.Localization.Get("PermissionHarvest"));
-        guestList.Add(Localization.Localization.Get("PermissionQuests"));
-        guestList.Add(Localization.Localization.Get("PermissionPlant"));
+        guestList.Add(Localization.Get("PermissionNone"));
+        guestList.Add(Localization.Get("PermissionHarvest"));
+        guestList.Add(Localization.Get("PermissionQuests"));
+        guestList.Add(Localization.Get("PermissionPlant"));
 
         guestPermissionsSelector = gameObject.GetComponentInChildWithSuffix<MilkUISelector>("GuestPermissions");
         guestPermissionsSelector.Options = guestList;
@@ -104,11 +104,11 @@ public class FarmSettingsScreen : MilkPanel
         }
 
         // Two confirmations are required before anything changes; cancelling either does nothing.
-        PanelManager.Instance.ShowDialog(Localization.Localization.Get("Warning"), string.Format(Localization.Localization.Get("EmptyFarmWarning"), price.ToString()), canCancel: true, delegate (bool b)
+        PanelManager.Instance.ShowDialog(Localization.Get("Warning"), string.Format(Localization.Get("EmptyFarmWarning"), price.ToString()), canCancel: true, delegate (bool b)
         {
             if (b)
             {
-                PanelManager.Instance.ShowDialog(Localization.Localization.Get("Warning"), Localization.Localization.Get("EmptyFarmWarning2"), canCancel: true, delegate (bool b2)
+                PanelManager.Instance.ShowDialog(Localization.Get("Warning"), Localization.Get("EmptyFarmWarning2"), canCancel: true, delegate (bool b2)
                 {
                     if (b2)
                     {
@@ -138,8 +138,8 @@ public class FarmSettingsScreen : MilkPanel
 
     private void Save()
     {
-        var newFriendPerms = (Logic.Mode.PlayerPermissions)friendPermissionsSelector.Value;
-        var newGuestPerms = (Logic.Mode.PlayerPermissions)guestPermissionsSelector.Value;
+        var newFriendPerms = (PlayerPermissions)friendPermissionsSelector.Value;
+        var newGuestPerms = (PlayerPermissions)guestPermissionsSelector.Value;
 
         var header = StageScript.Instance.FarmData.LocalFarmHeader;
 

@@ -1,10 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
-using AutoDisabler;
+using static AutoDisabler;
 using Logic.Farm;
 using Lorrevia.Utils;
 using UnityEngine;
-using EventType = Lorrevia.Utils.EventType;
 
 public abstract partial class FarmTileContentsView : MonoBehaviour, IAutoDisable
 {

@@ -298,7 +298,7 @@ public class FarmTileIconDisplayer : MonoBehaviour
         bool showHouseIcon = false;
         foreach (BaseFurniture furn in house.HouseData.Furniture)
         {
-          if (furn.Definition.Category != HouseFurnitureCategory.Tool)
+          if (furn.Definition.Category != HouseItemType.Tools)
             continue;
 
           HouseTool tool = furn as HouseTool;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Lorrevia.Utils;
 
 public class FlagRotator : MonoBehaviour
 {

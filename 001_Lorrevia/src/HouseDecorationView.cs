@@ -1,5 +1,6 @@
 using UnityEngine;
 using Logic.Farm.House.Furniture;
+using Logic.Farm.House;
 using System.Collections.Generic;
 
 class HouseDecorationView : BaseFurnitureView

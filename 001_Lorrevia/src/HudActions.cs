@@ -277,7 +277,7 @@ public class HudActions : MonoBehaviour
                         showMove = false;
                         showRemove = false;
 
-                        if (localPlayer.CurrentHouseTile != null && localPlayer.CurrentHouseTile.ContentsAny != null && localPlayer.CurrentHouseTile.ContentsAny.Category == EditableObjectType.Shop)
+                        if (localPlayer.CurrentHouseTile != null && localPlayer.CurrentHouseTile.ContentsAny != null && localPlayer.CurrentHouseTile.ContentsAny.Category != HouseTileContentsType.InternalBuilding)
                         {
                             showRemove = true;
 
@@ -294,7 +294,7 @@ public class HudActions : MonoBehaviour
 
                             // Empty grass has nothing to recycle; an empty tile with another floor
                             // can still be recycled.
-                            if (localPlayer.CurrentTile.Floor == FarmTileFloor.Grass)
+                            if (localPlayer.CurrentTile.Floor == FarmTileState.Grass)
                                 showRemove = false;
                         }
                         else
@@ -381,7 +381,7 @@ public class HudActions : MonoBehaviour
                     if((int)localPlayer.Permissions < (int)PlayerPermissions.Owner || StageScript.Instance.FarmData.GetFence(borderTile, border) == null)
                     {
                         showMove = false;
-                        if (localPlayer.CurrentTile == null || localPlayer.CurrentTile.Floor == FarmTileFloor.Grass)
+                        if (localPlayer.CurrentTile == null || localPlayer.CurrentTile.Floor == FarmTileState.Grass)
                             showRemove = false;
                     }
                     // Cancel appears only when a shop item is selected for placement.

@@ -49,14 +49,14 @@ public class InputMapDialog : MilkPanel
 
     /// <summary>
     /// These lists are filled in the order the prompts ask for them (up, down, left, right for
-    /// Axis4), so the callback reads directions by position. A skip adds -1, so a position is never
+    /// Quad), so the callback reads directions by position. A skip adds -1, so a position is never
     /// dropped.
     /// </summary>
     List<KeyCode> inputKeys = new List<KeyCode>(4);
     List<long> inputButtons = new List<long>(4);
     List<int> inputMouseButtons = new List<int>(4);
     /// <summary>
-    /// This stays -1 unless a wheel scroll ends a Default or Axis mouse bind. Otherwise it is -1
+    /// This stays -1 unless a wheel scroll ends a Button or ButtonMod mouse bind. Otherwise it is -1
     /// for a scroll up and 1 for a scroll down, the sign of the GUI delta flipped.
     /// </summary>
     int inputMouseWheel = -1;
@@ -282,12 +282,12 @@ public class InputMapDialog : MilkPanel
                     valid = true;
                 }
                 // The prompt is chosen from how many keys have been collected, so each key press
-                // moves on to the next direction. Default and Axis need 1 key, Axis2 needs 2 and
-                // Axis4 needs 4.
+                // moves on to the next direction. Button and ButtonMod need 1 key, Axis needs 2 and
+                // Quad needs 4.
                 switch (gameControllerInputBinds.Type)
                 {
-                    case InputType.Axis:
-                    case InputType.Default:
+                    case InputType.ButtonMod:
+                    case InputType.Button:
                         body.text = Localization.Get("PRESS_KEY");
 
                         if (inputKeys.Count > 0)
@@ -295,7 +295,7 @@ public class InputMapDialog : MilkPanel
                             EndDialog();
                         }
                         break;
-                    case InputType.Axis2:
+                    case InputType.Axis:
                         if (gameControllerInputBinds.Category == "Horizontal")
                         {
                             if (inputKeys.Count < 1)
@@ -323,7 +323,7 @@ public class InputMapDialog : MilkPanel
                             EndDialog();
                         }
                         break;
-                    case InputType.Axis4:
+                    case InputType.Quad:
                         if (inputKeys.Count < 1)
                         {
                             body.text = Localization.Get("PRESS_UP_KEY");
@@ -357,7 +357,7 @@ public class InputMapDialog : MilkPanel
                 GamepadIndex index = GamepadIndex.One;
                 switch (gameControllerInputBinds.Type)
                 {
-                    case InputType.Default:
+                    case InputType.Button:
                         body.text = Localization.Get("PRESS_BUTTON");
                         if (skip)
                         {
@@ -391,7 +391,7 @@ public class InputMapDialog : MilkPanel
                             EndDialog();
                         }
                         break;
-                    case InputType.Axis2:
+                    case InputType.Axis:
                         if (gameControllerInputBinds.Category == "Horizontal")
                         {
                             if (inputButtons.Count < 1)
@@ -407,7 +407,7 @@ public class InputMapDialog : MilkPanel
                         {
                             if (inputButtons.Count < 1)
                             {
-                                // Vertical gamepad Axis2 asks for down first and then up, the
+                                // Vertical gamepad Axis asks for down first and then up, the
                                 // reverse of the keyboard and mouse order. Callbacks reading by
                                 // position depend on this.
                                 body.text = Localization.Get("PRESS_DOWN_BUTTON");
@@ -427,7 +427,7 @@ public class InputMapDialog : MilkPanel
                             }
                             break;
                         }
-                        // A stick movement ends an Axis2 or Axis4 bind right away, even if only
+                        // A stick movement ends an Axis or Quad bind right away, even if only
                         // some buttons were collected. The stick then stands for the whole axis.
                         if (Gamepad.StickPressed(InputManager.PlayerIndices, out stickPressed, out stickPressedDirection, ref index))
                         {
@@ -446,7 +446,7 @@ public class InputMapDialog : MilkPanel
                             }
                         }
                         break;
-                    case InputType.Axis:
+                    case InputType.ButtonMod:
                         body.text = Localization.Get("PRESS_BUTTON");
 
                         if (skip)
@@ -477,7 +477,7 @@ public class InputMapDialog : MilkPanel
                             EndDialog();
                         }
                         break;
-                    case InputType.Axis4:
+                    case InputType.Quad:
                         if (inputButtons.Count < 1)
                         {
                             body.text = Localization.Get("PRESS_UP_BUTTON");
@@ -504,7 +504,7 @@ public class InputMapDialog : MilkPanel
                             }
                             break;
                         }
-                        // Unlike the other stick branches, Axis4 records no direction here, so
+                        // Unlike the other stick branches, Quad records no direction here, so
                         // inputDirection stays empty for this case.
                         if (Gamepad.StickPressed(InputManager.PlayerIndices, out stickPressed, out stickPressedDirection, ref index))
                         {
@@ -536,8 +536,8 @@ public class InputMapDialog : MilkPanel
 
                 switch (gameControllerInputBinds.Type)
                 {
-                    case InputType.Default:
-                    case InputType.Axis:
+                    case InputType.Button:
+                    case InputType.ButtonMod:
                         body.text = Localization.Get("PRESS_BUTTON");
 
                         if (skip)
@@ -559,7 +559,7 @@ public class InputMapDialog : MilkPanel
                             EndDialog();
                         }
                         break;
-                    case InputType.Axis2:
+                    case InputType.Axis:
                         if (gameControllerInputBinds.Category == "Horizontal")
                         {
                             if (inputMouseButtons.Count < 1)
@@ -598,7 +598,7 @@ public class InputMapDialog : MilkPanel
                             EndDialog();
                         }
                         break;
-                    case InputType.Axis4:
+                    case InputType.Quad:
                         if (inputMouseButtons.Count < 1)
                         {
                             body.text = Localization.Get("PRESS_UP_BUTTON");

@@ -355,27 +355,27 @@ class InputMappings : MilkPanel
 				case InputType.ButtonMod:
 					if (inputTrigger.Count > 0)
 					{
-						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.TriggerMod, (int)inputTrigger[0]));
+						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.analogue1DTrigger, (int)inputTrigger[0]));
 					}
 					else if (inputButtons.Count > 0)
 					{
-						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.ButtonMod, (int)inputButtons[0]));
+						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.analogue1DButton_Split, (int)inputButtons[0]));
 					}
 					else if (inputSticks.Count > 0)
 					{
 						// inputDirections is read in step with inputSticks, so both lists must be
 						// filled together.
-						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.StickMod, (int)inputSticks[0], (int)inputDirections[0]));
+						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.analogue2DPad, (int)inputSticks[0], (int)inputDirections[0]));
 					}
 					break;
 				case InputType.Quad:
 					if (inputSticks.Count > 0)
 					{
-						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.Quad, (int)inputSticks[0]));
+						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.analogue2DButton, (int)inputSticks[0]));
 					}
 					else if (inputButtons.Count >= 4)
 					{
-						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.ButtonQuad, (int)inputButtons[0], (int)inputButtons[1], (int)inputButtons[2], (int)inputButtons[3]));
+						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.digital2DPad_Alt, (int)inputButtons[0], (int)inputButtons[1], (int)inputButtons[2], (int)inputButtons[3]));
 					}
 					break;
 				case InputType.Axis:
@@ -384,26 +384,26 @@ class InputMappings : MilkPanel
 						// An axis bind keeps the stick axis implied by the chosen direction, not
 						// the direction itself.
 						Axis axis = Gamepad.DirectionToAxis(inputDirections[0]);
-						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.StickAxis, (int)inputSticks[0], (int)axis));
+						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.analogue1DButton, (int)inputSticks[0], (int)axis));
 					}
 					else if (inputButtons.Count > 1)
 					{
-						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.ButtonAxis, (int)inputButtons[0], (int)inputButtons[1]));
+						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.analogue1DButton_Alt, (int)inputButtons[0], (int)inputButtons[1]));
 					}
 					break;
 				case InputType.Button:
 				default:
 					if (inputButtons.Count > 0)
 					{
-						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.Button, (int)inputButtons[0]));
+						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.digitalButton, (int)inputButtons[0]));
 					}
 					else if (inputSticks.Count > 0)
 					{
-						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.Stick, (int)inputSticks[0], (int)inputDirections[0]));
+						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.digital2DPad, (int)inputSticks[0], (int)inputDirections[0]));
 					}
 					else if (inputTrigger.Count > 0)
 					{
-						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.Trigger, (int)inputTrigger[0]));
+						gcBinds.SetBind(new GameControllerBind(controlDialog.Controller, GameControllerBind.InputCodeTypes.digitalTrigger, (int)inputTrigger[0]));
 					}
 					break;
 			}

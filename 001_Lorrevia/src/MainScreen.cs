@@ -11,7 +11,7 @@ using ISignedInGamer = Lorrevia.Game.ISignedInGamer;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia;
 using Lorrevia.Utils;
-using PanelInputManager = Lorrevia.UI.PanelInputManager;
+using Lorrevia.Input;
 using PlatformInterface = Lorrevia.Game.PlatformInterface;
 
 /// <summary>

@@ -8,10 +8,8 @@ using Lorrevia.Utils;
 using Lorrevia.Game;
 using Lorrevia.Level;
 using Lorrevia.Game.Network;
-using Lorrevia.Game.PlayerInput;
 using System.Runtime.InteropServices;
 using Config;
-using GameUtils;
 using MessageData;
 using Missions.States;
 

@@ -60,8 +60,3 @@ public class MilkUISelector : MilkUISelectorBase<string>
 		}
 	}
 }
-
-[Serializable]
-public class MilkUISelectorEvent : UnityEvent<int>
-{
-}

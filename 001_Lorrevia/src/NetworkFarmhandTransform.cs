@@ -23,6 +23,9 @@ public partial class NetworkFarmhandTransform : MilkNetworkBehaviour
     private NetworkIdentity identity;
 
     private float simulatedRotation;
+    private Vector3 simulatedPosition;
+    private Vector3 positionLerp;
+    private FarmhandSnapshot lastSnapshot;
     private float lastUpdate = 0;
     private const float TeleportDistance = 5;
     private float rotationLerp;

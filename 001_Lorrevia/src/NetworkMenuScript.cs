@@ -427,9 +427,9 @@ public class NetworkMenuScript : MilkPanel
 			return Localization.Get("JoinError_NotAllowed", true);
 		case SessionJoinError.SessionFull:
 			return Localization.Get("JoinError_SessionFull", true);
-		case SessionJoinError.NoSession:
+		case SessionJoinError.SessionNotFound:
 			return Localization.Get("JoinError_SessionNotFound", true);
-		case SessionJoinError.NotJoinable:
+		case SessionJoinError.SessionNotJoinable:
 			return Localization.Get("JoinError_SessionNotJoinable", true);
 		default:
 			return Localization.Get("JoinError_Unknown", true);

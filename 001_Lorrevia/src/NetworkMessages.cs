@@ -8,6 +8,8 @@ using UnityEngine.Networking;
 
 public class NewPlayerDataMsg : MessageBase {
 
+	public const short MessageID = FWFMsgType.FWF_NewPlayerData;
+
 	public NewPlayerDataMsg(PlayerAvatar avatar, byte slot, Experience experience, Effort effort, Logic.Mode.PlayerSpawnInfo spawnInfo) {
 		spawnData = new Logic.Mode.RemotePlayerSpawnData(avatar, false, slot, experience, effort, spawnInfo);
 	}
@@ -37,6 +39,8 @@ public class NewPlayerDataMsg : MessageBase {
 /// bytes from i * 32768; a 70000-byte farm gives three chunks of 32768, 32768 and 4464 bytes.
 /// </summary>
 public class FarmDataMsg : MessageBase {
+
+	public const short MessageID = FWFMsgType.FWF_FarmData;
 
 	public FarmDataMsg(StageScript stage, byte[] data, ushort messageIndex, ushort totalMessageCount) {
 		this.data = data;
@@ -122,6 +126,11 @@ public class FarmDataMsg : MessageBase {
 
 	public const ushort FarmDataContentsSize = 32768;
 
+	/// <summary>
+	/// Chunk size the sender splits the farm data by; the same as FarmDataContentsSize.
+	/// </summary>
+	public const ushort MaxDataBufferSize = FarmDataContentsSize;
+
 }
 
 /// <summary>
@@ -129,6 +138,8 @@ public class FarmDataMsg : MessageBase {
 /// farm and the farmhand selection.
 /// </summary>
 public class FarmPlayerDataMsg : MessageBase {
+
+	public const short MessageID = FWFMsgType.FWF_FarmPlayerData;
 
 	public FarmPlayerDataMsg(StageScript stage, MilkNetworkPlayerBehaviour targetPlayer) {
 		spawnData = new List<Logic.Mode.RemotePlayerSpawnData>(stage.Players.Count);
@@ -190,6 +201,8 @@ public class FarmPlayerDataMsg : MessageBase {
 }
 
 public class QuickChatNetworkMessage : MessageBase {
+	public const short MessageID = FWFMsgType.FWF_QuickChatMsg;
+
 	public QuickChatNetworkMessage() {
 		this.slot = 0;
 		this.category = 0;

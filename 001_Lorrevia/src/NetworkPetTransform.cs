@@ -10,6 +10,9 @@ public partial class NetworkPetTransform : MilkNetworkBehaviour
     private NetworkIdentity identity;
 
     private float simulatedRotation;
+    private Vector3 simulatedPosition;
+    private Vector3 positionLerp;
+    private PetSnapshot lastSnapshot;
     private float lastUpdate = 0;
     private const float TeleportDistance = 5;
     private float rotationLerp;

@@ -12,6 +12,9 @@ public partial class NetworkPlayerTransform : MilkNetworkBehaviour
     private NetworkIdentity identity;
 
     private float simulatedRotation;
+    private Vector3 simulatedPosition;
+    private Vector3 positionLerp;
+    private PlayerSnapshot lastSnapshot;
     private float lastUpdate = 0;
     private const float TeleportDistance = 5;
     private float rotationLerp;

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using System;
 using System.Linq;
 using Lorrevia.Utils;
-using Lorrevia.Game.PlatformInterface;
+using static Lorrevia.Game.PlatformInterface;
 
 /// <summary>
 /// Panel Manager

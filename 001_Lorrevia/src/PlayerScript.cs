@@ -8,7 +8,6 @@ using Logic.Farm.House;
 using Logic.Farm.House.Furniture;
 using Lorrevia.Utils;
 using UnityEngine;
-using Border = Logic.Farm.Border;
 
 public abstract partial class PlayerScript : MonoBehaviour {
     protected PlayerSelection selection;

@@ -211,7 +211,7 @@ public class QuestLogScreen : MilkPanel
     public override void Update()
     {
         // Back is handled on release, and only while the panel is interactable.
-        if (Interactable && StageScript.Instance.LocalPlayer.Input.InputGroup.IsReleased(InputAction.Back))
+        if (Interactable && StageScript.Instance.LocalPlayer.Input.InputGroup.IsReleased((int)CharacterInput.InputActions.Cancel))
             ActionBack();
 
         base.Update();

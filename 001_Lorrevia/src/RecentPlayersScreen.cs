@@ -90,7 +90,7 @@ internal class RecentPlayersScreen : MilkPanel
         label = root.GetComponentInChildren<TextMeshProUGUI>();
         label.text = player.Gamer.Gamertag;
 
-        Texture2D pic = player.Gamer.GetTexture(GamerTextureSize.Small) as Texture2D;
+        Texture2D pic = player.Gamer.GetTexture(GamerTextureSize.Medium) as Texture2D;
         if (pic != null)
         {
             var image = btn.GetComponentInChildrenWithSuffix<UnityEngine.UI.Image>("Avatar");

@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Page = Logic.Farm.Page;
 
 /// <summary>
 /// This panel lists the recipes of one house tool, shows the details of the highlighted recipe, and

@@ -908,7 +908,7 @@ internal class TeleportPanel : MilkPanel
 	public override void Update()
     {
         // The Back input is polled here only while the panel can take input.
-        if(Interactable && StageScript.Instance.LocalPlayer.Input.InputGroup.IsPressed(CustomInput.Back))
+        if(Interactable && StageScript.Instance.LocalPlayer.Input.InputGroup.IsPressed((int)CharacterInput.InputActions.Cancel))
         {
             this.ActionBack();
         }

@@ -35,7 +35,7 @@ class TeleportPanelRemotePlayerIcon : MonoBehaviour {
             // prefabs may omit either.
             RawImage gamerpic = SceneUtils.GetComponentInChildrenWithSuffix<RawImage>(gameObject, "Gamerpic", false);
             if (gamerpic != null) {
-                gamerpic.texture = player.PlayerSelection.Gamer.GetTexture(GamerTextureSize.Large_YYY);
+                gamerpic.texture = player.PlayerSelection.Gamer.GetTexture(GamerTextureSize.Large);
             }
             TMPro.TextMeshProUGUI gamertag = SceneUtils.GetComponentInChildrenWithSuffix<TMPro.TextMeshProUGUI>(gameObject, "Label", false);
             if (gamertag != null) {

@@ -1,5 +1,6 @@
 using HarvestMoon;
 using Logic.Farm.Contents;
+using Logic.Farm;
 using Lorrevia.Utils;
 using System;
 using System.Collections;

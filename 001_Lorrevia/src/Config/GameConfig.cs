@@ -1,5 +1,4 @@
 using Lorrevia;
-using Lorrevia.Game.Core;
 using Lorrevia.Game.Network;
 using Lorrevia.Game.Storage;
 using Lorrevia.GameUtils.Config;

@@ -3,7 +3,7 @@ using Steamworks;
 
 namespace Lorrevia.Game.Steam.DLC
 {
-    class SteamDLCManager : DLCManager
+    class SteamDLCManager : Lorrevia.Game.DLC.DLCManager
     {
         /// <summary>
         /// Unlike SteamAwardManager.Init, no Initialize call follows the registration.
@@ -11,7 +11,7 @@ namespace Lorrevia.Game.Steam.DLC
         public static void Init()
         {
             SteamDLCManager sdm = new SteamDLCManager();
-            DLCManager.instance = sdm;
+            Lorrevia.Game.DLC.DLCManager.instance = sdm;
         }
 
         protected override Lorrevia.Game.DLC.DLC CreateDLC()

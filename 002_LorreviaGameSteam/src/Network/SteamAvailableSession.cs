@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Lorrevia.Game.Expansion;
 using Lorrevia.Game.Network;
 using Lorrevia.Utils;
 

@@ -64,7 +64,7 @@ namespace Lorrevia.Game.Steam.Network
 		public static readonly string LobbyPublicIP = "publicIP";
 		public static readonly string LobbyInternalIP = "internalIP";
 
-		public static string ExternalIPSource = "http://ipv4.icanhazip.com";
+		public static string ExternalIPSource = Environment.GetEnvironmentVariable("LORREVIA_EXTERNAL_IP_URL") ?? "http://ipv4.icanhazip.com";
 
 		bool voiceEnabled = false;
 		public override bool VoiceEnabled { get { return voiceEnabled; } set { voiceEnabled = value; } }
@@ -563,7 +563,7 @@ namespace Lorrevia.Game.Steam.Network
 					SteamAvailableSession s = new SteamAvailableSession(kvp.Key, kvp.Value);
 					bool allowed = true;
 
-					if (onlyJoinable && s.SessionState == SessionState.Playing && !s.AllowJoinInProgress)
+					if (onlyJoinable && s.SessionState == SessionState.Gameplay && !s.AllowJoinInProgress)
 					{
 						allowed = false;
 					}
@@ -709,7 +709,7 @@ namespace Lorrevia.Game.Steam.Network
 					SteamAvailableSession s = new SteamAvailableSession(kvp.Key, kvp.Value);
 					bool allowed = true;
 
-					if (onlyJoinable && s.SessionState == SessionState.Playing && !s.AllowJoinInProgress)
+					if (onlyJoinable && s.SessionState == SessionState.Gameplay && !s.AllowJoinInProgress)
 					{
 						allowed = false;
 					}
@@ -957,7 +957,7 @@ namespace Lorrevia.Game.Steam.Network
 					// When onlyJoinable is set, games already in progress are dropped unless the
 					// host allows join-in-progress. Every other lobby must also pass the caller's
 					// property check.
-					if (onlyJoinable && s.SessionState == SessionState.Playing && !s.AllowJoinInProgress)
+					if (onlyJoinable && s.SessionState == SessionState.Gameplay && !s.AllowJoinInProgress)
 					{
 						allowed = false;
 					}
@@ -1060,7 +1060,7 @@ namespace Lorrevia.Game.Steam.Network
 
 			// A lobby that is playing and closed to join-in-progress is rejected locally, without
 			// making any Steam call.
-			if (las.SessionState == SessionState.Playing && !las.AllowJoinInProgress)
+			if (las.SessionState == SessionState.Gameplay && !las.AllowJoinInProgress)
 			{
 				result.Value2 = SessionJoinError.SessionNotJoinable;
 				yield break;
@@ -1164,7 +1164,7 @@ namespace Lorrevia.Game.Steam.Network
 			switch (visibility)
 			{
 			case SessionVisibility.Public:
-			case SessionVisibility.OnlyFriends:
+			case SessionVisibility.FriendsOnly:
 				lobbyType = ELobbyType.k_ELobbyTypeFriendsOnly;
 				break;
 			default:

@@ -166,7 +166,7 @@ namespace Lorrevia.Game.Steam.Network
         {
             if (IsHost)
             {
-                sessionState = SessionState.Game;
+                sessionState = SessionState.Gameplay;
                 SteamMatchmaking.SetLobbyData(lobby, SteamNetworkInterface.LobbySessionState, GameMath.IntToString((int)sessionState));
                 // With join-in-progress off, the lobby is closed once the game starts; EndGame
                 // reopens it.

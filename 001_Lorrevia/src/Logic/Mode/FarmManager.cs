@@ -1,4 +1,4 @@
-using Logic.Config;
+using Config;
 using Logic.Environment;
 using Lorrevia;
 using Lorrevia.Network.TCP;

@@ -1,0 +1,12 @@
+namespace Lorrevia.Input.Controller
+{
+	/// <summary>
+	/// The device a bind is on.
+	/// </summary>
+	public enum Controller
+	{
+		Keyboard,
+		Mouse,
+		Gamepad
+	}
+}

@@ -1,0 +1,50 @@
+// Stand-in for TextMesh Pro's TMP_InputField: holds the text (a change invokes onValueChanged); select, deselect and submit events
+// reach onSelect, onDeselect and onSubmit. There is no keyboard editing.
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public class TMP_InputField : Selectable, ISelectHandler, IDeselectHandler, ISubmitHandler
+    {
+        [System.Serializable]
+        public class OnChangeEvent : UnityEvent<string> { }
+        [System.Serializable]
+        public class SubmitEvent : UnityEvent<string> { }
+        [System.Serializable]
+        public class SelectionEvent : UnityEvent<string> { }
+
+        private string m_Text = string.Empty;
+
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
+        public SelectionEvent onSelect { get; set; } = new SelectionEvent();
+        public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
+
+        /// <summary>True when editing ended with cancel; editing never happens here.</summary>
+        public bool wasCanceled { get; private set; }
+
+        public string text
+        {
+            get { return m_Text; }
+            set
+            {
+                string v = value ?? string.Empty;
+                if (v == m_Text)
+                    return;
+                m_Text = v;
+                onValueChanged.Invoke(m_Text);
+            }
+        }
+
+        public void OnSelect(BaseEventData eventData) { onSelect.Invoke(m_Text); }
+        public void OnDeselect(BaseEventData eventData) { onDeselect.Invoke(m_Text); }
+
+        public void OnSubmit(BaseEventData eventData)
+        {
+            if (IsActive() && IsInteractable())
+                onSubmit.Invoke(m_Text);
+        }
+    }
+}

@@ -1,0 +1,211 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using Lorrevia.Game;
+using Lorrevia.Game.Awards;
+using Lorrevia.Game.Network;
+using Lorrevia.Game.Scores;
+using Lorrevia.Game.Stats;
+using Lorrevia.Game.Steam;
+using Lorrevia.Game.Steam.Network;
+using Lorrevia.Game.Storage;
+using Lorrevia.GameUtils.Config;
+using Lorrevia.Utils;
+using UnityEngine;
+using Xunit;
+
+namespace Lorrevia.Tests
+{
+	// The Steam platform layer on the Steamworks stand-in, started the way BaseGameInit.InitializePlatform starts it.
+	public class SteamPlatformTests : IDisposable
+	{
+		// Pumps the platform's callbacks every frame, as BaseGameInit.Update does.
+		class PlatformPump : MonoBehaviour
+		{
+			void Update()
+			{
+				if (PlatformInterface.Instance != null)
+					PlatformInterface.Instance.Update();
+			}
+		}
+
+		// Config values as ints, for a ConfigFile holding one parameter.
+		class IntParser : IValueParser<int>
+		{
+			public int Parse(XElement element, int defaultValue) { return int.TryParse(element.Value, out int v) ? v : defaultValue; }
+			public void ToXml(XElement element, int value) { element.Value = value.ToString(); }
+		}
+
+		const string UserId = "76561190000000042";
+		readonly string steamDir = Directory.CreateTempSubdirectory("lorrevia-steam").FullName;
+		readonly string dataDir = Directory.CreateTempSubdirectory("lorrevia-data").FullName;
+		readonly PlatformPump pump;
+
+		public SteamPlatformTests()
+		{
+			Environment.SetEnvironmentVariable("LORREVIA_STEAM_DIR", steamDir);
+			Environment.SetEnvironmentVariable("LORREVIA_DATA_DIR", dataDir);
+			Environment.SetEnvironmentVariable("LORREVIA_STEAM_APPID", null);
+			Environment.SetEnvironmentVariable("LORREVIA_STEAM_USER_ID", UserId);
+			Environment.SetEnvironmentVariable("LORREVIA_STEAM_USER_NAME", "Tester");
+			Environment.SetEnvironmentVariable("LORREVIA_EXTERNAL_IP_URL", "http://127.0.0.1:9/");
+			EngineLoop.Reset();
+			pump = new GameObject("GameInit").AddComponent<PlatformPump>();
+			StartPlatform();
+		}
+
+		public void Dispose()
+		{
+			if (PlatformInterface.Instance != null)
+				PlatformInterface.Instance.Dispose();
+			if (StorageManager.Instance != null)
+				StorageManager.Instance.Dispose();
+			EngineLoop.Reset();
+			Directory.Delete(steamDir, true);
+			Directory.Delete(dataDir, true);
+		}
+
+		// BaseGameInit.InitializePlatform's steps (GameInit's app id is 0, the stand-in's default).
+		void StartPlatform()
+		{
+			Assert.Equal(SteamPlatformInterface.InitResult.Correct, SteamPlatformInterface.Init(pump, 0));
+			SteamNetworkInterface.Init();
+			PlatformInterface.Instance.InitStatManager();
+			PlatformInterface.Instance.InitAwardManager();
+			PlatformInterface.Instance.InitDLCManager();
+			ISignedInGamer mainGamer = PlatformInterface.Instance.GetGamer(PlayerIndex.One);
+			bool ready = false;
+			StorageManager.Instance.AskForStorageDevice(mainGamer.PlayerIndex, (device, who) => ready = device != null);
+			Assert.True(ready);
+		}
+
+		// Runs frames until done holds (storage work runs on the task worker, so this waits on the clock too).
+		static void RunUntil(Func<bool> done)
+		{
+			Stopwatch clock = Stopwatch.StartNew();
+			while (!done())
+			{
+				Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
+				EngineLoop.Step();
+				Thread.Sleep(1);
+			}
+		}
+
+		void RunCoroutine(IEnumerator routine)
+		{
+			bool finished = false;
+			pump.StartCoroutine(Wrap(routine, () => finished = true));
+			RunUntil(() => finished);
+		}
+
+		static IEnumerator Wrap(IEnumerator routine, Action finished)
+		{
+			yield return routine;
+			finished();
+		}
+
+		// A config file saved through StorageManager.Post and loaded into a fresh ConfigFile.
+		int RoundTrip(Func<ConfigFile> open)
+		{
+			ConfigFile saved = open();
+			saved.AddItem(new ConfigParameter<int>("Volume", 5, new IntParser()));
+			saved.GetItem<int>("Volume").Value = 8;
+			saved.Save();
+			ConfigFile loaded = open();
+			loaded.AddItem(new ConfigParameter<int>("Volume", 5, new IntParser()));
+			bool done = false;
+			loaded.Load(() => done = true);
+			RunUntil(() => done);
+			return loaded.GetItem<int>("Volume").Value;
+		}
+
+		[Fact]
+		public void InitSignsInTheLocalSteamUser()
+		{
+			ISignedInGamer gamer = PlatformInterface.Instance.GetGamer(PlayerIndex.One);
+			Assert.Equal("Tester", gamer.Gamertag);
+			Assert.Equal(UserId, gamer.UniqueId);
+			Assert.True(gamer.AllowOnlineSessions);
+		}
+
+		[Fact]
+		public void PlayerConfigIsSavedToSteamCloudAndLoadedBack()
+		{
+			Assert.Equal(8, RoundTrip(() => new ConfigFile("config.xml", "Config", PlayerIndex.One)));
+			Assert.Single(Directory.GetFiles(steamDir, "config.xml", SearchOption.AllDirectories));
+		}
+
+		[Fact]
+		public void MachineConfigIsSavedAndLoadedBack()
+		{
+			Assert.Equal(8, RoundTrip(() => new ConfigFile("global_config.xml", "Config")));
+		}
+
+		[Fact]
+		public void StatAndAchievementAreStoredAcrossRestarts()
+		{
+			ISignedInGamer gamer = PlatformInterface.Instance.GetGamer(PlayerIndex.One);
+			AwardManager.Instance.UnlockAward(PlayerIndex.One, GameAwardIds.CustomizeAvatar);
+			StatManager.Instance.CreatePlayerStat(StatManager.Instance.Stats[GameStatIds.DistanceWalked], gamer).IncValue(250);
+			AwardManager.Instance.Save();
+			StatManager.Instance.Save();
+
+			PlatformInterface.Instance.Dispose();
+			StartPlatform();
+			gamer = PlatformInterface.Instance.GetGamer(PlayerIndex.One);
+			Assert.True(AwardManager.Instance.CreateAwardProgress(AwardManager.Instance.Awards[GameAwardIds.CustomizeAvatar]).IsUnlocked);
+			Assert.False(AwardManager.Instance.CreateAwardProgress(AwardManager.Instance.Awards[GameAwardIds.CustomizeTractor]).IsUnlocked);
+			Assert.Equal(250, StatManager.Instance.CreatePlayerStat(StatManager.Instance.Stats[GameStatIds.DistanceWalked], gamer).IntValue);
+		}
+
+		[Fact]
+		public void SubmittedScoreIsReadBackAroundThePlayer()
+		{
+			ILeaderboard board = null;
+			PlatformInterface.Instance.LeaderboardManager.RequestLeaderboard(PlayerIndex.One, "FarmLevel", ScoreLocations.Global, ScorePeriod.AllTime, null, (lb, result, p) => board = lb);
+			RunUntil(() => board != null);
+			board.SubmitScore(PlayerIndex.One, 1234, new List<int> { 7 });
+			List<ILeaderboardEntry> entries = null;
+			board.RequestScoresAroundPlayer(PlayerIndex.One, 1, 1, null, (lb, result, list, first, count, p) => entries = list.ToList());
+			RunUntil(() => entries != null);
+			ILeaderboardEntry entry = Assert.Single(entries);
+			Assert.Equal(1234, entry.Score);
+			Assert.Equal(0, entry.GlobalRank);
+			Assert.Equal("Tester", entry.Gamertag);
+		}
+
+		[Fact]
+		public void DlcIsNotOwned()
+		{
+			Assert.NotNull(Lorrevia.Game.DLC.DLCManager.Instance.GetDLC("Japan"));
+			Assert.False(Lorrevia.Game.DLC.DLCManager.Instance.OwnsDLC(PlayerIndex.One, "Japan"));
+		}
+
+		[Fact]
+		public void CreatedLobbyIsFoundBySearchConditions()
+		{
+			List<ISignedInGamer> players = new List<ISignedInGamer> { PlatformInterface.Instance.GetGamer(PlayerIndex.One) };
+			ISessionProperties properties = NetworkInterface.Instance.CreateSessionProperties();
+			properties[0] = 79;
+			properties[1] = 12;
+			Future<ISession, SessionJoinError, long> created = new Future<ISession, SessionJoinError, long>();
+			RunCoroutine(NetworkInterface.Instance.Create(SessionType.Multiplayer, SessionVisibility.Private, players, 16, properties, true, created));
+			Assert.NotNull(created.Value);
+			Assert.True(created.Value.IsHost);
+
+			SessionFindProperties find = new SessionFindProperties();
+			find[0] = new FindCondition(FindCondition.Conditions.Equals, 79);
+			find[1] = new FindCondition(FindCondition.Conditions.GreaterOrEqual, 10);
+			Future<IAvailableSessionCollection> found = new Future<IAvailableSessionCollection>();
+			RunCoroutine(NetworkInterface.Instance.Find(SessionType.Multiplayer, SearchRange.Far, players, find, found));
+			IAvailableSession session = Assert.Single(found.Value);
+			Assert.Equal(12, session.SessionProperties[1]);
+			Assert.Equal("Tester", ((SteamAvailableSession)session).HostGamer.Gamertag);
+		}
+	}
+}
