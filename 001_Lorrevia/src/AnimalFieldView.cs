@@ -11,7 +11,7 @@ public class AnimalFieldView : MonoBehaviour {
 
 	public Logic.Farm.AnimalField Field {
 		get {
-			return field;
+			return this.field;
 		}
 	}
 

@@ -7,6 +7,7 @@ using UnityEngine;
 /// AutoDisabler, and keeps colliders off while the player stands in the footprint.
 /// </summary>
 public abstract class BaseBuildingView : NightLightsView, AutoDisabler.IAutoDisable {
+	private Vector3 baseScale;
 
 	[Header("Base Building Properties")]
     public bool Wobble = true;

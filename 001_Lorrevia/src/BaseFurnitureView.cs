@@ -7,6 +7,7 @@ using Logic.Farm.House.Furniture;
 /// </summary>
 public abstract partial class BaseFurnitureView : MonoBehaviour
 {
+    private Vector3 baseScale;
     /// <summary>
     /// Set from Init; null until Init runs, so OnDestroy and the moved handler rely on Init having
     /// been called.

@@ -21,6 +21,7 @@ using UnityEngine.Profiling;
 
 public abstract partial class BaseGameInit : MonoBehaviour
 {
+    private Vector3 lastMousePosition;
     [Header("UI Panels")]
     public string GamepadDisconnectedPanel = "UI/Menu/GamepadDisconnected";
     public string DataCorruptedPanel = "UI/Menu/DataCorrupted";

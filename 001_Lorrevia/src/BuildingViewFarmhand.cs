@@ -4,6 +4,7 @@ using UnityEngine;
 using RootMotion;
 
 class BuildingViewFarmhand : BuildingView {
+	public Vector3 PreviewModelPosition;
 	public override void Init(FarmDataView farmDataView, BaseBuilding baseBuilding) {
 		base.Init(farmDataView, baseBuilding);
 

@@ -348,7 +348,7 @@ public abstract class CharacterAnimator : MonoBehaviour
     /// </summary>
     public static CharacterAnimator.InteractionAnimation GetInteractionAnimation(PlayerScript player)
     {
-        if (player.WorkState.WorkSite == WorkSite.Farm)
+        if (player.WorkState.WorkSite == PlayerScript.WorkStateInfo.WorkSites.Farm)
         {
             FarmItemDefinition farmItemDefinition = player.WorkState.WorkItemDefinition;
             // When no item is set on the work state, the first work tile's contents are used; this

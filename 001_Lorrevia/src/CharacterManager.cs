@@ -5,12 +5,6 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 
-public enum FarmhandCustomizationCategory
-{
-    Body,
-    Count
-}
-
 /// <summary>
 /// Static catalogue of character customization items, tints and farmhand bodies. Contents are empty
 /// until RefreshCollection runs, and every lookup returns null or yields nothing before then.

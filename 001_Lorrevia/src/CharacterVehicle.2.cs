@@ -3,6 +3,14 @@ public partial class CharacterVehicle : MonoBehaviour
 {
 	public partial struct VehicleWheel
 	{
+		public GameObject gameObject;
+		public Quaternion initialRot;
+		public Quaternion turnRot;
+		public Quaternion turnTarget;
+		public Quaternion spin;
+		public float turnLimit;
+		public float wheelDistance;
+		public float distanceWalked;
 		public VehicleWheel(GameObject gameObject, float radius, float turnLimit = 45f)
 		{
 			this.gameObject = gameObject;

@@ -7,6 +7,7 @@ using Lorrevia.Utils;
 ///     Animator for character vehicles
 /// </summary>
 public partial class CharacterVehicle : MonoBehaviour {
+    private VehicleWheel[] vehicleWheels;
     /// <summary>
     ///     Animator for vehicle's animations
     /// </summary>

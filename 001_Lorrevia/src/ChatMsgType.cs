@@ -8,5 +8,9 @@ public enum ChatMsgType
 	SystemDebug,
 	SystemError,
 	PlayerRemote_Ourselves,
-	PlayerRemote
+	PlayerRemote,
+	Player_Ourselves = PlayerLocal,
+	Server = SystemLog,
+	MilkDebug = SystemDebug,
+	MilkError = SystemError
 }

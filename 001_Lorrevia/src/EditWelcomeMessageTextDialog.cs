@@ -80,7 +80,7 @@ class EditWelcomeMessageTextDialog : MilkPanel
     {
         var welcomeMessageLine = WelcomeMessageManager.GetLine(index);
         // Lines with non-text parameters are still applied, only with a warning.
-        if(welcomeMessageLine.ParameterType != WelcomeMessage.WelcomeMessageParameterType.Text)
+        if(welcomeMessageLine.ParameterType != WelcomeMessageManager.LineDefinition.LineParameters.None)
         {
             Debug.LogWarning("Line parameters not implemented!");
         }

@@ -299,7 +299,7 @@ public struct FarmMoney : IComparable<FarmMoney>
         return reducedValue + ((byte)index << 24);
     }
     
-    public static string ToStringPretty(long number, bool showPlusIcon)
+    public static string ToStringPretty(long number, bool showPlusIcon = false)
     {
         StringBuilder sb = new StringBuilder();
         ToStringPretty(number, sb, showPlusIcon);

@@ -98,17 +98,17 @@ public class FarmSettingsScreen : MilkPanel
 
         // The preview: false call only checks eligibility and gets the price; if it fails, no
         // dialog appears.
-        if (!StageScript.Instance.FarmData.EmptyFarm(StageScript.Instance.LocalPlayer, preview: false, out price, out message))
+        if (!StageScript.Instance.FarmData.EmptyFarm(StageScript.Instance.LocalPlayer, false, out price, out message))
         {
             return;
         }
 
         // Two confirmations are required before anything changes; cancelling either does nothing.
-        PanelManager.Instance.ShowDialog(Localization.Get("Warning"), string.Format(Localization.Get("EmptyFarmWarning"), price.ToString()), canCancel: true, delegate (bool b)
+        PanelManager.Instance.ShowDialog(Localization.Get("Warning"), string.Format(Localization.Get("EmptyFarmWarning"), price.ToString()), true, delegate (bool b)
         {
             if (b)
             {
-                PanelManager.Instance.ShowDialog(Localization.Get("Warning"), Localization.Get("EmptyFarmWarning2"), canCancel: true, delegate (bool b2)
+                PanelManager.Instance.ShowDialog(Localization.Get("Warning"), Localization.Get("EmptyFarmWarning2"), true, delegate (bool b2)
                 {
                     if (b2)
                     {
@@ -119,7 +119,7 @@ public class FarmSettingsScreen : MilkPanel
                             StageScript.Instance.NetworkLogic.SendEmptyFarm(StageScript.Instance.LocalPlayer);
                         }
 
-                        StageScript.Instance.FarmData.EmptyFarm(StageScript.Instance.LocalPlayer, preview: true, out price, out message);
+                        StageScript.Instance.FarmData.EmptyFarm(StageScript.Instance.LocalPlayer, true, out price, out message);
                     }
                 });
             }

@@ -7,6 +7,7 @@ using UnityEngine;
 
 public abstract partial class FarmTileContentsView : MonoBehaviour, IAutoDisable
 {
+    protected Vector3 baseScale;
     protected FarmTileContents content;
     protected FarmTileView tileView;
     protected IEnumerator wobbleCoroutine;

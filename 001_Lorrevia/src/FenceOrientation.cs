@@ -4,5 +4,6 @@
 public enum FenceOrientation
 {
 	Horizontal,
-	Vertical
+	Vertical,
+	Top = Horizontal
 }

@@ -1,6 +1,7 @@
 using UnityEngine;
 
 public partial class FixRotation : MonoBehaviour {
+	private Quaternion rotation;
 	void OnEnable()
 	{
 		// Captures the world rotation at enable time.

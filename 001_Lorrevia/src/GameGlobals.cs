@@ -164,6 +164,12 @@ public static class GameGlobals
     public const float House_SelectedTile_ForwardDistance = 0.3f;
     public const float TileSize = 2f; // World space size of a single chunk-based tile. The island map is constructed with tiles of this size.
     public const float HouseTileSize = 1f; // World space size of a single house-based tile
+    public const float House_TileSize = HouseTileSize;
+    /// <summary>
+    /// Work effects of other players play only within this XZ distance of the local player (half a
+    /// chunk's width; the value is this port's choice).
+    /// </summary>
+    public const float Gameplay_AnimatorFxMaxRange = 40f;
     #endregion
 
     #region Default money and resource values

@@ -5,6 +5,7 @@ using System.Collections;
 
 partial class HouseApplianceView : MonoBehaviour
 {
+    private Vector3 baseScale;
     [Range(0, 1)]
     public float PositionVariation;
 

@@ -13,6 +13,7 @@ public class HouseChunkDefinition : ScriptableObject
     public Int2 Size;
     public HouseTileDefinition[] Tiles;
     public HouseRoomDefinition[] Rooms;
+    public Vector3 PlayerStartPosition;
     public float PlayerStartRotation;
 
     [AssetBundleId]

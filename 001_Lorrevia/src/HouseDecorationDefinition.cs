@@ -35,6 +35,7 @@ public class HouseDecorationDefinition : HouseFurnitureDefinition
     [Serializable]
     public class ApplianceSlot
     {
+        public Vector3 PositionOffset;
         [Range(0, 360)]
         public float Rotation;
     }

@@ -7,5 +7,6 @@ public enum HouseItemType
 	Decoration,
 	InternalBuilding,
 	Appliance,
-	Count
+	Count,
+	CONT = Count
 }

@@ -6,5 +6,6 @@ public enum HouseMaterialType
 	Wall,
 	Floor,
 	Door,
-	Count
+	Count,
+	CONT = Count
 }

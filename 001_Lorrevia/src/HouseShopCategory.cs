@@ -12,5 +12,6 @@ public enum HouseShopCategory
 	Walls,
 	Floors,
 	Doors,
-	Count
+	Count,
+	CONT = Count
 }

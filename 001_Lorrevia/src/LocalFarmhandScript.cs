@@ -4,6 +4,8 @@ using Lorrevia.Utils;
 using UnityEngine;
 
 internal class LocalFarmhandScript : FarmhandScript {
+	private Vector3 headOffset;
+	private Vector3 targetPosition;
 
 	private const float MaxHeightDiff = 0.6f;
 	private const float TeleportDistance = 15f;

@@ -7,6 +7,7 @@ using Random = UnityEngine.Random;
 
 public partial class MilkLOD : MonoBehaviour
 {
+	private Vector3 boundingOffset;
 	#region Member Fields
 
 	/// <summary>

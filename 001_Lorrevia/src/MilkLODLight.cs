@@ -5,6 +5,7 @@ using UnityEngine;
 [RequireComponent(typeof(Light))]
 public partial class MilkLODLight : MonoBehaviour
 {
+	public Vector3 ForwardVector = Vector3.forward;
 	#region Member Fields
 	private Light light;
 	private float initialIntensity;

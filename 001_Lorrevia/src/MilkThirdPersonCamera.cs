@@ -7,6 +7,14 @@ using Lorrevia.Utils;
 [RequireComponent (typeof(Camera))]
 public partial class MilkThirdPersonCamera : MonoBehaviour
 {	
+	private Vector3 currentTarget;
+	private Vector3 smoothTargetPos;
+	private Vector3 smoothTargetPosVel;
+	private Vector3 safeTarget;
+	private Vector3 safeCamPos;
+	private Vector3 idealCamPos;
+	private Vector3 currentOffset;
+	private Vector3 currentOffsetVel;
 	#region CAMERA PROPERTIES
 	[Header ("Common Properties")]
 	public bool EnableInput = true;
@@ -37,6 +45,12 @@ public partial class MilkThirdPersonCamera : MonoBehaviour
 	/// </summary>
 	[Range (1, 20)]
 	public float ThirdPersonDistance = 2.5f;
+	/// <summary>
+	/// Shift of the looked-at point from the target, per camera mode.
+	/// </summary>
+	public Vector3 TargetOffset;
+	public Vector3 TopDownOffset;
+	public Vector3 IsoOffset;
 	[Range(-89, 89)]
 	public float Pitch = 35f;
 	[Range(-89, 89)]

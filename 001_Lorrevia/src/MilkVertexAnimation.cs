@@ -3,6 +3,7 @@ using System.Collections;
 
 public class MilkVertexAnimation : MonoBehaviour
 {
+    public enum VertexAnimationType { Idle, Variation }
     [Range(0, 5)]
     public float TransitionTime = 0.5f;
     public MilkVertexAnimationData AnimationData; //The animation data

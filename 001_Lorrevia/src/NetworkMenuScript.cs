@@ -39,7 +39,9 @@ public class NetworkMenuScript : MilkPanel
 	{
 		CreatePrivateGame,
 		CreatePublicGame,
-		JoinGame
+		JoinGame,
+		Host = CreatePublicGame,
+		Invited = CreatePrivateGame
 	}
 
 	public void SetMode(NetworkMenuScript.Mode mode)

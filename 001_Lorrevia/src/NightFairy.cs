@@ -3,6 +3,7 @@ using UnityEngine;
 
 public partial class NightFairy : MonoBehaviour
 {
+    private Vector3 targetPos;
     private const float BaseHeight = 1.75f;
 
     private const float HeightVariation = 0.5f;

@@ -2,6 +2,8 @@ using UnityEngine;
 using System.Collections;
 
 public partial class PhysicThrowScript : MonoBehaviour {
+    private Vector3 force;
+    private Vector3 torque;
 
     public float Strength = 4;
     public Vector3 StrengthScale = Vector3.one;

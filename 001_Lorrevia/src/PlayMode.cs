@@ -5,5 +5,6 @@ public enum PlayMode
 {
 	Local,
 	Private,
-	Public
+	Public,
+	Online = Private
 }

@@ -1,5 +1,6 @@
 /// <summary>
-/// Most actions have a Denied twin one value higher; NoAction, Shop and Interact have none.
+/// Most actions have a Denied twin one value higher; NoAction and Shop have none, and Interact's
+/// twin, InteractDenied, was added later, after AdvanceJobDenied.
 /// </summary>
 public enum PlayerAvailableAction
 {
@@ -34,5 +35,10 @@ public enum PlayerAvailableAction
 	Interact,
 	AdvanceJob,
 	AdvanceJobDenied,
+	InteractDenied,
+	MakeRecipe,
+	MakeRecipeDenied,
+	FillFuel,
+	FillFuelDenied,
 	Count
 }

@@ -13,6 +13,11 @@ public class PlayerEffectDefinition : ScriptableObject {
     [Header( "Player Properties" )] public GameObject FxPrefab;
 
     /// <summary>
+    ///     Where the particle object is placed, relative to the character
+    /// </summary>
+    public Vector3 Offset;
+
+    /// <summary>
     ///     If prefab should be played once opposed to over damage
     /// </summary>
     public bool PlayOnTrigger;

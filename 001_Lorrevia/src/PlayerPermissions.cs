@@ -1,5 +1,5 @@
 /// <summary>
-/// Values rise from None, 0, to Full, 5.
+/// Values rise from None, 0, to Full, 5; Owner, 6, is the farm owner's own level.
 /// </summary>
 public enum PlayerPermissions
 {
@@ -8,5 +8,6 @@ public enum PlayerPermissions
 	Quests,
 	Plant,
 	Build,
-	Full
+	Full,
+	Owner
 }

@@ -9,6 +9,8 @@ using UnityEngine;
 
 partial class PondContentsView : FarmTileContentsView
 {
+    private List<KeyValuePair<Transform, Vector3>> transforms;
+    private Vector3 baseAnimalScale;
     public GameObject Animal;
     public float WalkSpeed = 0.75f;
 	[Tooltip("Base Y position of the fish")]
@@ -29,6 +31,7 @@ partial class PondContentsView : FarmTileContentsView
     
     private partial class AnimalInstance
     {
+		public Vector3 scale;
 		public GameObject animal;
         public IEnumerator moveAroundCoroutine;
         public IEnumerator wobbleCoroutine;

@@ -198,7 +198,7 @@ public class PressAToStart : MilkPanel
     {
         string unlockedDLCs = string.Empty;
 
-        foreach (KeyValuePair<string, DLC> kvp in DLCManager.Instance.DLCs)
+        foreach (KeyValuePair<string, Lorrevia.Game.DLC.DLC> kvp in Lorrevia.Game.DLC.DLCManager.Instance.DLCs)
         {
             if (kvp.Value.IsUnlocked(gamer.PlayerIndex))
             {

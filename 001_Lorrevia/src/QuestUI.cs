@@ -77,7 +77,7 @@ public class QuestUI : MonoBehaviour
             // Like in the quest log, this tints every icon added so far, but it runs before the
             // winnings are appended.
             stringBuilder.Replace("/>", " tint=1/>");
-            FarmHelper.FormatWinnings(testQuest.RewardMoney, testQuest.RewardExperience, stringBuilder, concat: false, winterThemed: false);
+            FarmHelper.FormatWinnings(testQuest.RewardMoney, testQuest.RewardExperience, stringBuilder, false, false);
             stringBuilder.Append("<line-height=39px>");
         }
 

@@ -9,5 +9,6 @@ public enum RecipeTypes
 	Paintings,
 	Clothes,
 	Books,
-	Count
+	Count,
+	CONT = Count
 }

@@ -12,6 +12,10 @@ using Object = UnityEngine.Object;
 
 internal partial class SelectedTiles : MonoBehaviour
 {
+	private Vector3[] linePoints;
+	private Quaternion lineBaseRotation;
+	private Vector3 customPreviewPosition;
+	private Quaternion customPreviewRotation;
 	public SelectedTiles()
 	{
 		// Every outline rests on this base tilt; showPreview undoes it with Quaternion.Inverse to

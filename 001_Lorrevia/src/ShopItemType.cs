@@ -14,5 +14,6 @@ public enum ShopItemType
 	Road,
 	InternalBuilding,
 	Flower,
-	Count
+	Count,
+	CONT = Count
 }

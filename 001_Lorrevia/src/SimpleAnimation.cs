@@ -32,6 +32,12 @@ public partial class SimpleAnimation : MonoBehaviour {
     public float RandomizationLengthRange = 0.25f;
     public float Length = 5f;
     public float EndDelay;
+    public Vector3 StartPosition;
+    public Vector3 StartRotation;
+    public Vector3 StartScale = Vector3.one;
+    public Vector3 EndPosition;
+    public Vector3 EndRotation;
+    public Vector3 EndScale = Vector3.one;
     /// <summary>
     /// Start delay, length and end delay of one pass, before any randomising.
     /// </summary>

@@ -4,6 +4,7 @@ using UnityEngine;
 
 partial class SoccerBall : MonoBehaviour
 {
+    private Vector3 initialPosition;
     /// <summary>
     /// Minimum seconds between two sounds, or two kicks from the same player. It is shared by the
     /// kick and bounce paths.

@@ -8,5 +8,6 @@ public enum UnlockState
 	Locked_Level,
 	Locked_DLC,
 	Locked_Event,
-	Locked_Secret
+	Locked_Secret,
+	SecretLocked = Locked_Secret
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -51,6 +52,19 @@ namespace Lorrevia.Tests
 			Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 10));
 			Assert.Equal(1, SceneManager.sceneCount);
 			Assert.True(intro == null);
+		}
+
+		[Fact]
+		public void GameTipsHandsOutEveryTipOncePerPass()
+		{
+			HashSet<string> seen = new HashSet<string>();
+			for (int i = 0; i < 3; i++)
+			{
+				GameTips.Tip tip = GameTips.GetTip();
+				Assert.NotNull(tip.Texture);
+				seen.Add(tip.Message);
+			}
+			Assert.Equal(new[] { "Tip_Animals", "Tip_Seasons", "Tip_Watering" }, seen.OrderBy(m => m).ToArray());
 		}
 	}
 }

@@ -46,14 +46,16 @@ namespace Lorrevia.Tests
 		readonly string dataDir = Directory.CreateTempSubdirectory("lorrevia-data").FullName;
 		readonly PlatformPump pump;
 
+		readonly Dictionary<string, string> settings = new Dictionary<string, string>();
+
 		public SteamPlatformTests()
 		{
-			Environment.SetEnvironmentVariable("LORREVIA_STEAM_DIR", steamDir);
-			Environment.SetEnvironmentVariable("LORREVIA_DATA_DIR", dataDir);
-			Environment.SetEnvironmentVariable("LORREVIA_STEAM_APPID", null);
-			Environment.SetEnvironmentVariable("LORREVIA_STEAM_USER_ID", UserId);
-			Environment.SetEnvironmentVariable("LORREVIA_STEAM_USER_NAME", "Tester");
-			Environment.SetEnvironmentVariable("LORREVIA_EXTERNAL_IP_URL", "http://127.0.0.1:9/");
+			Set("LORREVIA_STEAM_DIR", steamDir);
+			Set("LORREVIA_DATA_DIR", dataDir);
+			Set("LORREVIA_STEAM_APPID", null);
+			Set("LORREVIA_STEAM_USER_ID", UserId);
+			Set("LORREVIA_STEAM_USER_NAME", "Tester");
+			Set("LORREVIA_EXTERNAL_IP_URL", "http://127.0.0.1:9/");
 			EngineLoop.Reset();
 			pump = new GameObject("GameInit").AddComponent<PlatformPump>();
 			StartPlatform();
@@ -66,8 +68,16 @@ namespace Lorrevia.Tests
 			if (StorageManager.Instance != null)
 				StorageManager.Instance.Dispose();
 			EngineLoop.Reset();
+			foreach (KeyValuePair<string, string> setting in settings)
+				Environment.SetEnvironmentVariable(setting.Key, setting.Value);
 			Directory.Delete(steamDir, true);
 			Directory.Delete(dataDir, true);
+		}
+
+		void Set(string name, string value)
+		{
+			settings[name] = Environment.GetEnvironmentVariable(name);
+			Environment.SetEnvironmentVariable(name, value);
 		}
 
 		// BaseGameInit.InitializePlatform's steps (GameInit's app id is 0, the stand-in's default).
@@ -204,8 +214,13 @@ namespace Lorrevia.Tests
 			Future<IAvailableSessionCollection> found = new Future<IAvailableSessionCollection>();
 			RunCoroutine(NetworkInterface.Instance.Find(SessionType.Multiplayer, SearchRange.Far, players, find, found));
 			IAvailableSession session = Assert.Single(found.Value);
-			Assert.Equal(12, session.SessionProperties[1]);
+			Assert.Equal(12, ((SteamAvailableSession)session).SessionProperties[1]);
 			Assert.Equal("Tester", ((SteamAvailableSession)session).HostGamer.Gamertag);
+
+			// A condition the lobby does not meet leaves it out.
+			find[1] = new FindCondition(FindCondition.Conditions.Greater, 12);
+			RunCoroutine(NetworkInterface.Instance.Find(SessionType.Multiplayer, SearchRange.Far, players, find, found));
+			Assert.Empty(found.Value);
 		}
 	}
 }

@@ -9,6 +9,7 @@ namespace Config
 		Low,
 		Medium,
 		High,
-		VeryHigh
+		VeryHigh,
+		Optimal = Medium
 	}
 }

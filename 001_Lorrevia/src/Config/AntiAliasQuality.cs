@@ -8,6 +8,7 @@ namespace Config
 		Disabled,
 		Low,
 		Medium,
-		High
+		High,
+		Optimal = Medium
 	}
 }

@@ -9,6 +9,8 @@ namespace Config
 		Low,
 		Medium,
 		High,
-		VeryHigh
+		VeryHigh,
+		Off = Disabled,
+		Enabled = Medium
 	}
 }

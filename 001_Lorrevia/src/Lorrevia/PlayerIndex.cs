@@ -5,9 +5,6 @@ namespace Lorrevia
 	/// </summary>
 	public enum PlayerIndex
 	{
-		One,
-		Two,
-		Three,
-		Four
+		One
 	}
 }

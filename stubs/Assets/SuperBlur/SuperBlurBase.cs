@@ -12,13 +12,9 @@ namespace SuperBlur
 		}
 
 		public RenderMode renderMode = RenderMode.Screen;
-		public BlurKernelSize kernelSize = BlurKernelSize.Small;
-		[Range(0f, 1f)]
+		public BlurKernelSize kernelSize = BlurKernelSize.Medium;
 		public float interpolation = 1f;
-		[Range(0, 4)]
 		public int downsample = 1;
-		[Range(1, 8)]
-		public int iterations = 1;
 		public Material blurMaterial;
 		public Material UIMaterial;
 

@@ -1,7 +1,4 @@
 // Stand-in for UnityEngine.Component: a part of a GameObject; lookups forward to its GameObject.
-using System;
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     public partial class Component : Object
@@ -11,7 +8,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return attachedObject; } }
         public Transform transform { get { return attachedObject?.transform; } }
 
-        public string tag { get { return attachedObject.tag; } set { attachedObject.tag = value; } }
         public bool CompareTag(string tag) { return attachedObject.CompareTag(tag); }
 
         public T GetComponent<T>() { return attachedObject.GetComponent<T>(); }

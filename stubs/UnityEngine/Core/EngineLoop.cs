@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     /// <summary>
     /// Entry point of the Unity stand-in: runs frames the way the Unity player does
-    /// (Start, FixedUpdate, Update, coroutines and Invoke, LateUpdate, end of frame, pending destroys).
+    /// (scene loads, Start, FixedUpdate, Update, coroutines, LateUpdate, end of frame, pending destroys).
     /// Every frame advances Time by a fixed 1/60 s.
     /// </summary>
     public static class EngineLoop
@@ -149,7 +149,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void SendAll(string message) { SendAll(message, true); }
+        static void SendAll(string message) { SendAll(message, true); }
 
         static void SendAll(string message, bool onlyActive)
         {

@@ -8,20 +8,55 @@ namespace UnityEngine
     {
         public enum Axis { Horizontal = 0, Vertical = 1 }
 
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchoredPosition { get; set; }
-        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+        private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
+        private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
+        private Vector2 m_SizeDelta = new Vector2(100f, 100f);
+        private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
-        private Vector2 ParentSize
+        // changing the anchors, size or pivot keeps anchoredPosition, as in Unity
+        public Vector2 anchorMin { get => m_AnchorMin; set => KeepAnchored(() => m_AnchorMin = value); }
+        public Vector2 anchorMax { get => m_AnchorMax; set => KeepAnchored(() => m_AnchorMax = value); }
+        public Vector2 sizeDelta { get => m_SizeDelta; set => KeepAnchored(() => m_SizeDelta = value); }
+        public Vector2 pivot { get => m_Pivot; set => KeepAnchored(() => m_Pivot = value); }
+
+        // the pivot's offset from the anchor reference point, kept in localPosition
+        public Vector2 anchoredPosition
+        {
+            get => (Vector2)localPosition - AnchorReference;
+            set
+            {
+                Vector2 p = AnchorReference + value;
+                localPosition = new Vector3(p.x, p.y, localPosition.z);
+            }
+        }
+
+        private void KeepAnchored(System.Action change)
+        {
+            Vector2 anchored = anchoredPosition;
+            change();
+            anchoredPosition = anchored;
+        }
+
+        private Rect ParentRect
         {
             get
             {
                 RectTransform p = parent as RectTransform;
-                return p != null ? p.rect.size : Vector2.zero;
+                return p != null ? p.rect : new Rect(0f, 0f, 0f, 0f);
             }
         }
+
+        private Vector2 AnchorReference
+        {
+            get
+            {
+                Rect pr = ParentRect;
+                return new Vector2(pr.xMin + pr.width * (m_AnchorMin.x + (m_AnchorMax.x - m_AnchorMin.x) * m_Pivot.x),
+                    pr.yMin + pr.height * (m_AnchorMin.y + (m_AnchorMax.y - m_AnchorMin.y) * m_Pivot.y));
+            }
+        }
+
+        private Vector2 ParentSize => ParentRect.size;
 
         // the size follows the anchors' spread over the parent plus sizeDelta
         public Rect rect

@@ -61,8 +61,6 @@ namespace UnityEngine.Networking
 
         public uint Value { get { return value; } }
 
-        internal bool IsEmpty() { return value == 0; }
-
         public bool Equals(NetworkInstanceId other) { return value == other.value; }
         public override bool Equals(object obj) { return obj is NetworkInstanceId other && Equals(other); }
         public override int GetHashCode() { return (int)value; }

@@ -10,7 +10,7 @@ namespace UnityEngine.Networking
         readonly int length;
         int position;
 
-        public NetworkReader(byte[] buffer) : this(buffer, buffer.Length) { }
+        internal NetworkReader(byte[] buffer) : this(buffer, buffer.Length) { }
 
         internal NetworkReader(byte[] buffer, int length)
         {
@@ -19,8 +19,6 @@ namespace UnityEngine.Networking
         }
 
         internal int Position { get { return position; } }
-
-        internal int Length { get { return length; } }
 
         byte Take()
         {

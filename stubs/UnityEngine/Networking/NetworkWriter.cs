@@ -13,13 +13,6 @@ namespace UnityEngine.Networking
 
         internal byte[] AsArray() { return buffer; }
 
-        internal byte[] ToArray()
-        {
-            byte[] copy = new byte[position];
-            Array.Copy(buffer, copy, position);
-            return copy;
-        }
-
         internal void StartMessage(short msgType)
         {
             position = 0;

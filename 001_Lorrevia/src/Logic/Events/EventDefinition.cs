@@ -8,7 +8,7 @@ using Random = UnityEngine.Random;
 namespace Logic.Events
 {
     [CreateAssetMenu(fileName = "EventDefinition", menuName = "Definitions/Event")]
-    public class EventDefinition : ScriptableObject
+    public partial class EventDefinition : ScriptableObject
     {
         [Serializable]
         public class EventTier

@@ -757,7 +757,7 @@ namespace Logic.Farm
                 uint ticksToDepleteProducing = 0;
                 for (int i = 0; i < frd.Tiles.Count; i++)
                 {
-                    if (frd.Tiles[i].State == AnimalFieldContents.ProducingState.Idle)
+                    if (frd.Tiles[i].State == AnimalFieldContents.AnimalState.Growing)
                     {
                         // Only Idle tiles are counted as needing food, at most one unit per tick
                         // up to their remaining time.

@@ -1238,7 +1238,7 @@ namespace Logic.Farm
       get { return tickSeasons; }
     }
 
-    public uint EarnXp(uint xp, PlayerScript player, bool applyBoost)
+    public uint EarnXp(uint xp, PlayerScript player, bool applyBoost = true)
     {
       lock (this) {
         if (player != null) {
@@ -3390,7 +3390,7 @@ namespace Logic.Farm
       get { return lastSave; }
     }
 
-    public SaveError Save(bool doBackup)
+    public SaveError Save(bool doBackup = false)
     {
       if (!IsLocal)
       {
@@ -3668,7 +3668,7 @@ namespace Logic.Farm
       }
     }
 
-    public static bool LoadHeader(LocalFarmHeader header, IStorageFile container, object parameters)
+    public static bool LoadHeader(LocalFarmHeader header, IStorageFile container, object parameters = null)
     {
       if (container != null)
       {

@@ -10,6 +10,7 @@ namespace Logic.Mode
     /// </summary>
     public partial class PlayerSpawnInfo
     {
+        private Vector3 position;
         private float rotation;
         private uint fuel;
 

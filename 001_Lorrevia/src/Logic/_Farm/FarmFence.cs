@@ -10,6 +10,7 @@ namespace Logic.Farm
     {
         public event Action<FarmFence> OnRecycle;
 
+        private Vector3 worldPosition;
         private Int2 tile;
         private bool flip;
         private FenceOrientation orientation;

@@ -73,6 +73,21 @@ namespace Lorrevia.Game
 			return gamer;
 		}
 
+		/// <summary>
+		/// The gamer whose main gamepad this is; null when none.
+		/// </summary>
+		public ISignedInGamer GetGamer(GamepadIndex gamepadIndex)
+		{
+			foreach (ISignedInGamer gamer in gamers.Values)
+			{
+				if (gamer.MainGamepad == gamepadIndex)
+				{
+					return gamer;
+				}
+			}
+			return null;
+		}
+
 		public bool IsSignedIn(PlayerIndex playerIndex)
 		{
 			return gamers.ContainsKey(playerIndex);

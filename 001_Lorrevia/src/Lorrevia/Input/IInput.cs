@@ -9,9 +9,15 @@ namespace Lorrevia.Input
 	public interface IInput
 	{
 		/// <summary>
-		/// The device the control is on (None for the keyboard and mouse).
+		/// The device the control is on: the keyboard and mouse (None) unless the input is on a pad.
 		/// </summary>
-		GamepadIndex Gamepad { get; }
+		GamepadIndex Gamepad
+		{
+			get
+			{
+				return GamepadIndex.None;
+			}
+		}
 
 		Vector2 Read();
 	}

@@ -15,8 +15,8 @@ namespace Lorrevia.Input
 	}
 
 	/// <summary>
-	/// Which device a player uses: None is the keyboard and mouse, One the pad; Undefined and Invalid are no
-	/// device at all.
+	/// A player's device: None the keyboard and mouse, One the pad, Undefined not chosen, Invalid no input at
+	/// all (a dedicated server).
 	/// </summary>
 	public enum GamepadIndex
 	{

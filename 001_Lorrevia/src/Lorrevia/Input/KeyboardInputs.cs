@@ -11,14 +11,6 @@ namespace Lorrevia.Input
 			this.key = key;
 		}
 
-		public GamepadIndex Gamepad
-		{
-			get
-			{
-				return GamepadIndex.None;
-			}
-		}
-
 		public Vector2 Read()
 		{
 			return new Vector2(KeyValue(key), 0f);
@@ -44,14 +36,6 @@ namespace Lorrevia.Input
 			this.positive = positive;
 		}
 
-		public GamepadIndex Gamepad
-		{
-			get
-			{
-				return GamepadIndex.None;
-			}
-		}
-
 		public Vector2 Read()
 		{
 			return new Vector2(KeyboardButtonInput.KeyValue(positive) - KeyboardButtonInput.KeyValue(negative), 0f);
@@ -71,14 +55,6 @@ namespace Lorrevia.Input
 			this.right = right;
 			this.down = down;
 			this.up = up;
-		}
-
-		public GamepadIndex Gamepad
-		{
-			get
-			{
-				return GamepadIndex.None;
-			}
 		}
 
 		public Vector2 Read()

@@ -14,14 +14,6 @@ namespace Lorrevia.Input
 			this.button = button;
 		}
 
-		public GamepadIndex Gamepad
-		{
-			get
-			{
-				return GamepadIndex.None;
-			}
-		}
-
 		public Vector2 Read()
 		{
 			return new Vector2(InputManager.KeyboardAllowed && UnityEngine.Input.GetMouseButton(button) ? 1f : 0f, 0f);
@@ -38,14 +30,6 @@ namespace Lorrevia.Input
 		public MouseWheelInput(int direction)
 		{
 			this.direction = direction;
-		}
-
-		public GamepadIndex Gamepad
-		{
-			get
-			{
-				return GamepadIndex.None;
-			}
 		}
 
 		public Vector2 Read()

@@ -118,9 +118,12 @@ namespace Lorrevia.Utils {
       return !string.IsNullOrEmpty(value) && Enum.TryParse(value.Trim(), true, out result) ? result : defaultValue;
     }
 
+    // Integers are read in the invariant culture, and also in the player's culture, since some
+    // saves write numbers with a plain ToString() (e.g. a farm's random seed).
     public static int FastParseInt(string value, int defaultValue) {
       int result;
-      return int.TryParse(value, NumberStyles.Integer, Invariant, out result) ? result : defaultValue;
+      return int.TryParse(value, NumberStyles.Integer, Invariant, out result)
+        || int.TryParse(value, NumberStyles.Integer, CultureInfo.CurrentCulture, out result) ? result : defaultValue;
     }
 
     public static uint FastParseUInt(string value, uint defaultValue) {
@@ -130,7 +133,8 @@ namespace Lorrevia.Utils {
 
     public static long FastParseLong(string value, long defaultValue) {
       long result;
-      return long.TryParse(value, NumberStyles.Integer, Invariant, out result) ? result : defaultValue;
+      return long.TryParse(value, NumberStyles.Integer, Invariant, out result)
+        || long.TryParse(value, NumberStyles.Integer, CultureInfo.CurrentCulture, out result) ? result : defaultValue;
     }
 
     public static ulong FastParseULong(string value, ulong defaultValue) {

@@ -179,7 +179,7 @@ public static class SceneUtils
 		return GetChildRelativeHierarchy(child.transform.parent.gameObject, parent) + ":" + child.name;
 	}
 
-	public static void DestroyChildren(GameObject gameObject, bool immediate = false)
+	public static void DestroyChildren(this GameObject gameObject, bool immediate = false)
 	{
 		if (gameObject == null)
 			return;
@@ -841,7 +841,7 @@ public static class SceneUtils
 		return list;
 	}
 
-	public static GameObject GetChild(GameObject parent, string name, bool contains = false, bool includeInactive = false)
+	public static GameObject GetChild(this GameObject parent, string name, bool contains = false, bool includeInactive = false)
 	{
 		Transform[] transforms = parent.GetComponentsInChildren<Transform>(includeInactive);
 		if (transforms.Length > 0)

@@ -3,6 +3,7 @@ using Logic.Farm.Contents;
 using Logic.Mode;
 using Logic.Player;
 using LogicNetwork.Commands;
+using Lorrevia.Utils;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;

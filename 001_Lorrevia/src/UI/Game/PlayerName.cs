@@ -8,6 +8,7 @@ using Logic.Farm;
 
 namespace UI.Game {
     partial class PlayerName : MonoBehaviour {
+        public Vector3 Offset;
         public TextMeshProUGUI Text;
 
         /// <summary>

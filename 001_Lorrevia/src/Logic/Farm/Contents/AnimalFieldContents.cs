@@ -46,7 +46,7 @@ namespace Logic.Farm.Contents {
 
         public int FieldTileIndex {
             get {
-                return field.GetTileIndex(this);
+                return this.field.GetTileIndex(this);
             }
         }
 
@@ -74,7 +74,7 @@ namespace Logic.Farm.Contents {
 
         public bool IsMainTile {
             get {
-                return field.MainTile == farmTile.TileId;
+                return this.field.MainTile == farmTile.TileId;
             }
         }
 
@@ -93,7 +93,7 @@ namespace Logic.Farm.Contents {
         protected AnimalField field;
         public AnimalField Field {
             get {
-                return field;
+                return this.field;
             }
         }
 

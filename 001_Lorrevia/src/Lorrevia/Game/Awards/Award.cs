@@ -18,11 +18,6 @@ namespace Lorrevia.Game.Awards
 			get { return id; }
 		}
 
-		public string Name
-		{
-			get { return name; }
-		}
-
 		public int ProgressNeeded
 		{
 			get { return progressNeeded; }

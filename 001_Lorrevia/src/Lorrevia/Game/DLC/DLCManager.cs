@@ -56,6 +56,14 @@ namespace Lorrevia.Game.DLC
 		protected abstract DLC CreateDLC();
 
 		/// <summary>
+		/// Keyed by DLC id.
+		/// </summary>
+		public Dictionary<string, DLC> DLCs
+		{
+			get { return dlcs; }
+		}
+
+		/// <summary>
 		/// Null for an unknown id.
 		/// </summary>
 		public DLC GetDLC(string dlcId)

@@ -45,7 +45,6 @@ namespace Lorrevia.Game.Network
 	/// </summary>
 	public interface IParty
 	{
-		ISessionProperties PartyProperties { get; }
 		void KickMember(IGamer gamer);
 		void ShowInviteDialog();
 		void Leave();
@@ -59,7 +58,6 @@ namespace Lorrevia.Game.Network
 	/// </summary>
 	public interface IAvailableSession
 	{
-		ISessionProperties SessionProperties { get; }
 		int CurrentGamerCount { get; }
 		float AverageRoundtripTime { get; }
 		bool IsAverageRoundtripTimeAvailable { get; }

@@ -47,7 +47,7 @@ namespace Lorrevia.Game.Network
 	/// </summary>
 	public class SessionFindProperties
 	{
-		public const int PropertyCount = 8;
+		private const int PropertyCount = 8;
 
 		private FindCondition?[] conditions = new FindCondition?[PropertyCount];
 

@@ -16,8 +16,7 @@ namespace Lorrevia.Game.Scores
 
 	public enum SortModes
 	{
-		Ascending,
-		Descending
+		Ascending
 	}
 
 	public enum LeaderboardRequestResult
@@ -39,12 +38,10 @@ namespace Lorrevia.Game.Scores
 	public interface ILeaderboardManager : IDisposable
 	{
 		void RequestLeaderboard(PlayerIndex playerIndex, string name, ScoreLocations location, ScorePeriod period, object parameters, LeaderboardRequestHandler leaderboardReceivedHandler);
-		void BestPlace(PlayerIndex playerIndex, ScoreLocations location, ScorePeriod period, string leaderboardName, object parameters, Action<int, int, object> positionReceivedHandler);
 	}
 
 	public interface ILeaderboard
 	{
-		string Name { get; }
 		void RequestScoresAroundPlayer(PlayerIndex playerIndex, int rowsBelow, int rowsAfter, object parameters, LeaderboardScoreRequestHandler entriesReceivedHandler);
 		void SubmitScore(PlayerIndex playerIndex, int score, List<int> extraData, bool overwrite = false);
 	}

@@ -11,6 +11,7 @@ namespace Logic.Farm.House
     {
         #region variables
 
+        private Vector3 worldPosition;
         protected HouseApplianceDefinition definition;
         protected HouseDecoration decoration;
 

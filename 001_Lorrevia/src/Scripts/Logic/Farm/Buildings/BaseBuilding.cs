@@ -14,6 +14,7 @@ namespace Logic.Farm.Buildings
 		/// Buildings are partial: this class also declares worldPosition, which UpdateCenter keeps
 		/// in step with topLeftTile, rotation and floor height.
 		/// </summary>
+		private Vector3 worldPosition;
 		protected BaseBuildingDefinition definition;
 		protected FarmTileId topLeftTile;
 

@@ -8,6 +8,7 @@ namespace Logic.Farm.House.Furniture
 {
     public abstract partial class BaseFurniture
     {
+        private UnityEngine.Vector3 worldPosition;
         protected HouseFurnitureDefinition definition;
         /// <summary>
         /// Tile stored in save data as written by the constructor or Reposition; the covered area

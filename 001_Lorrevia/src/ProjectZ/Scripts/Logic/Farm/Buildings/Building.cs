@@ -21,6 +21,7 @@ namespace Logic.Farm.Buildings
 			FuelWaiting,
 			FuelReady,
 			Farmhand,
+			Autofinished = Waiting,
 		}
 
 		private const string JSON_STATE = "BuildingState";

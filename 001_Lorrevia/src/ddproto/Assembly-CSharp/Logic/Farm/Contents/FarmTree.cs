@@ -14,7 +14,7 @@ namespace Logic.Farm.Contents
     /// </summary>
     public class FarmTree : FarmTileContents
     {
-        public enum TreeState { ReadyToGather, WaitingSeason };
+        public enum TreeState { ReadyToGather, WaitingSeason, ReadyToHarvest = ReadyToGather, Grown = ReadyToGather };
 
         /// <summary>
         /// Shared scratch list, refilled on each harvest.

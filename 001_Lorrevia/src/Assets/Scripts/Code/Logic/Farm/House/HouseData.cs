@@ -521,7 +521,7 @@ namespace Logic.Farm.House
                 return false;
             }
 
-            if (tile.IsEmptyMid || tile.ContentsMid.Category != HouseItemType.Decoration)
+            if (tile.IsEmptyMid || tile.ContentsMid.Category != HouseTileContentsType.Decoration)
             {
                 failReason = FailedActionReason.NotEnoughSpace;
                 return false;
@@ -552,7 +552,7 @@ namespace Logic.Farm.House
                 return false;
             }
 
-            if (tileTo.IsEmptyMid || tileTo.ContentsMid.Category != HouseItemType.Decoration)
+            if (tileTo.IsEmptyMid || tileTo.ContentsMid.Category != HouseTileContentsType.Decoration)
             {
                 failReason = FailedActionReason.NotEnoughSpace;
                 return false;
@@ -567,7 +567,7 @@ namespace Logic.Farm.House
             if (tile == null)
                 return null;
 
-            if (tile.IsEmptyMid || tile.ContentsMid.Category != HouseItemType.Decoration)
+            if (tile.IsEmptyMid || tile.ContentsMid.Category != HouseTileContentsType.Decoration)
             {
                 return null;
             }

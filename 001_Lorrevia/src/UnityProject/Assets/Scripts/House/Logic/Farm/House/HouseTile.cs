@@ -17,6 +17,7 @@ namespace Logic.Farm.House {
 
         public event System.Action<HouseTile, HouseTileContents> OnChangeContents;
 
+        private Vector3 worldPosition;
         private Int2 tile;
         private HouseData houseData;
 
