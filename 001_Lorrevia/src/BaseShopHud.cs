@@ -388,7 +388,7 @@ public abstract class BaseShopHud : MilkPanel
         // same category does not replay the title animation.
         if (categoryTitleAnim != null && currentCategory != cat)
         { 
-            categoryTitleAnim.Play(reverse: false, restart: true);
+            categoryTitleAnim.Play(reverse: false);
         }
 
         if (categoryTitleLabel != null)

@@ -110,7 +110,7 @@ public abstract class CustomizeBaseScreen : MilkPanel {
             }
 
             bool isNewItem = !FarmManager.Instance.IsItemVisited(item) && unlocked == UnlockState.Unlocked;
-            BaseShopHud.NotificationIcon notificationIcon = isNewItem ? BaseShopHud.NotificationIcon.NewItem : BaseShopHud.NotificationIcon.None;
+            BaseShopHud.NotificationIcon notificationIcon = isNewItem ? BaseShopHud.NotificationIcon.New : BaseShopHud.NotificationIcon.None;
 
             BaseShopHud.ExpansionPackage expansionType = BaseShopHud.ExpansionPackage.Base;
 
@@ -127,13 +127,13 @@ public abstract class CustomizeBaseScreen : MilkPanel {
             }
 
             BaseShopHud.SetupShopButton( 
-                buttonInstance: buttonInstance,
-                tooltip: tooltip,
-                spriteIcon: SpriteLibrary.GetSprite(item.SpriteId),
-                state: unlocked,
-                showQuantityInStock: true,
-                newItem: notificationIcon,
-                expansion: expansionType
+                buttonInstance,
+                tooltip,
+                SpriteLibrary.GetSprite(item.SpriteId),
+                unlocked,
+                true,
+                notificationIcon,
+                expansionType
             );
 
             // The current item is selected and previewed while building, before its click listener

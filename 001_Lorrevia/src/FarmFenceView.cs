@@ -178,7 +178,7 @@ public class FarmFenceView : NightLightsView, AutoDisabler.IAutoDisable
             Int2 tile = fence.Tile;
 
             fenceObj.transform.position = fence.WorldPosition;
-            fenceObj.transform.localRotation = Quaternion.AngleAxis(fence.Orientation == FarmFence.Direction.Horizontal ? 0 : 90, Vector3.up);
+            fenceObj.transform.localRotation = Quaternion.AngleAxis(fence.Orientation == FenceOrientation.Horizontal ? 0 : 90, Vector3.up);
             if (fence.Flip)
             {
                 // A flipped fence is moved back 2 units, one tile, and turned round so it faces

@@ -369,7 +369,7 @@ public class FarmShopHud : BaseShopHud
     /// </summary>
     protected override void setInitialCategory()
     {
-        akt = currentItem;
+        selectedItem = currentItem;
         setCategory((int)currentFarmCategory, true);
     }
 
@@ -1222,7 +1222,7 @@ public class FarmShopHud : BaseShopHud
                 case ShopItemType.Animal:
                     tileState =
                         ((AnimalDefinition)item).UseDirtTile ?
-                        FarmTileViewState.Soil :
+                        FarmTileViewState.Dirt :
                         FarmTileViewState.Grass;
                     break;
                 case ShopItemType.Crop:
@@ -1244,7 +1244,7 @@ public class FarmShopHud : BaseShopHud
                 case ShopItemType.Tree:
                     tileState =
                         ((TreeDefinition)farmItem).UsePondTile ?
-                        FarmTileViewState.PondBottom :
+                        FarmTileViewState.Pond :
                         FarmTileViewState.Grass;
                     height = 1.25f;
                     distance = 4.5f;

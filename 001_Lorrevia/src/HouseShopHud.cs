@@ -160,7 +160,7 @@ public class HouseShopHud : BaseShopHud
 	protected override void setInitialCategory()
 	{
 		// akt must be set before setCategory, which selects the remembered item.
-		akt = currentItem;
+		selectedItem = currentItem;
 		setCategory((int)currentCategory, true);
 	}
 	
@@ -310,7 +310,7 @@ public class HouseShopHud : BaseShopHud
 		}
 		else
 		{
-			return (int)HouseShopCategory.NumCategories;
+			return (int)HouseShopCategory.Count;
 		}
 	}
 	protected override int GetItemCount(int categoryIndex)

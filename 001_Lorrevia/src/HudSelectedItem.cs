@@ -97,7 +97,7 @@ public class HudSelectedItem : MonoBehaviour
 		// standing on.
 		if (BaseStageScript.HasInstance && StageScript.Instance.LocalPlayer != null && StageScript.Instance.LocalPlayer.CurrentTile != null && StageScript.Instance.LocalPlayer.CurrentTile.TileId == FarmData.GetPosToTile(position))
 		{
-			itemInfoAnimation.Play(PlayMode.StopAll);
+			itemInfoAnimation.Play(UnityEngine.PlayMode.StopAll);
 		}
 	}
 

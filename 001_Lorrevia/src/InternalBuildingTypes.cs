@@ -4,5 +4,6 @@
 public enum InternalBuildingTypes
 {
 	SpawnPoint,
-	UnlockChunk
+	UnlockChunk,
+	AdventureStop
 }

@@ -11,6 +11,7 @@ using UnityEngine;
 
 public class LocalPlayerScript : PlayerScript
 {
+	private Vector3 previousPosition;
 	public enum BusyStates
 	{
 		Pause = 0,
@@ -2633,7 +2634,7 @@ public class LocalPlayerScript : PlayerScript
 
 	protected void PerformWork()
 	{
-		if (workState.WorkSite == WorkState.WorkSiteType.Farm)
+		if (workState.WorkSite == WorkStateInfo.WorkSites.Farm)
 		{
 			if (StageScript.Instance.IsOnline)
 			{

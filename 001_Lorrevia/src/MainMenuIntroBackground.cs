@@ -18,7 +18,7 @@ class MainMenuIntroBackground : MonoBehaviour
 
         switch (MenuScreenScript.PreviousStartPanel)
         {
-            case MenuScreenScript.MainMenuStartPanels.Title:
+            case MenuScreenScript.MainMenuStartPanels.Default:
             default:
                 Destroy(gameObject);
                 break;

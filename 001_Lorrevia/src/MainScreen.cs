@@ -196,7 +196,7 @@ public class MainScreen : MilkPanel
 		{
 			GameObject go = PanelManager.Instance.Push("UI/Menu/NetworkStatus");
 			// Public farms are hosted; any other non-local mode opens in Invited mode.
-			go.GetComponent<NetworkMenuScript>().SetMode(farm.PlayMode == PlayMode.Public ? NetworkMenuScript.Mode.Host : NetworkMenuScript.Mode.Invited);
+			go.GetComponent<NetworkMenuScript>().SetMode(farm.PlayMode == PlayMode.Public ? NetworkMenuScript.Mode.CreatePublicGame : NetworkMenuScript.Mode.CreatePrivateGame);
 		}
 		else
 		{

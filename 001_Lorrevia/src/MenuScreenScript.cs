@@ -16,7 +16,8 @@ internal class MenuScreenScript : MonoBehaviour
         Disconnected,
         SaveError,
         LoadError,
-        Dedicated
+        Dedicated,
+        Intro
     }
 
     /// <summary>

@@ -39,9 +39,7 @@ public class NetworkMenuScript : MilkPanel
 	{
 		CreatePrivateGame,
 		CreatePublicGame,
-		JoinGame,
-		Host = CreatePublicGame,
-		Invited = CreatePrivateGame
+		JoinGame
 	}
 
 	public void SetMode(NetworkMenuScript.Mode mode)

@@ -10,6 +10,11 @@ using Lorrevia.Utils;
 using UnityEngine;
 
 public abstract partial class PlayerScript : MonoBehaviour {
+    private Vector3 gestureLerpStartPosition;
+    private Quaternion gestureLerpStartRotation;
+    private Vector3 positionBeforeGesture;
+    private Quaternion rotationBeforeGesture;
+    public MilkNetworkManager NetworkManager;
     protected PlayerSelection selection;
     protected PlayerPermissions permissions;
 
@@ -444,7 +449,7 @@ public abstract partial class PlayerScript : MonoBehaviour {
         this.decorationBeingGestured = null;
         this.gestureIndex = gesture;
         var gestureEmote = (CharacterEmoteDefinition)selection.Avatar.Selection.EmoteList[(int)gesture];
-        CurrentGesture = this.CharacterManager.GetResources<ResourceEmoteDefinition>(gestureEmote);
+        CurrentGesture = CharacterManager.GetResources<ResourceEmoteDefinition>(gestureEmote);
 
         gestureLerpStartPosition = positionBeforeGesture = this.transform.position;
         gestureLerpStartRotation = rotationBeforeGesture = this.transform.rotation;
@@ -641,7 +646,7 @@ public abstract partial class PlayerScript : MonoBehaviour {
                 if (decorationBeingGestured.IsSlotted) {
                     var slot = decorationBeingGestured.GetSlot(this.decorationGestureSlot);
                     var slotRotation = Quaternion.AngleAxis(decorationBeingGestured.Rotation * -90, Vector3.up);
-                    controller.SetRotation(slotRotation * Quaternion.AngleAxis(slot.Rotation, Vector3.up));
+                    controller.SetRotation((slotRotation * Quaternion.AngleAxis(slot.Rotation, Vector3.up)).eulerAngles.y);
                 }
 
                 this.decorationGestureSlot = -1;
@@ -669,7 +674,7 @@ public abstract partial class PlayerScript : MonoBehaviour {
             // SetPosition puts the player back where they stood before the gesture, even if the
             // lerp did not finish.
             controller.SetPosition(this.positionBeforeGesture, false);
-            controller.SetRotation(this.rotationBeforeGesture);
+            controller.SetRotation(this.rotationBeforeGesture.eulerAngles.y);
             controller.ResetSpeed();
             controller.CollisionEnabled = true;
         }

@@ -70,7 +70,7 @@ internal class TeleportPanel : MilkPanel
 			{
 				// Internal buildings count only when they are adventure stops; they have no
 				// TeleportIndex and are drawn as the bus stop.
-				if ((b as InternalBuilding).Definition.InternalType == BuildingDefinition.InternalBuildingType.AdventureStop)
+				if ((b as InternalBuilding).Definition.InternalType == InternalBuildingTypes.AdventureStop)
 					res.Add(b);
 			}
 			else
@@ -487,7 +487,7 @@ internal class TeleportPanel : MilkPanel
 
 											group.Tiles.Add(tileToVisit);
 											tilesVisited.Add(tileToVisit, group);
-											for (var border = Border.Top; border < Border.Count; border++)
+											for (var border = Border.Top; border <= Border.Left; border++)
 											{
 												var offset = BorderHelper.GetBorderOffset(border);
 												var neighbourId = tileToVisit + offset;

@@ -360,11 +360,13 @@ namespace UnityEngine
                 foreach (object item in (IList)value) copy.Add(CopyValue(item, map, depth + 1));
                 return copy;
             }
-            if (!type.IsDefined(typeof(SerializableAttribute), false) || type.Assembly == typeof(Object).Assembly) return value;
+            if (!type.IsDefined(typeof(SerializableAttribute), false)) return value;
+            // An engine class keeps its serialized state in all its fields but the [NonSerialized] ones (runtime listeners).
+            bool engine = type.Assembly == typeof(Object).Assembly;
             object clone = type.IsValueType ? value : Activator.CreateInstance(type, true);
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(InstanceAll))
-                    if (SerializedFields.IsSerialized(f)) f.SetValue(clone, CopyValue(f.GetValue(value), map, depth + 1));
+                    if (engine ? !f.IsLiteral && !f.IsDefined(typeof(NonSerializedAttribute), false) : SerializedFields.IsSerialized(f)) f.SetValue(clone, CopyValue(f.GetValue(value), map, depth + 1));
             return clone;
         }
     }

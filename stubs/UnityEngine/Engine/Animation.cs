@@ -89,5 +89,9 @@ namespace UnityEngine
         public AnimationClip clip { get; set; }
 
         public bool Play() => clip != null;
+
+        public bool Play(PlayMode mode) => Play();
     }
+
+    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 }

@@ -965,6 +965,11 @@ public static class SceneUtils
 		}
 	}
 
+	public static void SetLayerRecursive(this Transform root, int layer)
+	{
+		SetLayerRecursive(root.gameObject, layer);
+	}
+
 	static AudioListener mListener;
 	static AudioSource mAudioSourceImportant;
 	static AudioSource mAudioSourceNotImportant;
@@ -1076,7 +1081,7 @@ public static class SceneUtils
 		return null;
 	}
 
-	public static bool AppendSkinnedMesh(Animator animator, GameObject skinnedMeshGO)
+	public static bool AppendSkinnedMesh(this Animator animator, GameObject skinnedMeshGO)
 	{
 		if (animator == null)
 			return false;
@@ -1147,7 +1152,7 @@ public static class SceneUtils
 		return mb && mb.enabled && mb.gameObject.activeInHierarchy;
 	}
 
-	public static string GetHierarchy(GameObject obj)
+	public static string GetHierarchy(this GameObject obj)
 	{
 		if (obj == null)
 			return string.Empty;

@@ -402,6 +402,17 @@ namespace Logic.Farm
 			return new Int2( Mathf.FloorToInt( l2.x / 2.0f), Mathf.FloorToInt( l2.y / 2.0f));
 		}
 
+		/// <summary>
+		/// Where the position lies inside its cell, from 0 to 1 on each axis; the cell is the one
+		/// GetPosToCell gives.
+		/// </summary>
+		public Vector2 GetPosInCell( Vector3 position, out Int2 cell )
+		{
+			Vector2 l2 = ( GameMath._XZ( position ) - baseChunkPosition ) / 2.0f;
+			cell = new Int2( Mathf.FloorToInt( l2.x ), Mathf.FloorToInt( l2.y ) );
+			return l2 - new Vector2( cell.x, cell.y );
+		}
+
 		public JObject ToJson()
 		{
 			var chunk = new JObject();

@@ -5,6 +5,7 @@ namespace Logic.Farm
 	[System.Serializable]
 	public class DecorationSlot
 	{
+		public UnityEngine.Vector3 PositionOffset;
 		public float Rotation;
 		/// <summary>
 		/// Range attribute limits the inspector to values 0 to 3.

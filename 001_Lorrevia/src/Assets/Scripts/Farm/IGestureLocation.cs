@@ -20,6 +20,8 @@ namespace Logic.Farm
 
 		int Rotation { get; }
 
+		UnityEngine.Vector3 WorldPosition { get; }
+
 		bool IsOccupied { get; }
 	}
 }

@@ -45,6 +45,7 @@ namespace Lorrevia.Game.Network
 	/// </summary>
 	public interface IParty
 	{
+		ISessionProperties PartyProperties { get; }
 		void KickMember(IGamer gamer);
 		void ShowInviteDialog();
 		void Leave();

@@ -7,6 +7,7 @@ namespace Lorrevia.Logic.Buffs
 	{
 		SetValue,
 		Additive,
-		Multiplicative
+		Multiplicative,
+		Base = SetValue
 	}
 }

@@ -161,7 +161,7 @@ namespace Logic.Farm.Buildings
 				// Keeps the current seed for this farmhand, then advances the farm generator so
 				// the next farmhand gets a different value.
 				this.farmhandRandom = data.FarmRandom.CurrentSeed;
-				data.FarmRandom.Next();
+				data.FarmRandom.NextUInt();
 				this.waitTimeElapsed = Definition.InteractionInterval;
 			}
 			else
