@@ -139,7 +139,15 @@ namespace UnityEngine.Audio
             return true;
         }
 
-        public AudioMixerGroup[] FindMatchingGroups(string subPath) => new AudioMixerGroup[0];
+        private AudioMixerGroup master;
+
+        // Every mixer has its "Master" group; the groups under it are the game's (not known here).
+        public AudioMixerGroup[] FindMatchingGroups(string subPath)
+        {
+            if (subPath != "Master") return new AudioMixerGroup[0];
+            if (master == null) master = new AudioMixerGroup { name = "Master", audioMixer = this };
+            return new[] { master };
+        }
 
         public AudioMixerSnapshot FindSnapshot(string name) => null;
     }

@@ -40,6 +40,15 @@ namespace UnityEngine
             return fields;
         }
 
+        // A serializable class as Unity's serializer makes it: through its parameterless constructor (field initialisers run),
+        // or without any constructor when the class has none.
+        internal static object New(Type t)
+        {
+            if (t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                return Activator.CreateInstance(t, true);
+            return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+        }
+
         // What Unity's serializer leaves in a serialized field that has no value: "" for strings, empty arrays and lists,
         // a fresh instance for serializable classes; null for references to engine objects.
         internal static object EmptyValue(Type t, int depth)
@@ -48,7 +57,7 @@ namespace UnityEngine
             if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
             if (t.IsValueType || typeof(Object).IsAssignableFrom(t) || depth > 7 || !IsSerializableType(t, false)) return null;
-            object instance = Activator.CreateInstance(t, true);
+            object instance = New(t);
             foreach (FieldInfo f in Of(t))
                 if (f.GetValue(instance) == null) f.SetValue(instance, EmptyValue(f.FieldType, depth + 1));
             return instance;

@@ -1,0 +1,97 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.SceneManagement;
+
+namespace Lorrevia.Start
+{
+	/// <summary>
+	/// Does the Unity player's part and no more: loads the boot scene and runs frames until the application quits.
+	/// The command line reaches the game through Environment.GetCommandLineArgs(), as in a player
+	/// (-dedicated, -slot N, -nostats, -disableController ...).
+	/// </summary>
+	internal static class Program
+	{
+		private static volatile bool cancelRequested;
+
+		private static int Main()
+		{
+			// Ctrl+C quits the way closing the player window does, so OnApplicationQuit runs (saves, shutdown).
+			Console.CancelKeyPress += (sender, e) =>
+			{
+				e.Cancel = true;
+				cancelRequested = true;
+			};
+
+			LoadBootScene();
+
+			// The stand-in advances Time by 1/60 s per frame; frames are paced to match real time.
+			long frameTicks = Stopwatch.Frequency / 60;
+			Stopwatch clock = Stopwatch.StartNew();
+			long next = 0;
+			string scene = null;
+			while (EngineLoop.Running)
+			{
+				if (cancelRequested)
+				{
+					Application.Quit();
+					break;
+				}
+				EngineLoop.Step();
+				if (SceneManager.GetActiveScene().name != scene)
+				{
+					scene = SceneManager.GetActiveScene().name;
+					Console.WriteLine("[start] Active scene: " + scene);
+				}
+				next += frameTicks;
+				long wait = (next - clock.ElapsedTicks) * 1000 / Stopwatch.Frequency;
+				if (wait > 0)
+					Thread.Sleep((int)wait);
+				else
+					next = clock.ElapsedTicks;
+			}
+			return 0;
+		}
+
+		/// <summary>
+		/// The boot scene: the main camera with its listener, a GameObject with GameInit and GameInitScript
+		/// (NextScene "MainMenu", an inactive error panel with its text), and the jukebox whose mixer group gives
+		/// OnConfigLoaded the mixer it sets the volumes on (JukeboxScript.MainMixer before a stage exists; the jukebox
+		/// follows the main camera's listener). Like a scene load, every field is set before the objects wake up.
+		/// GameInitScript is internal to the game, so it is added by name, as the scene refers to it. The mixer
+		/// asset is a blank stand-in mixer.
+		/// </summary>
+		private static void LoadBootScene()
+		{
+			GameObject camera = new GameObject("Main Camera");
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
+			camera.AddComponent<AudioListener>();
+
+			GameObject jukebox = new GameObject("Jukebox");
+			jukebox.SetActive(false);
+			jukebox.AddComponent<JukeboxScript>().MixerGroup = new AudioMixer { name = "MainMixer" }.FindMatchingGroups("Master")[0];
+
+			GameObject boot = new GameObject("GameInit");
+			boot.SetActive(false);
+			GameObject error = new GameObject("Error");
+			error.transform.SetParent(boot.transform);
+			error.SetActive(false);
+			TextMeshProUGUI text = new GameObject("Text").AddComponent<TextMeshProUGUI>();
+			text.transform.SetParent(error.transform);
+
+			boot.AddComponent<GameInit>();
+			Type scriptType = typeof(GameInit).Assembly.GetType("GameInitScript", true);
+			Component script = boot.AddComponent(scriptType);
+			scriptType.GetField("NextScene").SetValue(script, "MainMenu");
+			scriptType.GetField("ErrorObject").SetValue(script, error);
+			scriptType.GetField("Text").SetValue(script, text);
+
+			jukebox.SetActive(true);
+			boot.SetActive(true);
+		}
+	}
+}

@@ -1,0 +1,203 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Lorrevia.Game;
+using Lorrevia.Game.Network;
+using Lorrevia.Game.Steam;
+using Lorrevia.Game.Steam.Network;
+using Lorrevia.Game.Steam.Network.Transport;
+using Lorrevia.Game.Storage;
+using Lorrevia.Utils;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+
+namespace Lorrevia.Tests
+{
+	// UNET inside one process: the game's network manager hosting over the Steam transport with its local client,
+	// and the game's messages carried to a client on a transport-fed connection.
+	public class NetworkTests : IDisposable
+	{
+		// Pumps the platform's callbacks every frame, as BaseGameInit.Update does.
+		class PlatformPump : MonoBehaviour
+		{
+			void Update()
+			{
+				if (PlatformInterface.Instance != null)
+					PlatformInterface.Instance.Update();
+			}
+		}
+
+		// One end of an in-memory link: what it sends arrives at its peer, as a custom transport delivers it.
+		class LinkedConnection : NetworkConnection
+		{
+			public LinkedConnection Peer;
+
+			public override bool TransportSend(byte[] bytes, int numBytes, int channelId, out byte error)
+			{
+				error = 0;
+				Peer.TransportReceive(bytes, numBytes, channelId);
+				return true;
+			}
+		}
+
+		readonly string steamDir = Directory.CreateTempSubdirectory("lorrevia-steam").FullName;
+		readonly string dataDir = Directory.CreateTempSubdirectory("lorrevia-data").FullName;
+		readonly GameObject prefabs;
+		PlatformPump pump;
+
+		public NetworkTests()
+		{
+			Environment.SetEnvironmentVariable("LORREVIA_STEAM_DIR", steamDir);
+			Environment.SetEnvironmentVariable("LORREVIA_DATA_DIR", dataDir);
+			Environment.SetEnvironmentVariable("LORREVIA_STEAM_APPID", null);
+			Environment.SetEnvironmentVariable("LORREVIA_STEAM_USER_ID", "76561190000000042");
+			Environment.SetEnvironmentVariable("LORREVIA_STEAM_USER_NAME", "Tester");
+			Environment.SetEnvironmentVariable("LORREVIA_EXTERNAL_IP_URL", "http://127.0.0.1:9/");
+			EngineLoop.Reset();
+			// Prefabs are not shipped: they are built here, under an inactive holder so the originals never run.
+			prefabs = new GameObject("Prefabs");
+			prefabs.SetActive(false);
+		}
+
+		public void Dispose()
+		{
+			if (PlatformInterface.Instance != null)
+				PlatformInterface.Instance.Dispose();
+			if (StorageManager.Instance != null)
+				StorageManager.Instance.Dispose();
+			EngineLoop.Reset();
+			Directory.Delete(steamDir, true);
+			Directory.Delete(dataDir, true);
+		}
+
+		GameObject Prefab(string name, params Type[] components)
+		{
+			GameObject prefab = new GameObject(name);
+			prefab.transform.SetParent(prefabs.transform);
+			foreach (Type component in components)
+				prefab.AddComponent(component);
+			return prefab;
+		}
+
+		// BaseGameInit.InitializePlatform's steps, then a hosted lobby as NetworkMenuScript.CreateGame makes it.
+		ISession HostSession()
+		{
+			pump = new GameObject("GameInit").AddComponent<PlatformPump>();
+			Assert.Equal(SteamPlatformInterface.InitResult.Correct, SteamPlatformInterface.Init(pump, 0));
+			SteamNetworkInterface.Init();
+			List<ISignedInGamer> players = new List<ISignedInGamer> { PlatformInterface.Instance.GetGamer(PlayerIndex.One) };
+			ISessionProperties properties = NetworkInterface.Instance.CreateSessionProperties();
+			properties[0] = 79;
+			Future<ISession, SessionJoinError, long> created = new Future<ISession, SessionJoinError, long>();
+			bool finished = false;
+			pump.StartCoroutine(Wrap(NetworkInterface.Instance.Create(SessionType.Multiplayer, SessionVisibility.Private, players, 16, properties, false, created), () => finished = true));
+			Stopwatch clock = Stopwatch.StartNew();
+			while (!finished)
+			{
+				Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
+				EngineLoop.Step();
+				Thread.Sleep(1);
+			}
+			Assert.NotNull(created.Value);
+			return created.Value;
+		}
+
+		static IEnumerator Wrap(IEnumerator routine, Action finished)
+		{
+			yield return routine;
+			finished();
+		}
+
+		// NetworkMenuScript.SetupServer with the prefabs of the "Network/MilkNetworkManager" prefab: the Steam transport
+		// starts the UNET host, whose local client joins and gets its player object.
+		FWFNetworkLogic HostFarm(out MilkNetworkManager manager)
+		{
+			ISession session = HostSession();
+			GameObject player = Prefab("NetworkPlayer", typeof(MilkNetworkPlayerBehaviour), typeof(FWFNetworkLogicBehaviour));
+			player.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
+			manager = new GameObject("MilkNetworkManager").AddComponent<MilkNetworkManager>();
+			manager.playerPrefab = player;
+			manager.ServerObjectPrefab = Prefab("NetworkServer", typeof(MilkNetworkServerBehaviour), typeof(FWFNetworkLogicBehaviour), typeof(FWFNetworkServerBehaviour));
+			FWFNetworkLogic logic = new FWFNetworkLogic(manager);
+			manager.SetSession(session);
+			session.InitializeTransport(manager);
+			MilkNetworkManager host = manager;
+			Assert.True(EngineLoop.RunUntil(() => host.LocalPlayer != null && host.LocalPlayer.HasGamer && host.ServerBehaviour != null, 30));
+			return logic;
+		}
+
+		[Fact]
+		public void ChatOnTheHostReachesItsChatLog()
+		{
+			FWFNetworkLogic logic = HostFarm(out MilkNetworkManager manager);
+			Assert.True(NetworkServer.active);
+			Assert.True(manager.LocalPlayer.isLocalPlayer && manager.LocalPlayer.isServer);
+			Assert.Equal(manager.LocalSlot, manager.ServerBehaviour.HostSlot);
+
+			logic.SendChat("Hello farm");
+			EngineLoop.Run(2);
+
+			FWFNetworkLogic.ChatEntry entry = logic.ChatEntries.Last();
+			Assert.Equal(FWFNetworkLogic.ChatMsgTypes.Text, entry.msgType);
+			Assert.Equal("Hello farm", entry.Text);
+			Assert.Equal("Tester", entry.Gamertag);
+			Assert.True(entry.isLocal);
+		}
+
+		[Fact]
+		public void HostDropsChatWhoseSlotIsNotTheSenders()
+		{
+			FWFNetworkLogic logic = HostFarm(out MilkNetworkManager manager);
+			int before = logic.ChatEntries.Count;
+
+			manager.client.Send(ChatNetworkMsg.MessageID, new ChatNetworkMsg((byte)(manager.LocalSlot + 1), "Not mine"));
+			EngineLoop.Run(2);
+
+			Assert.Equal(before, logic.ChatEntries.Count);
+		}
+
+		[Fact]
+		public void FarmDataIsSentInChunksAndReadBackWhole()
+		{
+			new GameObject("NetworkManager").AddComponent<NetworkManager>().StartHost();
+			// A guest's connection as the Steam transport hands it in (SteamTransport.CreateP2PConnectionWithPeer).
+			LinkedConnection toGuest = new LinkedConnection();
+			LinkedConnection toHost = new LinkedConnection { Peer = toGuest };
+			toGuest.Peer = toHost;
+			toGuest.ForceInitialize(NetworkServer.hostTopology);
+			toHost.ForceInitialize(NetworkServer.hostTopology);
+			NetworkServer.AddExternalConnection(toGuest);
+			NetworkClient guest = new NetworkClient(toHost);
+
+			// The guest's side of FWFNetworkLogic.FarmDataReceived.
+			byte[] received = null;
+			int chunks = 0;
+			bool complete = false;
+			guest.RegisterHandler(FarmDataMsg.MessageID, msg =>
+			{
+				FarmDataMsg chunk = msg.ReadMessage<FarmDataMsg>();
+				if (chunk.IsFirstMessage)
+					received = new byte[chunk.FarmDataSize];
+				Array.Copy(chunk.DataBuffer, 0, received, chunk.DataBufferOffset, chunk.DataRead);
+				chunks++;
+				complete = chunk.IsLastMessage;
+			});
+
+			// The host's side of FWFNetworkLogic.SendFarmData.
+			GameObject stageObject = Prefab("Stage", typeof(StageScript));
+			byte[] farm = Enumerable.Range(0, 70000).Select(i => (byte)(i * 31 + i / 256)).ToArray();
+			ushort count = (ushort)((farm.Length + FarmDataMsg.MaxDataBufferSize - 1) / FarmDataMsg.MaxDataBufferSize);
+			for (ushort i = 0; i < count; i++)
+				NetworkServer.SendToClient(toGuest.connectionId, FarmDataMsg.MessageID, new FarmDataMsg(stageObject.GetComponent<StageScript>(), farm, i, count));
+
+			Assert.Equal(3, chunks);
+			Assert.True(complete);
+			Assert.Equal(farm, received);
+		}
+	}
+}
