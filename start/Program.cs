@@ -57,11 +57,12 @@ namespace Lorrevia.Start
 		}
 
 		/// <summary>
-		/// The boot scene: the main camera with its listener, a GameObject with GameInit and GameInitScript
-		/// (NextScene "MainMenu", an inactive error panel with its text), and the jukebox whose mixer group gives
-		/// OnConfigLoaded the mixer it sets the volumes on (JukeboxScript.MainMixer before a stage exists; the jukebox
-		/// follows the main camera's listener). Like a scene load, every field is set before the objects wake up.
-		/// GameInitScript is internal to the game, so it is added by name, as the scene refers to it. The mixer
+		/// The boot scene: the main camera with its listener; GameInit; GameInitScript (NextScene "MainMenu", an
+		/// inactive error panel with its text) on an object of its own, since GameInit's object survives the scene
+		/// switch and GameInitScript loads NextScene until the switch destroys it; and the jukebox whose mixer group
+		/// gives OnConfigLoaded the mixer it sets the volumes on (JukeboxScript.MainMixer before a stage exists; the
+		/// jukebox follows the main camera's listener). Like a scene load, every field is set before the objects wake
+		/// up. GameInitScript is internal to the game, so it is added by name, as the scene refers to it. The mixer
 		/// asset is a blank stand-in mixer.
 		/// </summary>
 		private static void LoadBootScene()
@@ -75,15 +76,17 @@ namespace Lorrevia.Start
 			jukebox.SetActive(false);
 			jukebox.AddComponent<JukeboxScript>().MixerGroup = new AudioMixer { name = "MainMixer" }.FindMatchingGroups("Master")[0];
 
-			GameObject boot = new GameObject("GameInit");
+			GameObject init = new GameObject("GameInit");
+			init.SetActive(false);
+			init.AddComponent<GameInit>();
+
+			GameObject boot = new GameObject("Boot");
 			boot.SetActive(false);
 			GameObject error = new GameObject("Error");
 			error.transform.SetParent(boot.transform);
 			error.SetActive(false);
 			TextMeshProUGUI text = new GameObject("Text").AddComponent<TextMeshProUGUI>();
 			text.transform.SetParent(error.transform);
-
-			boot.AddComponent<GameInit>();
 			Type scriptType = typeof(GameInit).Assembly.GetType("GameInitScript", true);
 			Component script = boot.AddComponent(scriptType);
 			scriptType.GetField("NextScene").SetValue(script, "MainMenu");
@@ -91,6 +94,7 @@ namespace Lorrevia.Start
 			scriptType.GetField("Text").SetValue(script, text);
 
 			jukebox.SetActive(true);
+			init.SetActive(true);
 			boot.SetActive(true);
 		}
 	}

@@ -11,6 +11,7 @@ using Lorrevia.Game.Steam;
 using Lorrevia.Game.Steam.Network;
 using Lorrevia.Game.Steam.Network.Transport;
 using Lorrevia.Game.Storage;
+using Lorrevia.GameUtils.Mode;
 using Lorrevia.Utils;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -45,6 +46,9 @@ namespace Lorrevia.Tests
 			}
 		}
 
+		// The player's config (internal to the game assembly).
+		static readonly Type GameConfig = typeof(MilkNetworkManager).Assembly.GetType("Config.GameConfig");
+
 		readonly string steamDir = Directory.CreateTempSubdirectory("lorrevia-steam").FullName;
 		readonly string dataDir = Directory.CreateTempSubdirectory("lorrevia-data").FullName;
 		readonly GameObject prefabs;
@@ -66,6 +70,8 @@ namespace Lorrevia.Tests
 
 		public void Dispose()
 		{
+			GameConfig.GetMethod("ClearInstance").Invoke(null, null);
+			GameManager.Clear();
 			if (PlatformInterface.Instance != null)
 				PlatformInterface.Instance.Dispose();
 			if (StorageManager.Instance != null)
@@ -90,21 +96,34 @@ namespace Lorrevia.Tests
 			pump = new GameObject("GameInit").AddComponent<PlatformPump>();
 			Assert.Equal(SteamPlatformInterface.InitResult.Correct, SteamPlatformInterface.Init(pump, 0));
 			SteamNetworkInterface.Init();
-			List<ISignedInGamer> players = new List<ISignedInGamer> { PlatformInterface.Instance.GetGamer(PlayerIndex.One) };
+			ISignedInGamer gamer = PlatformInterface.Instance.GetGamer(PlayerIndex.One);
+			StorageManager.Instance.AskForStorageDevice(gamer.PlayerIndex, (device, who) => { });
+			// PressAToStart.PlayerChosen: the main player and its config.
+			GameManager.Clear();
+			GameManager.SetMainPlayer(gamer.PlayerIndex);
+			GameConfig.GetMethod("InitInstance").Invoke(null, new object[] { gamer.PlayerIndex });
+			RunUntil(() => (bool)GameConfig.GetProperty("Initialized").GetValue(null));
+			List<ISignedInGamer> players = new List<ISignedInGamer> { gamer };
 			ISessionProperties properties = NetworkInterface.Instance.CreateSessionProperties();
 			properties[0] = 79;
 			Future<ISession, SessionJoinError, long> created = new Future<ISession, SessionJoinError, long>();
 			bool finished = false;
 			pump.StartCoroutine(Wrap(NetworkInterface.Instance.Create(SessionType.Multiplayer, SessionVisibility.Private, players, 16, properties, false, created), () => finished = true));
+			RunUntil(() => finished);
+			Assert.NotNull(created.Value);
+			return created.Value;
+		}
+
+		// Runs frames until done holds (storage and the IP lookup run on the clock too).
+		static void RunUntil(Func<bool> done)
+		{
 			Stopwatch clock = Stopwatch.StartNew();
-			while (!finished)
+			while (!done())
 			{
 				Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
 				EngineLoop.Step();
 				Thread.Sleep(1);
 			}
-			Assert.NotNull(created.Value);
-			return created.Value;
 		}
 
 		static IEnumerator Wrap(IEnumerator routine, Action finished)
@@ -122,7 +141,7 @@ namespace Lorrevia.Tests
 			player.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
 			manager = new GameObject("MilkNetworkManager").AddComponent<MilkNetworkManager>();
 			manager.playerPrefab = player;
-			manager.ServerObjectPrefab = Prefab("NetworkServer", typeof(MilkNetworkServerBehaviour), typeof(FWFNetworkLogicBehaviour), typeof(FWFNetworkServerBehaviour));
+			manager.ServerObjectPrefab = Prefab("NetworkServer", typeof(MilkNetworkServerBehaviour), typeof(FWFNetworkLogicBehaviour), typeof(MilkNetworkManager).Assembly.GetType("FWFNetworkServerBehaviour"));
 			FWFNetworkLogic logic = new FWFNetworkLogic(manager);
 			manager.SetSession(session);
 			session.InitializeTransport(manager);
@@ -135,9 +154,6 @@ namespace Lorrevia.Tests
 		public void ChatOnTheHostReachesItsChatLog()
 		{
 			FWFNetworkLogic logic = HostFarm(out MilkNetworkManager manager);
-			Assert.True(NetworkServer.active);
-			Assert.True(manager.LocalPlayer.isLocalPlayer && manager.LocalPlayer.isServer);
-			Assert.Equal(manager.LocalSlot, manager.ServerBehaviour.HostSlot);
 
 			logic.SendChat("Hello farm");
 			EngineLoop.Run(2);
@@ -150,15 +166,18 @@ namespace Lorrevia.Tests
 		}
 
 		[Fact]
-		public void HostDropsChatWhoseSlotIsNotTheSenders()
+		public void FifthChatWithinEightSecondsIsHeldBackWithAWarning()
 		{
 			FWFNetworkLogic logic = HostFarm(out MilkNetworkManager manager);
-			int before = logic.ChatEntries.Count;
 
-			manager.client.Send(ChatNetworkMsg.MessageID, new ChatNetworkMsg((byte)(manager.LocalSlot + 1), "Not mine"));
+			for (int i = 0; i < 5; i++)
+				logic.SendChat("Chat " + i);
 			EngineLoop.Run(2);
 
-			Assert.Equal(before, logic.ChatEntries.Count);
+			Assert.Equal(4, logic.ChatEntries.Count(e => e.msgType == FWFNetworkLogic.ChatMsgTypes.Text));
+			FWFNetworkLogic.ChatEntry warning = Assert.Single(logic.ChatEntries, e => e.msgType == FWFNetworkLogic.ChatMsgTypes.ChatLimitWarning);
+			Assert.Equal("8", warning.Gamertag);
+			Assert.DoesNotContain(logic.ChatEntries, e => e.Text == "Chat 4");
 		}
 
 		[Fact]

@@ -15,7 +15,7 @@ namespace UnityEngine
 
         public static bool operator ==(Vector4 a, Vector4 b)
         {
-            Vector4 d = a - b;
+            var d = new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
             return d.x * d.x + d.y * d.y + d.z * d.z + d.w * d.w < 1E-05f * 1E-05f;
         }
         public static bool operator !=(Vector4 a, Vector4 b) => !(a == b);
