@@ -46,9 +46,6 @@ namespace Lorrevia.Tests
 			}
 		}
 
-		// The player's config (internal to the game assembly).
-		static readonly Type GameConfig = typeof(MilkNetworkManager).Assembly.GetType("Config.GameConfig");
-
 		readonly string steamDir = Directory.CreateTempSubdirectory("lorrevia-steam").FullName;
 		readonly string dataDir = Directory.CreateTempSubdirectory("lorrevia-data").FullName;
 		readonly GameObject prefabs;
@@ -70,7 +67,7 @@ namespace Lorrevia.Tests
 
 		public void Dispose()
 		{
-			GameConfig.GetMethod("ClearInstance").Invoke(null, null);
+			Config.GameConfig.ClearInstance();
 			GameManager.Clear();
 			if (PlatformInterface.Instance != null)
 				PlatformInterface.Instance.Dispose();
@@ -101,8 +98,8 @@ namespace Lorrevia.Tests
 			// PressAToStart.PlayerChosen: the main player and its config.
 			GameManager.Clear();
 			GameManager.SetMainPlayer(gamer.PlayerIndex);
-			GameConfig.GetMethod("InitInstance").Invoke(null, new object[] { gamer.PlayerIndex });
-			RunUntil(() => (bool)GameConfig.GetProperty("Initialized").GetValue(null));
+			Config.GameConfig.InitInstance(gamer.PlayerIndex);
+			RunUntil(() => Config.GameConfig.Initialized);
 			List<ISignedInGamer> players = new List<ISignedInGamer> { gamer };
 			ISessionProperties properties = NetworkInterface.Instance.CreateSessionProperties();
 			properties[0] = 79;
@@ -141,7 +138,7 @@ namespace Lorrevia.Tests
 			player.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
 			manager = new GameObject("MilkNetworkManager").AddComponent<MilkNetworkManager>();
 			manager.playerPrefab = player;
-			manager.ServerObjectPrefab = Prefab("NetworkServer", typeof(MilkNetworkServerBehaviour), typeof(FWFNetworkLogicBehaviour), typeof(MilkNetworkManager).Assembly.GetType("FWFNetworkServerBehaviour"));
+			manager.ServerObjectPrefab = Prefab("NetworkServer", typeof(MilkNetworkServerBehaviour), typeof(FWFNetworkLogicBehaviour), typeof(FWFNetworkServerBehaviour));
 			FWFNetworkLogic logic = new FWFNetworkLogic(manager);
 			manager.SetSession(session);
 			session.InitializeTransport(manager);

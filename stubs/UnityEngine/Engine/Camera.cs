@@ -16,8 +16,8 @@ namespace UnityEngine
         private float? m_Aspect;
 
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
+        private readonly float nearClipPlane = 0.3f;
+        private readonly float farClipPlane = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }

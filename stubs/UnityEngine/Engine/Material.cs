@@ -40,7 +40,7 @@ namespace UnityEngine
         private readonly HashSet<string> keywords = new HashSet<string>();
         private readonly Dictionary<string, string> tags = new Dictionary<string, string>();
 
-        public Shader shader { get; set; }
+        private readonly Shader shader;
 
         public Material(Shader shader) { this.shader = shader; }
 

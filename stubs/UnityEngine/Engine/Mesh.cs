@@ -15,7 +15,7 @@ namespace UnityEngine
         private readonly List<int[]> subMeshes = new List<int[]> { new int[0] };
 
         public bool isReadable { get; private set; } = true;
-        public Bounds bounds { get; set; }
+        public Bounds bounds { get; private set; }
         public int vertexCount => m_Vertices.Length;
 
         public Vector3[] vertices { get => (Vector3[])m_Vertices.Clone(); set => m_Vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); }

@@ -24,8 +24,6 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public TextureFormat format { get; private set; }
-
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             Resize(width, height, textureFormat, mipChain);
@@ -40,11 +38,7 @@ namespace UnityEngine
             return true;
         }
 
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            this.format = format;
-            return Resize(width, height);
-        }
+        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) => Resize(width, height);
 
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors) { }
 
@@ -58,7 +52,7 @@ namespace UnityEngine
         private static readonly List<RenderTexture> pool = new List<RenderTexture>();
 
         public RenderTextureFormat format { get; set; }
-        public int depth { get; set; }
+        private int depth;
         public bool autoGenerateMips { get; set; } = true;
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)

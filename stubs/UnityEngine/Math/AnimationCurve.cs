@@ -24,12 +24,6 @@ namespace UnityEngine
             Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
         }
 
-        public Keyframe[] keys
-        {
-            get => (Keyframe[])m_Keys.Clone();
-            set { m_Keys = (Keyframe[])(value ?? new Keyframe[0]).Clone(); Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time)); }
-        }
-
         public int length => m_Keys.Length;
 
         public Keyframe this[int index] => m_Keys[index];

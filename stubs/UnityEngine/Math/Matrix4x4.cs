@@ -70,8 +70,6 @@ namespace UnityEngine
             }
         }
 
-        public Matrix4x4 inverse => Inverse(this);
-
         public static Matrix4x4 Rotate(Quaternion q)
         {
             float x = q.x, y = q.y, z = q.z, w = q.w;

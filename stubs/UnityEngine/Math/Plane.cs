@@ -3,8 +3,8 @@ namespace UnityEngine
 {
     public struct Plane
     {
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
+        public Vector3 normal { get; }
+        public float distance { get; }
 
         public Plane(Vector3 inNormal, Vector3 inPoint)
         {
@@ -17,15 +17,13 @@ namespace UnityEngine
 
     public struct Ray
     {
-        private Vector3 m_Direction;
-
         public Ray(Vector3 origin, Vector3 direction)
         {
             this.origin = origin;
-            m_Direction = direction.normalized;
+            this.direction = direction.normalized;
         }
 
-        public Vector3 origin { get; set; }
-        public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
+        public Vector3 origin { get; }
+        public Vector3 direction { get; }
     }
 }
