@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Random: a seeded generator with Unity's ranges (int max exclusive, float both inclusive).
+// Stand-in for UnityEngine.Random: one shared generator with Unity's ranges (int max exclusive, float both inclusive).
 namespace UnityEngine
 {
     public static class Random
