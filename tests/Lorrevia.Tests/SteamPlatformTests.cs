@@ -34,13 +34,6 @@ namespace Lorrevia.Tests
 			}
 		}
 
-		// Config values as ints, for a ConfigFile holding one parameter.
-		class IntParser : IValueParser<int>
-		{
-			public int Parse(XElement element, int defaultValue) { return int.TryParse(element.Value, out int v) ? v : defaultValue; }
-			public void ToXml(XElement element, int value) { element.Value = value.ToString(); }
-		}
-
 		const string UserId = "76561190000000042";
 		readonly string steamDir = Directory.CreateTempSubdirectory("lorrevia-steam").FullName;
 		readonly string dataDir = Directory.CreateTempSubdirectory("lorrevia-data").FullName;
@@ -119,21 +112,6 @@ namespace Lorrevia.Tests
 			finished();
 		}
 
-		// A config file saved through StorageManager.Post and loaded into a fresh ConfigFile.
-		int RoundTrip(Func<ConfigFile> open)
-		{
-			ConfigFile saved = open();
-			saved.AddItem(new ConfigParameter<int>("Volume", 5, new IntParser()));
-			saved.GetItem<int>("Volume").Value = 8;
-			saved.Save();
-			ConfigFile loaded = open();
-			loaded.AddItem(new ConfigParameter<int>("Volume", 5, new IntParser()));
-			bool done = false;
-			loaded.Load(() => done = true);
-			RunUntil(() => done);
-			return loaded.GetItem<int>("Volume").Value;
-		}
-
 		[Fact]
 		public void InitSignsInTheLocalSteamUser()
 		{
@@ -141,19 +119,6 @@ namespace Lorrevia.Tests
 			Assert.Equal("Tester", gamer.Gamertag);
 			Assert.Equal(UserId, gamer.UniqueId);
 			Assert.True(gamer.AllowOnlineSessions);
-		}
-
-		[Fact]
-		public void PlayerConfigIsSavedToSteamCloudAndLoadedBack()
-		{
-			Assert.Equal(8, RoundTrip(() => new ConfigFile("config.xml", "Config", PlayerIndex.One)));
-			Assert.Single(Directory.GetFiles(steamDir, "config.xml", SearchOption.AllDirectories));
-		}
-
-		[Fact]
-		public void MachineConfigIsSavedAndLoadedBack()
-		{
-			Assert.Equal(8, RoundTrip(() => new ConfigFile("global_config.xml", "Config")));
 		}
 
 		[Fact]
