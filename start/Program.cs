@@ -44,7 +44,7 @@ namespace Lorrevia.Start
 				if (SceneManager.GetActiveScene().name != scene)
 				{
 					scene = SceneManager.GetActiveScene().name;
-					Console.WriteLine("[start] Active scene: " + scene);
+					Console.WriteLine("[start] Active scene: " + scene + " (menu start panel: " + MenuScreenScript.StartPanel + ")");
 				}
 				next += frameTicks;
 				long wait = (next - clock.ElapsedTicks) * 1000 / Stopwatch.Frequency;
@@ -62,7 +62,7 @@ namespace Lorrevia.Start
 		/// switch and GameInitScript loads NextScene until the switch destroys it; and the jukebox whose mixer group
 		/// gives OnConfigLoaded the mixer it sets the volumes on (JukeboxScript.MainMixer before a stage exists; the
 		/// jukebox follows the main camera's listener). Like a scene load, every field is set before the objects wake
-		/// up. GameInitScript is internal to the game, so it is added by name, as the scene refers to it. The mixer
+		/// up. The mixer
 		/// asset is a blank stand-in mixer.
 		/// </summary>
 		private static void LoadBootScene()
@@ -87,11 +87,10 @@ namespace Lorrevia.Start
 			error.SetActive(false);
 			TextMeshProUGUI text = new GameObject("Text").AddComponent<TextMeshProUGUI>();
 			text.transform.SetParent(error.transform);
-			Type scriptType = typeof(GameInit).Assembly.GetType("GameInitScript", true);
-			Component script = boot.AddComponent(scriptType);
-			scriptType.GetField("NextScene").SetValue(script, "MainMenu");
-			scriptType.GetField("ErrorObject").SetValue(script, error);
-			scriptType.GetField("Text").SetValue(script, text);
+			GameInitScript script = boot.AddComponent<GameInitScript>();
+			script.NextScene = "MainMenu";
+			script.ErrorObject = error;
+			script.Text = text;
 
 			jukebox.SetActive(true);
 			init.SetActive(true);

@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Lorrevia.Game;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Lorrevia.Tests
+{
+	// One run of the player on the stand-ins, as the start does it: temp Steam and data folders, the boot scene
+	// (camera, jukebox, GameInit with GameInitScript), frames, and Application.Quit at the end (OnApplicationQuit
+	// saves and shuts the platform down).
+	internal sealed class PlayerRun : IDisposable
+	{
+		// Unity sets BaseGameInit's once-per-process flag once per player; every test is a new player run.
+		sealed class NewProcess : GameInit
+		{
+			internal static void Clear() { initialized = false; }
+		}
+
+		public const string UserId = "76561190000000077";
+		public readonly string SteamDir = Directory.CreateTempSubdirectory("lorrevia-steam").FullName;
+		readonly string dataDir = Directory.CreateTempSubdirectory("lorrevia-data").FullName;
+		readonly Dictionary<string, string> saved = new Dictionary<string, string>();
+
+		public GameObject ErrorObject;
+		public TextMeshProUGUI ErrorText;
+
+		public PlayerRun(string appId = null)
+		{
+			Set("LORREVIA_STEAM_DIR", SteamDir);
+			Set("LORREVIA_DATA_DIR", dataDir);
+			Set("LORREVIA_STEAM_APPID", appId);
+			Set("LORREVIA_STEAM_USER_ID", UserId);
+			Set("LORREVIA_STEAM_USER_NAME", "Tester");
+			Set("LORREVIA_EXTERNAL_IP_URL", "http://localhost:9/");
+			EngineLoop.Reset();
+			NewProcess.Clear();
+		}
+
+		void Set(string name, string value)
+		{
+			saved[name] = Environment.GetEnvironmentVariable(name);
+			Environment.SetEnvironmentVariable(name, value);
+		}
+
+		// A file in the user's Steam Cloud folder (where the game's storage keeps config.xml, farms.xml, ...).
+		public string CloudFile(string name)
+		{
+			return Path.Combine(SteamDir, "0", UserId, "remote", name);
+		}
+
+		// The boot scene, loaded as the start loads it (GameInit on its own object, which survives the scene switch):
+		// fields are set before the objects wake up.
+		public void Boot()
+		{
+			AddCameraAndJukebox();
+			new GameObject("GameInit").AddComponent<GameInit>();
+			GameObject boot = new GameObject("Boot");
+			boot.SetActive(false);
+			ErrorObject = new GameObject("Error");
+			ErrorObject.transform.SetParent(boot.transform);
+			ErrorObject.SetActive(false);
+			ErrorText = new GameObject("Text").AddComponent<TextMeshProUGUI>();
+			ErrorText.transform.SetParent(ErrorObject.transform);
+			GameInitScript script = boot.AddComponent<GameInitScript>();
+			script.NextScene = "MainMenu";
+			script.ErrorObject = ErrorObject;
+			script.Text = ErrorText;
+			boot.SetActive(true);
+		}
+
+		// The main camera and the jukebox whose mixer (a blank stand-in mixer) the volumes are set on.
+		public static void AddCameraAndJukebox()
+		{
+			GameObject camera = new GameObject("Main Camera");
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
+			camera.AddComponent<AudioListener>();
+			GameObject jukebox = new GameObject("Jukebox");
+			jukebox.SetActive(false);
+			jukebox.AddComponent<JukeboxScript>().MixerGroup = new AudioMixer().FindMatchingGroups("Master")[0];
+			jukebox.SetActive(true);
+		}
+
+		public void BootToMainMenu()
+		{
+			Boot();
+			RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu" && Config.GlobalConfig.Instance.ConfigLoaded);
+		}
+
+		// Runs frames until done holds; storage work runs on the task worker, so this also waits on the clock.
+		public static void RunUntil(Func<bool> done)
+		{
+			Stopwatch clock = Stopwatch.StartNew();
+			while (!done())
+			{
+				Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
+				EngineLoop.Step();
+				Thread.Sleep(1);
+			}
+		}
+
+		public void Dispose()
+		{
+			// Statics outlive a run in one test process: the player's config and farm index are let go (saved into
+			// this run's folders) before the quit, so the next run starts without them, as a new process does.
+			Config.GameConfig.ClearInstance();
+			global::Logic.Mode.FarmManager.ClearInstance();
+			Application.Quit();
+			EngineLoop.Reset();
+			foreach (KeyValuePair<string, string> setting in saved)
+				Environment.SetEnvironmentVariable(setting.Key, setting.Value);
+			Directory.Delete(SteamDir, true);
+			Directory.Delete(dataDir, true);
+		}
+	}
+
+	// Job 1 (issue 11): GameInit boots the game on the stand-ins and switches to the MainMenu scene.
+	public class BootTests
+	{
+		[Fact]
+		public void GameInitBootsToTheMainMenu()
+		{
+			using (PlayerRun run = new PlayerRun())
+			{
+				run.Boot();
+				Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(GoogleAnalyticsV4)));
+				PlayerRun.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu" && Config.GlobalConfig.Instance.ConfigLoaded);
+				Assert.False(GameInit.Instance.InitializationError);
+				Assert.False(GameInit.Instance.DedicatedServer);
+				Assert.Equal("Tester", PlatformInterface.Instance.GetGamer(PlayerIndex.One).Gamertag);
+				Assert.True(ShopManager.GetItemCount(ShopItemType.Crop) > 0);
+				Assert.Equal(Localization.GetSpriteText("Game_Coins"), Localization.GetSnippet("{Coins}"));
+				Assert.True(GameInit.Instance != null, "GameInit survives the scene switch");
+			}
+		}
+
+		// The app id check stays in force: a client that runs another app id fails the boot and shows the error.
+		[Fact]
+		public void AnotherAppIdShowsTheInitializationError()
+		{
+			using (PlayerRun run = new PlayerRun("480"))
+			{
+				run.Boot();
+				EngineLoop.Step();
+				Assert.True(GameInit.Instance.InitializationError);
+				Assert.True(run.ErrorObject.activeSelf);
+				Assert.Contains("Error initializing Steam", run.ErrorText.text);
+			}
+		}
+	}
+}

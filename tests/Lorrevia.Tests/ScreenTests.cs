@@ -1,0 +1,171 @@
+using System;
+using System.IO;
+using System.Xml.Linq;
+using Logic.Mode;
+using Lorrevia.Game.Tasks;
+using Lorrevia.GameUtils.Mode;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Lorrevia.Tests
+{
+	// Jobs 7, 11, 58, 62 and the stage of job 11 (issue 10): the menu screens and the stage on a booted game. The MainMenu scene holds what the code
+	// expects of it (the menu object with PanelManager, MenuScreenScript and its Canvas; the camera and jukebox);
+	// panels are prefabs that Resources does not have, so each test builds the panel as its prefab is built and
+	// pushes it, as PanelManager.Push does after instantiating it.
+	public class ScreenTests : IDisposable
+	{
+		readonly PlayerRun run = new PlayerRun();
+
+		public ScreenTests()
+		{
+			run.BootToMainMenu();
+			PlayerRun.AddCameraAndJukebox();
+			GameObject menu = new GameObject("Menu");
+			menu.SetActive(false);
+			new GameObject("Canvas", typeof(Canvas)).transform.SetParent(menu.transform);
+			menu.AddComponent<PanelManager>();
+			menu.AddComponent<MenuScreenScript>();
+			menu.SetActive(true);
+			EngineLoop.Step();
+		}
+
+		public void Dispose()
+		{
+			WaitForStorage();
+			run.Dispose();
+		}
+
+		static T Push<T>(string name, Action<GameObject> content = null) where T : MilkPanel
+		{
+			GameObject go = new GameObject(name);
+			go.SetActive(false);
+			T panel = go.AddComponent<T>();
+			panel.QuickActions = new ActionData[0];
+			content?.Invoke(go);
+			PanelManager.Instance.Push(go);
+			EngineLoop.Step();
+			return panel;
+		}
+
+		static T Child<T>(GameObject parent, string name) where T : Component
+		{
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(parent.transform);
+			return go.AddComponent<T>();
+		}
+
+		static void WaitForStorage()
+		{
+			PlayerRun.RunUntil(() => TaskManager.Instance.PendingTaskCount == 0);
+			EngineLoop.Step();
+		}
+
+		// The title screen: clicking it signs in the main player and opens their config.xml and farms.xml.
+		void PressStart()
+		{
+			Push<PressAToStart>("UI/Menu/Title").ActionClick();
+			PlayerRun.RunUntil(() => Config.GameConfig.Initialized && FarmManager.Instance.Initialized);
+		}
+
+		[Fact]
+		public void TitleSignsInTheMainPlayerAndLoadsTheirFiles()
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(run.CloudFile("config.xml")));
+			File.WriteAllText(run.CloudFile("config.xml"), "<Config><Game><InvertY>true</InvertY></Game></Config>");
+			File.WriteAllText(run.CloudFile("farms.xml"), "<Farms><BannedPlayers><Player id=\"76561190000000099\" /></BannedPlayers></Farms>");
+			PressStart();
+			Assert.Equal(Lorrevia.PlayerIndex.One, GameManager.MainPlayerIndex);
+			Assert.True(Config.GameConfig.GameConfigSection.InvertY);
+			Assert.True(FarmManager.Instance.BannedPlayers.ContainsKey("76561190000000099"));
+		}
+
+		[Fact]
+		public void PlayFarmSetsUpTheGameAndRoundOfALocalFarm()
+		{
+			PressStart();
+			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
+			farm.SetPlayMode(PlayMode.Local);
+			WaitForStorage();
+			MainScreen.PlayFarm(farm);
+			FarmWithFriendsGameData data = GameManager.GetGameData<FarmWithFriendsGameData>();
+			Assert.Same(farm, data.Farm);
+			Assert.False(data.IsOnline);
+			StageParameters stage = GameManager.GetCurrentRound<FarmWithFriendsGameRound>().StageParameters;
+			Assert.Same(farm, stage.Farm);
+			LocalPlayerSelection player = Assert.IsType<LocalPlayerSelection>(Assert.Single(stage.Players));
+			Assert.Equal(Lorrevia.PlayerIndex.One, player.PlayerIndex);
+			Assert.Equal(PlayerPermissions.Owner, player.Permissions);
+			Assert.Equal(StageLoader.Sections.Stage, StageLoader.LoadSection);
+		}
+
+		// The stage of a local farm, as far as the stand-ins go: its audio mixer is an asset of an asset bundle, and
+		// the stand-ins have no bundles, so BaseStageScript.Awake gets the code's not-found answer (null), throws on
+		// it and StageScript never starts loading the farm.
+		[Fact]
+		public void StageStopsAtItsMissingMixerBundle()
+		{
+			PressStart();
+			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
+			farm.SetPlayMode(PlayMode.Local);
+			MainScreen.PlayFarm(farm);
+			GameObject stage = new GameObject("Stage");
+			stage.SetActive(false);
+			StageScript script = stage.AddComponent<StageScript>();
+			script.MixerAssetBundleId = "Audio";
+			script.MixerId = "MainMixer";
+			stage.SetActive(true);
+			EngineLoop.Run(10);
+			Assert.True(BaseStageScript.HasInstance);
+			Assert.Null(StageScript.Instance);
+			Assert.False(script.Loaded);
+			Assert.Equal(BaseStageScript.BaseStageState.Loading, script.BaseState);
+			// The scene unload, so that quitting meets no half-built stage.
+			UnityEngine.Object.DestroyImmediate(stage);
+		}
+
+		[Fact]
+		public void AudioSettingsApplySavesTheConfig()
+		{
+			PressStart();
+			SettingsAudioScreen screen = Push<SettingsAudioScreen>("UI/Menu/SettingsAudio", go =>
+			{
+				foreach (string name in new[] { "Sound", "Music", "Menu", "Chat" })
+					Child<Slider>(go, "Slider|" + name);
+				Child<MilkUISelector>(go, "Selector|ChatSettings").onValueChanged = new MilkUISelectorEvent();
+			});
+			GameObject.Find("Slider|Sound").GetComponent<Slider>().value = 0.25f;
+			screen.ActionBack();
+			WaitForStorage();
+			XElement sound = XDocument.Load(run.CloudFile("config.xml")).Root.Element("Sound");
+			Assert.Equal(0.25f, float.Parse(sound.Element("Sound").Value, System.Globalization.CultureInfo.InvariantCulture));
+			Assert.IsType<PressAToStart>(PanelManager.Instance.CurrentPanel);
+		}
+
+		// The tractor screen: Start stops at its preview model (bundle "base", which the stand-ins do not have), after
+		// taking its copy of the avatar's vehicle. Apply puts the copy into the avatar, saves farms.xml and grants
+		// the award; its exit then needs the preview that was never built.
+		[Fact]
+		public void VehicleApplySavesTheAvatarAndGrantsTheAward()
+		{
+			PressStart();
+			new GameObject("VehiclePreview");
+			CustomizeVehicleScreen screen = Push<CustomizeVehicleScreen>("UI/Menu/CustomizeVehicle", go =>
+			{
+				CustomizeVehicleScreen panel = go.GetComponent<CustomizeVehicleScreen>();
+				panel.CategoryButtonGrid = new GameObject("Categories").transform;
+				panel.CategoryButtonGrid.SetParent(go.transform);
+				panel.ButtonGrid = new GameObject("Items").transform;
+				panel.ButtonGrid.SetParent(go.transform);
+			});
+			Assert.False(File.Exists(run.CloudFile("farms.xml")));
+			Assert.Throws<NullReferenceException>(screen.ActionApply);
+			WaitForStorage();
+			XElement vehicle = XDocument.Load(run.CloudFile("farms.xml")).Root.Element("Avatar").Element("Vehicle");
+			Assert.Equal(FarmManager.Instance.Avatar.VehicleSelection.Body.FullId, (string)vehicle.Attribute("body"));
+			Steamworks.SteamUserStats.GetAchievement("customize_tractor", out bool unlocked);
+			Assert.True(unlocked);
+		}
+	}
+}
