@@ -57,6 +57,8 @@ namespace Lorrevia.Tests
 		[Fact]
 		public void GameTipsHandsOutEveryTipOncePerPass()
 		{
+			// A fresh session: GameTips keeps its loaded asset (and its place in the pass) in a static.
+			typeof(GameTips).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 			HashSet<string> seen = new HashSet<string>();
 			for (int i = 0; i < 3; i++)
 			{

@@ -37,7 +37,7 @@ namespace Lorrevia.Tests
 			run.Dispose();
 		}
 
-		static T Push<T>(string name, Action<GameObject> content = null) where T : MilkPanel
+		internal static T Push<T>(string name, Action<GameObject> content = null) where T : MilkPanel
 		{
 			GameObject go = new GameObject(name);
 			go.SetActive(false);
@@ -49,14 +49,14 @@ namespace Lorrevia.Tests
 			return panel;
 		}
 
-		static T Child<T>(GameObject parent, string name) where T : Component
+		internal static T Child<T>(GameObject parent, string name) where T : Component
 		{
 			GameObject go = new GameObject(name);
 			go.transform.SetParent(parent.transform);
 			return go.AddComponent<T>();
 		}
 
-		static void WaitForStorage()
+		internal static void WaitForStorage()
 		{
 			PlayerRun.RunUntil(() => TaskManager.Instance.PendingTaskCount == 0);
 			EngineLoop.Step();

@@ -1,0 +1,308 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Config;
+using Logic.Events;
+using Logic.Farm;
+using Logic.Mode;
+using Lorrevia.Game;
+using Lorrevia.Game.Network;
+using Lorrevia.Game.Steam;
+using Lorrevia.Game.Tasks;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Lorrevia.Tests
+{
+	// Jobs 12, 18 and 80 on the platform as BaseGameInit starts it, with the catalogs loaded as GameInit.Preload loads
+	// them and the profile opened as PressAToStart.PlayerChosen opens it.
+	public class MiscJobTests : SteamStorageTest
+	{
+		public MiscJobTests()
+		{
+			ShopManager.RefreshCollection();
+			CharacterManager.RefreshCollection();
+			VehicleManager.RefreshCollection();
+			PetManager.RefreshCollection();
+			EventManager.RefreshCollection();
+			QuestLoreData.Preload();
+			DLCManager.RefreshCollection();
+			GameConfig.InitInstance(PlayerIndex.One);
+			FarmManager.Initialize(PlayerIndex.One);
+			RunUntil(() => GameConfig.Initialized && FarmManager.Instance.Initialized);
+		}
+
+		public override void Dispose()
+		{
+			WaitForStorage();
+			FarmManager.ClearInstance();
+			base.Dispose();
+		}
+
+		// A player as StageScript.LoadPlayer makes one (inactive: no frame runs it).
+		static LocalPlayerScript Player(PlayerPermissions permissions, bool isFarmOwner)
+		{
+			GameObject go = new GameObject("Player");
+			go.SetActive(false);
+			LocalPlayerScript player = go.AddComponent<LocalPlayerScript>();
+			FarmManager manager = FarmManager.Instance;
+			player.SetSelection(new LocalPlayerSelection(PlayerIndex.One, isFarmOwner, 0, manager.Avatar, manager.PlayerExperience, manager.PlayerEffort, permissions, new PlayerSpawnInfo(Vector3.zero, 0)));
+			return player;
+		}
+
+		// Job 80: the signed-in Steam user, gamers read back from saved data (SteamPlatformInterface.ReadGamer), and
+		// the friend check that LocalFarmHeader's friend permissions rest on (the stand-in's friend list is empty).
+		[Fact]
+		public void SignedInUserKnowsItselfAndNoOneElseAsFriend()
+		{
+			var user = Assert.IsType<SteamSignedInGamer>(PlatformInterface.Instance.GetGamer(PlayerIndex.One));
+			Assert.Equal("Owner", user.Gamertag);
+			Assert.Equal("76561190000000044", user.UniqueId);
+			Assert.Null(user.MainGamepad);
+
+			IGamer self = PlatformInterface.Instance.ReadGamer(PlayerIndex.One, PlatformInterface.Instance.WriteGamer(user));
+			IGamer stranger = PlatformInterface.Instance.ReadGamer(PlayerIndex.One, "76561190000000099:Stranger");
+			Assert.IsType<SteamFriendGamer>(stranger);
+			Assert.Equal("Stranger", stranger.Gamertag);
+			Assert.Equal("76561190000000099", stranger.UniqueId);
+			Assert.True(user.IsFriend(self));
+			Assert.False(user.IsFriend(stranger));
+			Assert.Empty(user.GetFriends());
+			// No avatar image is known for the stranger and no profile request is pending.
+			Assert.Null(stranger.GetTexture(GamerTextureSize.Medium));
+
+			Assert.True(FarmManager.Instance.CreateFarm("Sunny Acres", out LocalFarmHeader header));
+			header.SetPermissions(PlayerPermissions.Build, PlayerPermissions.Harvest);
+			Assert.Equal(PlayerPermissions.Harvest, header.GetPermissionsForPlayer(stranger));
+			Assert.Equal(PlayerPermissions.Owner, header.GetPermissionsForPlayer(self));
+		}
+
+		// Job 12, the part that runs: FarmScript's autosave timer stops at StageScript.Instance (null on the stand-ins,
+		// see MiscStageJobTests), so this is the explicit FarmData.Save it calls: a save while one is pending is
+		// refused, and a write that fails raises OnSaveError (the route to the SaveError menu) and frees the farm
+		// for the next save.
+		[Fact]
+		public void SaveIsRefusedWhilePendingAndAFailedWriteRaisesTheSaveError()
+		{
+			Assert.True(FarmManager.Instance.CreateFarm("Sunny Acres", out LocalFarmHeader header));
+			WaitForStorage();
+			FarmData farm = null;
+			header.LoadFarm((data, ok) => farm = ok ? data : null);
+			RunUntil(() => farm != null);
+			var errors = new List<Exception>();
+			farm.OnSaveError += errors.Add;
+
+			Assert.Equal(FarmData.SaveError.None, farm.Save());
+			Assert.Equal(FarmData.SaveError.SavePending, farm.Save());
+			RunUntil(() => !farm.SavePending);
+			Assert.Empty(errors);
+
+			// The farm file's place is taken by a folder: the storage cannot write it.
+			string file = StoredFile("farm_0.data");
+			File.Delete(file);
+			Directory.CreateDirectory(file);
+			Assert.Equal(FarmData.SaveError.None, farm.Save());
+			RunUntil(() => !farm.SavePending);
+			Assert.Single(errors);
+			Assert.Equal(FarmData.SaveError.None, farm.Save());
+			RunUntil(() => !farm.SavePending);
+			Assert.Equal(2, errors.Count);
+			Directory.Delete(file);
+		}
+
+		// Job 18, as far as it runs without the stage: the tile under the player comes from StageScript.Instance
+		// (LocalPlayerScript.UpdateFarmTiles), which stays null on the stand-ins, so the choice is the no-tile one:
+		// the shop for a player allowed to buy, a refusal (reported once per 0.6 s) for one who is not.
+		[Fact]
+		public void ContextualActionWithNoTileOffersTheShopByPermission()
+		{
+			// Past the first 0.6 s of the run (the rate limit counts from time 0).
+			EngineLoop.Run(60);
+			LocalPlayerScript owner = Player(PlayerPermissions.Owner, true);
+			Assert.True(owner.ContextualAction(false, false));
+			Assert.Equal(PlayerAvailableAction.Shop, owner.AvailableAction);
+
+			LocalPlayerScript guest = Player(PlayerPermissions.Harvest, false);
+			var failures = new List<FailedActionReason>();
+			guest.OnFailedAction += failures.Add;
+			Assert.False(guest.ContextualAction(false, false));
+			Assert.Equal(PlayerAvailableAction.BuyShopItemDenied, guest.AvailableAction);
+			Assert.Empty(failures);
+			Assert.False(guest.ContextualAction(true, false));
+			Assert.False(guest.ContextualAction(true, false));
+			Assert.Equal(new[] { FailedActionReason.NotPermitted }, failures);
+			EngineLoop.Run(40);
+			Assert.False(guest.ContextualAction(true, false));
+			Assert.Equal(2, failures.Count);
+		}
+	}
+
+	// Jobs 16, 72 and 73 on a booted game (PlayerRun) with the MainMenu scene's menu object, as ScreenTests sets it up.
+	public class MiscStageJobTests : IDisposable
+	{
+		readonly PlayerRun run = new PlayerRun();
+
+		public MiscStageJobTests()
+		{
+			run.BootToMainMenu();
+			PlayerRun.AddCameraAndJukebox();
+			GameObject menu = new GameObject("Menu");
+			menu.SetActive(false);
+			new GameObject("Canvas", typeof(Canvas)).transform.SetParent(menu.transform);
+			menu.AddComponent<PanelManager>();
+			menu.AddComponent<MenuScreenScript>();
+			menu.SetActive(true);
+			EngineLoop.Step();
+			// The title screen signs in the main player and opens their config.xml and farms.xml.
+			GameObject title = new GameObject("UI/Menu/Title");
+			title.SetActive(false);
+			title.AddComponent<PressAToStart>().QuickActions = new ActionData[0];
+			PanelManager.Instance.Push(title);
+			EngineLoop.Step();
+			title.GetComponent<PressAToStart>().ActionClick();
+			PlayerRun.RunUntil(() => GameConfig.Initialized && FarmManager.Instance.Initialized);
+		}
+
+		public void Dispose()
+		{
+			WaitForStorage();
+			run.Dispose();
+		}
+
+		static void WaitForStorage()
+		{
+			PlayerRun.RunUntil(() => TaskManager.Instance.PendingTaskCount == 0);
+			EngineLoop.Step();
+		}
+
+		static T Child<T>(GameObject parent, string name) where T : Component
+		{
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(parent.transform);
+			return go.AddComponent<T>();
+		}
+
+		LocalFarmHeader CreateFarm()
+		{
+			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader header));
+			WaitForStorage();
+			return header;
+		}
+
+		// Job 73 from the farm list: FarmDetailsScreen (built as its prefab is) shows the farm's visibility and
+		// permissions in its selectors, and Back writes the chosen ones into the farm and farms.xml.
+		[Fact]
+		public void FarmDetailsBackSavesVisibilityAndPermissions()
+		{
+			LocalFarmHeader farm = CreateFarm();
+			farm.SetPermissions(PlayMode.Private, PlayerPermissions.Plant, PlayerPermissions.None);
+			GameObject go = new GameObject("UI/Menu/FarmDetails");
+			go.SetActive(false);
+			FarmDetailsScreen screen = go.AddComponent<FarmDetailsScreen>();
+			screen.QuickActions = new ActionData[0];
+			screen.TitleLabel = Child<TextMeshProUGUI>(go, "Title");
+			screen.InfoLabel = Child<TextMeshProUGUI>(go, "Info");
+			screen.LevelLabel = Child<TextMeshProUGUI>(go, "Level");
+			var selectors = new Dictionary<string, MilkUISelector>();
+			foreach (string name in new[] { "Visibility", "FriendPermissions", "GuestPermissions" })
+			{
+				selectors[name] = Child<MilkUISelector>(go, "Selector|" + name);
+				selectors[name].onValueChanged = new MilkUISelectorEvent();
+			}
+			PanelManager.Instance.Push(go);
+			EngineLoop.Step();
+			screen.SetFarm(farm);
+			Assert.Equal((int)PlayMode.Private, selectors["Visibility"].Value);
+			Assert.Equal((int)PlayerPermissions.Plant, selectors["FriendPermissions"].Value);
+			Assert.Equal("Meadow", screen.TitleLabel.text);
+
+			selectors["Visibility"].Value = (int)PlayMode.Public;
+			selectors["FriendPermissions"].Value = (int)PlayerPermissions.Build;
+			selectors["GuestPermissions"].Value = (int)PlayerPermissions.Harvest;
+			screen.ActionBack();
+			WaitForStorage();
+
+			Assert.Equal(PlayMode.Public, farm.PlayMode);
+			Assert.Equal(PlayerPermissions.Build, farm.FriendPermissions);
+			Assert.Equal(PlayerPermissions.Harvest, farm.PublicPermissions);
+			XElement saved = XDocument.Load(run.CloudFile("farms.xml")).Descendants().First(e => (string)e.Attribute("name") == "Meadow");
+			Assert.Equal("Harvest", (string)saved.Attribute("publicPermissions"));
+			Assert.Equal("Build", (string)saved.Attribute("friendPermissions"));
+		}
+
+		// Job 72, as far as it runs on the stand-ins (no microphone, so SteamSession never has voice to send, and one
+		// signed-in user, so no second peer to mute): the voice mode chosen in the audio settings switches Steam voice
+		// on or off (GameConfigSection.Apply) and reaches the network manager (its OnSettingsChanged, by broadcast).
+		[Fact]
+		public void VoiceChatModeReachesSteamAndTheNetworkManager()
+		{
+			MilkNetworkManager manager = new GameObject("MilkNetworkManager").AddComponent<MilkNetworkManager>();
+			EngineLoop.Step();
+			foreach (var mode in new[] { GameConfigSection.VoiceChatSettingsValues.Disabled, GameConfigSection.VoiceChatSettingsValues.PushToTalk })
+			{
+				GameObject go = new GameObject("UI/Menu/SettingsAudio");
+				go.SetActive(false);
+				SettingsAudioScreen screen = go.AddComponent<SettingsAudioScreen>();
+				screen.QuickActions = new ActionData[0];
+				foreach (string name in new[] { "Sound", "Music", "Menu", "Chat" })
+					Child<UnityEngine.UI.Slider>(go, "Slider|" + name);
+				MilkUISelector selector = Child<MilkUISelector>(go, "Selector|ChatSettings");
+				selector.onValueChanged = new MilkUISelectorEvent();
+				PanelManager.Instance.Push(go);
+				EngineLoop.Step();
+				selector.Value = (int)mode;
+				screen.ActionBack();
+				WaitForStorage();
+				Assert.Equal(mode, GameConfig.GameConfigSection.VoiceChatSettings);
+				Assert.Equal(mode, manager.VoiceSettings);
+				Assert.Equal(mode != GameConfigSection.VoiceChatSettingsValues.Disabled, NetworkInterface.Instance.VoiceEnabled);
+			}
+		}
+
+		// Job 16 through FarmScript.Update: the farm is ticked in whole seconds of (frame) time, the fraction left
+		// over being dropped. The stage stops at its missing mixer bundle (as in ScreenTests), so
+		// BaseStageScript.HasInstance holds while StageScript.Instance stays null: FarmDataView.Initialize throws on
+		// it, and the per-player ticks, the host's tick forwarding and the autosave (job 12) that follow in
+		// FarmScript.Tick end in the code's own catch.
+		[Fact]
+		public void FarmScriptTicksTheFarmInWholeSeconds()
+		{
+			bool loaded = false;
+			FarmData farm = CreateFarm().LoadFarm((data, ok) => loaded = ok);
+			PlayerRun.RunUntil(() => loaded);
+			GameObject stage = new GameObject("Stage");
+			stage.SetActive(false);
+			StageScript stageScript = stage.AddComponent<StageScript>();
+			stageScript.MixerAssetBundleId = "Audio";
+			stageScript.MixerId = "MainMixer";
+			stage.SetActive(true);
+			Assert.True(BaseStageScript.HasInstance);
+
+			GameObject farmObject = new GameObject("Farm");
+			FarmScript farmScript = farmObject.AddComponent<FarmScript>();
+			Assert.Throws<NullReferenceException>(() => farmScript.Initialize(farm));
+			Assert.Same(farm, farmScript.FarmData);
+			uint start = farm.WorldTicks;
+			var steps = new List<uint>();
+			for (int frame = 0; frame < 150; frame++)
+			{
+				uint before = farm.WorldTicks;
+				EngineLoop.Step();
+				if (farm.WorldTicks != before)
+					steps.Add(farm.WorldTicks - before);
+			}
+			// 2.5 s of frames: two ticks of one second each.
+			Assert.Equal(new uint[] { 1, 1 }, steps);
+			Assert.Equal(start + 2, farm.WorldTicks);
+
+			farmScript.Stop();
+			EngineLoop.Run(120);
+			Assert.Equal(start + 2, farm.WorldTicks);
+			UnityEngine.Object.DestroyImmediate(farmObject);
+			UnityEngine.Object.DestroyImmediate(stage);
+		}
+	}
+}
