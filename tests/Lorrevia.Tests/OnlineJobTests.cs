@@ -191,7 +191,7 @@ namespace Lorrevia.Tests
 		}
 	}
 
-	// Jobs 66, 68, 69 and 78 from the menu of a booted game (as ScreenTests boots it). The panels are prefabs that
+	// Jobs 66-69 and 78 from the menu of a booted game (as ScreenTests boots it). The panels are prefabs that
 	// Resources does not have, so each test builds the panel as its prefab is built and pushes it as
 	// PanelManager.Push does; "Network/MilkNetworkManager" is a prefab too, so hosting and joining stop where
 	// NetworkMenuScript instantiates it, and the tests check what the lobby holds up to there.
@@ -325,6 +325,7 @@ namespace Lorrevia.Tests
 			SteamAvailableSession lobby = Assert.Single(FindUserLobbies(PlayerRun.UserId));
 			Assert.Equal("Tester", lobby.HostGamertag);
 			Assert.Equal(15, lobby.OpenPublicGamerSlots);
+			Assert.Equal(79, lobby.SessionProperties[(int)SessionProperties.Version]);
 			Assert.Equal((int)PlayerPermissions.Quests, lobby.SessionProperties[(int)SessionProperties.PublicPermissions]);
 			Assert.Equal(farm.Money.ToReducedInt(MoneyTypes.Coins), lobby.SessionProperties[(int)SessionProperties.Money1]);
 			Assert.Same(farm, GameManager.GetGameData<FarmWithFriendsGameData>().Farm);

@@ -1,0 +1,435 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Config;
+using Logic.Events;
+using Logic.Farm;
+using Logic.Farm.Buildings;
+using Logic.Mode;
+using Lorrevia.Game;
+using Lorrevia.Utils;
+using UnityEngine;
+using Xunit;
+
+namespace Lorrevia.Tests
+{
+	// Jobs 20, 36-43, 49 and 75 on a farm made by the new-farm path, set up as FarmJobTests sets it up. StageScript.Instance
+	// stays null on the stand-ins (its mixer bundle is missing), so the screens and the local player's stage calls
+	// stop there; these tests run the part of each job under them (FarmData, buildings, players as the network
+	// makes remote ones).
+	public class GameplayJobTests : SteamStorageTest
+	{
+		readonly FarmData farm;
+		readonly PlayerScript owner;
+		FailedActionReason reason;
+
+		public GameplayJobTests()
+		{
+			ShopManager.RefreshCollection();
+			CharacterManager.RefreshCollection();
+			VehicleManager.RefreshCollection();
+			PetManager.RefreshCollection();
+			EventManager.RefreshCollection();
+			QuestLoreData.Preload();
+			DLCManager.RefreshCollection();
+			WelcomeMessageManager.Preload();
+			GameConfig.InitInstance(PlayerIndex.One);
+			FarmManager.Initialize(PlayerIndex.One);
+			RunUntil(() => GameConfig.Initialized && FarmManager.Instance.Initialized);
+
+			Assert.True(FarmManager.Instance.CreateFarm("Test Farm", out LocalFarmHeader header));
+			FarmData loaded = null;
+			header.LoadFarm((data, ok) => loaded = ok ? data : null);
+			RunUntil(() => loaded != null);
+			farm = loaded;
+			owner = Player(PlayerPermissions.Full, true);
+		}
+
+		public override void Dispose()
+		{
+			WaitForStorage();
+			FarmManager.ClearInstance();
+			base.Dispose();
+		}
+
+		static LocalPlayerSelection Selection(PlayerPermissions permissions, bool isFarmOwner)
+		{
+			FarmManager manager = FarmManager.Instance;
+			return new LocalPlayerSelection(PlayerIndex.One, isFarmOwner, 0, manager.Avatar, manager.PlayerExperience, manager.PlayerEffort, permissions, new PlayerSpawnInfo(Vector3.zero, 0));
+		}
+
+		// A player as StageScript.LoadPlayer makes one (inactive: no frame runs it).
+		static PlayerScript Player(PlayerPermissions permissions, bool isFarmOwner)
+		{
+			GameObject go = new GameObject("Player");
+			go.SetActive(false);
+			LocalPlayerScript player = go.AddComponent<LocalPlayerScript>();
+			player.SetSelection(Selection(permissions, isFarmOwner));
+			return player;
+		}
+
+		// A visitor as StageScript.LoadPlayer makes one for a network selection, on the parts of the Player prefab
+		// that it uses (its controller); the network calls it as the RPCs arrive.
+		static RemotePlayerScript RemotePlayer(Vector3 at)
+		{
+			GameObject go = new GameObject("RemotePlayer", typeof(CharacterController), typeof(MilkThirdPersonController));
+			go.transform.position = at;
+			RemotePlayerScript player = go.AddComponent<RemotePlayerScript>();
+			player.SetSelection(Selection(PlayerPermissions.Harvest, false));
+			return player;
+		}
+
+		static T Item<T>(string fullId) where T : FarmItemDefinition
+		{
+			T item = ShopManager.GetFarmItem<T>(fullId);
+			Assert.NotNull(item);
+			return item;
+		}
+
+		FarmTile Tile(int x, int y)
+		{
+			return farm.GetTile(new FarmTileId(GameGlobals.InitialChunk, new Int2(x, y)));
+		}
+
+		bool Do(WorkType work, FarmTile tile, FarmItemDefinition item = null, PlayerScript player = null)
+		{
+			return farm.Work(player ?? owner, true, tile, work, out reason, item, 0);
+		}
+
+		Building Place(string fullId, FarmTile tile)
+		{
+			Assert.True(Do(WorkType.Place, tile, Item<BuildingDefinition>(fullId)));
+			return farm.Buildings.OfType<Building>().Last(b => b.Definition.FullId == fullId);
+		}
+
+		void LevelUpTo(uint level)
+		{
+			while (farm.Experience.Level < level)
+				farm.EarnXp(100, null, false);
+		}
+
+		static void RunFrames(float seconds)
+		{
+			float end = Time.time + seconds;
+			while (Time.time < end)
+				EngineLoop.Step();
+		}
+
+		[Fact]
+		public void FarmhandIsHiredAndPicksTheWorkOfEachTile()
+		{
+			LevelUpTo(3);
+			Building shed = Place("BuildingFarmhand", Tile(3, 3));
+			Assert.True(shed.IsFarmhandPaid);
+			Assert.Equal(100u, shed.RemainingTime);
+			long coins = farm.Money.Coins;
+			// Each hire pays and adds an interval, up to four intervals of prepaid time.
+			for (int i = 0; i < 3; i++)
+				Assert.True(Do(WorkType.Harvest, Tile(3, 3)));
+			Assert.Equal(coins - 3 * 50, farm.Money.Coins);
+			Assert.Equal(400u, shed.RemainingTime);
+			Assert.False(Do(WorkType.Harvest, Tile(3, 3)));
+			Assert.Equal(FailedActionReason.BuildingNotReady, reason);
+
+			// The work the farmhand picks (FarmhandScript.CanWorkTile) and does with no player, as PerformWork does.
+			FarmTile crop = Tile(6, 3);
+			Assert.True(Do(WorkType.Plow, crop));
+			Assert.True(Do(WorkType.Place, crop, Item<CropDefinition>("CropBroccoli")));
+			Assert.True(FarmhandScript.CanWorkTile(crop.TileId, farm, out WorkType work));
+			Assert.Equal(WorkType.Refill, work);
+			Assert.True(farm.Work(null, true, crop, work, out reason));
+			Assert.False(FarmhandScript.CanWorkTile(crop.TileId, farm, out work));
+			farm.Tick(Item<CropDefinition>("CropBroccoli").GrowTime);
+			Assert.True(FarmhandScript.CanWorkTile(crop.TileId, farm, out work));
+			Assert.Equal(WorkType.Harvest, work);
+			Assert.True(farm.Work(null, true, crop, work, out reason));
+			Assert.Equal(FarmTileState.Gravel, crop.Floor);
+			Assert.True(FarmhandScript.CanWorkTile(crop.TileId, farm, out work));
+			Assert.Equal(WorkType.Plow, work);
+			Assert.False(FarmhandScript.CanWorkTile(Tile(7, 7).TileId, farm, out work));
+
+			// A long catch-up does not use up the paid time; live ticks do, then the farmhand stops.
+			Assert.Equal(400u, shed.RemainingTime);
+			for (int i = 0; i < 400 / 8; i++)
+				farm.Tick(8);
+			Assert.False(shed.IsFarmhandPaid);
+			Assert.Equal(Building.BuildingState.Ready, shed.State);
+		}
+
+		// Mounting and the fuel paid per tile of tractor work go through the stage (StageScript.Instance); the
+		// tank rules and the depot run here.
+		[Fact]
+		public void TractorIsRefueledAtTheGasDepot()
+		{
+			var driver = (LocalPlayerScript)owner;
+			Assert.Equal(0u, driver.Fuel);
+			Assert.False(driver.CanSwitchVehicle);
+			Building depot = Place("BuildingFuelDepot", Tile(10, 10));
+			Assert.Equal(1f, depot.ResourceProgress);
+
+			Assert.True(Do(WorkType.Harvest, Tile(10, 10)));
+			Assert.Equal(driver.MaxFuel, driver.Fuel);
+			Assert.Equal(GameGlobals.VehicleFuelCapacity(driver.Experience.Level), driver.Fuel);
+			Assert.Equal((500f - driver.MaxFuel) / 500f, depot.ResourceProgress);
+			Assert.True(driver.CanSwitchVehicle);
+			Assert.False(Do(WorkType.Harvest, Tile(10, 10)));
+			Assert.Equal(FailedActionReason.BuildingNotReady, reason);
+
+			farm.Tick(10);
+			Assert.Equal(Building.BuildingState.FuelReady, depot.State);
+			Assert.False(Do(WorkType.Harvest, Tile(11, 11)));
+			Assert.Equal(FailedActionReason.FuelTankIsFull, reason);
+		}
+
+		[Fact]
+		public void PetRespawnsNearItsOwner()
+		{
+			RemotePlayerScript walker = RemotePlayer(new Vector3(10, 0, 10));
+			GameObject go = new GameObject("Pet", typeof(Rigidbody));
+			PetScript pet = go.AddComponent<LocalPetScript>();
+			pet.Player = walker;
+			pet.Respawn();
+			walker.SetPet(pet);
+			Assert.Same(pet, walker.Pet);
+			float near = (pet.transform.position - walker.transform.position)._XZ().magnitude;
+			Assert.InRange(near, 0.5f, 0.8f);
+			Assert.Equal(PetScript.PetState.Idle, pet.State);
+
+			// Left far behind, the pet comes back beside its owner on its next frame.
+			var respawns = new List<Vector3>();
+			pet.OnRespawn += (from, to) => respawns.Add(to);
+			walker.transform.position = new Vector3(60, 0, 10);
+			EngineLoop.Step();
+			Assert.Single(respawns);
+			Assert.InRange((pet.transform.position - walker.transform.position)._XZ().magnitude, 0.5f, 0.8f);
+		}
+
+		[Fact]
+		public void GestureShowsTheEmoteAndIsKeptForJoiners()
+		{
+			CharacterEmoteDefinition wave = CharacterManager.GetCharacterItem<CharacterEmoteDefinition>("EmoteWave");
+			FarmManager.Instance.Avatar.Selection.EmoteList[1] = wave;
+			RemotePlayerScript waver = RemotePlayer(Vector3.zero);
+			int started = 0;
+			waver.OnGestureStart += () => started++;
+
+			waver.StartGesture(GestureIndex.Two);
+			Assert.Equal(1, started);
+			Assert.Same(CharacterManager.GetResources<ResourceEmoteDefinition>(wave), waver.CurrentGesture);
+			Assert.Equal(PlayerScript.PlayerState.Gesture, waver.State);
+			// A player who joins now is told the running gesture.
+			PlayerSpawnInfo joiner = new PlayerSpawnInfo(waver);
+			Assert.True(joiner.HasGestureIndex);
+			Assert.Equal(GestureIndex.Two, joiner.GestureIndex);
+
+			// The one-second emote ends by itself.
+			RunFrames(1.5f);
+			Assert.Equal(PlayerScript.PlayerState.Idle, waver.State);
+			Assert.False(new PlayerSpawnInfo(waver).HasGestureIndex);
+		}
+
+		// The map panel and the local player's teleport need the stage; the teleporters and a teleport as the
+		// network replays it run here.
+		[Fact]
+		public void TeleportersAreNumberedAndAnyoneCanUseThem()
+		{
+			Building first = Place("BuildingTeleport", Tile(3, 14));
+			Building second = Place("BuildingTeleport", Tile(12, 14));
+			Assert.Equal(new uint[] { 0, 1 }, new[] { first.TeleportIndex, second.TeleportIndex });
+			Assert.True(Do(WorkType.Recycle, Tile(3, 14)));
+			Assert.Equal(0u, Place("BuildingTeleport", Tile(4, 14)).TeleportIndex);
+			Assert.True(second.CanInteract(Player(PlayerPermissions.None, false), out reason));
+
+			RemotePlayerScript traveller = RemotePlayer(Vector3.zero);
+			Vector3? arrived = null;
+			traveller.OnTeleport += (from, to) => arrived = to;
+			traveller.TeleportTo(second);
+			Assert.Equal(second.WorldPosition, traveller.transform.position);
+			Assert.Equal(second.WorldPosition, arrived);
+		}
+
+		// SellGoldScreen and Building.Work(SellGold) read StageScript.Instance; the exchange under them runs here.
+		[Fact]
+		public void GoldNuggetsAreExchangedForCurrencyOrResource()
+		{
+			Building buyer = Place("BuildingGoldBuyer", Tile(5, 5));
+			Assert.False(buyer.CanInteract(owner, out reason));
+			Assert.Equal(FailedActionReason.NotEnoughResources, reason);
+			Assert.False(buyer.CanInteract(Player(PlayerPermissions.Build, false), out reason));
+			Assert.Equal(FailedActionReason.NotPermitted, reason);
+
+			// The choice and count travel packed in the work's rotation.
+			buyer.DecodeSellGoldData(buyer.EncodeSellGoldData(new GoldExchangeData(FarmResourceType.Fruit), 3), out GoldExchangeData fruit, out int count);
+			Assert.Equal(GoldExchangeData.ExchangeTypes.Resource, fruit.ExchangeType);
+			Assert.Equal(FarmResourceType.Fruit, fruit.ResourceType);
+			Assert.Equal(3, count);
+
+			farm.EarnResources(new FarmResource(FarmResourceType.GoldNugget, 5));
+			Assert.True(buyer.CanInteract(owner, out reason));
+			long coins = farm.Money.Coins;
+			Assert.True(farm.PerformGoldExchange(owner, buyer, true, new GoldExchangeData(MoneyTypes.Coins), 2, out reason));
+			Assert.Equal(coins + 2 * 10000, farm.Money.Coins);
+			Assert.Equal(3, farm.GetResource(FarmResourceType.GoldNugget).Amount);
+			// A medal costs ten nuggets.
+			Assert.False(farm.PerformGoldExchange(owner, buyer, true, new GoldExchangeData(MoneyTypes.Medals), 1, out reason));
+			Assert.Equal(FailedActionReason.NotEnoughResources, reason);
+			// A nugget gives 20 fruit, which fills the storage.
+			Assert.True(farm.PerformGoldExchange(owner, buyer, true, fruit, 1, out reason));
+			Assert.Equal(20, farm.GetResource(FarmResourceType.Fruit).Amount);
+			Assert.False(farm.PerformGoldExchange(owner, buyer, true, fruit, 1, out reason));
+			Assert.Equal(FailedActionReason.StorageIsFull, reason);
+			Assert.Equal(2, farm.GetResource(FarmResourceType.GoldNugget).Amount);
+		}
+
+		[Fact]
+		public void CurrenciesAreAllOrNothingAndStorageIsCapped()
+		{
+			var changes = new List<(FarmMoney delta, bool earned)>();
+			farm.OnMoneyChange += (total, delta, earned, who) => changes.Add((delta, earned));
+			FarmMoney start = farm.Money;
+			var price = new FarmMoney(coins: 100, medals: 1);
+			Assert.False(farm.CanPay(price, out reason));
+			Assert.Equal(FailedActionReason.NotEnoughMoney, reason);
+			Assert.False(farm.TryBuy(price, owner));
+			Assert.Equal(start, farm.Money);
+			Assert.Empty(changes);
+			farm.EarnMoney(new FarmMoney(medals: 3), owner);
+			Assert.Equal(2u, farm.HowManyCanPay(new FarmMoney(coins: 1000, medals: 1)));
+			Assert.True(farm.TryBuy(price, owner));
+			Assert.Equal(start + new FarmMoney(coins: -100, medals: 2), farm.Money);
+			Assert.Equal(new[] { (new FarmMoney(medals: 3), true), (price, false) }, changes);
+
+			// Storage holds 20 of a kind until a building adds room; a second silo costs twice the first.
+			farm.EarnResources(new FarmResource(FarmResourceType.Vegetable, 25));
+			Assert.Equal(20, farm.GetResource(FarmResourceType.Vegetable).Amount);
+			Assert.False(farm.CanEarnResources(new List<FarmResource> { new FarmResource(FarmResourceType.Vegetable, 1) }, out reason));
+			Assert.Equal(FailedActionReason.StorageIsFull, reason);
+			BuildingDefinition silo = Item<BuildingDefinition>("BuildingSilo");
+			Place("BuildingSilo", Tile(8, 8));
+			Assert.Equal(50, farm.GetResource(FarmResourceType.Vegetable).MaxValue);
+			Assert.Equal(new FarmMoney(coins: 200), farm.GetPrice(silo));
+			farm.EarnResources(new FarmResource(FarmResourceType.Vegetable, 25));
+			Assert.Equal(45, farm.GetResource(FarmResourceType.Vegetable).Amount);
+			long coins = farm.Money.Coins;
+			Assert.True(Do(WorkType.Recycle, Tile(8, 8)));
+			Assert.Equal(coins + 50, farm.Money.Coins);
+			Assert.Equal(20, farm.GetResource(FarmResourceType.Vegetable).MaxValue);
+			Assert.Equal(20, farm.GetResource(FarmResourceType.Vegetable).Amount);
+		}
+
+		[Fact]
+		public void VisitorEffortDoublesTheOwnersFarmXpAndLevelUpsPay()
+		{
+			PlayerScript visitor = Player(PlayerPermissions.Full, false);
+			uint playerXp = owner.Experience.ExperienceToNextLevel;
+			// A visitor earns effort (twice the amount) and no boost; the owner earns none.
+			Assert.Equal(10u, farm.EarnXp(10, visitor));
+			owner.EarnEffort(5);
+			Assert.Equal(0u, owner.Effort.Value);
+			visitor.EarnEffort(3);
+			Assert.Equal(6u, owner.Effort.Value);
+			// The profile's effort, brought home, doubles the owner's farm XP while it lasts.
+			Assert.Equal(20u, farm.EarnXp(10, owner));
+			Assert.Equal(playerXp - 20, owner.Experience.ExperienceToNextLevel);
+			owner.Tick(4);
+			Assert.Equal(2u, owner.Effort.Value);
+			owner.Tick(4);
+			Assert.Equal(10u, farm.EarnXp(10, owner));
+			visitor.EarnEffort(10000);
+			Assert.Equal(GameGlobals.MaxEffort(visitor.Experience.Level), visitor.Effort.Value);
+
+			// A level-up pays its reward.
+			var levels = new List<uint>();
+			farm.OnLevelUp += e => levels.Add(e.Level);
+			FarmMoney money = farm.Money;
+			farm.EarnXp(farm.Experience.ExperienceToNextLevel, null);
+			Assert.Equal(new uint[] { 2 }, levels);
+			Assert.Equal(money + GameGlobals.LevelUpReward(2), farm.Money);
+			Assert.Equal(new FarmMoney(2000, 10, 0, 0), GameGlobals.LevelUpReward(2));
+		}
+
+		// The house view (StageScript.ShowHouse) needs the stage; the player's move in and out, as the network
+		// replays it, runs here.
+		[Fact]
+		public void PlayerEntersAndLeavesTheHouse()
+		{
+			FarmTile site = Tile(8, 4);
+			Assert.True(Do(WorkType.Place, site, Item<HouseDefinition>("HouseCottage")));
+			HouseBuilding house = farm.Buildings.OfType<HouseBuilding>().Single();
+			while (!house.IsComplete)
+			{
+				farm.Tick(house.Definition.ConstructionStepInterval);
+				if (!house.IsComplete)
+					Assert.True(Do(WorkType.Harvest, site));
+			}
+			RemotePlayerScript guest = RemotePlayer(new Vector3(1, 0, 1));
+			var ended = new List<bool>();
+			guest.OnEndHouseTransition += (p, inside) => ended.Add(inside);
+
+			guest.EnterHouse(house);
+			Assert.Equal(PlayerScript.PlayerState.HouseTransition, guest.State);
+			Assert.False(guest.IsInHouse);
+			RunFrames(0.6f);
+			Assert.True(guest.IsInHouse);
+			Assert.Same(house, guest.House);
+			Assert.Equal(GameGlobals.House_BaseChunkPosition + house.HouseData.ChunkDefinition.PlayerStartPosition, guest.transform.position);
+			Assert.Equal(house.Id, new PlayerSpawnInfo(guest).HouseId);
+
+			guest.ExitHouse();
+			RunFrames(0.6f);
+			Assert.False(guest.IsInHouse);
+			Assert.Null(guest.House);
+			Assert.Equal(house.ExitPosition, guest.transform.position);
+			Assert.Equal(new[] { true, false }, ended);
+		}
+
+		// EditWelcomeMessageScreen reads and writes the message through StageScript.Instance; the message it stores
+		// in the farm, and what a visitor's copy of the farm shows, run here.
+		[Fact]
+		public void WelcomeMessageSetByTheOwnerReachesVisitors()
+		{
+			Assert.False(farm.WelcomeMessage.IsValid);
+			var lines = new WelcomeMessage.WelcomeMessageLineData[WelcomeMessage.MaxLinesCount];
+			lines[0] = new WelcomeMessage.WelcomeMessageLineData(WelcomeMessageManager.GetLine("Hello"));
+			lines[2] = new WelcomeMessage.WelcomeMessageLineData(WelcomeMessageManager.GetLine("PleaseWaterCrops"));
+			farm.SetWelcomeMessage(new WelcomeMessage(lines));
+
+			FarmData copy = FarmData.FromBinary(new System.IO.MemoryStream(farm.ToBinary()));
+			Assert.True(copy.WelcomeMessage.IsValid);
+			Assert.Equal("Hello!\nPlease water the crops.", copy.WelcomeMessage.GetText());
+
+			Assert.Equal(FarmData.SaveError.None, farm.Save(false));
+			RunUntil(() => !farm.SavePending);
+			FarmData reloaded = null;
+			FarmManager.Instance.Farms[0].LoadFarm((data, ok) => reloaded = ok ? data : null);
+			RunUntil(() => reloaded != null);
+			Assert.Equal(2, reloaded.WelcomeMessage.Lines.Count);
+			Assert.Equal(copy.WelcomeMessage.GetText(), reloaded.WelcomeMessage.GetText());
+		}
+
+		// FarmShopHud lists and marks its items through StageScript.Instance; the farm's answers it shows run here.
+		[Fact]
+		public void ShopItemsAreLockedOrBuyableByTheFarmsState()
+		{
+			BuildingDefinition market = Item<BuildingDefinition>("BuildingMarket");
+			BuildingDefinition farmhand = Item<BuildingDefinition>("BuildingFarmhand");
+			DecorationDefinition scarecrow = Item<DecorationDefinition>("DecorationScarecrow");
+			Assert.Equal(UnlockState.Locked_Level, farm.IsUnlocked(farmhand));
+			Assert.False(farm.CanBuy(owner, farmhand, out FarmMoney price, out reason));
+			Assert.Equal(FailedActionReason.XpLevelNeeded, reason);
+			Assert.Equal(UnlockState.Locked_Event, farm.IsUnlocked(scarecrow));
+			Assert.Equal(UnlockState.Unlocked, farm.IsUnlocked(market));
+			Assert.True(farm.CanBuy(owner, market, out price, out reason));
+			Assert.Equal(market.Price, price);
+
+			LevelUpTo(3);
+			Assert.Equal(UnlockState.Unlocked, farm.IsUnlocked(farmhand));
+			Place("BuildingMarket", Tile(14, 4));
+			Assert.False(farm.CanBuy(owner, market, out price, out reason));
+			Assert.Equal(FailedActionReason.TooManyItems, reason);
+			farm.TryBuy(new FarmMoney(coins: farm.Money.Coins), owner);
+			Assert.False(farm.CanBuy(owner, farmhand, out price, out reason));
+			Assert.Equal(FailedActionReason.NotEnoughMoney, reason);
+		}
+	}
+}
