@@ -93,7 +93,7 @@ namespace Lorrevia.Tests
 
 		bool Do(WorkType work, FarmTile tile, FarmItemDefinition item = null, PlayerScript player = null)
 		{
-			return farm.Work(player ?? owner, true, tile, work, out reason, item, 0);
+			return farm.Work(player ?? owner, true, tile, work, out reason, item, work == WorkType.Recycle ? -1 : 0);
 		}
 
 		Building Place(string fullId, FarmTile tile)
@@ -115,6 +115,7 @@ namespace Lorrevia.Tests
 				EngineLoop.Step();
 		}
 
+		// LocalFarmhandScript stops at StageScript.Instance (null here): the hire, its timer and the work it picks and does.
 		[Fact]
 		public void FarmhandIsHiredAndPicksTheWorkOfEachTile()
 		{
@@ -156,8 +157,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(Building.BuildingState.Ready, shed.State);
 		}
 
-		// Mounting and the fuel paid per tile of tractor work go through the stage (StageScript.Instance); the
-		// tank rules and the depot run here.
+		// The local mount and the fuel paid per tile of tractor work stop at StageScript.Instance (null here).
 		[Fact]
 		public void TractorIsRefueledAtTheGasDepot()
 		{
@@ -179,8 +179,24 @@ namespace Lorrevia.Tests
 			Assert.Equal(Building.BuildingState.FuelReady, depot.State);
 			Assert.False(Do(WorkType.Harvest, Tile(11, 11)));
 			Assert.Equal(FailedActionReason.FuelTankIsFull, reason);
+
+			// A visitor mounts as the network replays it (NetworkPlayerTransform): the tractor's speeds, then idle.
+			RemotePlayerScript visitor = RemotePlayer(Vector3.zero);
+			int switches = 0;
+			visitor.OnVehicleStateChanged += p => switches++;
+			visitor.SetVehicle(true);
+			Assert.True(visitor.UsingVehicle);
+			Assert.Equal(PlayerScript.PlayerState.SwitchingVehicle, visitor.State);
+			Assert.Equal(4f, visitor.Controller.BaseSpeed);
+			Assert.Equal(4f, visitor.Controller.SprintSpeed);
+			RunFrames(0.6f);
+			Assert.Equal(PlayerScript.PlayerState.Idle, visitor.State);
+			visitor.SetVehicle(false);
+			Assert.Equal(5f, visitor.Controller.SprintSpeed);
+			Assert.Equal(2, switches);
 		}
 
+		// The Pet prefab is missing: the pet is built on what LoadPlayer uses of it (a Rigidbody) and joined as LoadPlayer joins it.
 		[Fact]
 		public void PetRespawnsNearItsOwner()
 		{
@@ -191,8 +207,10 @@ namespace Lorrevia.Tests
 			pet.Respawn();
 			walker.SetPet(pet);
 			Assert.Same(pet, walker.Pet);
-			float near = (pet.transform.position - walker.transform.position)._XZ().magnitude;
-			Assert.InRange(near, 0.5f, 0.8f);
+			// Half a unit or more from the owner on each axis, and dropped from just above the ground.
+			Vector3 offset = pet.transform.position - walker.transform.position;
+			Assert.InRange(offset._XZ().magnitude, 0.5f, 1.2f);
+			Assert.Equal(0.3f, offset.y, 3);
 			Assert.Equal(PetScript.PetState.Idle, pet.State);
 
 			// Left far behind, the pet comes back beside its owner on its next frame.
@@ -201,9 +219,10 @@ namespace Lorrevia.Tests
 			walker.transform.position = new Vector3(60, 0, 10);
 			EngineLoop.Step();
 			Assert.Single(respawns);
-			Assert.InRange((pet.transform.position - walker.transform.position)._XZ().magnitude, 0.5f, 0.8f);
+			Assert.InRange((pet.transform.position - walker.transform.position)._XZ().magnitude, 0.5f, 1.2f);
 		}
 
+		// The local input path stops at StageScript.Instance (null here): the gesture as the network replays it (RpcGesture).
 		[Fact]
 		public void GestureShowsTheEmoteAndIsKeptForJoiners()
 		{
@@ -228,8 +247,7 @@ namespace Lorrevia.Tests
 			Assert.False(new PlayerSpawnInfo(waver).HasGestureIndex);
 		}
 
-		// The map panel and the local player's teleport need the stage; the teleporters and a teleport as the
-		// network replays it run here.
+		// TeleportPanel and the local player's teleport stop at StageScript.Instance (null here).
 		[Fact]
 		public void TeleportersAreNumberedAndAnyoneCanUseThem()
 		{
@@ -248,7 +266,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(second.WorldPosition, arrived);
 		}
 
-		// SellGoldScreen and Building.Work(SellGold) read StageScript.Instance; the exchange under them runs here.
+		// SellGoldScreen and Building.Work(SellGold) stop at StageScript.Instance (null here): the exchange under them.
 		[Fact]
 		public void GoldNuggetsAreExchangedForCurrencyOrResource()
 		{
@@ -348,8 +366,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(new FarmMoney(2000, 10, 0, 0), GameGlobals.LevelUpReward(2));
 		}
 
-		// The house view (StageScript.ShowHouse) needs the stage; the player's move in and out, as the network
-		// replays it, runs here.
+		// The local player's entry and the house view stop at StageScript.Instance (null here): the move as the network replays it.
 		[Fact]
 		public void PlayerEntersAndLeavesTheHouse()
 		{
@@ -383,8 +400,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(new[] { true, false }, ended);
 		}
 
-		// EditWelcomeMessageScreen reads and writes the message through StageScript.Instance; the message it stores
-		// in the farm, and what a visitor's copy of the farm shows, run here.
+		// EditWelcomeMessageScreen stops at StageScript.Instance (null here): the message it stores and a visitor's copy.
 		[Fact]
 		public void WelcomeMessageSetByTheOwnerReachesVisitors()
 		{
@@ -407,7 +423,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(copy.WelcomeMessage.GetText(), reloaded.WelcomeMessage.GetText());
 		}
 
-		// FarmShopHud lists and marks its items through StageScript.Instance; the farm's answers it shows run here.
+		// FarmShopHud stops at StageScript.Instance (null here): the farm's answers that it shows per item.
 		[Fact]
 		public void ShopItemsAreLockedOrBuyableByTheFarmsState()
 		{

@@ -404,10 +404,6 @@ namespace Lorrevia.Tests
 			EngineLoop.Step();
 			List<GameTips.Tip> tips = Resources.Load<GameTips>("GameTips").Tips;
 			Assert.Contains(tip.TipLabel.text, tips.Select(t => Localization.Get(t.Message)));
-			// GameTips keeps its pass in a static: the rest of it is handed out, so the next run starts a new pass
-			// as a new process does.
-			for (int i = 1; i < tips.Count; i++)
-				GameTips.GetTip();
 		}
 
 		// Job 92: the cheats stay off unless the game was started with -cheats2 (the test host is not).
