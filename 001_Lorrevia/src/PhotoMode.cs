@@ -11,6 +11,11 @@ public partial class PhotoMode : MonoBehaviour
 
     private GameObject _camera;
 
+    // The orbit centre, the point it eases towards, and the velocity of that easing.
+    private Vector3 centerPosition;
+    private Vector3 targetCenterPosition;
+    private Vector3 centerPositionLerp;
+
     private float defaultFOV;
 
     private float currentFOV;
