@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -104,6 +105,20 @@ namespace Lorrevia.Tests
 				EngineLoop.Step();
 				Thread.Sleep(1);
 			}
+		}
+
+		// Runs routine as a coroutine of runner, and frames until it has ended.
+		public static void RunCoroutine(MonoBehaviour runner, IEnumerator routine)
+		{
+			bool finished = false;
+			runner.StartCoroutine(Wrap(routine, () => finished = true));
+			RunUntil(() => finished);
+		}
+
+		static IEnumerator Wrap(IEnumerator routine, Action finished)
+		{
+			yield return routine;
+			finished();
 		}
 
 		public void Dispose()

@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Config;
 using Lorrevia.Game;
 using Lorrevia.Game.Steam;
@@ -13,19 +11,20 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
+	// Pumps the platform's callbacks every frame, as BaseGameInit.Update does.
+	internal sealed class PlatformPump : MonoBehaviour
+	{
+		void Update()
+		{
+			if (PlatformInterface.Instance != null)
+				PlatformInterface.Instance.Update();
+		}
+	}
+
 	// The platform as BaseGameInit.InitializePlatform starts it (Steam stand-in, SteamStorageManager), with the
 	// storage folders in temp folders; frames run through EngineLoop.
 	public abstract class SteamStorageTest : IDisposable
 	{
-		class PlatformPump : MonoBehaviour
-		{
-			void Update()
-			{
-				if (PlatformInterface.Instance != null)
-					PlatformInterface.Instance.Update();
-			}
-		}
-
 		protected readonly string steamDir = Directory.CreateTempSubdirectory("lorrevia-steam").FullName;
 		readonly string dataDir = Directory.CreateTempSubdirectory("lorrevia-data").FullName;
 
@@ -59,13 +58,7 @@ namespace Lorrevia.Tests
 		// Runs frames until done holds (storage work runs on the task worker, so this waits on the clock too).
 		protected static void RunUntil(Func<bool> done)
 		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!done())
-			{
-				Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
-				EngineLoop.Step();
-				Thread.Sleep(1);
-			}
+			PlayerRun.RunUntil(done);
 		}
 
 		protected static void WaitForStorage()

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using Config;
-using Logic.Events;
 using Logic.Farm;
 using Logic.Mode;
 using Lorrevia.Game;
@@ -14,34 +13,14 @@ namespace Lorrevia.Tests
 	// which builds it through FarmData.InitializeFarm), the farm file (gzip JSON, with its .bak) and the network copy
 	// (FarmData.ToBinary/FromBinary); catalogs loaded as GameInit.Preload loads them, the profile as
 	// PressAToStart.PlayerChosen opens it.
-	public class FarmIndexTests : SteamStorageTest
+	public class FarmIndexTests : ProfileTest
 	{
 		public FarmIndexTests()
 		{
-			ShopManager.RefreshCollection();
-			CharacterManager.RefreshCollection();
-			VehicleManager.RefreshCollection();
-			PetManager.RefreshCollection();
-			EventManager.RefreshCollection();
-			QuestLoreData.Preload();
-			DLCManager.RefreshCollection();
 			WelcomeMessageManager.Preload();
 			GameConfig.InitInstance(PlayerIndex.One);
+			WaitForStorage();
 			OpenProfile();
-		}
-
-		public override void Dispose()
-		{
-			WaitForStorage();
-			FarmManager.ClearInstance();
-			base.Dispose();
-		}
-
-		static void OpenProfile()
-		{
-			WaitForStorage();
-			FarmManager.Initialize(PlayerIndex.One);
-			RunUntil(() => GameConfig.Initialized && FarmManager.Instance.Initialized);
 		}
 
 		static LocalFarmHeader CreateFarm(string name)
@@ -97,6 +76,7 @@ namespace Lorrevia.Tests
 			FarmManager.Instance.AddRecentPlayer("76561190000000077");
 			FarmManager.Instance.Save();
 
+			WaitForStorage();
 			OpenProfile();
 			LocalFarmHeader loaded = Assert.Single(FarmManager.Instance.Farms);
 			Assert.Equal("Sunny Acres", loaded.Name);
@@ -120,6 +100,7 @@ namespace Lorrevia.Tests
 			CreateFarm("Second");
 			File.Delete(StoredFile("farms.xml"));
 
+			WaitForStorage();
 			OpenProfile();
 			Assert.Equal(new[] { 0, 1 }, FarmManager.Instance.Farms.Select(f => f.Slot).OrderBy(s => s));
 			LocalFarmHeader recovered = FarmManager.Instance.GetSlot(1);

@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Config;
 using Logic.Events;
 using Logic.Farm;
 using Logic.Farm.Buildings;
 using Logic.Farm.House;
 using Logic.Mode;
-using Lorrevia.Game;
 using Lorrevia.Utils;
-using UnityEngine;
 using Xunit;
 
 namespace Lorrevia.Tests
@@ -17,65 +14,8 @@ namespace Lorrevia.Tests
 	// Jobs 16-35 and 42-52: the farm jobs (FarmData.Work and friends) on a farm made by the new-farm path
 	// (FarmManager.CreateFarm, then the header's LoadFarm) from the shipped Resources data, with the catalogs loaded as
 	// GameInit.Preload loads them and the profile opened as PressAToStart.PlayerChosen opens it.
-	public class FarmJobTests : SteamStorageTest
+	public class FarmJobTests : FarmTest
 	{
-		readonly FarmData farm;
-		readonly PlayerScript owner;
-		FailedActionReason reason;
-
-		public FarmJobTests()
-		{
-			ShopManager.RefreshCollection();
-			CharacterManager.RefreshCollection();
-			VehicleManager.RefreshCollection();
-			PetManager.RefreshCollection();
-			EventManager.RefreshCollection();
-			QuestLoreData.Preload();
-			DLCManager.RefreshCollection();
-			WelcomeMessageManager.Preload();
-			GameConfig.InitInstance(PlayerIndex.One);
-			FarmManager.Initialize(PlayerIndex.One);
-			RunUntil(() => GameConfig.Initialized && FarmManager.Instance.Initialized);
-
-			Assert.True(FarmManager.Instance.CreateFarm("Test Farm", out LocalFarmHeader header));
-			FarmData loaded = null;
-			header.LoadFarm((data, ok) => loaded = ok ? data : null);
-			RunUntil(() => loaded != null);
-			farm = loaded;
-			owner = Player(PlayerPermissions.Full, true);
-		}
-
-		public override void Dispose()
-		{
-			WaitForStorage();
-			FarmManager.ClearInstance();
-			base.Dispose();
-		}
-
-		// A player on the farm as StageScript.LoadPlayer makes one (the GameObject stays inactive: no frame runs it).
-		static PlayerScript Player(PlayerPermissions permissions, bool isFarmOwner)
-		{
-			GameObject go = new GameObject("Player");
-			go.SetActive(false);
-			LocalPlayerScript player = go.AddComponent<LocalPlayerScript>();
-			FarmManager manager = FarmManager.Instance;
-			player.SetSelection(new LocalPlayerSelection(PlayerIndex.One, isFarmOwner, 0, manager.Avatar, manager.PlayerExperience, manager.PlayerEffort, permissions, new PlayerSpawnInfo(Vector3.zero, 0)));
-			return player;
-		}
-
-		static T Item<T>(string fullId) where T : FarmItemDefinition
-		{
-			T item = ShopManager.GetFarmItem<T>(fullId);
-			Assert.NotNull(item);
-			return item;
-		}
-
-		// A tile of the start chunk (the unlocked middle chunk).
-		FarmTile Tile(int x, int y)
-		{
-			return farm.GetTile(new FarmTileId(GameGlobals.InitialChunk, new Int2(x, y)));
-		}
-
 		bool Do(WorkType work, FarmTile tile, FarmItemDefinition item = null, int rotation = 0, PlayerScript player = null)
 		{
 			return farm.Work(player ?? owner, true, tile, work, out reason, item, rotation);
@@ -93,20 +33,6 @@ namespace Lorrevia.Tests
 			Assert.True(Do(WorkType.Plow, tile));
 			Assert.True(Do(WorkType.Place, tile, Item<CropDefinition>("CropBroccoli")));
 			return tile;
-		}
-
-		HouseBuilding BuiltHouse()
-		{
-			FarmTile tile = Tile(8, 4);
-			Assert.True(Do(WorkType.Place, tile, Item<HouseDefinition>("HouseCottage")));
-			HouseBuilding house = farm.Buildings.OfType<HouseBuilding>().Single();
-			while (!house.IsComplete)
-			{
-				farm.Tick(house.Definition.ConstructionStepInterval);
-				if (!house.IsComplete)
-					Assert.True(Do(WorkType.Harvest, tile));
-			}
-			return house;
 		}
 
 		[Fact]

@@ -1,73 +1,20 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using Config;
-using Logic.Events;
 using Logic.Farm;
 using Logic.Farm.Buildings;
 using Logic.Mode;
-using Lorrevia.Game;
 using Lorrevia.Utils;
 using UnityEngine;
 using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 20, 36-43, 49 and 75 on a farm made by the new-farm path, set up as FarmJobTests sets it up. StageScript.Instance
+	// Jobs 20, 36-43, 49 and 75 on a farm made by the new-farm path (FarmTest). StageScript.Instance
 	// stays null on the stand-ins (its mixer bundle is missing), so the screens and the local player's stage calls
 	// stop there; these tests run the part of each job under them (FarmData, buildings, players as the network
 	// makes remote ones).
-	public class GameplayJobTests : SteamStorageTest
+	public class GameplayJobTests : FarmTest
 	{
-		readonly FarmData farm;
-		readonly PlayerScript owner;
-		FailedActionReason reason;
-
-		public GameplayJobTests()
-		{
-			ShopManager.RefreshCollection();
-			CharacterManager.RefreshCollection();
-			VehicleManager.RefreshCollection();
-			PetManager.RefreshCollection();
-			EventManager.RefreshCollection();
-			QuestLoreData.Preload();
-			DLCManager.RefreshCollection();
-			WelcomeMessageManager.Preload();
-			GameConfig.InitInstance(PlayerIndex.One);
-			FarmManager.Initialize(PlayerIndex.One);
-			RunUntil(() => GameConfig.Initialized && FarmManager.Instance.Initialized);
-
-			Assert.True(FarmManager.Instance.CreateFarm("Test Farm", out LocalFarmHeader header));
-			FarmData loaded = null;
-			header.LoadFarm((data, ok) => loaded = ok ? data : null);
-			RunUntil(() => loaded != null);
-			farm = loaded;
-			owner = Player(PlayerPermissions.Full, true);
-		}
-
-		public override void Dispose()
-		{
-			WaitForStorage();
-			FarmManager.ClearInstance();
-			base.Dispose();
-		}
-
-		static LocalPlayerSelection Selection(PlayerPermissions permissions, bool isFarmOwner)
-		{
-			FarmManager manager = FarmManager.Instance;
-			return new LocalPlayerSelection(PlayerIndex.One, isFarmOwner, 0, manager.Avatar, manager.PlayerExperience, manager.PlayerEffort, permissions, new PlayerSpawnInfo(Vector3.zero, 0));
-		}
-
-		// A player as StageScript.LoadPlayer makes one (inactive: no frame runs it).
-		static PlayerScript Player(PlayerPermissions permissions, bool isFarmOwner)
-		{
-			GameObject go = new GameObject("Player");
-			go.SetActive(false);
-			LocalPlayerScript player = go.AddComponent<LocalPlayerScript>();
-			player.SetSelection(Selection(permissions, isFarmOwner));
-			return player;
-		}
-
 		// A visitor as StageScript.LoadPlayer makes one for a network selection, on the parts of the Player prefab
 		// that it uses (its controller); the network calls it as the RPCs arrive.
 		static RemotePlayerScript RemotePlayer(Vector3 at)
@@ -77,18 +24,6 @@ namespace Lorrevia.Tests
 			RemotePlayerScript player = go.AddComponent<RemotePlayerScript>();
 			player.SetSelection(Selection(PlayerPermissions.Harvest, false));
 			return player;
-		}
-
-		static T Item<T>(string fullId) where T : FarmItemDefinition
-		{
-			T item = ShopManager.GetFarmItem<T>(fullId);
-			Assert.NotNull(item);
-			return item;
-		}
-
-		FarmTile Tile(int x, int y)
-		{
-			return farm.GetTile(new FarmTileId(GameGlobals.InitialChunk, new Int2(x, y)));
 		}
 
 		bool Do(WorkType work, FarmTile tile, FarmItemDefinition item = null, PlayerScript player = null)
@@ -370,15 +305,7 @@ namespace Lorrevia.Tests
 		[Fact]
 		public void PlayerEntersAndLeavesTheHouse()
 		{
-			FarmTile site = Tile(8, 4);
-			Assert.True(Do(WorkType.Place, site, Item<HouseDefinition>("HouseCottage")));
-			HouseBuilding house = farm.Buildings.OfType<HouseBuilding>().Single();
-			while (!house.IsComplete)
-			{
-				farm.Tick(house.Definition.ConstructionStepInterval);
-				if (!house.IsComplete)
-					Assert.True(Do(WorkType.Harvest, site));
-			}
+			HouseBuilding house = BuiltHouse();
 			RemotePlayerScript guest = RemotePlayer(new Vector3(1, 0, 1));
 			var ended = new List<bool>();
 			guest.OnEndHouseTransition += (p, inside) => ended.Add(inside);

@@ -17,46 +17,13 @@ using Xunit;
 namespace Lorrevia.Tests
 {
 	// Jobs 2-6, 9, 14, 60, 61, 63, 90-92, 94, 95: the boot object's frame service, quitting, signing out and the
-	// menu screens on a booted game, with the MainMenu scene's menu object built as ScreenTests builds it and
-	// panels built as their prefabs are (ScreenTests.Push / Child).
-	public class MenuJobTests : IDisposable
+	// menu screens on a booted game, with the MainMenu scene's menu object built as MenuTest.Menu builds it and
+	// panels built as their prefabs are (MenuTest.Push / Child).
+	public class MenuJobTests : MenuTest
 	{
-		readonly PlayerRun run = new PlayerRun();
-
-		public MenuJobTests()
-		{
-			run.BootToMainMenu();
-		}
-
-		public void Dispose()
-		{
-			ScreenTests.WaitForStorage();
-			run.Dispose();
-		}
-
-		// The MainMenu scene's camera, jukebox and menu object (PanelManager and MenuScreenScript with its Canvas).
-		static GameObject Menu()
-		{
-			PlayerRun.AddCameraAndJukebox();
-			GameObject menu = new GameObject("Menu");
-			menu.SetActive(false);
-			new GameObject("Canvas", typeof(Canvas)).transform.SetParent(menu.transform);
-			menu.AddComponent<PanelManager>();
-			menu.AddComponent<MenuScreenScript>();
-			menu.SetActive(true);
-			EngineLoop.Step();
-			return menu;
-		}
-
-		static void PressStart()
-		{
-			ScreenTests.Push<PressAToStart>("UI/Menu/Title").ActionClick();
-			PlayerRun.RunUntil(() => Config.GameConfig.Initialized && FarmManager.Instance.Initialized);
-		}
-
 		static MilkUISelector Selector(GameObject parent, string name)
 		{
-			MilkUISelector selector = ScreenTests.Child<MilkUISelector>(parent, name);
+			MilkUISelector selector = Child<MilkUISelector>(parent, name);
 			selector.onValueChanged = new MilkUISelectorEvent();
 			return selector;
 		}
@@ -72,12 +39,7 @@ namespace Lorrevia.Tests
 			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
 			farm.SetPlayMode(PlayMode.Local);
 			MainScreen.PlayFarm(farm);
-			GameObject stage = new GameObject("Stage");
-			stage.SetActive(false);
-			StageScript script = stage.AddComponent<StageScript>();
-			script.MixerAssetBundleId = "Audio";
-			script.MixerId = "MainMixer";
-			stage.SetActive(true);
+			StageScript script = AddStage();
 			EngineLoop.Run(3);
 			return script;
 		}
@@ -113,7 +75,7 @@ namespace Lorrevia.Tests
 			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
 			// The player's config is let go first, as PlayerRun.Dispose does before its quit.
 			Config.GameConfig.ClearInstance();
-			ScreenTests.WaitForStorage();
+			WaitForStorage();
 			File.Delete(run.CloudFile("farms.xml"));
 			Application.Quit();
 			XElement saved = XDocument.Load(run.CloudFile("farms.xml")).Root.Element("Farms").Element("Farm");
@@ -124,7 +86,7 @@ namespace Lorrevia.Tests
 			SteamPlatformInterface.Init(GameInit.Instance, 0);
 			Lorrevia.Game.Storage.StorageManager.Instance.AskForStorageDevice(Lorrevia.PlayerIndex.One, (device, who) => { });
 			FarmManager.ClearInstance();
-			ScreenTests.WaitForStorage();
+			WaitForStorage();
 			PlatformInterface.Instance.Dispose();
 			Lorrevia.Game.Storage.StorageManager.Instance.Dispose();
 		}
@@ -152,7 +114,7 @@ namespace Lorrevia.Tests
 			Config.GlobalConfig.Instance.DoInitialConfig = true;
 			Menu();
 			Assert.Equal("UI/Menu/AutoConfig", PanelManager.Instance.StartPanel);
-			ScreenTests.Push<AutoConfig>("UI/Menu/AutoConfig");
+			Push<AutoConfig>("UI/Menu/AutoConfig");
 			PlayerRun.RunUntil(() => !Config.GlobalConfig.Instance.DoInitialConfig);
 			Assert.Equal(0.5f, Config.GlobalConfig.Instance.RenderSize);
 			Assert.Equal(0, Config.GlobalConfig.GraphicsConfig.Quality);
@@ -160,7 +122,7 @@ namespace Lorrevia.Tests
 			Assert.Equal((Config.AmbientOcclusionLevel)0, Config.GlobalConfig.Instance.AmbientOcclusion);
 			Assert.True(Config.GlobalConfig.GraphicsConfig.VSync);
 			Assert.Equal(-1, Application.targetFrameRate);
-			ScreenTests.WaitForStorage();
+			WaitForStorage();
 			Assert.Contains("<InitialConfig>false</InitialConfig>", File.ReadAllText(StoredFile(run.SteamDir, "global_config.xml")));
 		}
 
@@ -193,12 +155,12 @@ namespace Lorrevia.Tests
 			Menu();
 			PressStart();
 			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
-			FarmDetailsScreen screen = ScreenTests.Push<FarmDetailsScreen>("UI/Menu/FarmDetails", go =>
+			FarmDetailsScreen screen = Push<FarmDetailsScreen>("UI/Menu/FarmDetails", go =>
 			{
 				FarmDetailsScreen panel = go.GetComponent<FarmDetailsScreen>();
-				panel.TitleLabel = ScreenTests.Child<TextMeshProUGUI>(go, "Title");
-				panel.InfoLabel = ScreenTests.Child<TextMeshProUGUI>(go, "Info");
-				panel.LevelLabel = ScreenTests.Child<TextMeshProUGUI>(go, "Level");
+				panel.TitleLabel = Child<TextMeshProUGUI>(go, "Title");
+				panel.InfoLabel = Child<TextMeshProUGUI>(go, "Info");
+				panel.LevelLabel = Child<TextMeshProUGUI>(go, "Level");
 				foreach (string name in new[] { "Visibility", "FriendPermissions", "GuestPermissions" })
 					Selector(go, "Selector|" + name);
 			});
@@ -208,7 +170,7 @@ namespace Lorrevia.Tests
 			GameObject.Find("Selector|FriendPermissions").GetComponent<MilkUISelector>().Value = (int)PlayerPermissions.Build;
 			GameObject.Find("Selector|GuestPermissions").GetComponent<MilkUISelector>().Value = (int)PlayerPermissions.Plant;
 			screen.ActionBack();
-			ScreenTests.WaitForStorage();
+			WaitForStorage();
 			Assert.Equal(PlayMode.Public, farm.PlayMode);
 			XElement saved = XDocument.Load(run.CloudFile("farms.xml")).Root.Element("Farms").Element("Farm");
 			Assert.Equal("Build", (string)saved.Attribute("friendPermissions"));
@@ -224,7 +186,7 @@ namespace Lorrevia.Tests
 			Menu();
 			PressStart();
 			StageScript stage = Stage();
-			ScreenTests.WaitForStorage();
+			WaitForStorage();
 			File.Delete(run.CloudFile("config.xml"));
 			StageLoader.LoadSection = StageLoader.Sections.Stage;
 			Time.timeScale = 0.5f;
@@ -234,7 +196,7 @@ namespace Lorrevia.Tests
 			Assert.False(stage.gameObject.activeSelf);
 			Assert.Equal(StageLoader.Sections.MainMenu, StageLoader.LoadSection);
 			Assert.Equal(MenuScreenScript.MainMenuStartPanels.Disconnected, MenuScreenScript.StartPanel);
-			ScreenTests.WaitForStorage();
+			WaitForStorage();
 			Assert.True(File.Exists(run.CloudFile("config.xml")));
 			MenuScreenScript.StartPanel = MenuScreenScript.MainMenuStartPanels.Default;
 			stage.ExitGame(false);
@@ -248,11 +210,11 @@ namespace Lorrevia.Tests
 		{
 			Menu();
 			PressStart();
-			SettingsGameScreen screen = ScreenTests.Push<SettingsGameScreen>("UI/Menu/SettingsGame", go =>
+			SettingsGameScreen screen = Push<SettingsGameScreen>("UI/Menu/SettingsGame", go =>
 			{
 				foreach (string name in new[] { "Language", "Tutorial", "RecycleConfirm", "ExpertMode", "Show3DIcons" })
 					Selector(go, "Selector|" + name);
-				ScreenTests.Child<TextMeshProUGUI>(ScreenTests.Child<Button>(go, "Button|ClearBans").gameObject, "Text");
+				Child<TextMeshProUGUI>(Child<Button>(go, "Button|ClearBans").gameObject, "Text");
 			});
 			MilkUISelector tutorial = GameObject.Find("Selector|Tutorial").GetComponent<MilkUISelector>();
 			Assert.Equal(Config.GameConfig.GameConfigSection.ShowTutorial, tutorial.AsToggle);
@@ -260,7 +222,7 @@ namespace Lorrevia.Tests
 			GameObject.Find("Selector|Show3DIcons").GetComponent<MilkUISelector>().Value = (int)Config.GameConfigSection.IconSize.EnabledSmall;
 			bool showTutorial = tutorial.AsToggle;
 			screen.ActionBack();
-			ScreenTests.WaitForStorage();
+			WaitForStorage();
 			Assert.Equal(showTutorial, Config.GameConfig.GameConfigSection.ShowTutorial);
 			string config = File.ReadAllText(run.CloudFile("config.xml"));
 			Assert.Contains("<ShowTutorial>" + showTutorial.ToString().ToLowerInvariant() + "</ShowTutorial>", config);
@@ -273,7 +235,7 @@ namespace Lorrevia.Tests
 		{
 			Menu();
 			Screen.fullScreen = false;
-			SettingsVideoScreen screen = ScreenTests.Push<SettingsVideoScreen>("UI/Menu/SettingsVideo", go =>
+			SettingsVideoScreen screen = Push<SettingsVideoScreen>("UI/Menu/SettingsVideo", go =>
 			{
 				SettingsVideoScreen panel = go.GetComponent<SettingsVideoScreen>();
 				panel.ResolutionSelectorTag = "Resolution";
@@ -290,7 +252,7 @@ namespace Lorrevia.Tests
 			screen.ActionApply();
 			Assert.Equal(2, QualitySettings.GetQualityLevel());
 			Assert.True(Screen.fullScreen);
-			ScreenTests.WaitForStorage();
+			WaitForStorage();
 			string config = File.ReadAllText(StoredFile(run.SteamDir, "global_config.xml"));
 			Assert.Contains("<Quality>2</Quality>", config);
 			// Nothing is pending after Apply: Back leaves without the discard dialog.
@@ -307,16 +269,16 @@ namespace Lorrevia.Tests
 			Menu();
 			PressStart();
 			CustomizeEmoteScreen.SelectedEmoteSlot = 0;
-			Assert.Throws<NullReferenceException>(() => ScreenTests.Push<CustomizeEmoteSelectionScreen>("UI/Menu/CustomizeEmote", go =>
+			Assert.Throws<NullReferenceException>(() => Push<CustomizeEmoteSelectionScreen>("UI/Menu/CustomizeEmote", go =>
 			{
 				GameObject holder = new GameObject("Prefabs");
 				holder.SetActive(false);
 				GameObject button = new GameObject("EmoteButton", typeof(Button));
 				button.transform.SetParent(holder.transform);
-				ScreenTests.Child<Image>(button, "Icon");
-				ScreenTests.Child<TextMeshProUGUI>(button, "Key");
+				Child<Image>(button, "Icon");
+				Child<TextMeshProUGUI>(button, "Key");
 				go.GetComponent<CustomizeEmoteSelectionScreen>().ButtonPrefab = button;
-				ScreenTests.Child<GridLayoutGroup>(go, "Grid");
+				Child<GridLayoutGroup>(go, "Grid");
 			}));
 			Transform grid = GameObject.Find("Grid").transform;
 			Assert.Equal(4, grid.childCount);
@@ -338,12 +300,12 @@ namespace Lorrevia.Tests
 				new CreditsDefinition.CreditsSection { Title = "Hidden", Content = "Nobody", TranslateTitle = false, Enabled = false },
 				new CreditsDefinition.CreditsSection { Title = "Thanks", Content = "Bo", TranslateTitle = false },
 			};
-			MilkCreditsPanel panel = ScreenTests.Push<MilkCreditsPanel>("UI/Menu/Credits", go =>
+			MilkCreditsPanel panel = Push<MilkCreditsPanel>("UI/Menu/Credits", go =>
 			{
 				MilkCreditsPanel credit = go.GetComponent<MilkCreditsPanel>();
 				credit.Credits = credits;
 				credit.Fader = go.AddComponent<CanvasGroup>();
-				credit.CreditsLabel = ScreenTests.Child<TextMeshProUGUI>(go, "Label");
+				credit.CreditsLabel = Child<TextMeshProUGUI>(go, "Label");
 				credit.CreditsLabel.gameObject.AddComponent<TMProTypewriter>();
 			});
 			List<string> shown = new List<string>();
@@ -371,16 +333,16 @@ namespace Lorrevia.Tests
 			GameObject holder = new GameObject("News");
 			holder.SetActive(false);
 			UI.Menu.NewsPanel news = holder.AddComponent<UI.Menu.NewsPanel>();
-			news.NewsLabel = ScreenTests.Child<TextMeshProUGUI>(holder, "Text");
+			news.NewsLabel = Child<TextMeshProUGUI>(holder, "Text");
 			news.EventGroup = new GameObject("Event");
 			news.EventGroup.transform.SetParent(holder.transform);
-			news.EventTitle = ScreenTests.Child<TextMeshProUGUI>(news.EventGroup, "Title");
-			news.EventImage = ScreenTests.Child<Image>(news.EventGroup, "Image");
-			news.EventClock = ScreenTests.Child<HudRoundProgress>(news.EventGroup, "Clock");
-			news.EventClock.Label = ScreenTests.Child<TextMeshProUGUI>(news.EventClock.gameObject, "Label");
+			news.EventTitle = Child<TextMeshProUGUI>(news.EventGroup, "Title");
+			news.EventImage = Child<Image>(news.EventGroup, "Image");
+			news.EventClock = Child<HudRoundProgress>(news.EventGroup, "Clock");
+			news.EventClock.Label = Child<TextMeshProUGUI>(news.EventClock.gameObject, "Label");
 			news.UpcomingEventsGroup = new GameObject("Upcoming");
 			news.UpcomingEventsGroup.transform.SetParent(holder.transform);
-			news.EventCountdown = ScreenTests.Child<TextMeshProUGUI>(news.UpcomingEventsGroup, "Countdown");
+			news.EventCountdown = Child<TextMeshProUGUI>(news.UpcomingEventsGroup, "Countdown");
 			holder.SetActive(true);
 			EngineLoop.Step();
 			List<global::Logic.Events.EventProgress> events = FarmManager.Instance.ActiveEvents;
@@ -398,8 +360,8 @@ namespace Lorrevia.Tests
 			GameObject loading = new GameObject("Loading");
 			loading.SetActive(false);
 			LoadingTip tip = loading.AddComponent<LoadingTip>();
-			tip.TipImage = ScreenTests.Child<Image>(loading, "Image");
-			tip.TipLabel = ScreenTests.Child<TextMeshProUGUI>(loading, "Label");
+			tip.TipImage = Child<Image>(loading, "Image");
+			tip.TipLabel = Child<TextMeshProUGUI>(loading, "Label");
 			loading.SetActive(true);
 			EngineLoop.Step();
 			List<GameTips.Tip> tips = Resources.Load<GameTips>("GameTips").Tips;
@@ -447,8 +409,8 @@ namespace Lorrevia.Tests
 			Menu();
 			List<MilkPanel> changes = new List<MilkPanel>();
 			PanelManager.Instance.OnPanelChange += changes.Add;
-			MilkPanel first = ScreenTests.Push<MilkPanel>("First");
-			MilkPanel second = ScreenTests.Push<MilkPanel>("Second");
+			MilkPanel first = Push<MilkPanel>("First");
+			MilkPanel second = Push<MilkPanel>("Second");
 			Assert.Equal(2, PanelManager.Instance.PanelCount);
 			Assert.False(first.Interactable);
 			Assert.True(second.Interactable);

@@ -4,13 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Config;
-using Logic.Events;
 using Logic.Farm;
 using Logic.Mode;
 using Lorrevia.Game;
 using Lorrevia.Game.Network;
 using Lorrevia.Game.Steam;
-using Lorrevia.Game.Tasks;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -19,38 +17,12 @@ namespace Lorrevia.Tests
 {
 	// Jobs 12, 18 and 80 on the platform as BaseGameInit starts it, with the catalogs loaded as GameInit.Preload loads
 	// them and the profile opened as PressAToStart.PlayerChosen opens it.
-	public class MiscJobTests : SteamStorageTest
+	public class MiscJobTests : ProfileTest
 	{
 		public MiscJobTests()
 		{
-			ShopManager.RefreshCollection();
-			CharacterManager.RefreshCollection();
-			VehicleManager.RefreshCollection();
-			PetManager.RefreshCollection();
-			EventManager.RefreshCollection();
-			QuestLoreData.Preload();
-			DLCManager.RefreshCollection();
 			GameConfig.InitInstance(PlayerIndex.One);
-			FarmManager.Initialize(PlayerIndex.One);
-			RunUntil(() => GameConfig.Initialized && FarmManager.Instance.Initialized);
-		}
-
-		public override void Dispose()
-		{
-			WaitForStorage();
-			FarmManager.ClearInstance();
-			base.Dispose();
-		}
-
-		// A player as StageScript.LoadPlayer makes one (inactive: no frame runs it).
-		static LocalPlayerScript Player(PlayerPermissions permissions, bool isFarmOwner)
-		{
-			GameObject go = new GameObject("Player");
-			go.SetActive(false);
-			LocalPlayerScript player = go.AddComponent<LocalPlayerScript>();
-			FarmManager manager = FarmManager.Instance;
-			player.SetSelection(new LocalPlayerSelection(PlayerIndex.One, isFarmOwner, 0, manager.Avatar, manager.PlayerExperience, manager.PlayerEffort, permissions, new PlayerSpawnInfo(Vector3.zero, 0)));
-			return player;
+			OpenProfile();
 		}
 
 		// Job 80: the signed-in Steam user, gamers read back from saved data (SteamPlatformInterface.ReadGamer), and
@@ -141,48 +113,13 @@ namespace Lorrevia.Tests
 	}
 
 	// Jobs 16, 72 and 73 on a booted game (PlayerRun) with the MainMenu scene's menu object, as ScreenTests sets it up.
-	public class MiscStageJobTests : IDisposable
+	public class MiscStageJobTests : MenuTest
 	{
-		readonly PlayerRun run = new PlayerRun();
-
 		public MiscStageJobTests()
 		{
-			run.BootToMainMenu();
-			PlayerRun.AddCameraAndJukebox();
-			GameObject menu = new GameObject("Menu");
-			menu.SetActive(false);
-			new GameObject("Canvas", typeof(Canvas)).transform.SetParent(menu.transform);
-			menu.AddComponent<PanelManager>();
-			menu.AddComponent<MenuScreenScript>();
-			menu.SetActive(true);
-			EngineLoop.Step();
+			Menu();
 			// The title screen signs in the main player and opens their config.xml and farms.xml.
-			GameObject title = new GameObject("UI/Menu/Title");
-			title.SetActive(false);
-			title.AddComponent<PressAToStart>().QuickActions = new ActionData[0];
-			PanelManager.Instance.Push(title);
-			EngineLoop.Step();
-			title.GetComponent<PressAToStart>().ActionClick();
-			PlayerRun.RunUntil(() => GameConfig.Initialized && FarmManager.Instance.Initialized);
-		}
-
-		public void Dispose()
-		{
-			WaitForStorage();
-			run.Dispose();
-		}
-
-		static void WaitForStorage()
-		{
-			PlayerRun.RunUntil(() => TaskManager.Instance.PendingTaskCount == 0);
-			EngineLoop.Step();
-		}
-
-		static T Child<T>(GameObject parent, string name) where T : Component
-		{
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent.transform);
-			return go.AddComponent<T>();
+			PressStart();
 		}
 
 		LocalFarmHeader CreateFarm()
@@ -273,12 +210,7 @@ namespace Lorrevia.Tests
 			bool loaded = false;
 			FarmData farm = CreateFarm().LoadFarm((data, ok) => loaded = ok);
 			PlayerRun.RunUntil(() => loaded);
-			GameObject stage = new GameObject("Stage");
-			stage.SetActive(false);
-			StageScript stageScript = stage.AddComponent<StageScript>();
-			stageScript.MixerAssetBundleId = "Audio";
-			stageScript.MixerId = "MainMixer";
-			stage.SetActive(true);
+			GameObject stage = AddStage().gameObject;
 			Assert.True(BaseStageScript.HasInstance);
 
 			GameObject farmObject = new GameObject("Farm");

@@ -1,10 +1,7 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Lorrevia.Game;
 using Lorrevia.Game.Network;
 using Lorrevia.Game.Steam;
@@ -23,16 +20,6 @@ namespace Lorrevia.Tests
 	// and the game's messages carried to a client on a transport-fed connection.
 	public class NetworkTests : IDisposable
 	{
-		// Pumps the platform's callbacks every frame, as BaseGameInit.Update does.
-		class PlatformPump : MonoBehaviour
-		{
-			void Update()
-			{
-				if (PlatformInterface.Instance != null)
-					PlatformInterface.Instance.Update();
-			}
-		}
-
 		// One end of an in-memory link: what it sends arrives at its peer, as a custom transport delivers it.
 		class LinkedConnection : NetworkConnection
 		{
@@ -78,13 +65,26 @@ namespace Lorrevia.Tests
 			Directory.Delete(dataDir, true);
 		}
 
-		GameObject Prefab(string name, params Type[] components)
+		// A prefab built under the inactive holder prefabs (prefabs are not shipped), so the original never runs.
+		internal static GameObject Prefab(GameObject prefabs, string name, params Type[] components)
 		{
 			GameObject prefab = new GameObject(name);
 			prefab.transform.SetParent(prefabs.transform);
 			foreach (Type component in components)
 				prefab.AddComponent(component);
 			return prefab;
+		}
+
+		// The manager of the "Network/MilkNetworkManager" prefab, as SetupServer instantiates it, with its player and
+		// server object prefabs.
+		internal static MilkNetworkManager NewManager(GameObject prefabs)
+		{
+			GameObject player = Prefab(prefabs, "NetworkPlayer", typeof(MilkNetworkPlayerBehaviour), typeof(FWFNetworkLogicBehaviour));
+			player.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
+			MilkNetworkManager manager = new GameObject("MilkNetworkManager").AddComponent<MilkNetworkManager>();
+			manager.playerPrefab = player;
+			manager.ServerObjectPrefab = Prefab(prefabs, "NetworkServer", typeof(MilkNetworkServerBehaviour), typeof(FWFNetworkLogicBehaviour), typeof(FWFNetworkServerBehaviour));
+			return manager;
 		}
 
 		// BaseGameInit.InitializePlatform's steps, then a hosted lobby as NetworkMenuScript.CreateGame makes it.
@@ -99,34 +99,14 @@ namespace Lorrevia.Tests
 			GameManager.Clear();
 			GameManager.SetMainPlayer(gamer.PlayerIndex);
 			Config.GameConfig.InitInstance(gamer.PlayerIndex);
-			RunUntil(() => Config.GameConfig.Initialized);
+			PlayerRun.RunUntil(() => Config.GameConfig.Initialized);
 			List<ISignedInGamer> players = new List<ISignedInGamer> { gamer };
 			ISessionProperties properties = NetworkInterface.Instance.CreateSessionProperties();
 			properties[0] = 79;
 			Future<ISession, SessionJoinError, long> created = new Future<ISession, SessionJoinError, long>();
-			bool finished = false;
-			pump.StartCoroutine(Wrap(NetworkInterface.Instance.Create(SessionType.Multiplayer, SessionVisibility.Private, players, 16, properties, false, created), () => finished = true));
-			RunUntil(() => finished);
+			PlayerRun.RunCoroutine(pump, NetworkInterface.Instance.Create(SessionType.Multiplayer, SessionVisibility.Private, players, 16, properties, false, created));
 			Assert.NotNull(created.Value);
 			return created.Value;
-		}
-
-		// Runs frames until done holds (storage and the IP lookup run on the clock too).
-		static void RunUntil(Func<bool> done)
-		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!done())
-			{
-				Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
-				EngineLoop.Step();
-				Thread.Sleep(1);
-			}
-		}
-
-		static IEnumerator Wrap(IEnumerator routine, Action finished)
-		{
-			yield return routine;
-			finished();
 		}
 
 		// NetworkMenuScript.SetupServer with the prefabs of the "Network/MilkNetworkManager" prefab: the Steam transport
@@ -134,11 +114,7 @@ namespace Lorrevia.Tests
 		FWFNetworkLogic HostFarm(out MilkNetworkManager manager)
 		{
 			ISession session = HostSession();
-			GameObject player = Prefab("NetworkPlayer", typeof(MilkNetworkPlayerBehaviour), typeof(FWFNetworkLogicBehaviour));
-			player.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
-			manager = new GameObject("MilkNetworkManager").AddComponent<MilkNetworkManager>();
-			manager.playerPrefab = player;
-			manager.ServerObjectPrefab = Prefab("NetworkServer", typeof(MilkNetworkServerBehaviour), typeof(FWFNetworkLogicBehaviour), typeof(FWFNetworkServerBehaviour));
+			manager = NewManager(prefabs);
 			FWFNetworkLogic logic = new FWFNetworkLogic(manager);
 			manager.SetSession(session);
 			session.InitializeTransport(manager);
@@ -205,7 +181,7 @@ namespace Lorrevia.Tests
 			});
 
 			// The host's side of FWFNetworkLogic.SendFarmData.
-			GameObject stageObject = Prefab("Stage", typeof(StageScript));
+			GameObject stageObject = Prefab(prefabs, "Stage", typeof(StageScript));
 			byte[] farm = Enumerable.Range(0, 70000).Select(i => (byte)(i * 31 + i / 256)).ToArray();
 			ushort count = (ushort)((farm.Length + FarmDataMsg.MaxDataBufferSize - 1) / FarmDataMsg.MaxDataBufferSize);
 			for (ushort i = 0; i < count; i++)

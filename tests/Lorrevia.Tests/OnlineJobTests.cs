@@ -7,10 +7,8 @@ using Logic.Events;
 using Logic.Mode;
 using Lorrevia.Game;
 using Lorrevia.Game.Network;
-using Lorrevia.Game.Steam;
 using Lorrevia.Game.Steam.Network;
 using Lorrevia.Game.Steam.Network.Transport;
-using Lorrevia.Game.Storage;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Utils;
 using UnityEngine;
@@ -88,21 +86,6 @@ namespace Lorrevia.Tests
 			base.Dispose();
 		}
 
-		GameObject Prefab(string name, params Type[] components)
-		{
-			GameObject prefab = new GameObject(name);
-			prefab.transform.SetParent(prefabs.transform);
-			foreach (Type component in components)
-				prefab.AddComponent(component);
-			return prefab;
-		}
-
-		static IEnumerator Wrap(IEnumerator routine, Action finished)
-		{
-			yield return routine;
-			finished();
-		}
-
 		// NetworkMenuScript.CreateGame's lobby, then SetupServer's steps: the manager from the prefab, the session,
 		// the farm's ban list, the Steam transport that starts the UNET host whose local client joins.
 		void HostFarm()
@@ -111,16 +94,10 @@ namespace Lorrevia.Tests
 			ISessionProperties properties = NetworkInterface.Instance.CreateSessionProperties();
 			properties[0] = 79;
 			Future<ISession, SessionJoinError, long> created = new Future<ISession, SessionJoinError, long>();
-			bool finished = false;
-			new GameObject("Runner").AddComponent<Runner>().StartCoroutine(Wrap(NetworkInterface.Instance.Create(SessionType.Multiplayer, SessionVisibility.Private, players, 16, properties, false, created), () => finished = true));
-			RunUntil(() => finished);
+			PlayerRun.RunCoroutine(new GameObject("Runner").AddComponent<Runner>(), NetworkInterface.Instance.Create(SessionType.Multiplayer, SessionVisibility.Private, players, 16, properties, false, created));
 			Assert.NotNull(created.Value);
 
-			GameObject player = Prefab("NetworkPlayer", typeof(MilkNetworkPlayerBehaviour), typeof(FWFNetworkLogicBehaviour));
-			player.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
-			manager = new GameObject("MilkNetworkManager").AddComponent<MilkNetworkManager>();
-			manager.playerPrefab = player;
-			manager.ServerObjectPrefab = Prefab("NetworkServer", typeof(MilkNetworkServerBehaviour), typeof(FWFNetworkLogicBehaviour), typeof(FWFNetworkServerBehaviour));
+			manager = NetworkTests.NewManager(prefabs);
 			new FWFNetworkLogic(manager);
 			manager.SetSession(created.Value);
 			created.Value.InitializeTransport(manager);
@@ -195,46 +172,25 @@ namespace Lorrevia.Tests
 	// Resources does not have, so each test builds the panel as its prefab is built and pushes it as
 	// PanelManager.Push does; "Network/MilkNetworkManager" is a prefab too, so hosting and joining stop where
 	// NetworkMenuScript instantiates it, and the tests check what the lobby holds up to there.
-	public class OnlineMenuJobTests : IDisposable
+	public class OnlineMenuJobTests : MenuTest
 	{
 		class Runner : MonoBehaviour
 		{
 		}
 
-		readonly PlayerRun run = new PlayerRun();
 		readonly Runner runner;
 
 		public OnlineMenuJobTests()
 		{
-			run.BootToMainMenu();
-			PlayerRun.AddCameraAndJukebox();
-			GameObject menu = new GameObject("Menu");
-			menu.SetActive(false);
-			new GameObject("Canvas", typeof(Canvas)).transform.SetParent(menu.transform);
-			menu.AddComponent<PanelManager>();
-			menu.AddComponent<MenuScreenScript>();
-			menu.SetActive(true);
-			EngineLoop.Step();
+			Menu();
 			runner = new GameObject("Runner").AddComponent<Runner>();
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			WaitForStorage();
 			GameManager.Clear();
 			run.Dispose();
-		}
-
-		static T Push<T>(string name, Action<GameObject> content = null) where T : MilkPanel
-		{
-			GameObject go = new GameObject(name);
-			go.SetActive(false);
-			T panel = go.AddComponent<T>();
-			panel.QuickActions = new ActionData[0];
-			content?.Invoke(go);
-			PanelManager.Instance.Push(go);
-			EngineLoop.Step();
-			return panel;
 		}
 
 		// The "UI/Menu/NetworkStatus" panel with its message label.
@@ -250,29 +206,9 @@ namespace Lorrevia.Tests
 			});
 		}
 
-		static void WaitForStorage()
-		{
-			PlayerRun.RunUntil(() => Lorrevia.Game.Tasks.TaskManager.Instance.PendingTaskCount == 0);
-			EngineLoop.Step();
-		}
-
-		void PressStart()
-		{
-			Push<PressAToStart>("UI/Menu/Title").ActionClick();
-			PlayerRun.RunUntil(() => Config.GameConfig.Initialized && FarmManager.Instance.Initialized);
-		}
-
 		void RunCoroutine(IEnumerator routine)
 		{
-			bool finished = false;
-			runner.StartCoroutine(Wrap(routine, () => finished = true));
-			PlayerRun.RunUntil(() => finished);
-		}
-
-		static IEnumerator Wrap(IEnumerator routine, Action finished)
-		{
-			yield return routine;
-			finished();
+			PlayerRun.RunCoroutine(runner, routine);
 		}
 
 		static List<ISignedInGamer> Me()

@@ -10,17 +10,26 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 7, 11, 58, 62 and the stage of job 11 (issue 10): the menu screens and the stage on a booted game. The MainMenu scene holds what the code
-	// expects of it (the menu object with PanelManager, MenuScreenScript and its Canvas; the camera and jukebox);
-	// panels are prefabs that Resources does not have, so each test builds the panel as its prefab is built and
-	// pushes it, as PanelManager.Push does after instantiating it.
-	public class ScreenTests : IDisposable
+	// A booted game (PlayerRun) in its MainMenu scene. Panels are prefabs that Resources does not have, so a test
+	// builds each panel as its prefab is built and pushes it, as PanelManager.Push does after instantiating it.
+	public abstract class MenuTest : IDisposable
 	{
-		readonly PlayerRun run = new PlayerRun();
+		internal readonly PlayerRun run = new PlayerRun();
 
-		public ScreenTests()
+		protected MenuTest()
 		{
 			run.BootToMainMenu();
+		}
+
+		public virtual void Dispose()
+		{
+			WaitForStorage();
+			run.Dispose();
+		}
+
+		// The MainMenu scene's camera, jukebox and menu object (PanelManager and MenuScreenScript with its Canvas).
+		internal static GameObject Menu()
+		{
 			PlayerRun.AddCameraAndJukebox();
 			GameObject menu = new GameObject("Menu");
 			menu.SetActive(false);
@@ -29,12 +38,7 @@ namespace Lorrevia.Tests
 			menu.AddComponent<MenuScreenScript>();
 			menu.SetActive(true);
 			EngineLoop.Step();
-		}
-
-		public void Dispose()
-		{
-			WaitForStorage();
-			run.Dispose();
+			return menu;
 		}
 
 		internal static T Push<T>(string name, Action<GameObject> content = null) where T : MilkPanel
@@ -63,10 +67,34 @@ namespace Lorrevia.Tests
 		}
 
 		// The title screen: clicking it signs in the main player and opens their config.xml and farms.xml.
-		void PressStart()
+		internal static void PressStart()
 		{
 			Push<PressAToStart>("UI/Menu/Title").ActionClick();
 			PlayerRun.RunUntil(() => Config.GameConfig.Initialized && FarmManager.Instance.Initialized);
+		}
+
+		// The farm's stage object, woken as the Stage scene wakes it (its mixer is an asset of the "Audio" bundle).
+		internal static StageScript AddStage()
+		{
+			GameObject stage = new GameObject("Stage");
+			stage.SetActive(false);
+			StageScript script = stage.AddComponent<StageScript>();
+			script.MixerAssetBundleId = "Audio";
+			script.MixerId = "MainMixer";
+			stage.SetActive(true);
+			return script;
+		}
+	}
+
+	// Jobs 7, 11, 58, 62 and the stage of job 11 (issue 10): the menu screens and the stage on a booted game. The MainMenu scene holds what the code
+	// expects of it (the menu object with PanelManager, MenuScreenScript and its Canvas; the camera and jukebox);
+	// panels are prefabs that Resources does not have, so each test builds the panel as its prefab is built and
+	// pushes it, as PanelManager.Push does after instantiating it.
+	public class ScreenTests : MenuTest
+	{
+		public ScreenTests()
+		{
+			Menu();
 		}
 
 		[Fact]
@@ -110,19 +138,14 @@ namespace Lorrevia.Tests
 			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
 			farm.SetPlayMode(PlayMode.Local);
 			MainScreen.PlayFarm(farm);
-			GameObject stage = new GameObject("Stage");
-			stage.SetActive(false);
-			StageScript script = stage.AddComponent<StageScript>();
-			script.MixerAssetBundleId = "Audio";
-			script.MixerId = "MainMixer";
-			stage.SetActive(true);
+			StageScript script = AddStage();
 			EngineLoop.Run(10);
 			Assert.True(BaseStageScript.HasInstance);
 			Assert.Null(StageScript.Instance);
 			Assert.False(script.Loaded);
 			Assert.Equal(BaseStageScript.BaseStageState.Loading, script.BaseState);
 			// The scene unload, so that quitting meets no half-built stage.
-			UnityEngine.Object.DestroyImmediate(stage);
+			UnityEngine.Object.DestroyImmediate(script.gameObject);
 		}
 
 		[Fact]

@@ -1,11 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
-using System.Xml.Linq;
 using Lorrevia.Game;
 using Lorrevia.Game.Awards;
 using Lorrevia.Game.Network;
@@ -14,7 +11,6 @@ using Lorrevia.Game.Stats;
 using Lorrevia.Game.Steam;
 using Lorrevia.Game.Steam.Network;
 using Lorrevia.Game.Storage;
-using Lorrevia.GameUtils.Config;
 using Lorrevia.Utils;
 using UnityEngine;
 using Xunit;
@@ -24,16 +20,6 @@ namespace Lorrevia.Tests
 	// The Steam platform layer on the Steamworks stand-in, started the way BaseGameInit.InitializePlatform starts it.
 	public class SteamPlatformTests : IDisposable
 	{
-		// Pumps the platform's callbacks every frame, as BaseGameInit.Update does.
-		class PlatformPump : MonoBehaviour
-		{
-			void Update()
-			{
-				if (PlatformInterface.Instance != null)
-					PlatformInterface.Instance.Update();
-			}
-		}
-
 		const string UserId = "76561190000000042";
 		readonly string steamDir = Directory.CreateTempSubdirectory("lorrevia-steam").FullName;
 		readonly string dataDir = Directory.CreateTempSubdirectory("lorrevia-data").FullName;
@@ -87,29 +73,9 @@ namespace Lorrevia.Tests
 			Assert.True(ready);
 		}
 
-		// Runs frames until done holds (storage work runs on the task worker, so this waits on the clock too).
-		static void RunUntil(Func<bool> done)
-		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!done())
-			{
-				Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
-				EngineLoop.Step();
-				Thread.Sleep(1);
-			}
-		}
-
 		void RunCoroutine(IEnumerator routine)
 		{
-			bool finished = false;
-			pump.StartCoroutine(Wrap(routine, () => finished = true));
-			RunUntil(() => finished);
-		}
-
-		static IEnumerator Wrap(IEnumerator routine, Action finished)
-		{
-			yield return routine;
-			finished();
+			PlayerRun.RunCoroutine(pump, routine);
 		}
 
 		[Fact]
@@ -143,11 +109,11 @@ namespace Lorrevia.Tests
 		{
 			ILeaderboard board = null;
 			PlatformInterface.Instance.LeaderboardManager.RequestLeaderboard(PlayerIndex.One, "FarmLevel", ScoreLocations.Global, ScorePeriod.AllTime, null, (lb, result, p) => board = lb);
-			RunUntil(() => board != null);
+			PlayerRun.RunUntil(() => board != null);
 			board.SubmitScore(PlayerIndex.One, 1234, new List<int> { 7 });
 			List<ILeaderboardEntry> entries = null;
 			board.RequestScoresAroundPlayer(PlayerIndex.One, 1, 1, null, (lb, result, list, first, count, p) => entries = list.ToList());
-			RunUntil(() => entries != null);
+			PlayerRun.RunUntil(() => entries != null);
 			ILeaderboardEntry entry = Assert.Single(entries);
 			Assert.Equal(1234, entry.Score);
 			Assert.Equal(0, entry.GlobalRank);
