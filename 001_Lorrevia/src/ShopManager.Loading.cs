@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -9,43 +10,30 @@ public static partial class ShopManager
 {
 	static void LoadItems(string path, List<FarmItemDefinition> list)
 	{
-		foreach (FarmItemDefinition item in Resources.LoadAll<FarmItemDefinition>(path))
-		{
-			itemDictionary.Add(item.FullId, item);
-			itemHashDictionary.Add(item.FullIdHash, item);
-			if (item.IsEnabled)
-			{
-				list.Add(item);
-			}
-		}
-		list.Sort(CompareByIndex);
+		LoadDefinitions(path, list, itemDictionary, itemHashDictionary, CompareByIndex);
 	}
 
 	static void LoadHouseItems(string path, List<HouseItemDefinition> list)
 	{
-		foreach (HouseItemDefinition item in Resources.LoadAll<HouseItemDefinition>(path))
-		{
-			houseItemDictionary.Add(item.FullId, item);
-			houseItemHashDictionary.Add(item.FullIdHash, item);
-			if (item.IsEnabled)
-			{
-				list.Add(item);
-			}
-		}
-		list.Sort(CompareHouseItemByIndex);
+		LoadDefinitions(path, list, houseItemDictionary, houseItemHashDictionary, CompareHouseItemByIndex);
 	}
 
 	static void LoadHouseMaterials(string path, List<HouseRoomMaterialDefinition> list)
 	{
-		foreach (HouseRoomMaterialDefinition item in Resources.LoadAll<HouseRoomMaterialDefinition>(path))
+		LoadDefinitions(path, list, houseRoomMaterialDictionary, houseRoomMaterialHashDictionary, CompareHouseMatByIndex);
+	}
+
+	static void LoadDefinitions<T>(string path, List<T> list, Dictionary<string, T> byId, Dictionary<int, T> byHash, Comparison<T> compare) where T : ShopItemDefinition
+	{
+		foreach (T item in Resources.LoadAll<T>(path))
 		{
-			houseRoomMaterialDictionary.Add(item.FullId, item);
-			houseRoomMaterialHashDictionary.Add(item.FullIdHash, item);
+			byId.Add(item.FullId, item);
+			byHash.Add(item.FullIdHash, item);
 			if (item.IsEnabled)
 			{
 				list.Add(item);
 			}
 		}
-		list.Sort(CompareHouseMatByIndex);
+		list.Sort(compare);
 	}
 }
