@@ -1,74 +1,29 @@
-using System.Text;
-using Logic.Farm.Buildings;
+using System.Collections.Generic;
 using Logic.Mode;
-using Lorrevia.Utils;
-using UnityEngine;
-using UnityEngine.UI;
 
 //-------------------------------------------------------------------------------------------------//
 // Panel for choosing the crop or flower grown in a planter (like SignEditPanel)
 //-------------------------------------------------------------------------------------------------//
-class PlanterEditPanel : MilkPanel
+class PlanterEditPanel : DecorationItemPanel<FarmItemDefinition>
 {
-	public GameObject ButtonPrefab;
-
-	Decoration decoration;
-	LocalPlayerScript player;
-
-	public void SetDecoration(Decoration decoration, LocalPlayerScript player)
+	protected override IEnumerable<FarmItemDefinition> Items
 	{
-		this.decoration = decoration;
-		this.player = player;
+		get { return ShopManager.GetPlanterItems(); }
 	}
 
-	public override void Start()
+	// Disabled items and items from unowned DLC get no button.
+	protected override bool Offers(FarmItemDefinition item)
 	{
-		base.Start();
-
-		GridLayoutGroup grid = GetComponentInChildren<GridLayoutGroup>();
-		StringBuilder tempSb = new StringBuilder();
-
-		foreach (FarmItemDefinition item in ShopManager.GetPlanterItems())
-		{
-			// Disabled items and items from unowned DLC get no button.
-			if (!item.IsEnabled || (item.RequiresDLC && !FarmManager.Instance.OwnsDLC(item.RequiredDLC)))
-			{
-				continue;
-			}
-
-			GameObject buttonObj = Instantiate(ButtonPrefab, grid.transform);
-			BaseShopHud.SetupShopButton(buttonObj, tempSb, SpriteLibrary.GetSprite(item.SpriteId), UnlockState.Unlocked, true, BaseShopHud.NotificationIcon.None, BaseShopHud.ExpansionPackage.Base);
-
-			Button button = buttonObj.GetComponent<Button>();
-			button.onClick.AddListener(() => selectItem(item));
-
-			// The planter's current item is preselected, else the first one.
-			if (decoration != null && decoration.PlanterContents != null && decoration.PlanterContents.Item == item)
-			{
-				button.Select();
-			}
-			else if (grid.transform.childCount <= 1)
-			{
-				button.Select();
-			}
-		}
+		return item.IsEnabled && !(item.RequiresDLC && !FarmManager.Instance.OwnsDLC(item.RequiredDLC));
 	}
 
-	void selectItem(FarmItemDefinition item)
+	protected override bool IsCurrent(FarmItemDefinition item)
 	{
-		// Applied after the panel has closed, so the confirm input does not reach the player.
-		StartCoroutine(Coroutines.DelayUntilEndOfFrame(() =>
-		{
-			decoration.SetPlanterData(player, item);
-			player.Resume();
-		}));
-
-		base.ActionBack();
+		return decoration.PlanterContents != null && decoration.PlanterContents.Item == item;
 	}
 
-	public override void ActionBack()
+	protected override void Apply(FarmItemDefinition item)
 	{
-		StartCoroutine(Coroutines.DelayUntilEndOfFrame(() => { player.Resume(); }));
-		base.ActionBack();
+		decoration.SetPlanterData(player, item);
 	}
 }
