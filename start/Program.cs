@@ -57,24 +57,14 @@ namespace Lorrevia.Start
 		}
 
 		/// <summary>
-		/// The boot scene: the main camera with its listener; GameInit; GameInitScript (NextScene "MainMenu", an
-		/// inactive error panel with its text) on an object of its own, since GameInit's object survives the scene
-		/// switch and GameInitScript loads NextScene until the switch destroys it; and the jukebox whose mixer group
-		/// gives OnConfigLoaded the mixer it sets the volumes on (JukeboxScript.MainMixer before a stage exists; the
-		/// jukebox follows the main camera's listener). Like a scene load, every field is set before the objects wake
-		/// up. The mixer
-		/// asset is a blank stand-in mixer.
+		/// The boot scene: the main camera and the jukebox (AddCameraAndJukebox); GameInit; GameInitScript
+		/// (NextScene "MainMenu", an inactive error panel with its text) on an object of its own, since GameInit's
+		/// object survives the scene switch and GameInitScript loads NextScene until the switch destroys it. Like a
+		/// scene load, every field is set before the objects wake up.
 		/// </summary>
-		private static void LoadBootScene()
+		internal static GameInitScript LoadBootScene()
 		{
-			GameObject camera = new GameObject("Main Camera");
-			camera.tag = "MainCamera";
-			camera.AddComponent<Camera>();
-			camera.AddComponent<AudioListener>();
-
-			GameObject jukebox = new GameObject("Jukebox");
-			jukebox.SetActive(false);
-			jukebox.AddComponent<JukeboxScript>().MixerGroup = new AudioMixer { name = "MainMixer" }.FindMatchingGroups("Master")[0];
+			AddCameraAndJukebox();
 
 			GameObject init = new GameObject("GameInit");
 			init.SetActive(false);
@@ -92,9 +82,27 @@ namespace Lorrevia.Start
 			script.ErrorObject = error;
 			script.Text = text;
 
-			jukebox.SetActive(true);
 			init.SetActive(true);
 			boot.SetActive(true);
+			return script;
+		}
+
+		/// <summary>
+		/// The main camera with its listener, and the jukebox whose mixer group gives OnConfigLoaded the mixer it sets
+		/// the volumes on (JukeboxScript.MainMixer before a stage exists; the jukebox follows the main camera's
+		/// listener). The mixer asset is a blank stand-in mixer.
+		/// </summary>
+		internal static void AddCameraAndJukebox()
+		{
+			GameObject camera = new GameObject("Main Camera");
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
+			camera.AddComponent<AudioListener>();
+
+			GameObject jukebox = new GameObject("Jukebox");
+			jukebox.SetActive(false);
+			jukebox.AddComponent<JukeboxScript>().MixerGroup = new AudioMixer { name = "MainMixer" }.FindMatchingGroups("Master")[0];
+			jukebox.SetActive(true);
 		}
 	}
 }

@@ -5,9 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Lorrevia.Game;
-using TMPro;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -28,9 +26,6 @@ namespace Lorrevia.Tests
 		public readonly string SteamDir = Directory.CreateTempSubdirectory("lorrevia-steam").FullName;
 		readonly string dataDir = Directory.CreateTempSubdirectory("lorrevia-data").FullName;
 		readonly Dictionary<string, string> saved = new Dictionary<string, string>();
-
-		public GameObject ErrorObject;
-		public TextMeshProUGUI ErrorText;
 
 		public PlayerRun(string appId = null)
 		{
@@ -56,37 +51,16 @@ namespace Lorrevia.Tests
 			return Path.Combine(SteamDir, "0", UserId, "remote", name);
 		}
 
-		// The boot scene, loaded as the start loads it (GameInit on its own object, which survives the scene switch):
-		// fields are set before the objects wake up.
-		public void Boot()
+		// The boot scene, loaded by the start's own code; its GameInitScript holds the error panel and text.
+		public GameInitScript Boot()
 		{
-			AddCameraAndJukebox();
-			new GameObject("GameInit").AddComponent<GameInit>();
-			GameObject boot = new GameObject("Boot");
-			boot.SetActive(false);
-			ErrorObject = new GameObject("Error");
-			ErrorObject.transform.SetParent(boot.transform);
-			ErrorObject.SetActive(false);
-			ErrorText = new GameObject("Text").AddComponent<TextMeshProUGUI>();
-			ErrorText.transform.SetParent(ErrorObject.transform);
-			GameInitScript script = boot.AddComponent<GameInitScript>();
-			script.NextScene = "MainMenu";
-			script.ErrorObject = ErrorObject;
-			script.Text = ErrorText;
-			boot.SetActive(true);
+			return Lorrevia.Start.Program.LoadBootScene();
 		}
 
-		// The main camera and the jukebox whose mixer (a blank stand-in mixer) the volumes are set on.
+		// The main camera and the jukebox, as the start's boot scene has them.
 		public static void AddCameraAndJukebox()
 		{
-			GameObject camera = new GameObject("Main Camera");
-			camera.tag = "MainCamera";
-			camera.AddComponent<Camera>();
-			camera.AddComponent<AudioListener>();
-			GameObject jukebox = new GameObject("Jukebox");
-			jukebox.SetActive(false);
-			jukebox.AddComponent<JukeboxScript>().MixerGroup = new AudioMixer().FindMatchingGroups("Master")[0];
-			jukebox.SetActive(true);
+			Lorrevia.Start.Program.AddCameraAndJukebox();
 		}
 
 		public void BootToMainMenu()
@@ -162,11 +136,11 @@ namespace Lorrevia.Tests
 		{
 			using (PlayerRun run = new PlayerRun("480"))
 			{
-				run.Boot();
+				GameInitScript boot = run.Boot();
 				EngineLoop.Step();
 				Assert.True(GameInit.Instance.InitializationError);
-				Assert.True(run.ErrorObject.activeSelf);
-				Assert.Contains("Error initializing Steam", run.ErrorText.text);
+				Assert.True(boot.ErrorObject.activeSelf);
+				Assert.Contains("Error initializing Steam", boot.Text.text);
 			}
 		}
 	}
