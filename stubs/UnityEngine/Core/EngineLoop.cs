@@ -143,10 +143,24 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in ObjectModel.behaviours.ToArray())
             {
-                if (mb.started || !mb.awoken || !mb.isActiveAndEnabled) continue;
+                if (mb.started || !mb.awoken || !mb.isActiveAndEnabled || DestroyedThisFrame(mb)) continue;
                 mb.started = true;
                 ObjectModel.Send(mb, "Start");
             }
+        }
+
+        // A behaviour whose object (or a parent of it) is to be destroyed at the end of this frame gets no Start.
+        static bool DestroyedThisFrame(MonoBehaviour mb)
+        {
+            foreach (PendingDestroy d in destroys)
+            {
+                if (d.At > Time.time) continue;
+                if (d.Target == mb) return true;
+                if (d.Target is GameObject go)
+                    for (Transform t = mb.transform; t != null; t = t.parent)
+                        if (t.gameObject == go) return true;
+            }
+            return false;
         }
 
         static void SendAll(string message) { SendAll(message, true); }

@@ -362,11 +362,10 @@ namespace UnityEngine
             }
             if (!type.IsDefined(typeof(SerializableAttribute), false)) return value;
             // An engine class keeps its serialized state in all its fields but the [NonSerialized] ones (runtime listeners).
-            bool engine = type.Assembly == typeof(Object).Assembly;
             object clone = type.IsValueType ? value : Activator.CreateInstance(type, true);
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(InstanceAll))
-                    if (engine ? !f.IsLiteral && !f.IsDefined(typeof(NonSerializedAttribute), false) : SerializedFields.IsSerialized(f)) f.SetValue(clone, CopyValue(f.GetValue(value), map, depth + 1));
+                    if (t.Assembly == typeof(Object).Assembly ? !f.IsLiteral && !f.IsDefined(typeof(NonSerializedAttribute), false) : SerializedFields.IsSerialized(f)) f.SetValue(clone, CopyValue(f.GetValue(value), map, depth + 1));
             return clone;
         }
     }
