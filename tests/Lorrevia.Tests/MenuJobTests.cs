@@ -33,15 +33,12 @@ namespace Lorrevia.Tests
 			return Assert.Single(Directory.GetFiles(root, name, SearchOption.AllDirectories));
 		}
 
-		// The stage of a local farm as far as it goes on the stand-ins (see ScreenTests.StageStopsAtItsMissingMixerBundle).
+		// A local farm played from the main menu.
 		static StageScript Stage()
 		{
 			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
 			farm.SetPlayMode(PlayMode.Local);
-			MainScreen.PlayFarm(farm);
-			StageScript script = AddStage();
-			EngineLoop.Run(3);
-			return script;
+			return PlayFarm(farm);
 		}
 
 		// Job 2: BaseGameInit.Update keeps the game running in the background; focus and settings changes reach

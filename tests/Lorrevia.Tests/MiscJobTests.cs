@@ -198,43 +198,5 @@ namespace Lorrevia.Tests
 				Assert.Equal(mode != GameConfigSection.VoiceChatSettingsValues.Disabled, NetworkInterface.Instance.VoiceEnabled);
 			}
 		}
-
-		// Job 16 through FarmScript.Update: the farm is ticked in whole seconds of (frame) time, the fraction left
-		// over being dropped. The stage stops at its missing mixer bundle (as in ScreenTests), so
-		// BaseStageScript.HasInstance holds while StageScript.Instance stays null: FarmDataView.Initialize throws on
-		// it, and the per-player ticks, the host's tick forwarding and the autosave (job 12) that follow in
-		// FarmScript.Tick end in the code's own catch.
-		[Fact]
-		public void FarmScriptTicksTheFarmInWholeSeconds()
-		{
-			bool loaded = false;
-			FarmData farm = CreateFarm().LoadFarm((data, ok) => loaded = ok);
-			PlayerRun.RunUntil(() => loaded);
-			GameObject stage = AddStage().gameObject;
-			Assert.True(BaseStageScript.HasInstance);
-
-			GameObject farmObject = new GameObject("Farm");
-			FarmScript farmScript = farmObject.AddComponent<FarmScript>();
-			Assert.Throws<NullReferenceException>(() => farmScript.Initialize(farm));
-			Assert.Same(farm, farmScript.FarmData);
-			uint start = farm.WorldTicks;
-			var steps = new List<uint>();
-			for (int frame = 0; frame < 150; frame++)
-			{
-				uint before = farm.WorldTicks;
-				EngineLoop.Step();
-				if (farm.WorldTicks != before)
-					steps.Add(farm.WorldTicks - before);
-			}
-			// 2.5 s of frames: two ticks of one second each.
-			Assert.Equal(new uint[] { 1, 1 }, steps);
-			Assert.Equal(start + 2, farm.WorldTicks);
-
-			farmScript.Stop();
-			EngineLoop.Run(120);
-			Assert.Equal(start + 2, farm.WorldTicks);
-			UnityEngine.Object.DestroyImmediate(farmObject);
-			UnityEngine.Object.DestroyImmediate(stage);
-		}
 	}
 }

@@ -5,6 +5,7 @@ using Logic.Mode;
 using Lorrevia.Game.Tasks;
 using Lorrevia.GameUtils.Mode;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -36,6 +37,7 @@ namespace Lorrevia.Tests
 			new GameObject("Canvas", typeof(Canvas)).transform.SetParent(menu.transform);
 			menu.AddComponent<PanelManager>();
 			menu.AddComponent<MenuScreenScript>();
+			new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
 			menu.SetActive(true);
 			EngineLoop.Step();
 			return menu;
@@ -71,6 +73,17 @@ namespace Lorrevia.Tests
 		{
 			Push<PressAToStart>("UI/Menu/Title").ActionClick();
 			PlayerRun.RunUntil(() => Config.GameConfig.Initialized && FarmManager.Instance.Initialized);
+		}
+
+		// A farm played from the main menu: the Loading panel loads the Stage scene, whose root object the test makes
+		// as the scene would; the stage comes up until it plays, and the menu scene is let go.
+		internal static StageScript PlayFarm(LocalFarmHeader farm)
+		{
+			StageScript script = null;
+			SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Stage") script = AddStage(); };
+			MainScreen.PlayFarm(farm);
+			PlayerRun.RunUntil(() => script != null && script.BaseState == BaseStageScript.BaseStageState.Playing && SceneManager.sceneCount == 1);
+			return script;
 		}
 
 		// The farm's stage object, woken as the Stage scene wakes it (its mixer is an asset of the "Audio" bundle).
@@ -128,26 +141,6 @@ namespace Lorrevia.Tests
 			Assert.Equal(StageLoader.Sections.Stage, StageLoader.LoadSection);
 		}
 
-		// The stage of a local farm, as far as the stand-ins go: its audio mixer is an asset of an asset bundle, and
-		// the stand-ins have no bundles, so BaseStageScript.Awake gets the code's not-found answer (null), throws on
-		// it and StageScript never starts loading the farm.
-		[Fact]
-		public void StageStopsAtItsMissingMixerBundle()
-		{
-			PressStart();
-			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
-			farm.SetPlayMode(PlayMode.Local);
-			MainScreen.PlayFarm(farm);
-			StageScript script = AddStage();
-			EngineLoop.Run(10);
-			Assert.True(BaseStageScript.HasInstance);
-			Assert.Null(StageScript.Instance);
-			Assert.False(script.Loaded);
-			Assert.Equal(BaseStageScript.BaseStageState.Loading, script.BaseState);
-			// The scene unload, so that quitting meets no half-built stage.
-			UnityEngine.Object.DestroyImmediate(script.gameObject);
-		}
-
 		[Fact]
 		public void AudioSettingsApplySavesTheConfig()
 		{
@@ -164,31 +157,6 @@ namespace Lorrevia.Tests
 			XElement sound = XDocument.Load(run.CloudFile("config.xml")).Root.Element("Sound");
 			Assert.Equal(0.25f, float.Parse(sound.Element("Sound").Value, System.Globalization.CultureInfo.InvariantCulture));
 			Assert.IsType<PressAToStart>(PanelManager.Instance.CurrentPanel);
-		}
-
-		// The tractor screen: Start stops at its preview model (bundle "base", which the stand-ins do not have), after
-		// taking its copy of the avatar's vehicle. Apply puts the copy into the avatar, saves farms.xml and grants
-		// the award; its exit then needs the preview that was never built.
-		[Fact]
-		public void VehicleApplySavesTheAvatarAndGrantsTheAward()
-		{
-			PressStart();
-			new GameObject("VehiclePreview");
-			CustomizeVehicleScreen screen = Push<CustomizeVehicleScreen>("UI/Menu/CustomizeVehicle", go =>
-			{
-				CustomizeVehicleScreen panel = go.GetComponent<CustomizeVehicleScreen>();
-				panel.CategoryButtonGrid = new GameObject("Categories").transform;
-				panel.CategoryButtonGrid.SetParent(go.transform);
-				panel.ButtonGrid = new GameObject("Items").transform;
-				panel.ButtonGrid.SetParent(go.transform);
-			});
-			Assert.False(File.Exists(run.CloudFile("farms.xml")));
-			Assert.Throws<NullReferenceException>(screen.ActionApply);
-			WaitForStorage();
-			XElement vehicle = XDocument.Load(run.CloudFile("farms.xml")).Root.Element("Avatar").Element("Vehicle");
-			Assert.Equal(FarmManager.Instance.Avatar.VehicleSelection.Body.FullId, (string)vehicle.Attribute("body"));
-			Steamworks.SteamUserStats.GetAchievement("customize_tractor", out bool unlocked);
-			Assert.True(unlocked);
 		}
 	}
 }

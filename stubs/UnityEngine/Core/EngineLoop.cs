@@ -90,12 +90,13 @@ namespace UnityEngine
             return condition();
         }
 
-        /// <summary>Destroys every object and resets Time, scenes and the stand-in's static state, so a run starts clean.</summary>
+        /// <summary>Destroys every scene object and resets Time, scenes and the stand-in's static state, so a run starts clean.
+        /// Loaded prefab assets stay, as assets do for the whole process.</summary>
         public static void Reset()
         {
             for (int pass = 0; pass < 3 && ObjectModel.gameObjects.Count > 0; pass++)
                 foreach (GameObject go in ObjectModel.AllGameObjects())
-                    if (go && go.transform.parent == null) ObjectModel.DestroyNow(go);
+                    if (go && go.transform.parent == null && !Resources.IsAssetHolder(go)) ObjectModel.DestroyNow(go);
             ObjectModel.gameObjects.Clear();
             ObjectModel.behaviours.Clear();
             destroys.Clear();
@@ -163,15 +164,21 @@ namespace UnityEngine
             return false;
         }
 
+        // Per message, the method that each behaviour class receives it with (null: none).
+        static readonly Dictionary<string, Dictionary<Type, System.Reflection.MethodInfo>> receivers = new Dictionary<string, Dictionary<Type, System.Reflection.MethodInfo>>();
+
         static void SendAll(string message) { SendAll(message, true); }
 
         static void SendAll(string message, bool onlyActive)
         {
+            if (!receivers.TryGetValue(message, out Dictionary<Type, System.Reflection.MethodInfo> byType))
+                receivers[message] = byType = new Dictionary<Type, System.Reflection.MethodInfo>();
             foreach (MonoBehaviour mb in ObjectModel.behaviours.ToArray())
             {
-                if (mb.destroyed || !mb.awoken || (onlyActive && (!mb.started || !mb.isActiveAndEnabled))) continue;
-                System.Reflection.MethodInfo m = ObjectModel.FindMessage(mb.GetType(), message);
-                if (m != null) ObjectModel.Invoke(mb, m, null);
+                Type type = mb.GetType();
+                if (!byType.TryGetValue(type, out System.Reflection.MethodInfo m)) byType[type] = m = ObjectModel.FindMessage(type, message);
+                if (m == null || mb.destroyed || !mb.awoken || (onlyActive && (!mb.started || !mb.isActiveAndEnabled))) continue;
+                ObjectModel.Invoke(mb, m, null);
             }
         }
     }

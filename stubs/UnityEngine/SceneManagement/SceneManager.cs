@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.SceneManagement: scene bookkeeping only (no scene content exists); a single-mode load destroys every root object not marked DontDestroyOnLoad.
+// The objects that sceneLoaded handlers create belong to the scene being loaded: a run or test does a scene's part there.
 using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
@@ -46,10 +47,14 @@ namespace UnityEngine.SceneManagement
         static readonly List<KeyValuePair<string, LoadSceneMode>> pendingLoads = new List<KeyValuePair<string, LoadSceneMode>>();
         static int nextHandle;
         static int activeHandle;
+        static int loadingHandle;
+
+        public static event Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
         static SceneManager() { Reset(); }
 
-        internal static int ActiveHandle { get { return activeHandle; } }
+        // The scene that a new root object belongs to.
+        internal static int ActiveHandle { get { return loadingHandle != 0 ? loadingHandle : activeHandle; } }
 
         internal static SceneData Find(int handle)
         {
@@ -113,6 +118,9 @@ namespace UnityEngine.SceneManagement
                 activeHandle = data.Handle;
                 Time.LevelLoaded();
             }
+            loadingHandle = data.Handle;
+            try { sceneLoaded?.Invoke(new Scene(data.Handle), mode); }
+            finally { loadingHandle = 0; }
         }
 
         static void Unload(int handle)
@@ -126,6 +134,7 @@ namespace UnityEngine.SceneManagement
         {
             scenes.Clear();
             pendingLoads.Clear();
+            sceneLoaded = null;
             nextHandle = 1;
             activeHandle = 1;
             scenes.Add(new SceneData { Handle = 1, Name = BootSceneName, Loaded = true });
