@@ -2,6 +2,7 @@ using Logic.Mode;
 using Lorrevia;
 using Lorrevia.Game;
 using Lorrevia.Game.Network;
+using Lorrevia.Game.Network.Session;
 using Lorrevia.Game.Steam;
 using Lorrevia.Game.Steam.Network;
 using Lorrevia.Game.Storage;

@@ -1,3 +1,4 @@
+using Lorrevia.Game.Core;
 using Lorrevia.GameUtils.Stage;
 using System;
 using System.Collections;

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Lorrevia.Config;
+using Lorrevia.Game.Core;
 using Lorrevia.Localization;
 using Lorrevia.Utils;
 using UnityEngine;

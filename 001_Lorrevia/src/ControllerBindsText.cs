@@ -1,3 +1,4 @@
+using Lorrevia.Utils.Workers;
 using Lorrevia;
 using UnityEngine;
 using System.Collections.Generic;

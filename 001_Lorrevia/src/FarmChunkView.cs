@@ -285,6 +285,7 @@ public class FarmChunkView : MonoBehaviour
         return groupY * MergeGroups.x + groupX;
     }
 
+    [Button()]
     void TestMerge()
     {
         MergeTiles();

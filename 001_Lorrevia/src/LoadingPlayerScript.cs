@@ -1,5 +1,6 @@
 using Logic.Mode;
 using TMPro;
+using Lorrevia.Game.Audio;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Utils;
 using Lorrevia.UI;

@@ -8,6 +8,7 @@ using Lorrevia.Utils;
 using Lorrevia.Game;
 using Lorrevia.Level;
 using Lorrevia.Game.Network;
+using Lorrevia.Game.PlayerInput;
 using System.Runtime.InteropServices;
 using Config;
 using MessageData;

@@ -27,6 +27,11 @@ namespace Lorrevia.Attributes { }
 namespace Lorrevia.Config { }
 namespace Lorrevia.Core.Languages { }
 namespace Lorrevia.Data { }
+namespace Lorrevia.Game.Audio { }
+namespace Lorrevia.Game.Core { }
+namespace Lorrevia.Game.Expansion { }
+namespace Lorrevia.Game.Network.Session { }
+namespace Lorrevia.Game.PlayerInput { }
 namespace Lorrevia.GameUtils.Input { }
 namespace Lorrevia.GameUtils.LevelData { }
 namespace Lorrevia.GameUtils.Stage { }

@@ -143,7 +143,7 @@ namespace Lorrevia.Game.Steam {
                 shutdownRequestedCallback = Callback<SteamShutdown_t>.Create(ceSDK_ShutdownRequested);
                 avatarImageLoadedCallback = Callback<AvatarImageLoaded_t>.Create(ceSDK_AvatarImageLoaded);
                 personaStateChangedCallback = Callback<PersonaStateChange_t>.Create(ceSDK_PersonaStateChanged);
-                Debug.Log("Compiled Packsize: " + PackSize + " Steamworks Packsize: " + Packsize.Test());
+                Debug.Log("Compiled Packsize: " + PackSize + " Steamworks Packsize: " + CWrapperHelper.PackSize);
 
                 AppId_t actualAppId = SteamUtils.GetAppID();
                 if (new AppId_t(appId) != actualAppId) {

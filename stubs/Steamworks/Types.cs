@@ -72,11 +72,10 @@ namespace Steamworks
 		public override int GetHashCode() => m_UGCHandle.GetHashCode();
 	}
 
-	/// <summary>Steamworks.NET's pack-size check (current replacement of the old CWrapperHelper.PackSize).</summary>
-	public static class Packsize
+	/// <summary>The wrapper's struct pack size, which the game logs beside the one it was compiled for.</summary>
+	public static class CWrapperHelper
 	{
-		public const int value = 8;
-		public static bool Test() => true;
+		public const int PackSize = 8;
 	}
 
 	public delegate void SteamAPIWarningMessageHook_t(int nSeverity, System.Text.StringBuilder pchDebugText);

@@ -1,4 +1,5 @@
 using Lorrevia;
+using Lorrevia.Game.Core;
 using Lorrevia.Game.Network;
 using Lorrevia.Game.Storage;
 using Lorrevia.GameUtils.Config;

@@ -1,5 +1,6 @@
 using System;
 using Lorrevia;
+using Lorrevia.Game.Core;
 using Lorrevia.Game.Storage;
 using Lorrevia.GameUtils.Config;
 using Lorrevia.Input;

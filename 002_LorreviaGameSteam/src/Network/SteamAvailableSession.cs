@@ -1,5 +1,6 @@
 using UnityEngine;
 
+using Lorrevia.Game.Expansion;
 using Lorrevia.Game.Network;
 using Lorrevia.Utils;
 
