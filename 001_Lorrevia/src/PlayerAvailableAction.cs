@@ -1,6 +1,5 @@
 /// <summary>
-/// Most actions have a Denied twin one value higher; NoAction and Shop have none, and Interact's
-/// twin, InteractDenied, was added later, after AdvanceJobDenied.
+/// Most actions have a Denied twin one value higher; NoAction, Shop and Interact have none.
 /// </summary>
 public enum PlayerAvailableAction
 {
@@ -35,10 +34,10 @@ public enum PlayerAvailableAction
 	Interact,
 	AdvanceJob,
 	AdvanceJobDenied,
-	InteractDenied,
-	MakeRecipe,
-	MakeRecipeDenied,
-	FillFuel,
-	FillFuelDenied,
-	Count
+	Count,
+	InteractDenied = Interact,
+	MakeRecipe = BuyResources,
+	MakeRecipeDenied = BuyResourcesDenied,
+	FillFuel = Refuel,
+	FillFuelDenied = RefuelDenied
 }

@@ -78,7 +78,7 @@ public class PlayerDetailsMenu : MilkPanel {
 	private Button favorite;
 
 	private IGamer Gamer => usingGamer ? gamer : player.Gamer;
-	private string UniqueId => usingGamer ? gamer.UniqueId : player.UniqueId;
+	private string UniqueId => usingGamer ? gamer.UniqueId : player.Gamer.UniqueId;
 
 	/// <summary>
 	/// Sets the player we're looking at.

@@ -394,7 +394,7 @@ public class StageScript : BaseStageScript {
         if (player.Type == PlayerSelection.PlayerType.Network && MilkNetworkManager.singleton != null) {
             var mpb = MilkNetworkManager.singleton.GetPlayerFromSlot(ps.PlayerSlot);
             if (mpb != null) {
-                FarmManager.Instance.AddRecentPlayer(mpb.UniqueId);
+                FarmManager.Instance.AddRecentPlayer(mpb.Gamer.UniqueId);
             }
 
             // Only the host keeps the session's recent player list.

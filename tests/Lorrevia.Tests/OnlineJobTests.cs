@@ -20,7 +20,7 @@ namespace Lorrevia.Tests
 	// Jobs 74, 76 and 77: a hosted farm (the game's MilkNetworkManager over the Steam transport, as
 	// NetworkMenuScript.SetupServer starts it with the "Network/MilkNetworkManager" prefab's objects) and the
 	// player's profile (farms.xml), with a guest's connection handed in as the Steam transport hands it in.
-	public class OnlineHostJobTests : SteamStorageTest
+	public partial class OnlineHostJobTests : SteamStorageTest
 	{
 		// The host's end of a guest's link: what the host sends is kept as message ids (the guest has no client here).
 		class GuestConnection : NetworkConnection

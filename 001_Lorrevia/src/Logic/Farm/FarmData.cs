@@ -2257,7 +2257,9 @@ namespace Logic.Farm
             }
             if (c1.Definition.Race == c2.Definition.Race)
             {
+              RemoveAnimal(c1.Field);
               c2.Field.Merge(c1.Field);
+              AnimalFieldUpdated(c2.Field);
               t1.StateChanged();
               t2.StateChanged();
             }
@@ -2271,7 +2273,9 @@ namespace Logic.Farm
             }
             if (p1.Definition.Race == p2.Definition.Race)
             {
+              RemovePond(p1.Pond);
               p2.Pond.Merge(p1.Pond);
+              PondUpdated(p2.Pond);
               t1.StateChanged();
               t2.StateChanged();
             }
@@ -5024,6 +5028,8 @@ namespace Logic.Farm
                 money = money + price;
                 if (performWork)
                 {
+                  if (tile.Contents is Contents.AnimalFieldContents animal) animal.Field.RemoveTile(animal);
+                  if (tile.Contents is Contents.PondContents pond) pond.Pond.RemoveTile(pond);
                   tile.ClearContents();
                   tile.SetGrass();
                 }

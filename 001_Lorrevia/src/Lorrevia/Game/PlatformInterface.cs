@@ -11,7 +11,7 @@ namespace Lorrevia.Game
 		Ok,
 		Busy,
 		Error,
-		NotImplemented
+		NotImplemented = Error
 	}
 
 	public enum OnlineRestrictionNotifyResult

@@ -8,7 +8,7 @@ namespace Lorrevia.Utils {
   /// farm stores its rolls in a save and replays them after a load.
   /// </summary>
   public class FastRandom {
-    private ulong state;
+    protected ulong state;
 
     public FastRandom() : this(DateTime.UtcNow.Ticks ^ Environment.TickCount64) {
     }

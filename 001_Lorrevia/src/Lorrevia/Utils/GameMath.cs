@@ -16,7 +16,12 @@ namespace Lorrevia.Utils {
     }
 
     /// <summary>The game's shared generator; farms seed their own from its CurrentSeed.</summary>
-    public static FastRandom Random = new FastRandom();
+    public static SharedRandom Random = new SharedRandom();
+
+    /// <summary>The shared generator: Randomize(seed) seeds it, so a screen gets the same rolls each time.</summary>
+    public class SharedRandom : FastRandom {
+      public new void Randomize(int seed) { state = (ulong)seed; }
+    }
 
     private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
 

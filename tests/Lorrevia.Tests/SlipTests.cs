@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Logic.Farm;
+using Logic.Farm.Buildings;
+using Logic.Mode;
+using Lorrevia.Game;
+using Lorrevia.Utils;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Lorrevia.Tests
+{
+	// Jobs 18, 31, 52 and 59 on a farm made by the new-farm path (FarmTest).
+	public class SlipFarmTests : FarmTest
+	{
+		bool Do(WorkType work, FarmTile tile, FarmItemDefinition item = null, int rotation = 0)
+		{
+			return farm.Work(owner, true, tile, work, out reason, item, rotation);
+		}
+
+		// Job 31: taking away the fence between two pens (ponds) of one race leaves one pen (pond) on the farm, as
+		// placing an animal between them does.
+		[Fact]
+		public void RemovingTheFenceBetweenTwoPensOrPondsLeavesOne()
+		{
+			var removed = new List<object>();
+			farm.OnAnimalFieldRemoved += removed.Add;
+			farm.OnPondRemoved += removed.Add;
+			int left = BorderHelper.EncodeBorderFlip(Border.Left, false);
+			foreach (int y in new[] { 3, 5 })
+			{
+				Assert.True(Do(WorkType.Place, Tile(11, y), Item<FenceDefinition>("FenceWood"), left));
+				Assert.True(Do(WorkType.Place, Tile(10, y), y == 3 ? Item<AnimalDefinition>("AnimalChicken") : Item<PondDefinition>("PondTrout")));
+				Assert.True(Do(WorkType.Place, Tile(11, y), y == 3 ? Item<AnimalDefinition>("AnimalChicken") : Item<PondDefinition>("PondTrout")));
+			}
+			Assert.Equal(2, farm.AnimalFields.Count);
+			Assert.Equal(2, farm.Ponds.Count);
+
+			Assert.True(Do(WorkType.Recycle, Tile(11, 3), null, (int)Border.Left));
+			Assert.True(Do(WorkType.Recycle, Tile(11, 5), null, (int)Border.Left));
+			Assert.Equal(2, Assert.Single(farm.AnimalFields).TileCount);
+			Assert.Equal(2, Assert.Single(farm.Ponds).Tiles.Count);
+			Assert.Equal(2, removed.Count);
+		}
+
+		// Job 52: emptying the farm takes its pens and ponds away with their tiles.
+		[Fact]
+		public void EmptyFarmRemovesPensAndPonds()
+		{
+			Assert.True(Do(WorkType.Place, Tile(10, 3), Item<AnimalDefinition>("AnimalChicken")));
+			Assert.True(Do(WorkType.Place, Tile(11, 3), Item<AnimalDefinition>("AnimalChicken")));
+			Assert.True(Do(WorkType.Place, Tile(12, 5), Item<PondDefinition>("PondTrout")));
+			Assert.True(farm.EmptyFarm(owner, true, out FarmMoney refund, out reason));
+			Assert.Empty(farm.AnimalFields);
+			Assert.Empty(farm.Ponds);
+		}
+
+		// Job 18 at a building: the action chosen for the fuel depot and the farmhand shed is one that the HUD
+		// (HudActions, SelectedTiles) shows. The tile under the player comes from the stage (null on the stand-ins),
+		// so it is set here.
+		[Fact]
+		public void BuildingActionsAreOnesTheHudShows()
+		{
+			while (farm.Experience.Level < 3)
+				farm.EarnXp(100, null, false);
+			LocalPlayerScript player = Player(PlayerPermissions.Full, true);
+			FieldInfo currentTile = typeof(LocalPlayerScript).GetField("currentTile", BindingFlags.NonPublic | BindingFlags.Instance);
+			PlayerAvailableAction At(FarmTile tile)
+			{
+				currentTile.SetValue(player, tile);
+				player.ContextualAction(false, false);
+				return player.AvailableAction;
+			}
+
+			Assert.True(Do(WorkType.Place, Tile(10, 10), Item<BuildingDefinition>("BuildingFuelDepot")));
+			Assert.Equal(PlayerAvailableAction.Refuel, At(Tile(10, 10)));
+			Assert.True(Do(WorkType.Place, Tile(3, 3), Item<BuildingDefinition>("BuildingFarmhand")));
+			Assert.Equal(PlayerAvailableAction.Interact, At(Tile(3, 3)));
+			// Prepaid up to its limit, the shed refuses another hire.
+			for (int i = 0; i < 3; i++)
+				Assert.True(Do(WorkType.Harvest, Tile(3, 3)));
+			Assert.Equal(PlayerAvailableAction.Interact, At(Tile(3, 3)));
+		}
+
+		// Job 59: the farmhand screen shows the same generated farmhand each time it opens. Its preview model is in
+		// bundle "base", which the stand-ins do not have, so Start stops there, after choosing the look.
+		[Fact]
+		public void FarmhandPreviewLooksTheSameEachTime()
+		{
+			new GameObject("AvatarPreview");
+			long Look()
+			{
+				CustomizeFarmhandScreen screen = new GameObject("UI/Menu/CustomizeFarmhand").AddComponent<CustomizeFarmhandScreen>();
+				Assert.ThrowsAny<Exception>(screen.Start);
+				return (long)typeof(CustomizeFarmhandScreen).GetField("randomValue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+			}
+			long first = Look();
+			GameMath.Random.NextUInt();
+			Assert.Equal(first, Look());
+		}
+	}
+
+	// Jobs 8 and 10 on a booted game in its MainMenu scene (MenuTest), the main player signed in.
+	public class SlipMenuTests : MenuTest
+	{
+		public SlipMenuTests()
+		{
+			Menu();
+			PressStart();
+		}
+
+		// Job 10: on a desktop the Steam text input answers NotImplemented, so New farm asks for the name in the game's
+		// own text input panel; that panel is a prefab that Resources does not have, so it stops there.
+		[Fact]
+		public void NewFarmAsksForTheNameInTheGamesOwnPanel()
+		{
+			Exception stopped = Assert.ThrowsAny<Exception>(() => FarmListScreen.CreateFarm((ok, header) => { }));
+			Assert.Contains("PanelManager.ShowTextInput", stopped.StackTrace);
+		}
+
+		// Job 8: the main menu shows Continue once a farm exists and New farm once none does, each time it regains focus.
+		[Fact]
+		public void MainMenuSwitchesContinueAndNewFarmWithTheFarmCount()
+		{
+			GameObject resume = null, newFarm = null;
+			MainScreen screen = Push<MainScreen>("UI/Menu/Main", go =>
+			{
+				resume = Child<Button>(go, "Button|Resume").gameObject;
+				newFarm = Child<Button>(go, "Button|NewFarm").gameObject;
+				Child<Button>(go, "Button|ChangeUser");
+			});
+			Assert.True(newFarm.activeSelf && !resume.activeSelf);
+
+			screen.Interactable = false;
+			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
+			screen.Interactable = true;
+			Assert.True(resume.activeSelf && !newFarm.activeSelf);
+
+			screen.Interactable = false;
+			FarmManager.Instance.DeleteFarm(farm);
+			screen.Interactable = true;
+			Assert.True(newFarm.activeSelf && !resume.activeSelf);
+		}
+	}
+
+	public partial class OnlineHostJobTests
+	{
+		// Job 74: a guest made a favourite in the player details menu is stored under their gamer id, which IsFavorite
+		// and the Favorites search look up. Their id's arrival makes FWFNetworkLogic send the farm, and SetPlayer reads
+		// the guest's permissions, both from the stage (null on the stand-ins): each stops there.
+		[Fact]
+		public void FavouriteGuestIsStoredUnderTheirGamerId()
+		{
+			HostFarm();
+			Connect().FromGuest(AddPlayerMsg, 0, 0);
+			MilkNetworkPlayerBehaviour guest = manager.Slots.Last(p => p != null);
+			IGamer alice = PlatformInterface.Instance.ReadGamer(PlayerIndex.One, "76561190000000401:Alice");
+			Assert.Throws<NullReferenceException>(() => guest.NetworkUniqueId = PlatformInterface.Instance.WriteGamer(alice));
+
+			GameObject go = new GameObject("UI/Game/PlayerDetails");
+			go.SetActive(false);
+			foreach (string name in new[] { "Mute", "Permissions" })
+				MenuTest.Child<MilkUISelector>(go, "Selector|" + name).onValueChanged = new MilkUISelectorEvent();
+			MenuTest.Child<TextMeshProUGUI>(MenuTest.Child<Button>(go, "Button|Favorite").gameObject, "Label");
+			PlayerDetailsMenu menu = go.AddComponent<PlayerDetailsMenu>();
+			menu.QuickActions = new ActionData[0];
+			go.SetActive(true);
+			Assert.Throws<NullReferenceException>(() => menu.SetPlayer(guest));
+			menu.ActionFavorite();
+
+			Assert.True(FarmManager.Instance.IsFavorite(alice.UniqueId));
+			Assert.Equal(new[] { "76561190000000401" }, FarmManager.Instance.FavoriteUniqueIds);
+		}
+	}
+}
