@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 2-6, 9, 14, 60, 61, 63, 90-92, 94, 95: the boot object's frame service, quitting, signing out and the
+	// Jobs 2-6, 14, 60, 61, 63, 90-92, 94, 95: the boot object's frame service, quitting, signing out and the
 	// menu screens on a booted game, with the MainMenu scene's menu object built as MenuTest.Menu builds it and
 	// panels built as their prefabs are (MenuTest.Push / Child).
 	public class MenuJobTests : MenuTest
@@ -144,38 +144,6 @@ namespace Lorrevia.Tests
 			UnityEngine.Object.DestroyImmediate(menu);
 			Menu();
 			Assert.Equal("UI/Menu/Title", PanelManager.Instance.StartPanel);
-		}
-
-		// Job 9: the farm details screen shows the farm and keeps the chosen visibility and permissions in farms.xml
-		// on Back. (Rename uses the Steam text input, which answers NotImplemented outside Big Picture; delete asks
-		// through dialog prefabs, which Resources does not have.)
-		[Fact]
-		public void FarmDetailsKeepTheChosenVisibilityAndPermissions()
-		{
-			Menu();
-			PressStart();
-			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
-			FarmDetailsScreen screen = Push<FarmDetailsScreen>("UI/Menu/FarmDetails", go =>
-			{
-				FarmDetailsScreen panel = go.GetComponent<FarmDetailsScreen>();
-				panel.TitleLabel = Child<TextMeshProUGUI>(go, "Title");
-				panel.InfoLabel = Child<TextMeshProUGUI>(go, "Info");
-				panel.LevelLabel = Child<TextMeshProUGUI>(go, "Level");
-				foreach (string name in new[] { "Visibility", "FriendPermissions", "GuestPermissions" })
-					Selector(go, "Selector|" + name);
-			});
-			screen.SetFarm(farm);
-			Assert.Equal("Meadow", screen.TitleLabel.text);
-			GameObject.Find("Selector|Visibility").GetComponent<MilkUISelector>().Value = (int)PlayMode.Public;
-			GameObject.Find("Selector|FriendPermissions").GetComponent<MilkUISelector>().Value = (int)PlayerPermissions.Build;
-			GameObject.Find("Selector|GuestPermissions").GetComponent<MilkUISelector>().Value = (int)PlayerPermissions.Plant;
-			screen.ActionBack();
-			WaitForStorage();
-			Assert.Equal(PlayMode.Public, farm.PlayMode);
-			XElement saved = XDocument.Load(run.CloudFile("farms.xml")).Root.Element("Farms").Element("Farm");
-			Assert.Equal("Build", (string)saved.Attribute("friendPermissions"));
-			Assert.Equal("Plant", (string)saved.Attribute("publicPermissions"));
-			Assert.IsType<PressAToStart>(PanelManager.Instance.CurrentPanel);
 		}
 
 		// Job 14: leaving the farm (here after a disconnect) disables the stage, saves the config and routes the

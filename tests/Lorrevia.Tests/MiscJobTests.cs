@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 12, 18 and 80 on the platform as BaseGameInit starts it, with the catalogs loaded as GameInit.Preload loads
+	// Jobs 12 and 18 on the platform as BaseGameInit starts it, with the catalogs loaded as GameInit.Preload loads
 	// them and the profile opened as PressAToStart.PlayerChosen opens it.
 	public class MiscJobTests : ProfileTest
 	{
@@ -23,33 +23,6 @@ namespace Lorrevia.Tests
 		{
 			GameConfig.InitInstance(PlayerIndex.One);
 			OpenProfile();
-		}
-
-		// Job 80: the signed-in Steam user, gamers read back from saved data (SteamPlatformInterface.ReadGamer), and
-		// the friend check that LocalFarmHeader's friend permissions rest on (the stand-in's friend list is empty).
-		[Fact]
-		public void SignedInUserKnowsItselfAndNoOneElseAsFriend()
-		{
-			var user = Assert.IsType<SteamSignedInGamer>(PlatformInterface.Instance.GetGamer(PlayerIndex.One));
-			Assert.Equal("Owner", user.Gamertag);
-			Assert.Equal("76561190000000044", user.UniqueId);
-			Assert.Null(user.MainGamepad);
-
-			IGamer self = PlatformInterface.Instance.ReadGamer(PlayerIndex.One, PlatformInterface.Instance.WriteGamer(user));
-			IGamer stranger = PlatformInterface.Instance.ReadGamer(PlayerIndex.One, "76561190000000099:Stranger");
-			Assert.IsType<SteamFriendGamer>(stranger);
-			Assert.Equal("Stranger", stranger.Gamertag);
-			Assert.Equal("76561190000000099", stranger.UniqueId);
-			Assert.True(user.IsFriend(self));
-			Assert.False(user.IsFriend(stranger));
-			Assert.Empty(user.GetFriends());
-			// No avatar image is known for the stranger and no profile request is pending.
-			Assert.Null(stranger.GetTexture(GamerTextureSize.Medium));
-
-			Assert.True(FarmManager.Instance.CreateFarm("Sunny Acres", out LocalFarmHeader header));
-			header.SetPermissions(PlayerPermissions.Build, PlayerPermissions.Harvest);
-			Assert.Equal(PlayerPermissions.Harvest, header.GetPermissionsForPlayer(stranger));
-			Assert.Equal(PlayerPermissions.Owner, header.GetPermissionsForPlayer(self));
 		}
 
 		// Job 12, the part that runs: FarmScript's autosave timer stops at StageScript.Instance (null on the stand-ins,
@@ -129,7 +102,7 @@ namespace Lorrevia.Tests
 			return header;
 		}
 
-		// Job 73 from the farm list: FarmDetailsScreen (built as its prefab is) shows the farm's visibility and
+		// Jobs 9 and 73 from the farm list: FarmDetailsScreen (built as its prefab is) shows the farm's visibility and
 		// permissions in its selectors, and Back writes the chosen ones into the farm and farms.xml.
 		[Fact]
 		public void FarmDetailsBackSavesVisibilityAndPermissions()

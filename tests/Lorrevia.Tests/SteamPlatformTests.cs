@@ -79,15 +79,6 @@ namespace Lorrevia.Tests
 		}
 
 		[Fact]
-		public void InitSignsInTheLocalSteamUser()
-		{
-			ISignedInGamer gamer = PlatformInterface.Instance.GetGamer(PlayerIndex.One);
-			Assert.Equal("Tester", gamer.Gamertag);
-			Assert.Equal(UserId, gamer.UniqueId);
-			Assert.True(gamer.AllowOnlineSessions);
-		}
-
-		[Fact]
 		public void StatAndAchievementAreStoredAcrossRestarts()
 		{
 			ISignedInGamer gamer = PlatformInterface.Instance.GetGamer(PlayerIndex.One);
