@@ -65,7 +65,7 @@ namespace Lorrevia.Tests
 
         // The screen as SettingsControlsScreen pushes it: the panel's prefab (a scrolled list of rows, one per bind
         // of the device, with its fields as the serializer leaves them) comes in active, then becomes interactable.
-        static InputMappings OpenControlsScreen(Controller device)
+        internal static InputMappings OpenControlsScreen(Controller device)
         {
             new GameObject("EventSystem").AddComponent<EventSystem>();
             GameObject row = new GameObject("Row");
@@ -91,8 +91,16 @@ namespace Lorrevia.Tests
             return mappings;
         }
 
-        // What the rebind dialog (its prefab's fields set before it wakes in Init) reports when the player presses a key.
+        // What the rebind dialog reports when the player presses a key.
         static void Rebind(InputMappings mappings, GameControllerBinds binds, KeyCode key)
+        {
+            InputMapDialog dialog = OpenDialog(mappings, binds);
+            typeof(InputMappings).GetMethod("controlDialog_OnKeyboardInteraction", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(mappings, new object[] { dialog, true, new List<KeyCode> { key } });
+        }
+
+        // The rebind dialog, its prefab's fields set before it wakes in Init.
+        internal static InputMapDialog OpenDialog(InputMappings mappings, GameControllerBinds binds)
         {
             GameObject go = new GameObject("InputMapDialog");
             go.SetActive(false);
@@ -105,9 +113,7 @@ namespace Lorrevia.Tests
             dialog.body = go.AddComponent<TextMeshProUGUI>();
             dialog.title = dialog.body;
             dialog.Init(mappings.Controller, binds);
-
-            typeof(InputMappings).GetMethod("controlDialog_OnKeyboardInteraction", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(mappings, new object[] { dialog, true, new List<KeyCode> { key } });
+            return dialog;
         }
     }
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Lorrevia.Input
 {
 	/// <summary>
-	/// Pad controls of the player's pads (InputManager.PlayerIndices). One is the only pad index there is.
+	/// Pad controls of the pads that the groups read (InputManager.GamepadIndices). One is the only pad index there is.
 	/// </summary>
 	public class GamepadButtonInput : IInput
 	{
@@ -30,7 +30,7 @@ namespace Lorrevia.Input
 
 		internal static float ButtonValue(Buttons button)
 		{
-			return Lorrevia.Input.Gamepad.ButtonStatus(InputManager.PlayerIndices, button) ? 1f : 0f;
+			return Lorrevia.Input.Gamepad.ButtonStatus(InputManager.GamepadIndices, button) ? 1f : 0f;
 		}
 	}
 
@@ -107,7 +107,7 @@ namespace Lorrevia.Input
 
 		public Vector2 Read()
 		{
-			Vector2 value = Lorrevia.Input.Gamepad.StickValue(InputManager.PlayerIndices, stick);
+			Vector2 value = Lorrevia.Input.Gamepad.StickValue(InputManager.GamepadIndices, stick);
 			if (deadZone != null)
 			{
 				value = deadZone.Apply(value);
@@ -140,7 +140,7 @@ namespace Lorrevia.Input
 
 		public Vector2 Read()
 		{
-			return new Vector2(Lorrevia.Input.Gamepad.TriggerValue(InputManager.PlayerIndices, trigger), 0f);
+			return new Vector2(Lorrevia.Input.Gamepad.TriggerValue(InputManager.GamepadIndices, trigger), 0f);
 		}
 	}
 

@@ -67,6 +67,17 @@ namespace Lorrevia.Input
 			}
 		}
 
+		/// <summary>
+		/// The pads that the groups read: the player's, or every pad while none is set, as the keyboard is read.
+		/// </summary>
+		internal static List<GamepadIndex> GamepadIndices
+		{
+			get
+			{
+				return playerIndices.Count == 0 ? GamepadManager.PadIndices : playerIndices;
+			}
+		}
+
 		internal static bool KeyboardAllowed
 		{
 			get
