@@ -62,29 +62,61 @@ namespace Lorrevia.Tests
 			Assert.Contains("PS4_Gamepad_A", Localization.Get("{Interact}"));
 		}
 
+		// The controls screen for the pad, and the rebind dialog for one of its actions, as InputMappings.OnInputControl
+		// pushes it and listens to it.
+		void OpenRemapDialog(GameControllerBinds binds)
+		{
+			InputMappings mappings = InputTests.OpenControlsScreen(Controller.Gamepad);
+			InputMapDialog dialog = InputTests.OpenDialog(mappings, binds);
+			PanelManager.Instance.Push(dialog.gameObject);
+			dialog.OnGamepadInteraction += (InputMapDialog.GamepadInteractionHandler)Delegate.CreateDelegate(
+				typeof(InputMapDialog.GamepadInteractionHandler), mappings, "controlDialog_OnGamepadInteraction");
+		}
+
+		static GameControllerBinds Binds(CharacterInput.InputActions action)
+		{
+			return GameControllerManager.Instance.GetPlayerController(PlayerIndex.One).GetBinds((int)action);
+		}
+
 		[Fact]
 		public void RemapDialogBindsAPadButtonAndClearsTheConflictingBind()
 		{
 			PressAOnTheTitle();
-			GameController controller = GameControllerManager.Instance.GetPlayerController(PlayerIndex.One);
-			GameControllerBinds interact = controller.GetBinds((int)CharacterInput.InputActions.Interact);
-			GameControllerBinds recycle = controller.GetBinds((int)CharacterInput.InputActions.Recycle);
-			InputMappings mappings = InputTests.OpenControlsScreen(Controller.Gamepad);
-			// What InputMappings.OnInputControl does with the dialog that it pushes.
-			InputMapDialog dialog = InputTests.OpenDialog(mappings, interact);
-			PanelManager.Instance.Push(dialog.gameObject);
-			dialog.OnGamepadInteraction += (InputMapDialog.GamepadInteractionHandler)Delegate.CreateDelegate(
-				typeof(InputMapDialog.GamepadInteractionHandler), mappings, "controlDialog_OnGamepadInteraction");
+			GameControllerBinds interact = Binds(CharacterInput.InputActions.Interact);
+			OpenRemapDialog(interact);
 
 			Press(SDL.SDL_GameControllerButton.SDL_CONTROLLER_BUTTON_X);
 			EngineLoop.Run(2);
 
 			Assert.Equal((int)Buttons.X, Assert.Single(interact.GetBindList(Controller.Gamepad)).Id);
-			Assert.Empty(recycle.GetBindList(Controller.Gamepad));
+			Assert.Empty(Binds(CharacterInput.InputActions.Recycle).GetBindList(Controller.Gamepad));
 			// The new bind reads the player's pad.
 			pad.SetButton(SDL.SDL_GameControllerButton.SDL_CONTROLLER_BUTTON_X, true);
 			EngineLoop.Step();
 			Assert.Equal(1f, Assert.Single(interact.GetInputs(), input => input.Gamepad == GamepadIndex.One).Read().x);
+		}
+
+		// A stick binds the way it is pushed once it leaves the dead zone (SDL's y runs down), and takes that direction
+		// from the action that held the whole stick.
+		[Fact]
+		public void RemapDialogBindsAStickDirectionPastTheDeadZone()
+		{
+			PressAOnTheTitle();
+			GameControllerBinds interact = Binds(CharacterInput.InputActions.Interact);
+			OpenRemapDialog(interact);
+
+			pad.SetAxis(SDL.SDL_GameControllerAxis.SDL_CONTROLLER_AXIS_LEFTY, -8000);
+			EngineLoop.Run(3);
+			Assert.Equal((int)Buttons.A, Assert.Single(interact.GetBindList(Controller.Gamepad)).Id);
+			pad.SetAxis(SDL.SDL_GameControllerAxis.SDL_CONTROLLER_AXIS_LEFTY, -30000);
+			EngineLoop.Run(3);
+			pad.SetAxis(SDL.SDL_GameControllerAxis.SDL_CONTROLLER_AXIS_LEFTY, 0);
+
+			GameControllerBind bind = Assert.Single(interact.GetBindList(Controller.Gamepad));
+			Assert.Equal(GameControllerBind.InputCodeTypes.digital2DPad, bind.InputCodeType);
+			Assert.Equal((int)Stick.Left, bind.IdDown);
+			Assert.Equal((int)StickDirection.YPlus, bind.IdUp);
+			Assert.Empty(Binds(CharacterInput.InputActions.Move).GetBindList(Controller.Gamepad));
 		}
 
 		// The panel's prefab does not ship yet: the service asks PanelManager for it, which finds none to push.
