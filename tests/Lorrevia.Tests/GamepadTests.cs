@@ -1,0 +1,145 @@
+using System;
+using System.IO;
+using Logic.Mode;
+using Lorrevia.Game;
+using Lorrevia.Input;
+using Lorrevia.Input.Controller;
+using SDL2;
+using UnityEngine;
+using Xunit;
+
+namespace Lorrevia.Tests
+{
+	// Jobs 7, 64 and 2 with a pad (issue 19): the booted game finds its pads through the SDL2 stand-in, whose table
+	// holds the one pad that each test plugs in; the test presses its controls between frames, as a player does.
+	public class GamepadTests : MenuTest
+	{
+		readonly SDLStandInPad pad = SDLStandIn.AttachPad(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_PS4);
+
+		public GamepadTests()
+		{
+			Menu();
+		}
+
+		public override void Dispose()
+		{
+			try
+			{
+				base.Dispose();
+			}
+			finally
+			{
+				pad.Detach();
+			}
+		}
+
+		// Held for a frame, then let go.
+		void Press(SDL.SDL_GameControllerButton button)
+		{
+			pad.SetButton(button, true);
+			EngineLoop.Step();
+			pad.SetButton(button, false);
+			EngineLoop.Step();
+		}
+
+		// The title, answered with the pad's A (the prompts switch to a pad at most every half second from the start).
+		void PressAOnTheTitle()
+		{
+			Push<PressAToStart>("UI/Menu/Title");
+			EngineLoop.Run(30);
+			Press(SDL.SDL_GameControllerButton.SDL_CONTROLLER_BUTTON_A);
+			PlayerRun.RunUntil(() => Config.GameConfig.Initialized && FarmManager.Instance.Initialized);
+		}
+
+		[Fact]
+		public void PadPressingAOnTheTitleBecomesThePlayersPad()
+		{
+			PressAOnTheTitle();
+			Assert.Equal(GamepadIndex.One, PlatformInterface.Instance.GetGamer(PlayerIndex.One).MainGamepad);
+			Assert.Equal(new[] { GamepadIndex.One, GamepadIndex.None }, InputManager.PlayerIndices);
+			// BaseGameInit's service switched the prompts to the pad's own icons.
+			Assert.Equal(GamepadTypes.PS4, GameInit.Instance.GamepadType);
+			Assert.Contains("PS4_Gamepad_A", Localization.Get("{Interact}"));
+		}
+
+		// The controls screen for the pad, and the rebind dialog for one of its actions, as InputMappings.OnInputControl
+		// pushes it and listens to it.
+		void OpenRemapDialog(GameControllerBinds binds)
+		{
+			InputMappings mappings = InputTests.OpenControlsScreen(Controller.Gamepad);
+			InputMapDialog dialog = InputTests.OpenDialog(mappings, binds);
+			PanelManager.Instance.Push(dialog.gameObject);
+			dialog.OnGamepadInteraction += (InputMapDialog.GamepadInteractionHandler)Delegate.CreateDelegate(
+				typeof(InputMapDialog.GamepadInteractionHandler), mappings, "controlDialog_OnGamepadInteraction");
+		}
+
+		static GameControllerBinds Binds(CharacterInput.InputActions action)
+		{
+			return GameControllerManager.Instance.GetPlayerController(PlayerIndex.One).GetBinds((int)action);
+		}
+
+		[Fact]
+		public void RemapDialogBindsAPadButtonAndClearsTheConflictingBind()
+		{
+			PressAOnTheTitle();
+			GameControllerBinds interact = Binds(CharacterInput.InputActions.Interact);
+			OpenRemapDialog(interact);
+
+			Press(SDL.SDL_GameControllerButton.SDL_CONTROLLER_BUTTON_X);
+			EngineLoop.Run(2);
+
+			Assert.Equal((int)Buttons.X, Assert.Single(interact.GetBindList(Controller.Gamepad)).Id);
+			Assert.Empty(Binds(CharacterInput.InputActions.Recycle).GetBindList(Controller.Gamepad));
+			// The new bind reads the player's pad.
+			pad.SetButton(SDL.SDL_GameControllerButton.SDL_CONTROLLER_BUTTON_X, true);
+			EngineLoop.Step();
+			Assert.Equal(1f, Assert.Single(interact.GetInputs(), input => input.Gamepad == GamepadIndex.One).Read().x);
+		}
+
+		// A stick binds the way it is pushed once it leaves the dead zone (SDL's y runs down), and takes that direction
+		// from the action that held the whole stick.
+		[Fact]
+		public void RemapDialogBindsAStickDirectionPastTheDeadZone()
+		{
+			PressAOnTheTitle();
+			GameControllerBinds interact = Binds(CharacterInput.InputActions.Interact);
+			OpenRemapDialog(interact);
+
+			pad.SetAxis(SDL.SDL_GameControllerAxis.SDL_CONTROLLER_AXIS_LEFTY, -8000);
+			EngineLoop.Run(3);
+			Assert.Equal((int)Buttons.A, Assert.Single(interact.GetBindList(Controller.Gamepad)).Id);
+			pad.SetAxis(SDL.SDL_GameControllerAxis.SDL_CONTROLLER_AXIS_LEFTY, -30000);
+			EngineLoop.Run(3);
+			pad.SetAxis(SDL.SDL_GameControllerAxis.SDL_CONTROLLER_AXIS_LEFTY, 0);
+
+			GameControllerBind bind = Assert.Single(interact.GetBindList(Controller.Gamepad));
+			Assert.Equal(GameControllerBind.InputCodeTypes.digital2DPad, bind.InputCodeType);
+			Assert.Equal((int)Stick.Left, bind.IdDown);
+			Assert.Equal((int)StickDirection.YPlus, bind.IdUp);
+			Assert.Empty(Binds(CharacterInput.InputActions.Move).GetBindList(Controller.Gamepad));
+		}
+
+		// The panel's prefab does not ship yet: the service asks PanelManager for it, which finds none to push.
+		[Fact]
+		public void UnpluggingThePlayersPadAsksForTheGamepadDisconnectedPanel()
+		{
+			PressAOnTheTitle();
+			StringWriter log = new StringWriter();
+			TextWriter console = Console.Out;
+			Console.SetOut(log);
+			try
+			{
+				EngineLoop.Step();
+				Assert.DoesNotContain("GamepadDisconnected", log.ToString());
+				pad.Detach();
+				EngineLoop.Step();
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			Assert.Contains("Loading Gamepad disconnected panel", log.ToString());
+			Assert.Contains("Panel not found: UI/Menu/GamepadDisconnected", log.ToString());
+		}
+	}
+}
