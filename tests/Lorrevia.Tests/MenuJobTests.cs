@@ -260,16 +260,16 @@ namespace Lorrevia.Tests
 			Assert.Null(PanelManager.Instance.CurrentPanel);
 		}
 
-		// Job 60: the emote slots screen labels each slot's button with its key, and a slot's button picks that slot
-		// for the emote screen. (Its icons come from the SpriteLibrary asset, which Resources does not have, so
-		// Awake and OnInteractable stop there; the emote screen's prefab and preview model are not shipped.)
+		// Job 60: the emote slots screen labels each slot's button with its key and shows its emote's icon (from the
+		// SpriteLibrary), and a slot's button picks that slot for the emote screen. (The emote screen's prefab and
+		// preview model are not shipped.)
 		[Fact]
 		public void EmoteSlotButtonPicksItsSlot()
 		{
 			Menu();
 			PressStart();
 			CustomizeEmoteScreen.SelectedEmoteSlot = 0;
-			Assert.Throws<NullReferenceException>(() => Push<CustomizeEmoteSelectionScreen>("UI/Menu/CustomizeEmote", go =>
+			Push<CustomizeEmoteSelectionScreen>("UI/Menu/CustomizeEmote", go =>
 			{
 				GameObject holder = new GameObject("Prefabs");
 				holder.SetActive(false);
@@ -279,27 +279,25 @@ namespace Lorrevia.Tests
 				Child<TextMeshProUGUI>(button, "Key");
 				go.GetComponent<CustomizeEmoteSelectionScreen>().ButtonPrefab = button;
 				Child<GridLayoutGroup>(go, "Grid");
-			}));
+			});
 			Transform grid = GameObject.Find("Grid").transform;
 			Assert.Equal(4, grid.childCount);
 			for (int i = 0; i < 4; i++)
+			{
 				Assert.Equal(ControllerBindsText.Get(CharacterInput.InputActions.Gesture1 + i), grid.GetChild(i).GetComponentInChildren<TextMeshProUGUI>().text);
+				Assert.Equal(FarmManager.Instance.Avatar.Selection.EmoteList[i].SpriteId, grid.GetChild(i).Find("Icon").GetComponent<Image>().sprite.name);
+			}
 			grid.GetChild(2).GetComponent<Button>().onClick.Invoke();
 			Assert.Equal(2, CustomizeEmoteScreen.SelectedEmoteSlot);
 		}
 
-		// Job 90: the credits show each enabled section in turn (title, then content) and go back after the last.
+		// Job 90: the credits show each enabled section of the shipped credits in turn (title, then content) and go
+		// back after the last.
 		[Fact]
 		public void CreditsShowTheEnabledSectionsThenGoBack()
 		{
 			Menu();
-			CreditsDefinition credits = new CreditsDefinition();
-			credits.CreditsList = new List<CreditsDefinition.CreditsSection>
-			{
-				new CreditsDefinition.CreditsSection { Title = "Team", Content = "Ana", TranslateTitle = false },
-				new CreditsDefinition.CreditsSection { Title = "Hidden", Content = "Nobody", TranslateTitle = false, Enabled = false },
-				new CreditsDefinition.CreditsSection { Title = "Thanks", Content = "Bo", TranslateTitle = false },
-			};
+			CreditsDefinition credits = Resources.Load<CreditsDefinition>("Credits");
 			MilkCreditsPanel panel = Push<MilkCreditsPanel>("UI/Menu/Credits", go =>
 			{
 				MilkCreditsPanel credit = go.GetComponent<MilkCreditsPanel>();
@@ -316,10 +314,8 @@ namespace Lorrevia.Tests
 					shown.Add(text);
 				return panel == null;
 			});
-			Assert.Equal(2, shown.Count);
-			Assert.Contains("Team", shown[0]);
-			Assert.EndsWith("Ana", shown[0]);
-			Assert.Contains("Thanks", shown[1]);
+			Assert.Contains("Thanks", Assert.Single(shown));
+			Assert.EndsWith("Thank you for playing Lorrevia!", shown[0]);
 			Assert.Null(PanelManager.Instance.CurrentPanel);
 		}
 
@@ -366,6 +362,7 @@ namespace Lorrevia.Tests
 			EngineLoop.Step();
 			List<GameTips.Tip> tips = Resources.Load<GameTips>("GameTips").Tips;
 			Assert.Contains(tip.TipLabel.text, tips.Select(t => Localization.Get(t.Message)));
+			Assert.DoesNotContain(tip.TipLabel.text, tips.Select(t => t.Message));
 		}
 
 		// Job 92: the cheats stay off unless the game was started with -cheats2 (the test host is not).

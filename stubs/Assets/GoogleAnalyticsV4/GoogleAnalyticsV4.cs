@@ -1,5 +1,5 @@
 // Stand-in for Google Analytics for Unity (GoogleAnalyticsV4, EventHitBuilder): sessions and events are only logged;
-// nothing is sent over the network.
+// nothing is sent over the network. The first object is the instance and is kept for the whole run.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -23,6 +23,7 @@ public class GoogleAnalyticsV4 : MonoBehaviour
 		if (instance == null)
 		{
 			instance = this;
+			DontDestroyOnLoad(gameObject);
 		}
 	}
 
