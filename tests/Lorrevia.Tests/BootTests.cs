@@ -16,10 +16,15 @@ namespace Lorrevia.Tests
 	// saves and shuts the platform down).
 	internal sealed class PlayerRun : IDisposable
 	{
-		// Unity sets BaseGameInit's once-per-process flag once per player; every test is a new player run.
+		// Unity sets BaseGameInit's once-per-process flag once per player; every test is a new player run, with no
+		// stage singleton left from an earlier one.
 		sealed class NewProcess : GameInit
 		{
-			internal static void Clear() { initialized = false; }
+			internal static void Clear()
+			{
+				initialized = false;
+				typeof(StageScript).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+			}
 		}
 
 		public const string UserId = "76561190000000077";
