@@ -94,9 +94,14 @@ namespace UnityEngine
         /// Loaded prefab assets stay, as assets do for the whole process.</summary>
         public static void Reset()
         {
-            for (int pass = 0; pass < 3 && ObjectModel.gameObjects.Count > 0; pass++)
-                foreach (GameObject go in ObjectModel.AllGameObjects())
-                    if (go && go.transform.parent == null && !Resources.IsAssetHolder(go)) ObjectModel.DestroyNow(go);
+            ObjectModel.clearing = true;
+            try
+            {
+                for (int pass = 0; pass < 3 && ObjectModel.gameObjects.Count > 0; pass++)
+                    foreach (GameObject go in ObjectModel.AllGameObjects())
+                        if (go && go.transform.parent == null && !Resources.IsAssetHolder(go)) ObjectModel.DestroyNow(go);
+            }
+            finally { ObjectModel.clearing = false; }
             ObjectModel.gameObjects.Clear();
             ObjectModel.behaviours.Clear();
             destroys.Clear();

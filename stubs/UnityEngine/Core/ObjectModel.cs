@@ -10,6 +10,8 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> gameObjects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        // Set while EngineLoop.Reset destroys everything: the registries are cleared as a whole after it.
+        internal static bool clearing;
         static readonly Dictionary<Type, Dictionary<string, MethodInfo>> messageCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
         const BindingFlags InstanceAll = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
@@ -229,7 +231,7 @@ namespace UnityEngine
                     Send(mb, "OnDestroy");
                 }
                 Coroutines.Stop(mb, r => true);
-                behaviours.Remove(mb);
+                if (!clearing) behaviours.Remove(mb);
             }
             c.destroyed = true;
         }
@@ -243,7 +245,7 @@ namespace UnityEngine
                 DestroyTree(child.gameObject, wasActive && child.gameObject.activeSelf);
             go.transform.destroyed = true;
             go.destroyed = true;
-            gameObjects.Remove(go);
+            if (!clearing) gameObjects.Remove(go);
         }
 
         // ---- cloning (Instantiate) ----
