@@ -79,6 +79,7 @@ namespace Lorrevia.Tests
 		// as the scene would; the stage comes up until it plays, and the menu scene is let go.
 		internal static StageScript PlayFarm(LocalFarmHeader farm)
 		{
+			WaitForStorage();
 			StageScript script = null;
 			SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Stage") script = AddStage(); };
 			MainScreen.PlayFarm(farm);
