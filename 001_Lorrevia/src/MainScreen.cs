@@ -22,9 +22,9 @@ public class MainScreen : MilkPanel
 {
 	void OnEnable()
 	{
-		GameObject resumeButton = SceneUtils.GetChildWithSuffix(gameObject, "Resume");
-		GameObject newFarmButton = SceneUtils.GetChildWithSuffix(gameObject, "NewFarm");
-		GameObject switchPlayerButton = SceneUtils.GetChildWithSuffix(gameObject, "ChangeUser");
+		GameObject resumeButton = SceneUtils.GetChildWithSuffix(gameObject, "Resume", true);
+		GameObject newFarmButton = SceneUtils.GetChildWithSuffix(gameObject, "NewFarm", true);
+		GameObject switchPlayerButton = SceneUtils.GetChildWithSuffix(gameObject, "ChangeUser", true);
 
 		Selectable selected = null;
 

@@ -1,31 +1,23 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
-using Lorrevia.GameUtils.Mode;
+using System.Linq;
 using Lorrevia.Input;
 using Lorrevia.Input.Controller;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
 namespace Lorrevia.Tests
 {
-    // The controls screen (InputMappings) rebinds an action for the main player; a key taken from another
-    // action leaves that action unbound on the keyboard. The binds are kept per player and come back at
-    // the next start. Set up as BaseGameInit does: the gamepad manager (with it the InputManager), then
-    // GameControllerManager.Init.
-    public class InputTests
+    // The remap screen (InputMappings, opened from the controls settings) rebinds an action for the main player; a
+    // key taken from another action leaves that action unbound on the keyboard. The binds are kept per player and
+    // come back at the next start.
+    public class InputTests : MenuTest
     {
         public InputTests()
         {
-            Environment.SetEnvironmentVariable("LORREVIA_DATA_DIR", Path.Combine(Path.GetTempPath(), "lorrevia-input-" + Guid.NewGuid().ToString("N")));
-            EngineLoop.Reset();
-            GameManager.SetMainPlayer(PlayerIndex.One);
-            DummyGamepadManager.Init();
-            GameControllerManager.Init();
+            Menu();
+            PressStart();
         }
 
         [Fact]
@@ -36,7 +28,7 @@ namespace Lorrevia.Tests
             GameControllerBinds cancel = controller.GetBinds((int)CharacterInput.InputActions.Cancel);
             int cancelKey = cancel.GetBindList(Controller.Keyboard)[0].Id;
 
-            Rebind(OpenControlsScreen(Controller.Keyboard), interact, (KeyCode)cancelKey);
+            Rebind(OpenControlsScreen(), interact, (KeyCode)cancelKey);
 
             Assert.Equal(cancelKey, interact.GetBindList(Controller.Keyboard)[0].Id);
             Assert.Empty(cancel.GetBindList(Controller.Keyboard));
@@ -50,11 +42,9 @@ namespace Lorrevia.Tests
             GameController controller = GameControllerManager.Instance.GetPlayerController(PlayerIndex.One);
             GameControllerBinds interact = controller.GetBinds((int)CharacterInput.InputActions.Interact);
             int cancelKey = controller.GetBinds((int)CharacterInput.InputActions.Cancel).GetBindList(Controller.Keyboard)[0].Id;
-            Rebind(OpenControlsScreen(Controller.Keyboard), interact, (KeyCode)cancelKey);
-            GameControllerManager.Instance.Save(PlayerIndex.One);
-
-            // The next start reads the stored binds again.
-            EngineLoop.Reset();
+            Rebind(OpenControlsScreen(), interact, (KeyCode)cancelKey);
+            // Back saves the binds; the next start reads them again.
+            Click("Back");
             GameControllerManager.Init();
             GameController loaded = GameControllerManager.Instance.GetPlayerController(PlayerIndex.One);
 
@@ -63,51 +53,25 @@ namespace Lorrevia.Tests
             Assert.Equal(string.Empty, ControllerBindsText.GetInputText(loaded.GetBinds((int)CharacterInput.InputActions.Cancel), Controller.Keyboard));
         }
 
-        // The screen as SettingsControlsScreen pushes it: the panel's prefab (a scrolled list of rows, one per bind
-        // of the device, with its fields as the serializer leaves them) comes in active, then becomes interactable.
-        static InputMappings OpenControlsScreen(Controller device)
+        // The keyboard's remap screen, opened from the settings, once it has built its rows (two frames after it opens).
+        static InputMappings OpenControlsScreen()
         {
-            new GameObject("EventSystem").AddComponent<EventSystem>();
-            GameObject row = new GameObject("Row");
-            row.AddComponent<Button>();
-            new GameObject("Action|Text").AddComponent<TextMeshProUGUI>().transform.SetParent(row.transform);
-            new GameObject("Input|Key").AddComponent<TextMeshProUGUI>().transform.SetParent(row.transform);
-
-            GameObject panel = new GameObject("SettingsInputRemap");
-            panel.SetActive(false);
-            GameObject list = new GameObject("List");
-            list.transform.SetParent(panel.transform);
-            list.AddComponent<ScrollRect>().viewport = list.AddComponent<RectTransform>();
-            list.AddComponent<UICenterOnSelected>();
-            new GameObject("Content").transform.SetParent(list.transform);
-
-            InputMappings mappings = panel.AddComponent<InputMappings>();
-            mappings.QuickActions = new ActionData[0];
-            mappings.InputButtonPrefab = row;
-            mappings.Controller = device;
-            panel.SetActive(true);
-            mappings.Interactable = true;
-            Assert.True(EngineLoop.RunUntil(() => EventSystem.current.currentSelectedGameObject != null, 10));
-            return mappings;
+            Click("Settings");
+            Click("Controls");
+            Click("CustomizeKeyboard");
+            EngineLoop.Run(2);
+            return Top<InputMappings>();
         }
 
-        // What the rebind dialog (its prefab's fields set before it wakes in Init) reports when the player presses a key.
+        // The player clicks the bind's row and presses the key in the rebind dialog that opens, which closes and
+        // reports the key.
         static void Rebind(InputMappings mappings, GameControllerBinds binds, KeyCode key)
         {
-            GameObject go = new GameObject("InputMapDialog");
-            go.SetActive(false);
-            GameObject cancel = new GameObject("Cancel");
-            cancel.transform.SetParent(go.transform);
-            cancel.AddComponent<Button>();
-            new GameObject("Text").AddComponent<TextMeshProUGUI>().transform.SetParent(cancel.transform);
-            InputMapDialog dialog = go.AddComponent<InputMapDialog>();
-            dialog.QuickActions = new ActionData[0];
-            dialog.body = go.AddComponent<TextMeshProUGUI>();
-            dialog.title = dialog.body;
-            dialog.Init(mappings.Controller, binds);
-
-            typeof(InputMappings).GetMethod("controlDialog_OnKeyboardInteraction", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(mappings, new object[] { dialog, true, new List<KeyCode> { key } });
+            string name = Localization.Get("BIND_" + binds.Name.ToUpperInvariant());
+            mappings.GetComponentsInChildren<TextMeshProUGUI>().First(label => label.text == name).GetComponentInParent<Button>().onClick.Invoke();
+            InputMapDialog dialog = Top<InputMapDialog>();
+            PanelManager.Instance.Pop();
+            dialog.OnKeyboardInteraction(dialog, true, new List<KeyCode> { key });
         }
     }
 }

@@ -8,6 +8,7 @@ using Lorrevia.Game;
 using Lorrevia.Game.Steam;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Input;
+using Lorrevia.Input.Controller;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -16,18 +17,10 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 2-6, 9, 14, 60, 61, 63, 90-92, 94, 95: the boot object's frame service, quitting, signing out and the
-	// menu screens on a booted game, with the MainMenu scene's menu object built as MenuTest.Menu builds it and
-	// panels built as their prefabs are (MenuTest.Push / Child).
+	// Jobs 2-6, 8-10, 14, 60, 61, 63, 64, 90-92, 94, 95: the boot object's frame service, quitting, signing out and
+	// the menu screens on a booted game, in the MainMenu scene as MenuTest.Menu makes it, through the shipped views.
 	public class MenuJobTests : MenuTest
 	{
-		static MilkUISelector Selector(GameObject parent, string name)
-		{
-			MilkUISelector selector = Child<MilkUISelector>(parent, name);
-			selector.onValueChanged = new MilkUISelectorEvent();
-			return selector;
-		}
-
 		static string StoredFile(string root, string name)
 		{
 			return Assert.Single(Directory.GetFiles(root, name, SearchOption.AllDirectories));
@@ -66,7 +59,20 @@ namespace Lorrevia.Tests
 			Assert.True(InputManager.Instance.Enabled);
 		}
 
-		// Job 3: quitting saves the farm index and shuts the gamepads and storage down.
+		// Job 2: the main player's pad going missing opens the GamepadDisconnected panel, once: that panel does not
+		// give way to another.
+		[Fact]
+		public void AMissingPadOpensTheGamepadDisconnectedPanelOnce()
+		{
+			Menu();
+			PressStart();
+			PlatformInterface.Instance.GetGamer(Lorrevia.PlayerIndex.One).SetMainGamepad(GamepadIndex.One);
+			EngineLoop.Run(3);
+			Assert.True(Top<GamepadDisconnectedScript>().WasPaused);
+			Assert.Equal(2, PanelManager.Instance.PanelCount);
+		}
+
+		// Job 3: quitting (the main menu's Exit, confirmed) saves the farm index and shuts the gamepads and storage down.
 		[Fact]
 		public void QuitSavesTheFarmIndexAndShutsDown()
 		{
@@ -77,7 +83,9 @@ namespace Lorrevia.Tests
 			Config.GameConfig.ClearInstance();
 			WaitForStorage();
 			File.Delete(run.CloudFile("farms.xml"));
-			Application.Quit();
+			// Exit asks first; Yes quits.
+			Click("Exit");
+			Click("Yes");
 			XElement saved = XDocument.Load(run.CloudFile("farms.xml")).Root.Element("Farms").Element("Farm");
 			Assert.Equal("Meadow", (string)saved.Attribute("name"));
 			Assert.Null(GamepadManager.Instance);
@@ -91,8 +99,7 @@ namespace Lorrevia.Tests
 			Lorrevia.Game.Storage.StorageManager.Instance.Dispose();
 		}
 
-		// Job 4: the main player signing out clears the game and reloads the MainMenu scene. (Its "SignedOut" box is
-		// a dialog prefab, which Resources does not have.)
+		// Job 4: the main player signing out clears the game and reloads the MainMenu scene.
 		[Fact]
 		public void SignOutClearsTheGameAndReloadsTheMenu()
 		{
@@ -107,14 +114,14 @@ namespace Lorrevia.Tests
 		}
 
 		// Job 5: the first run's auto config measures the frame rate (60 fps on the stand-in's clock, under the
-		// 62 fps floor), steps each tier down to its lowest, then saves the config with the initial config done.
+		// 62 fps floor), steps each tier down to its lowest, then saves the config with the initial config done and
+		// opens the title.
 		[Fact]
 		public void AutoConfigStepsTheTiersDownAndSaves()
 		{
 			Config.GlobalConfig.Instance.DoInitialConfig = true;
 			Menu();
-			Assert.Equal("UI/Menu/AutoConfig", PanelManager.Instance.StartPanel);
-			Push<AutoConfig>("UI/Menu/AutoConfig");
+			Top<AutoConfig>();
 			PlayerRun.RunUntil(() => !Config.GlobalConfig.Instance.DoInitialConfig);
 			Assert.Equal(0.5f, Config.GlobalConfig.Instance.RenderSize);
 			Assert.Equal(0, Config.GlobalConfig.GraphicsConfig.Quality);
@@ -124,10 +131,12 @@ namespace Lorrevia.Tests
 			Assert.Equal(-1, Application.targetFrameRate);
 			WaitForStorage();
 			Assert.Contains("<InitialConfig>false</InitialConfig>", File.ReadAllText(StoredFile(run.SteamDir, "global_config.xml")));
+			EngineLoop.Step();
+			Top<PressAToStart>();
 		}
 
-		// Job 6: a start panel request is read once: a disconnect clears the game and opens the main menu, and the
-		// next menu load falls back to the title.
+		// Job 6: a start panel request is read once: a disconnect clears the game and opens the main menu with the
+		// Disconnected box over it, and the next menu load falls back to the title.
 		[Fact]
 		public void MenuRoutesADisconnectToTheMainMenuOnce()
 		{
@@ -141,41 +150,85 @@ namespace Lorrevia.Tests
 			Assert.Equal(MenuScreenScript.MainMenuStartPanels.Disconnected, MenuScreenScript.PreviousStartPanel);
 			Assert.Null(GameManager.GetGameData<FarmWithFriendsGameData>());
 			Assert.Equal(1f, Time.timeScale);
+			Assert.Equal(Localization.Get("DisconnectedTitle", true), Top<UIMessageBoxContainer>().Title.text);
+			Click("OK");
+			Top<MainScreen>();
 			UnityEngine.Object.DestroyImmediate(menu);
 			Menu();
 			Assert.Equal("UI/Menu/Title", PanelManager.Instance.StartPanel);
 		}
 
-		// Job 9: the farm details screen shows the farm and keeps the chosen visibility and permissions in farms.xml
-		// on Back. (Rename uses the Steam text input, which answers NotImplemented outside Big Picture; delete asks
-		// through dialog prefabs, which Resources does not have.)
+		// Jobs 8 and 10: without farms the main menu offers New Farm rather than Continue; its name prompt creates the
+		// farm under the entered name and plays it (a new farm is online: the network status panel opens). Exit asks
+		// first, and No stays.
 		[Fact]
-		public void FarmDetailsKeepTheChosenVisibilityAndPermissions()
+		public void MainMenuCreatesAndPlaysANewFarm()
 		{
 			Menu();
 			PressStart();
-			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
-			FarmDetailsScreen screen = Push<FarmDetailsScreen>("UI/Menu/FarmDetails", go =>
-			{
-				FarmDetailsScreen panel = go.GetComponent<FarmDetailsScreen>();
-				panel.TitleLabel = Child<TextMeshProUGUI>(go, "Title");
-				panel.InfoLabel = Child<TextMeshProUGUI>(go, "Info");
-				panel.LevelLabel = Child<TextMeshProUGUI>(go, "Level");
-				foreach (string name in new[] { "Visibility", "FriendPermissions", "GuestPermissions" })
-					Selector(go, "Selector|" + name);
-			});
-			screen.SetFarm(farm);
-			Assert.Equal("Meadow", screen.TitleLabel.text);
-			GameObject.Find("Selector|Visibility").GetComponent<MilkUISelector>().Value = (int)PlayMode.Public;
-			GameObject.Find("Selector|FriendPermissions").GetComponent<MilkUISelector>().Value = (int)PlayerPermissions.Build;
-			GameObject.Find("Selector|GuestPermissions").GetComponent<MilkUISelector>().Value = (int)PlayerPermissions.Plant;
-			screen.ActionBack();
+			Assert.Null(Widget<Button>("Resume"));
+			Click("Exit");
+			Click("No");
+			Top<MainScreen>();
+			Click("NewFarm");
+			Top<UITextInputContainer>().InputField.text = "Meadow";
+			Click("OK");
+			LocalFarmHeader farm = Assert.Single(FarmManager.Instance.Farms);
+			Assert.Equal("Meadow", farm.Name);
+			Assert.Same(farm, GameManager.GetGameData<FarmWithFriendsGameData>().Farm);
+			Top<NetworkMenuScript>();
+		}
+
+		// Job 9: the farm list creates a farm through the name prompt (an empty name is refused with a message) and
+		// opens the selected farm's details, which rename it, keep the chosen visibility and permissions in farms.xml
+		// on Back, and delete it after two confirmations (No keeps it).
+		[Fact]
+		public void FarmListCreatesAndDetailsRenameSaveAndDeleteAFarm()
+		{
+			Menu();
+			PressStart();
+			Click("Farms");
+			Click("Create");
+			Top<UITextInputContainer>().InputField.text = " ";
+			Click("OK");
+			Assert.Equal(Localization.Get("CreateFarmErrorTitle"), Top<UIMessageBoxContainer>().Title.text);
+			Click("OK");
+			Click("Create");
+			Top<UITextInputContainer>().InputField.text = "Meadow";
+			Click("OK");
+			LocalFarmHeader farm = Assert.Single(FarmManager.Instance.Farms);
+			EngineLoop.Run(3);
+			Click("Details");
+			Assert.Equal("Meadow", Top<FarmDetailsScreen>().TitleLabel.text);
+			Click("Rename");
+			Top<UITextInputContainer>().InputField.text = "Brook";
+			Click("OK");
+			Assert.Equal("Brook", Top<FarmDetailsScreen>().TitleLabel.text);
+			Widget<MilkUISelector>("Visibility").Value = (int)PlayMode.Public;
+			Widget<MilkUISelector>("FriendPermissions").Value = (int)PlayerPermissions.Build;
+			Widget<MilkUISelector>("GuestPermissions").Value = (int)PlayerPermissions.Plant;
+			Click("Back");
 			WaitForStorage();
 			Assert.Equal(PlayMode.Public, farm.PlayMode);
 			XElement saved = XDocument.Load(run.CloudFile("farms.xml")).Root.Element("Farms").Element("Farm");
+			Assert.Equal("Brook", (string)saved.Attribute("name"));
 			Assert.Equal("Build", (string)saved.Attribute("friendPermissions"));
 			Assert.Equal("Plant", (string)saved.Attribute("publicPermissions"));
-			Assert.IsType<PressAToStart>(PanelManager.Instance.CurrentPanel);
+
+			// The delete boxes take no answer in their first half second.
+			Click("Details");
+			Click("Delete");
+			EngineLoop.Run(31);
+			Click("No");
+			Assert.Single(FarmManager.Instance.Farms);
+			foreach (int box in new[] { 1, 2 })
+			{
+				Click(box == 1 ? "Delete" : "Yes");
+				EngineLoop.Run(31);
+			}
+			Click("Yes");
+			Assert.Empty(FarmManager.Instance.Farms);
+			Top<FarmListScreen>();
 		}
 
 		// Job 14: leaving the farm (here after a disconnect) disables the stage, saves the config and routes the
@@ -204,87 +257,105 @@ namespace Lorrevia.Tests
 			UnityEngine.Object.DestroyImmediate(stage.gameObject);
 		}
 
-		// Job 61: the game settings screen shows the player's settings and saves the changed ones on Back.
+		// Job 61: the game settings screen shows the player's settings, saves the changed ones on Back and shows them
+		// again.
 		[Fact]
-		public void GameSettingsAreSavedOnBack()
+		public void GameSettingsAreSavedOnBackAndReadBack()
 		{
 			Menu();
 			PressStart();
-			SettingsGameScreen screen = Push<SettingsGameScreen>("UI/Menu/SettingsGame", go =>
-			{
-				foreach (string name in new[] { "Language", "Tutorial", "RecycleConfirm", "ExpertMode", "Show3DIcons" })
-					Selector(go, "Selector|" + name);
-				Child<TextMeshProUGUI>(Child<Button>(go, "Button|ClearBans").gameObject, "Text");
-			});
-			MilkUISelector tutorial = GameObject.Find("Selector|Tutorial").GetComponent<MilkUISelector>();
+			Click("Settings");
+			Click("Game");
+			MilkUISelector tutorial = Widget<MilkUISelector>("Tutorial");
 			Assert.Equal(Config.GameConfig.GameConfigSection.ShowTutorial, tutorial.AsToggle);
-			tutorial.Toggle = !tutorial.AsToggle;
-			GameObject.Find("Selector|Show3DIcons").GetComponent<MilkUISelector>().Value = (int)Config.GameConfigSection.IconSize.EnabledSmall;
-			bool showTutorial = tutorial.AsToggle;
-			screen.ActionBack();
+			bool showTutorial = !tutorial.AsToggle;
+			tutorial.Toggle = showTutorial;
+			Widget<MilkUISelector>("Show3DIcons").Value = (int)Config.GameConfigSection.IconSize.EnabledSmall;
+			Click("Back");
 			WaitForStorage();
 			Assert.Equal(showTutorial, Config.GameConfig.GameConfigSection.ShowTutorial);
 			string config = File.ReadAllText(run.CloudFile("config.xml"));
 			Assert.Contains("<ShowTutorial>" + showTutorial.ToString().ToLowerInvariant() + "</ShowTutorial>", config);
 			Assert.Contains("<Show3DIcons>1</Show3DIcons>", config);
+			Click("Game");
+			Assert.Equal(showTutorial, Widget<MilkUISelector>("Tutorial").AsToggle);
+			Assert.Equal((int)Config.GameConfigSection.IconSize.EnabledSmall, Widget<MilkUISelector>("Show3DIcons").Value);
 		}
 
-		// Job 63: the video settings screen applies the chosen quality and fullscreen and saves them.
+		// Job 63: the video settings screen applies the chosen quality and fullscreen and saves them; a change left
+		// unapplied asks before Back discards it (No stays). The advanced screen applies and saves its own.
 		[Fact]
 		public void VideoSettingsApplyAndSave()
 		{
 			Menu();
+			PressStart();
 			Screen.fullScreen = false;
-			SettingsVideoScreen screen = Push<SettingsVideoScreen>("UI/Menu/SettingsVideo", go =>
-			{
-				SettingsVideoScreen panel = go.GetComponent<SettingsVideoScreen>();
-				panel.ResolutionSelectorTag = "Resolution";
-				panel.FullscreenCheckboxTag = "Fullscreen";
-				panel.QualitySelectorTag = "Quality";
-				panel.VSyncTag = "VSync";
-				foreach (string name in new[] { "Resolution", "Fullscreen", "Quality", "VSync" })
-					Selector(go, "Selector|" + name);
-			});
-			MilkUISelector fullscreen = GameObject.Find("Selector|Fullscreen").GetComponent<MilkUISelector>();
+			Click("Settings");
+			Click("Video");
+			MilkUISelector fullscreen = Widget<MilkUISelector>("Fullscreen");
 			Assert.False(fullscreen.AsToggle);
 			fullscreen.Toggle = true;
-			GameObject.Find("Selector|Quality").GetComponent<MilkUISelector>().Value = 2;
-			screen.ActionApply();
+			Widget<MilkUISelector>("Quality").Value = 2;
+			Click("Apply");
 			Assert.Equal(2, QualitySettings.GetQualityLevel());
 			Assert.True(Screen.fullScreen);
+			Widget<MilkUISelector>("Quality").Value = 1;
+			Click("Back");
+			Click("No");
+			Click("Back");
+			Click("Yes");
+			Assert.Equal(2, QualitySettings.GetQualityLevel());
+			Click("VideoAdvanced");
+			Widget<MilkUISelector>("LockCursor").Toggle = !Config.GlobalConfig.Instance.LockCursor;
+			bool lockCursor = !Config.GlobalConfig.Instance.LockCursor;
+			Click("Apply");
+			Assert.Equal(lockCursor, Config.GlobalConfig.Instance.LockCursor);
+			Click("Back");
+			Top<SettingsScreen>();
 			WaitForStorage();
 			string config = File.ReadAllText(StoredFile(run.SteamDir, "global_config.xml"));
 			Assert.Contains("<Quality>2</Quality>", config);
-			// Nothing is pending after Apply: Back leaves without the discard dialog.
-			screen.ActionBack();
-			Assert.Null(PanelManager.Instance.CurrentPanel);
+			Assert.Contains("<LockCursor>" + lockCursor.ToString().ToLowerInvariant() + "</LockCursor>", config);
+		}
+
+		// Job 64: the controls screen saves the inverted look on Back and shows it again; its keyboard button opens the
+		// remap screen with a row per bind.
+		[Fact]
+		public void ControlsSettingsAreSavedOnBackAndOpenTheRemapScreen()
+		{
+			Menu();
+			PressStart();
+			Click("Settings");
+			Click("Controls");
+			bool invertY = !Config.GameConfig.GameConfigSection.InvertY;
+			Widget<MilkUISelector>("InvertY").Toggle = invertY;
+			Click("Back");
+			WaitForStorage();
+			Assert.Contains("<InvertY>" + invertY.ToString().ToLowerInvariant() + "</InvertY>", File.ReadAllText(run.CloudFile("config.xml")));
+			Click("Controls");
+			Assert.Equal(invertY, Widget<MilkUISelector>("InvertY").AsToggle);
+			Click("CustomizeKeyboard");
+			EngineLoop.Run(3);
+			Assert.Equal(Controller.Keyboard, Top<InputMappings>().Controller);
+			Assert.NotEqual(0, Widget<UICenterOnSelected>("List").transform.GetChild(0).childCount);
 		}
 
 		// Job 60: the emote slots screen labels each slot's button with its key, and a slot's button picks that slot
 		// for the emote screen. (Its icons come from the SpriteLibrary asset, which Resources does not have, so
-		// Awake and OnInteractable stop there; the emote screen's prefab and preview model are not shipped.)
+		// Awake and OnInteractable stop there, and the push of the emote screen with them.)
 		[Fact]
 		public void EmoteSlotButtonPicksItsSlot()
 		{
 			Menu();
 			PressStart();
 			CustomizeEmoteScreen.SelectedEmoteSlot = 0;
-			Assert.Throws<NullReferenceException>(() => Push<CustomizeEmoteSelectionScreen>("UI/Menu/CustomizeEmote", go =>
-			{
-				GameObject holder = new GameObject("Prefabs");
-				holder.SetActive(false);
-				GameObject button = new GameObject("EmoteButton", typeof(Button));
-				button.transform.SetParent(holder.transform);
-				Child<Image>(button, "Icon");
-				Child<TextMeshProUGUI>(button, "Key");
-				go.GetComponent<CustomizeEmoteSelectionScreen>().ButtonPrefab = button;
-				Child<GridLayoutGroup>(go, "Grid");
-			}));
-			Transform grid = GameObject.Find("Grid").transform;
+			Click("Customize");
+			Click("Emotes");
+			Transform grid = Widget<GridLayoutGroup>("Grid").transform;
 			Assert.Equal(4, grid.childCount);
 			for (int i = 0; i < 4; i++)
 				Assert.Equal(ControllerBindsText.Get(CharacterInput.InputActions.Gesture1 + i), grid.GetChild(i).GetComponentInChildren<TextMeshProUGUI>().text);
-			grid.GetChild(2).GetComponent<Button>().onClick.Invoke();
+			Assert.Throws<NullReferenceException>(grid.GetChild(2).GetComponent<Button>().onClick.Invoke);
 			Assert.Equal(2, CustomizeEmoteScreen.SelectedEmoteSlot);
 		}
 
@@ -293,6 +364,8 @@ namespace Lorrevia.Tests
 		public void CreditsShowTheEnabledSectionsThenGoBack()
 		{
 			Menu();
+			PressStart();
+			Click("Extras");
 			CreditsDefinition credits = new CreditsDefinition();
 			credits.CreditsList = new List<CreditsDefinition.CreditsSection>
 			{
@@ -300,14 +373,9 @@ namespace Lorrevia.Tests
 				new CreditsDefinition.CreditsSection { Title = "Hidden", Content = "Nobody", TranslateTitle = false, Enabled = false },
 				new CreditsDefinition.CreditsSection { Title = "Thanks", Content = "Bo", TranslateTitle = false },
 			};
-			MilkCreditsPanel panel = Push<MilkCreditsPanel>("UI/Menu/Credits", go =>
-			{
-				MilkCreditsPanel credit = go.GetComponent<MilkCreditsPanel>();
-				credit.Credits = credits;
-				credit.Fader = go.AddComponent<CanvasGroup>();
-				credit.CreditsLabel = Child<TextMeshProUGUI>(go, "Label");
-				credit.CreditsLabel.gameObject.AddComponent<TMProTypewriter>();
-			});
+			Widget<Button>("Credits").onClick.Invoke();
+			MilkCreditsPanel panel = Top<MilkCreditsPanel>();
+			panel.Credits = credits;
 			List<string> shown = new List<string>();
 			PlayerRun.RunUntil(() =>
 			{
@@ -320,31 +388,17 @@ namespace Lorrevia.Tests
 			Assert.Contains("Team", shown[0]);
 			Assert.EndsWith("Ana", shown[0]);
 			Assert.Contains("Thanks", shown[1]);
-			Assert.Null(PanelManager.Instance.CurrentPanel);
+			Top<ExtrasScreen>();
 		}
 
-		// Job 91: the menu's news panel shows the running event (or the news text), and a loading tip shows one of
-		// the shipped tips.
+		// Job 91: the main menu's news panel shows the running event (or the news text), and the loading panel's tip
+		// shows one of the shipped tips.
 		[Fact]
 		public void NewsShowTheRunningEventAndALoadingTipShowsATip()
 		{
 			Menu();
 			PressStart();
-			GameObject holder = new GameObject("News");
-			holder.SetActive(false);
-			UI.Menu.NewsPanel news = holder.AddComponent<UI.Menu.NewsPanel>();
-			news.NewsLabel = Child<TextMeshProUGUI>(holder, "Text");
-			news.EventGroup = new GameObject("Event");
-			news.EventGroup.transform.SetParent(holder.transform);
-			news.EventTitle = Child<TextMeshProUGUI>(news.EventGroup, "Title");
-			news.EventImage = Child<Image>(news.EventGroup, "Image");
-			news.EventClock = Child<HudRoundProgress>(news.EventGroup, "Clock");
-			news.EventClock.Label = Child<TextMeshProUGUI>(news.EventClock.gameObject, "Label");
-			news.UpcomingEventsGroup = new GameObject("Upcoming");
-			news.UpcomingEventsGroup.transform.SetParent(holder.transform);
-			news.EventCountdown = Child<TextMeshProUGUI>(news.UpcomingEventsGroup, "Countdown");
-			holder.SetActive(true);
-			EngineLoop.Step();
+			UI.Menu.NewsPanel news = Top<MainScreen>().GetComponentInChildren<UI.Menu.NewsPanel>();
 			List<global::Logic.Events.EventProgress> events = FarmManager.Instance.ActiveEvents;
 			bool running = events != null && events.Count > 0;
 			Assert.Equal(running, news.EventGroup.activeSelf);
@@ -357,12 +411,7 @@ namespace Lorrevia.Tests
 				Assert.StartsWith(Localization.Get("NewsPC", false), news.NewsLabel.text);
 			Assert.EndsWith(Localization.Get("NewsPCFooter", false), news.NewsLabel.text);
 
-			GameObject loading = new GameObject("Loading");
-			loading.SetActive(false);
-			LoadingTip tip = loading.AddComponent<LoadingTip>();
-			tip.TipImage = Child<Image>(loading, "Image");
-			tip.TipLabel = Child<TextMeshProUGUI>(loading, "Label");
-			loading.SetActive(true);
+			LoadingTip tip = PanelManager.Instance.Push("UI/Menu/Loading").GetComponentInChildren<LoadingTip>();
 			EngineLoop.Step();
 			List<GameTips.Tip> tips = Resources.Load<GameTips>("GameTips").Tips;
 			Assert.Contains(tip.TipLabel.text, tips.Select(t => Localization.Get(t.Message)));
@@ -409,24 +458,21 @@ namespace Lorrevia.Tests
 			Menu();
 			List<MilkPanel> changes = new List<MilkPanel>();
 			PanelManager.Instance.OnPanelChange += changes.Add;
-			MilkPanel first = Push<MilkPanel>("First");
-			MilkPanel second = Push<MilkPanel>("Second");
+			MilkPanel first = Top<PressAToStart>();
+			MilkPanel second = PanelManager.Instance.Push("UI/Menu/SettingsScreen").GetComponent<MilkPanel>();
 			Assert.Equal(2, PanelManager.Instance.PanelCount);
 			Assert.False(first.Interactable);
 			Assert.True(second.Interactable);
-			second.ActionBack();
+			Click("Back");
 			EngineLoop.Step();
 			Assert.Same(first, PanelManager.Instance.CurrentPanel);
 			Assert.True(first.Interactable);
 			Assert.True(second == null);
-			GameObject third = new GameObject("Third");
-			third.SetActive(false);
-			third.AddComponent<MilkPanel>().QuickActions = new ActionData[0];
-			PanelManager.Instance.Switch(third);
+			PanelManager.Instance.Switch("UI/Menu/ExtrasScreen");
 			EngineLoop.Step();
 			Assert.Equal(1, PanelManager.Instance.PanelCount);
 			Assert.True(first == null);
-			Assert.Equal(new[] { "First", "Second", "First", "Third" }, changes.Select(p => p.name));
+			Assert.Equal(new[] { "UI/Menu/SettingsScreen", "UI/Menu/Title", "UI/Menu/ExtrasScreen" }, changes.Select(p => p.name));
 		}
 	}
 }

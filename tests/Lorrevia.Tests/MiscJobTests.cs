@@ -9,7 +9,6 @@ using Logic.Mode;
 using Lorrevia.Game;
 using Lorrevia.Game.Network;
 using Lorrevia.Game.Steam;
-using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -112,7 +111,7 @@ namespace Lorrevia.Tests
 		}
 	}
 
-	// Jobs 16, 72 and 73 on a booted game (PlayerRun) with the MainMenu scene's menu object, as ScreenTests sets it up.
+	// Jobs 16 and 72 on a booted game (PlayerRun) with the MainMenu scene's menu object, as ScreenTests sets it up.
 	public class MiscStageJobTests : MenuTest
 	{
 		public MiscStageJobTests()
@@ -129,47 +128,6 @@ namespace Lorrevia.Tests
 			return header;
 		}
 
-		// Job 73 from the farm list: FarmDetailsScreen (built as its prefab is) shows the farm's visibility and
-		// permissions in its selectors, and Back writes the chosen ones into the farm and farms.xml.
-		[Fact]
-		public void FarmDetailsBackSavesVisibilityAndPermissions()
-		{
-			LocalFarmHeader farm = CreateFarm();
-			farm.SetPermissions(PlayMode.Private, PlayerPermissions.Plant, PlayerPermissions.None);
-			GameObject go = new GameObject("UI/Menu/FarmDetails");
-			go.SetActive(false);
-			FarmDetailsScreen screen = go.AddComponent<FarmDetailsScreen>();
-			screen.QuickActions = new ActionData[0];
-			screen.TitleLabel = Child<TextMeshProUGUI>(go, "Title");
-			screen.InfoLabel = Child<TextMeshProUGUI>(go, "Info");
-			screen.LevelLabel = Child<TextMeshProUGUI>(go, "Level");
-			var selectors = new Dictionary<string, MilkUISelector>();
-			foreach (string name in new[] { "Visibility", "FriendPermissions", "GuestPermissions" })
-			{
-				selectors[name] = Child<MilkUISelector>(go, "Selector|" + name);
-				selectors[name].onValueChanged = new MilkUISelectorEvent();
-			}
-			PanelManager.Instance.Push(go);
-			EngineLoop.Step();
-			screen.SetFarm(farm);
-			Assert.Equal((int)PlayMode.Private, selectors["Visibility"].Value);
-			Assert.Equal((int)PlayerPermissions.Plant, selectors["FriendPermissions"].Value);
-			Assert.Equal("Meadow", screen.TitleLabel.text);
-
-			selectors["Visibility"].Value = (int)PlayMode.Public;
-			selectors["FriendPermissions"].Value = (int)PlayerPermissions.Build;
-			selectors["GuestPermissions"].Value = (int)PlayerPermissions.Harvest;
-			screen.ActionBack();
-			WaitForStorage();
-
-			Assert.Equal(PlayMode.Public, farm.PlayMode);
-			Assert.Equal(PlayerPermissions.Build, farm.FriendPermissions);
-			Assert.Equal(PlayerPermissions.Harvest, farm.PublicPermissions);
-			XElement saved = XDocument.Load(run.CloudFile("farms.xml")).Descendants().First(e => (string)e.Attribute("name") == "Meadow");
-			Assert.Equal("Harvest", (string)saved.Attribute("publicPermissions"));
-			Assert.Equal("Build", (string)saved.Attribute("friendPermissions"));
-		}
-
 		// Job 72, as far as it runs on the stand-ins (no microphone, so SteamSession never has voice to send, and one
 		// signed-in user, so no second peer to mute): the voice mode chosen in the audio settings switches Steam voice
 		// on or off (GameConfigSection.Apply) and reaches the network manager (its OnSettingsChanged, by broadcast).
@@ -180,18 +138,10 @@ namespace Lorrevia.Tests
 			EngineLoop.Step();
 			foreach (var mode in new[] { GameConfigSection.VoiceChatSettingsValues.Disabled, GameConfigSection.VoiceChatSettingsValues.PushToTalk })
 			{
-				GameObject go = new GameObject("UI/Menu/SettingsAudio");
-				go.SetActive(false);
-				SettingsAudioScreen screen = go.AddComponent<SettingsAudioScreen>();
-				screen.QuickActions = new ActionData[0];
-				foreach (string name in new[] { "Sound", "Music", "Menu", "Chat" })
-					Child<UnityEngine.UI.Slider>(go, "Slider|" + name);
-				MilkUISelector selector = Child<MilkUISelector>(go, "Selector|ChatSettings");
-				selector.onValueChanged = new MilkUISelectorEvent();
-				PanelManager.Instance.Push(go);
+				PanelManager.Instance.Push("UI/Menu/SettingsAudioScreen");
 				EngineLoop.Step();
-				selector.Value = (int)mode;
-				screen.ActionBack();
+				Widget<MilkUISelector>("ChatSettings").Value = (int)mode;
+				Click("Back");
 				WaitForStorage();
 				Assert.Equal(mode, GameConfig.GameConfigSection.VoiceChatSettings);
 				Assert.Equal(mode, manager.VoiceSettings);

@@ -168,9 +168,8 @@ namespace Lorrevia.Tests
 		}
 	}
 
-	// Jobs 66-69 and 78 from the menu of a booted game (as ScreenTests boots it). The panels are prefabs that
-	// Resources does not have, so each test builds the panel as its prefab is built and pushes it as
-	// PanelManager.Push does; "Network/MilkNetworkManager" is a prefab too, so hosting and joining stop where
+	// Jobs 66-69 and 78 from the menu of a booted game (as ScreenTests boots it), with the shipped menu views.
+	// "Network/MilkNetworkManager" is a prefab that Resources does not have, so hosting and joining stop where
 	// NetworkMenuScript instantiates it, and the tests check what the lobby holds up to there.
 	public class OnlineMenuJobTests : MenuTest
 	{
@@ -191,19 +190,6 @@ namespace Lorrevia.Tests
 			WaitForStorage();
 			GameManager.Clear();
 			run.Dispose();
-		}
-
-		// The "UI/Menu/NetworkStatus" panel with its message label.
-		static NetworkMenuScript PushNetworkStatus(Action<NetworkMenuScript> setup)
-		{
-			return Push<NetworkMenuScript>("UI/Menu/NetworkStatus", go =>
-			{
-				NetworkMenuScript panel = go.GetComponent<NetworkMenuScript>();
-				GameObject label = new GameObject("Label");
-				label.transform.SetParent(go.transform);
-				panel.MessageLabel = label.AddComponent<TMPro.TextMeshProUGUI>();
-				setup(panel);
-			});
 		}
 
 		void RunCoroutine(IEnumerator routine)
@@ -252,9 +238,8 @@ namespace Lorrevia.Tests
 			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
 			farm.SetPermissions(PlayMode.Public, PlayerPermissions.Plant, PlayerPermissions.Quests);
 			WaitForStorage();
-			// PlayFarm pushes the NetworkStatus prefab (null here) and sets its mode, which the panel below takes.
-			Assert.Throws<NullReferenceException>(() => MainScreen.PlayFarm(farm));
-			NetworkMenuScript panel = PushNetworkStatus(p => p.SetMode(NetworkMenuScript.Mode.CreatePublicGame));
+			MainScreen.PlayFarm(farm);
+			NetworkMenuScript panel = Top<NetworkMenuScript>();
 			PlayerRun.RunUntil(() => panel.MessageLabel.text == Localization.Get("CreatingGame", true));
 
 			// A public farm's lobby is a friends-only Steam lobby, so it is looked up through the host's presence.
@@ -308,7 +293,8 @@ namespace Lorrevia.Tests
 			CreateLobby(SessionVisibility.Private, 78);
 			SteamAvailableSession session = Assert.Single(FindLobbies(78));
 
-			NetworkMenuScript panel = PushNetworkStatus(p => p.SetJoinGame(session));
+			NetworkMenuScript panel = PanelManager.Instance.Push("UI/Menu/NetworkStatus").GetComponent<NetworkMenuScript>();
+			panel.SetJoinGame(session);
 			// Two seconds of frames: the join waits half a second for the lobby data.
 			EngineLoop.Run(120);
 
@@ -336,14 +322,14 @@ namespace Lorrevia.Tests
 		}
 
 		// Job 78: the dedicated server signs in without a gamepad and plays the farm of slot 0 (no "-slot" argument),
-		// creating it. PlayFarm then stops at the NetworkStatus prefab.
+		// creating it. PlayFarm then opens the NetworkStatus panel, which hosts it.
 		[Fact]
 		public void DedicatedServerCreatesAndPlaysTheFarmOfItsSlot()
 		{
 			List<Lorrevia.Input.GamepadIndex> pads = Lorrevia.Input.InputManager.PlayerIndices.ToList();
 			try
 			{
-				Push<DedicatedServerScript>("UI/Menu/DedicatedServer");
+				PanelManager.Instance.Push("UI/Menu/DedicatedServer");
 				PlayerRun.RunUntil(() => GameManager.TryGetGameData<FarmWithFriendsGameData>(out _));
 
 				LocalFarmHeader farm = FarmManager.Instance.GetSlot(0);

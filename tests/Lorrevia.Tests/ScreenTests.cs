@@ -4,14 +4,16 @@ using System.Xml.Linq;
 using Logic.Mode;
 using Lorrevia.Game.Tasks;
 using Lorrevia.GameUtils.Mode;
+using Lorrevia.Utils;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// A booted game (PlayerRun) in its MainMenu scene. Panels are prefabs that Resources does not have, so a test
-	// builds each panel as its prefab is built and pushes it, as PanelManager.Push does after instantiating it.
+	// A booted game (PlayerRun) in its MainMenu scene. The scene's root objects are made as the scene holds them
+	// (Menu); the panels come from their shipped views (Resources/UI/Menu), and the tests click their buttons.
 	public abstract class MenuTest : IDisposable
 	{
 		internal readonly PlayerRun run = new PlayerRun();
@@ -19,6 +21,10 @@ namespace Lorrevia.Tests
 		protected MenuTest()
 		{
 			run.BootToMainMenu();
+			// Not the first run, and no start panel asked for (a static of a process): the menu opens on the title
+			// rather than the auto config (AutoConfig has its own test).
+			Config.GlobalConfig.Instance.DoInitialConfig = false;
+			MenuScreenScript.StartPanel = MenuScreenScript.MainMenuStartPanels.Default;
 		}
 
 		public virtual void Dispose()
@@ -27,20 +33,24 @@ namespace Lorrevia.Tests
 			run.Dispose();
 		}
 
-		// The MainMenu scene's camera, jukebox and menu object (PanelManager and MenuScreenScript with its Canvas).
+		// The MainMenu scene's camera, jukebox, event system and menu object (PanelManager and MenuScreenScript with
+		// its Canvas), which opens its start panel.
 		internal static GameObject Menu()
 		{
 			PlayerRun.AddCameraAndJukebox();
+			new GameObject("EventSystem", typeof(EventSystem), typeof(UnityEngine.EventSystems.MilkInputModule));
 			GameObject menu = new GameObject("Menu");
 			menu.SetActive(false);
 			new GameObject("Canvas", typeof(Canvas)).transform.SetParent(menu.transform);
 			menu.AddComponent<PanelManager>();
 			menu.AddComponent<MenuScreenScript>();
 			menu.SetActive(true);
-			EngineLoop.Step();
+			EngineLoop.Run(2);
 			return menu;
 		}
 
+		// A panel built by hand and pushed as PanelManager.Push does after instantiating it (for a screen whose view is
+		// not shipped yet).
 		internal static T Push<T>(string name, Action<GameObject> content = null) where T : MilkPanel
 		{
 			GameObject go = new GameObject(name);
@@ -53,11 +63,23 @@ namespace Lorrevia.Tests
 			return panel;
 		}
 
-		internal static T Child<T>(GameObject parent, string name) where T : Component
+		// The top panel, as the type it must be.
+		internal static T Top<T>() where T : MilkPanel
 		{
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent.transform);
-			return go.AddComponent<T>();
+			return Assert.IsAssignableFrom<T>(PanelManager.Instance.CurrentPanel);
+		}
+
+		// A widget of the top panel, by the suffix of its name.
+		internal static T Widget<T>(string suffix) where T : Component
+		{
+			return PanelManager.Instance.CurrentPanel.gameObject.GetComponentInChildWithSuffix<T>(suffix);
+		}
+
+		// Clicks the top panel's button with that suffix, as a player does, and runs the frame.
+		internal static void Click(string button)
+		{
+			Widget<Button>(button).onClick.Invoke();
+			EngineLoop.Step();
 		}
 
 		internal static void WaitForStorage()
@@ -66,11 +88,12 @@ namespace Lorrevia.Tests
 			EngineLoop.Step();
 		}
 
-		// The title screen: clicking it signs in the main player and opens their config.xml and farms.xml.
+		// The title screen: clicking it signs in the main player and opens their config.xml and farms.xml, and the
+		// main menu follows.
 		internal static void PressStart()
 		{
-			Push<PressAToStart>("UI/Menu/Title").ActionClick();
-			PlayerRun.RunUntil(() => Config.GameConfig.Initialized && FarmManager.Instance.Initialized);
+			Click("Start");
+			PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
 		}
 
 		// The farm's stage object, woken as the Stage scene wakes it (its mixer is an asset of the "Audio" bundle).
@@ -86,10 +109,8 @@ namespace Lorrevia.Tests
 		}
 	}
 
-	// Jobs 7, 11, 58, 62 and the stage of job 11 (issue 10): the menu screens and the stage on a booted game. The MainMenu scene holds what the code
-	// expects of it (the menu object with PanelManager, MenuScreenScript and its Canvas; the camera and jukebox);
-	// panels are prefabs that Resources does not have, so each test builds the panel as its prefab is built and
-	// pushes it, as PanelManager.Push does after instantiating it.
+	// Jobs 7, 11, 58, 62 and the stage of job 11 (issue 10): the menu screens and the stage on a booted game, in the
+	// MainMenu scene as Menu makes it.
 	public class ScreenTests : MenuTest
 	{
 		public ScreenTests()
@@ -104,6 +125,7 @@ namespace Lorrevia.Tests
 			File.WriteAllText(run.CloudFile("config.xml"), "<Config><Game><InvertY>true</InvertY></Game></Config>");
 			File.WriteAllText(run.CloudFile("farms.xml"), "<Farms><BannedPlayers><Player id=\"76561190000000099\" /></BannedPlayers></Farms>");
 			PressStart();
+			Top<MainScreen>();
 			Assert.Equal(Lorrevia.PlayerIndex.One, GameManager.MainPlayerIndex);
 			Assert.True(Config.GameConfig.GameConfigSection.InvertY);
 			Assert.True(FarmManager.Instance.BannedPlayers.ContainsKey("76561190000000099"));
@@ -148,22 +170,62 @@ namespace Lorrevia.Tests
 			UnityEngine.Object.DestroyImmediate(script.gameObject);
 		}
 
+		// Every menu screen opens from the title by clicking the buttons of the screens before it, each from the main
+		// menu. (The emote slots screen comes last: without the SpriteLibrary asset it throws when it is covered or
+		// closed, so its slots do not open the emote screen yet.)
 		[Fact]
-		public void AudioSettingsApplySavesTheConfig()
+		public void EveryMenuScreenOpensByItsButtonsFromTheTitle()
 		{
 			PressStart();
-			SettingsAudioScreen screen = Push<SettingsAudioScreen>("UI/Menu/SettingsAudio", go =>
+			foreach ((Type screen, string[] buttons) in new (Type, string[])[]
 			{
-				foreach (string name in new[] { "Sound", "Music", "Menu", "Chat" })
-					Child<Slider>(go, "Slider|" + name);
-				Child<MilkUISelector>(go, "Selector|ChatSettings").onValueChanged = new MilkUISelectorEvent();
-			});
-			GameObject.Find("Slider|Sound").GetComponent<Slider>().value = 0.25f;
-			screen.ActionBack();
+				(typeof(FarmListScreen), new[] { "Farms" }),
+				(typeof(UITextInputContainer), new[] { "Farms", "Create" }),
+				(typeof(FarmDetailsScreen), new[] { "Farms", "Create", "OK", "Details" }),
+				(typeof(SettingsGameScreen), new[] { "Settings", "Game" }),
+				(typeof(SettingsAudioScreen), new[] { "Settings", "Audio" }),
+				(typeof(SettingsVideoScreen), new[] { "Settings", "Video" }),
+				(typeof(SettingsVideoAdvancedScreen), new[] { "Settings", "VideoAdvanced" }),
+				(typeof(InputMapDialog), new[] { "Settings", "Controls", "CustomizeKeyboard", "InputMapButton(Clone)" }),
+				(typeof(CustomizeAvatarScreen), new[] { "Customize", "Avatar" }),
+				(typeof(CustomizePetScreen), new[] { "Customize", "Pet" }),
+				(typeof(CustomizeVehicleScreen), new[] { "Customize", "Vehicle" }),
+				(typeof(CustomizeFarmhandScreen), new[] { "Customize", "Farmhand" }),
+				(typeof(MilkCreditsPanel), new[] { "Extras", "Credits" }),
+				(typeof(DLCListScreen), new[] { "Extras", "DLC" }),
+				(typeof(TitleScreen), new[] { "Extras", "Title" }),
+				(typeof(UIMessageBoxContainer), new[] { "Exit" }),
+				(typeof(NetworkMenuScript), new[] { "Resume" }),
+				(typeof(CustomizeEmoteSelectionScreen), new[] { "Customize", "Emotes" }),
+			})
+			{
+				while (PanelManager.Instance.PanelCount > 1)
+					PanelManager.Instance.Pop();
+				EngineLoop.Step();
+				foreach (string button in buttons)
+				{
+					Click(button);
+					EngineLoop.Run(3);
+				}
+				Assert.IsType(screen, PanelManager.Instance.CurrentPanel);
+			}
+		}
+
+		// Job 62: the audio settings keep the sliders' volumes on Back and show them again.
+		[Fact]
+		public void AudioSettingsAreSavedOnBackAndReadBack()
+		{
+			PressStart();
+			Click("Settings");
+			Click("Audio");
+			Widget<Slider>("Sound").value = 0.25f;
+			Click("Back");
 			WaitForStorage();
 			XElement sound = XDocument.Load(run.CloudFile("config.xml")).Root.Element("Sound");
 			Assert.Equal(0.25f, float.Parse(sound.Element("Sound").Value, System.Globalization.CultureInfo.InvariantCulture));
-			Assert.IsType<PressAToStart>(PanelManager.Instance.CurrentPanel);
+			Top<SettingsScreen>();
+			Click("Audio");
+			Assert.Equal(0.25f, Widget<Slider>("Sound").value);
 		}
 
 		// The tractor screen: Start stops at its preview model (bundle "base", which the stand-ins do not have), after
@@ -173,17 +235,10 @@ namespace Lorrevia.Tests
 		public void VehicleApplySavesTheAvatarAndGrantsTheAward()
 		{
 			PressStart();
-			new GameObject("VehiclePreview");
-			CustomizeVehicleScreen screen = Push<CustomizeVehicleScreen>("UI/Menu/CustomizeVehicle", go =>
-			{
-				CustomizeVehicleScreen panel = go.GetComponent<CustomizeVehicleScreen>();
-				panel.CategoryButtonGrid = new GameObject("Categories").transform;
-				panel.CategoryButtonGrid.SetParent(go.transform);
-				panel.ButtonGrid = new GameObject("Items").transform;
-				panel.ButtonGrid.SetParent(go.transform);
-			});
+			Click("Customize");
+			Click("Vehicle");
 			Assert.False(File.Exists(run.CloudFile("farms.xml")));
-			Assert.Throws<NullReferenceException>(screen.ActionApply);
+			Assert.Throws<NullReferenceException>(Top<CustomizeVehicleScreen>().ActionApply);
 			WaitForStorage();
 			XElement vehicle = XDocument.Load(run.CloudFile("farms.xml")).Root.Element("Avatar").Element("Vehicle");
 			Assert.Equal(FarmManager.Instance.Avatar.VehicleSelection.Body.FullId, (string)vehicle.Attribute("body"));

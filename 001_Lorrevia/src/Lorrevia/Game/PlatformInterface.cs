@@ -11,7 +11,7 @@ namespace Lorrevia.Game
 		Ok,
 		Busy,
 		Error,
-		NotImplemented
+		NotImplemented = Error // no platform prompt: the callers fall back to the game's own dialog, as on an error
 	}
 
 	public enum OnlineRestrictionNotifyResult
