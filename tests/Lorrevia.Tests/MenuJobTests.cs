@@ -221,11 +221,10 @@ namespace Lorrevia.Tests
 			EngineLoop.Run(31);
 			Click("No");
 			Assert.Single(FarmManager.Instance.Farms);
-			foreach (int box in new[] { 1, 2 })
-			{
-				Click(box == 1 ? "Delete" : "Yes");
-				EngineLoop.Run(31);
-			}
+			Click("Delete");
+			EngineLoop.Run(31);
+			Click("Yes");
+			EngineLoop.Run(31);
 			Click("Yes");
 			Assert.Empty(FarmManager.Instance.Farms);
 			Top<FarmListScreen>();

@@ -34,11 +34,11 @@ namespace Lorrevia.Tests
 		}
 
 		// The MainMenu scene's camera, jukebox, event system and menu object (PanelManager and MenuScreenScript with
-		// its Canvas), which opens its start panel.
+		// its Canvas), run until its start panel is pushed and started.
 		internal static GameObject Menu()
 		{
 			PlayerRun.AddCameraAndJukebox();
-			new GameObject("EventSystem", typeof(EventSystem), typeof(UnityEngine.EventSystems.MilkInputModule));
+			new GameObject("EventSystem", typeof(EventSystem), typeof(MilkInputModule));
 			GameObject menu = new GameObject("Menu");
 			menu.SetActive(false);
 			new GameObject("Canvas", typeof(Canvas)).transform.SetParent(menu.transform);
@@ -69,7 +69,7 @@ namespace Lorrevia.Tests
 			return Assert.IsAssignableFrom<T>(PanelManager.Instance.CurrentPanel);
 		}
 
-		// A widget of the top panel, by the suffix of its name.
+		// A shown widget of the top panel, by the suffix of its name (null while it is hidden).
 		internal static T Widget<T>(string suffix) where T : Component
 		{
 			return PanelManager.Instance.CurrentPanel.gameObject.GetComponentInChildWithSuffix<T>(suffix);
