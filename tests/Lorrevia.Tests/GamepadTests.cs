@@ -45,10 +45,9 @@ namespace Lorrevia.Tests
 		// The title, answered with the pad's A (the prompts switch to a pad at most every half second from the start).
 		void PressAOnTheTitle()
 		{
-			Push<PressAToStart>("UI/Menu/Title");
 			EngineLoop.Run(30);
 			Press(SDL.SDL_GameControllerButton.SDL_CONTROLLER_BUTTON_A);
-			PlayerRun.RunUntil(() => Config.GameConfig.Initialized && FarmManager.Instance.Initialized);
+			PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
 		}
 
 		[Fact]
@@ -62,15 +61,10 @@ namespace Lorrevia.Tests
 			Assert.Contains("PS4_Gamepad_A", Localization.Get("{Interact}"));
 		}
 
-		// The controls screen for the pad, and the rebind dialog for one of its actions, as InputMappings.OnInputControl
-		// pushes it and listens to it.
-		void OpenRemapDialog(GameControllerBinds binds)
+		// The pad's controls screen, and the rebind dialog that clicking one of its actions opens.
+		static void OpenRemapDialog(GameControllerBinds binds)
 		{
-			InputMappings mappings = InputTests.OpenControlsScreen(Controller.Gamepad);
-			InputMapDialog dialog = InputTests.OpenDialog(mappings, binds);
-			PanelManager.Instance.Push(dialog.gameObject);
-			dialog.OnGamepadInteraction += (InputMapDialog.GamepadInteractionHandler)Delegate.CreateDelegate(
-				typeof(InputMapDialog.GamepadInteractionHandler), mappings, "controlDialog_OnGamepadInteraction");
+			InputTests.OpenDialog(InputTests.OpenControlsScreen(Controller.Gamepad), binds);
 		}
 
 		static GameControllerBinds Binds(CharacterInput.InputActions action)
@@ -119,27 +113,18 @@ namespace Lorrevia.Tests
 			Assert.Empty(Binds(CharacterInput.InputActions.Move).GetBindList(Controller.Gamepad));
 		}
 
-		// The panel's prefab does not ship yet: the service asks PanelManager for it, which finds none to push.
+		// Unplugging the player's pad during a farm pauses the player under the GamepadDisconnected panel.
 		[Fact]
-		public void UnpluggingThePlayersPadAsksForTheGamepadDisconnectedPanel()
+		public void UnpluggingThePlayersPadInAFarmOpensTheGamepadDisconnectedPanel()
 		{
 			PressAOnTheTitle();
-			StringWriter log = new StringWriter();
-			TextWriter console = Console.Out;
-			Console.SetOut(log);
-			try
-			{
-				EngineLoop.Step();
-				Assert.DoesNotContain("GamepadDisconnected", log.ToString());
-				pad.Detach();
-				EngineLoop.Step();
-			}
-			finally
-			{
-				Console.SetOut(console);
-			}
-			Assert.Contains("Loading Gamepad disconnected panel", log.ToString());
-			Assert.Contains("Panel not found: UI/Menu/GamepadDisconnected", log.ToString());
+			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
+			farm.SetPlayMode(PlayMode.Local);
+			StageScript stage = PlayFarm(farm);
+			pad.Detach();
+			EngineLoop.Step();
+			Assert.IsType<GamepadDisconnectedScript>(PanelManager.Instance.CurrentPanel);
+			Assert.Equal(LocalPlayerScript.BusyStates.Pause, stage.LocalPlayer.BusyState);
 		}
 	}
 }

@@ -4,15 +4,17 @@ using System.Xml.Linq;
 using Logic.Mode;
 using Lorrevia.Game.Tasks;
 using Lorrevia.GameUtils.Mode;
+using Lorrevia.Utils;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// A booted game (PlayerRun) in its MainMenu scene. Panels are prefabs that Resources does not have, so a test
-	// builds each panel as its prefab is built and pushes it, as PanelManager.Push does after instantiating it.
+	// A booted game (PlayerRun) in its MainMenu scene. The scene's root objects are made as the scene holds them
+	// (Menu); the panels come from their shipped views (Resources/UI/Menu), and the tests click their buttons.
 	public abstract class MenuTest : IDisposable
 	{
 		internal readonly PlayerRun run = new PlayerRun();
@@ -20,6 +22,10 @@ namespace Lorrevia.Tests
 		protected MenuTest()
 		{
 			run.BootToMainMenu();
+			// Not the first run, and no start panel asked for (a static of a process): the menu opens on the title
+			// rather than the auto config (AutoConfig has its own test).
+			Config.GlobalConfig.Instance.DoInitialConfig = false;
+			MenuScreenScript.StartPanel = MenuScreenScript.MainMenuStartPanels.Default;
 		}
 
 		public virtual void Dispose()
@@ -28,21 +34,24 @@ namespace Lorrevia.Tests
 			run.Dispose();
 		}
 
-		// The MainMenu scene's camera, jukebox and menu object (PanelManager and MenuScreenScript with its Canvas).
+		// The MainMenu scene's camera, jukebox, event system and menu object (PanelManager and MenuScreenScript with
+		// its Canvas), run until its start panel is pushed and started.
 		internal static GameObject Menu()
 		{
 			PlayerRun.AddCameraAndJukebox();
+			new GameObject("EventSystem", typeof(EventSystem), typeof(MilkInputModule));
 			GameObject menu = new GameObject("Menu");
 			menu.SetActive(false);
 			new GameObject("Canvas", typeof(Canvas)).transform.SetParent(menu.transform);
 			menu.AddComponent<PanelManager>();
 			menu.AddComponent<MenuScreenScript>();
-			new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
 			menu.SetActive(true);
-			EngineLoop.Step();
+			EngineLoop.Run(2);
 			return menu;
 		}
 
+		// A panel built by hand and pushed as PanelManager.Push does after instantiating it (for a screen whose view is
+		// not shipped yet).
 		internal static T Push<T>(string name, Action<GameObject> content = null) where T : MilkPanel
 		{
 			GameObject go = new GameObject(name);
@@ -55,11 +64,23 @@ namespace Lorrevia.Tests
 			return panel;
 		}
 
-		internal static T Child<T>(GameObject parent, string name) where T : Component
+		// The top panel, as the type it must be.
+		internal static T Top<T>() where T : MilkPanel
 		{
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent.transform);
-			return go.AddComponent<T>();
+			return Assert.IsAssignableFrom<T>(PanelManager.Instance.CurrentPanel);
+		}
+
+		// A shown widget of the top panel, by the suffix of its name (null while it is hidden).
+		internal static T Widget<T>(string suffix) where T : Component
+		{
+			return PanelManager.Instance.CurrentPanel.gameObject.GetComponentInChildWithSuffix<T>(suffix);
+		}
+
+		// Clicks the top panel's button with that suffix, as a player does, and runs the frame.
+		internal static void Click(string button)
+		{
+			Widget<Button>(button).onClick.Invoke();
+			EngineLoop.Step();
 		}
 
 		internal static void WaitForStorage()
@@ -68,11 +89,12 @@ namespace Lorrevia.Tests
 			EngineLoop.Step();
 		}
 
-		// The title screen: clicking it signs in the main player and opens their config.xml and farms.xml.
+		// The title screen: clicking it signs in the main player and opens their config.xml and farms.xml, and the
+		// main menu follows.
 		internal static void PressStart()
 		{
-			Push<PressAToStart>("UI/Menu/Title").ActionClick();
-			PlayerRun.RunUntil(() => Config.GameConfig.Initialized && FarmManager.Instance.Initialized);
+			Click("Start");
+			PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
 		}
 
 		// A farm played from the main menu: the Loading panel loads the Stage scene, whose root object the test makes
@@ -100,10 +122,8 @@ namespace Lorrevia.Tests
 		}
 	}
 
-	// Jobs 7, 11, 58, 62 and the stage of job 11 (issue 10): the menu screens and the stage on a booted game. The MainMenu scene holds what the code
-	// expects of it (the menu object with PanelManager, MenuScreenScript and its Canvas; the camera and jukebox);
-	// panels are prefabs that Resources does not have, so each test builds the panel as its prefab is built and
-	// pushes it, as PanelManager.Push does after instantiating it.
+	// Jobs 7, 11, 58, 62 and the stage of job 11 (issue 10): the menu screens and the stage on a booted game, in the
+	// MainMenu scene as Menu makes it.
 	public class ScreenTests : MenuTest
 	{
 		public ScreenTests()
@@ -118,6 +138,7 @@ namespace Lorrevia.Tests
 			File.WriteAllText(run.CloudFile("config.xml"), "<Config><Game><InvertY>true</InvertY></Game></Config>");
 			File.WriteAllText(run.CloudFile("farms.xml"), "<Farms><BannedPlayers><Player id=\"76561190000000099\" /></BannedPlayers></Farms>");
 			PressStart();
+			Top<MainScreen>();
 			Assert.Equal(Lorrevia.PlayerIndex.One, GameManager.MainPlayerIndex);
 			Assert.True(Config.GameConfig.GameConfigSection.InvertY);
 			Assert.True(FarmManager.Instance.BannedPlayers.ContainsKey("76561190000000099"));
@@ -142,22 +163,83 @@ namespace Lorrevia.Tests
 			Assert.Equal(StageLoader.Sections.Stage, StageLoader.LoadSection);
 		}
 
+		// Every menu screen opens from the title by clicking the buttons of the screens before it, each from the main
+		// menu. (The emote slots screen comes last: without the SpriteLibrary asset it throws when it is covered or
+		// closed, so its slots do not open the emote screen yet.)
 		[Fact]
-		public void AudioSettingsApplySavesTheConfig()
+		public void EveryMenuScreenOpensByItsButtonsFromTheTitle()
 		{
 			PressStart();
-			SettingsAudioScreen screen = Push<SettingsAudioScreen>("UI/Menu/SettingsAudio", go =>
+			foreach ((Type screen, string[] buttons) in new (Type, string[])[]
 			{
-				foreach (string name in new[] { "Sound", "Music", "Menu", "Chat" })
-					Child<Slider>(go, "Slider|" + name);
-				Child<MilkUISelector>(go, "Selector|ChatSettings").onValueChanged = new MilkUISelectorEvent();
-			});
-			GameObject.Find("Slider|Sound").GetComponent<Slider>().value = 0.25f;
-			screen.ActionBack();
+				(typeof(FarmListScreen), new[] { "Farms" }),
+				(typeof(UITextInputContainer), new[] { "Farms", "Create" }),
+				(typeof(FarmDetailsScreen), new[] { "Farms", "Create", "OK", "Details" }),
+				(typeof(SettingsGameScreen), new[] { "Settings", "Game" }),
+				(typeof(SettingsAudioScreen), new[] { "Settings", "Audio" }),
+				(typeof(SettingsVideoScreen), new[] { "Settings", "Video" }),
+				(typeof(SettingsVideoAdvancedScreen), new[] { "Settings", "VideoAdvanced" }),
+				(typeof(InputMapDialog), new[] { "Settings", "Controls", "CustomizeKeyboard", "InputMapButton(Clone)" }),
+				(typeof(CustomizeAvatarScreen), new[] { "Customize", "Avatar" }),
+				(typeof(CustomizePetScreen), new[] { "Customize", "Pet" }),
+				(typeof(CustomizeVehicleScreen), new[] { "Customize", "Vehicle" }),
+				(typeof(CustomizeFarmhandScreen), new[] { "Customize", "Farmhand" }),
+				(typeof(MilkCreditsPanel), new[] { "Extras", "Credits" }),
+				(typeof(DLCListScreen), new[] { "Extras", "DLC" }),
+				(typeof(TitleScreen), new[] { "Extras", "Title" }),
+				(typeof(UIMessageBoxContainer), new[] { "Exit" }),
+				(typeof(NetworkMenuScript), new[] { "Resume" }),
+				(typeof(CustomizeEmoteSelectionScreen), new[] { "Customize", "Emotes" }),
+			})
+			{
+				while (PanelManager.Instance.PanelCount > 1)
+					PanelManager.Instance.Pop();
+				EngineLoop.Step();
+				foreach (string button in buttons)
+				{
+					Click(button);
+					EngineLoop.Run(3);
+				}
+				Assert.IsType(screen, PanelManager.Instance.CurrentPanel);
+			}
+		}
+
+		// Job 62: the audio settings keep the sliders' volumes on Back and show them again.
+		[Fact]
+		public void AudioSettingsAreSavedOnBackAndReadBack()
+		{
+			PressStart();
+			Click("Settings");
+			Click("Audio");
+			Widget<Slider>("Sound").value = 0.25f;
+			Click("Back");
 			WaitForStorage();
 			XElement sound = XDocument.Load(run.CloudFile("config.xml")).Root.Element("Sound");
 			Assert.Equal(0.25f, float.Parse(sound.Element("Sound").Value, System.Globalization.CultureInfo.InvariantCulture));
-			Assert.IsType<PressAToStart>(PanelManager.Instance.CurrentPanel);
+			Top<SettingsScreen>();
+			Click("Audio");
+			Assert.Equal(0.25f, Widget<Slider>("Sound").value);
+		}
+
+		// Job 58: a customization screen's change is applied to the avatar and saved to farms.xml, and applying the
+		// tractor grants its award.
+		[Fact]
+		public void VehicleColorAppliedIsSavedWithTheAward()
+		{
+			PressStart();
+			Click("Customize");
+			Click("Vehicle");
+			CustomizeVehicleScreen screen = Top<CustomizeVehicleScreen>();
+			screen.ActionCategoryNext();
+			screen.ActionCategoryNext();
+			Widget<MilkUISelectorColor>("PrimaryColor").Value = 4;
+			screen.ActionSetPrimaryColor();
+			screen.ActionApply();
+			WaitForStorage();
+			XElement vehicle = XDocument.Load(run.CloudFile("farms.xml")).Root.Element("Avatar").Element("Vehicle");
+			Assert.Equal("4", (string)vehicle.Attribute("color"));
+			Steamworks.SteamUserStats.GetAchievement("customize_tractor", out bool unlocked);
+			Assert.True(unlocked);
 		}
 	}
 }

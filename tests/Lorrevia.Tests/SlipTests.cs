@@ -104,7 +104,7 @@ namespace Lorrevia.Tests
 		}
 	}
 
-	// Jobs 8 and 10 on a booted game in its MainMenu scene (MenuTest), the main player signed in.
+	// Job 8 on a booted game in its MainMenu scene (MenuTest), the main player signed in.
 	public class SlipMenuTests : MenuTest
 	{
 		public SlipMenuTests()
@@ -113,37 +113,22 @@ namespace Lorrevia.Tests
 			PressStart();
 		}
 
-		// Job 10: on a desktop the Steam text input answers NotImplemented, so New farm asks for the name in the game's
-		// own text input panel; that panel is a prefab that Resources does not have, so it stops there.
-		[Fact]
-		public void NewFarmAsksForTheNameInTheGamesOwnPanel()
-		{
-			Exception stopped = Assert.ThrowsAny<Exception>(() => FarmListScreen.CreateFarm((ok, header) => { }));
-			Assert.Contains("PanelManager.ShowTextInput", stopped.StackTrace);
-		}
-
 		// Job 8: the main menu shows Continue once a farm exists and New farm once none does, each time it regains focus.
 		[Fact]
 		public void MainMenuSwitchesContinueAndNewFarmWithTheFarmCount()
 		{
-			GameObject resume = null, newFarm = null;
-			MainScreen screen = Push<MainScreen>("UI/Menu/Main", go =>
-			{
-				resume = Child<Button>(go, "Button|Resume").gameObject;
-				newFarm = Child<Button>(go, "Button|NewFarm").gameObject;
-				Child<Button>(go, "Button|ChangeUser");
-			});
-			Assert.True(newFarm.activeSelf && !resume.activeSelf);
+			MainScreen screen = Top<MainScreen>();
+			Assert.True(Widget<Button>("NewFarm") != null && Widget<Button>("Resume") == null);
 
 			screen.Interactable = false;
 			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
 			screen.Interactable = true;
-			Assert.True(resume.activeSelf && !newFarm.activeSelf);
+			Assert.True(Widget<Button>("Resume") != null && Widget<Button>("NewFarm") == null);
 
 			screen.Interactable = false;
 			FarmManager.Instance.DeleteFarm(farm);
 			screen.Interactable = true;
-			Assert.True(newFarm.activeSelf && !resume.activeSelf);
+			Assert.True(Widget<Button>("NewFarm") != null && Widget<Button>("Resume") == null);
 		}
 	}
 
@@ -161,11 +146,17 @@ namespace Lorrevia.Tests
 			IGamer alice = PlatformInterface.Instance.ReadGamer(PlayerIndex.One, "76561190000000401:Alice");
 			Assert.Throws<NullReferenceException>(() => guest.NetworkUniqueId = PlatformInterface.Instance.WriteGamer(alice));
 
+			T Child<T>(GameObject parent, string name) where T : Component
+			{
+				GameObject child = new GameObject(name);
+				child.transform.SetParent(parent.transform);
+				return child.AddComponent<T>();
+			}
 			GameObject go = new GameObject("UI/Game/PlayerDetails");
 			go.SetActive(false);
 			foreach (string name in new[] { "Mute", "Permissions" })
-				MenuTest.Child<MilkUISelector>(go, "Selector|" + name).onValueChanged = new MilkUISelectorEvent();
-			MenuTest.Child<TextMeshProUGUI>(MenuTest.Child<Button>(go, "Button|Favorite").gameObject, "Label");
+				Child<MilkUISelector>(go, "Selector|" + name).onValueChanged = new MilkUISelectorEvent();
+			Child<TextMeshProUGUI>(Child<Button>(go, "Button|Favorite").gameObject, "Label");
 			PlayerDetailsMenu menu = go.AddComponent<PlayerDetailsMenu>();
 			menu.QuickActions = new ActionData[0];
 			go.SetActive(true);
