@@ -124,7 +124,7 @@ public class NetworkMenuScript : MilkPanel
 	/// weighted 10 and the ping bucket 2, so any difference in player count outranks any ping
 	/// difference. An unknown roundtrip counts as 0.5 s, which falls in the slowest bucket.
 	/// </summary>
-	private int CompareSessions(IAvailableSession s1, IAvailableSession s2)
+	public static int CompareSessions(IAvailableSession s1, IAvailableSession s2)
 	{
 		int currentGamerCount = s1.CurrentGamerCount;
 		int num = s2.CurrentGamerCount;

@@ -62,6 +62,9 @@ namespace Lorrevia.Game.Network
 		int CurrentGamerCount { get; }
 		float AverageRoundtripTime { get; }
 		bool IsAverageRoundtripTimeAvailable { get; }
+		string HostGamertag { get; }
+		int OpenPublicGamerSlots { get; }
+		ISessionProperties SessionProperties { get; }
 	}
 
 	public interface IAvailableSessionCollection : IEnumerable<IAvailableSession>
