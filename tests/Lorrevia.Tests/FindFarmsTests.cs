@@ -24,7 +24,6 @@ namespace Lorrevia.Tests
 		public FindFarmsTests()
 		{
 			Menu();
-			new GameObject("EventSystem").AddComponent<EventSystem>();
 			PressStart();
 		}
 
@@ -46,10 +45,11 @@ namespace Lorrevia.Tests
 			Assert.NotNull(created.Value);
 		}
 
+		// "Find farms" on the main menu.
 		static Transform Open()
 		{
-			GameObject screen = PanelManager.Instance.Push("UI/Menu/FindGames");
-			return screen.GetComponentInChildren<UICenterOnSelected>().transform.Find("Content");
+			Click("FindFarms");
+			return Top<FindFarmsScreen>().GetComponentInChildren<UICenterOnSelected>().transform.Find("Content");
 		}
 
 		// The filter button, then the filter screen's choices and its back button; the search then runs again.
@@ -94,10 +94,11 @@ namespace Lorrevia.Tests
 			Assert.Equal("Tester", rows.GetChild(0).gameObject.GetComponentInChildrenWithSuffix<TextMeshProUGUI>("Name").text);
 			Assert.Equal("1/16", rows.GetChild(0).gameObject.GetComponentInChildrenWithSuffix<TextMeshProUGUI>("Players").text);
 
-			// The pick sets up the game and pushes "UI/Menu/NetworkStatus" to join; that view is not on this branch
-			// (Push answers null), so the test stops there.
-			Assert.Throws<NullReferenceException>(() => rows.GetChild(1).GetComponent<Button>().onClick.Invoke());
+			// The pick sets up the game and joins the session through the network status panel.
+			rows.GetChild(1).GetComponent<Button>().onClick.Invoke();
 			Assert.True(GameManager.TryGetGameData<FarmWithFriendsGameData>(out _));
+			NetworkMenuScript status = Top<NetworkMenuScript>();
+			Assert.Equal(NetworkMenuScript.Mode.JoinGame, typeof(NetworkMenuScript).GetField("mode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(status));
 		}
 	}
 }

@@ -252,38 +252,6 @@ namespace Lorrevia.Tests
 			Assert.Same(farm, GameManager.GetGameData<FarmWithFriendsGameData>().Farm);
 		}
 
-		// Job 67: the search filter screen offers its choices from the current parameters and hands back the edited ones.
-		[Fact]
-		public void FindFilterScreenReturnsTheChosenParameters()
-		{
-			bool back = false;
-			FindFarmsFilterScreen screen = Push<FindFarmsFilterScreen>("UI/Menu/FindFarmsFilter", go =>
-			{
-				foreach (string name in new[] { "SearchFilter", "Permissions", "Sort" })
-				{
-					GameObject child = new GameObject("Selector|" + name);
-					child.transform.SetParent(go.transform);
-					child.AddComponent<MilkUISelector>().onValueChanged = new MilkUISelectorEvent();
-				}
-				FindFarmsFilterScreen panel = go.GetComponent<FindFarmsFilterScreen>();
-				panel.FindParameters = new FindFarmsScreen.FindParameters { SortMode = FindFarmsScreen.FindParameters.SortModes.Level };
-				panel.OnBack += () => back = true;
-			});
-			MilkUISelector sort = GameObject.Find("Selector|Sort").GetComponent<MilkUISelector>();
-			Assert.Equal(4, sort.Options.Count);
-			Assert.Equal((int)FindFarmsScreen.FindParameters.SortModes.Level, sort.Value);
-
-			sort.Value = (int)FindFarmsScreen.FindParameters.SortModes.Players;
-			GameObject.Find("Selector|SearchFilter").GetComponent<MilkUISelector>().Value = (int)FindFarmsScreen.FindParameters.SearchFilters.Favorites;
-			GameObject.Find("Selector|Permissions").GetComponent<MilkUISelector>().Value = (int)PlayerPermissions.Plant;
-			screen.ActionBack();
-
-			Assert.True(back);
-			Assert.Equal(FindFarmsScreen.FindParameters.SortModes.Players, screen.FindParameters.SortMode);
-			Assert.Equal(FindFarmsScreen.FindParameters.SearchFilters.Favorites, screen.FindParameters.SearchFilter);
-			Assert.Equal(PlayerPermissions.Plant, screen.FindParameters.MinimumPermissions);
-		}
-
 		// Job 68: joining a farm whose host runs another network version leaves its lobby again. The stand-in has one
 		// Steam user, so the "older host" lobby is made by the same user, and leaving it as its last member closes it.
 		[Fact]

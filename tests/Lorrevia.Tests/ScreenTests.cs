@@ -50,20 +50,6 @@ namespace Lorrevia.Tests
 			return menu;
 		}
 
-		// A panel built by hand and pushed as PanelManager.Push does after instantiating it (for a screen whose view is
-		// not shipped yet).
-		internal static T Push<T>(string name, Action<GameObject> content = null) where T : MilkPanel
-		{
-			GameObject go = new GameObject(name);
-			go.SetActive(false);
-			T panel = go.AddComponent<T>();
-			panel.QuickActions = new ActionData[0];
-			content?.Invoke(go);
-			PanelManager.Instance.Push(go);
-			EngineLoop.Step();
-			return panel;
-		}
-
 		// The top panel, as the type it must be.
 		internal static T Top<T>() where T : MilkPanel
 		{
@@ -122,7 +108,7 @@ namespace Lorrevia.Tests
 		}
 	}
 
-	// Jobs 7, 11, 58, 62 and the stage of job 11 (issue 10): the menu screens and the stage on a booted game, in the
+	// Jobs 7, 11, 58, 62: the menu screens on a booted game, in the
 	// MainMenu scene as Menu makes it.
 	public class ScreenTests : MenuTest
 	{
