@@ -96,15 +96,17 @@ namespace Lorrevia.Tests
 			Lorrevia.Game.Storage.StorageManager.Instance.Dispose();
 		}
 
-		// Job 4: the main player signing out clears the game and reloads the MainMenu scene.
+		// Job 4: the main player signing out clears the game and reloads the MainMenu scene, which tells them so.
 		[Fact]
 		public void SignOutClearsTheGameAndReloadsTheMenu()
 		{
 			GameObject menu = Menu();
 			PressStart();
 			Time.timeScale = 0;
+			SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "MainMenu") MenuScene(); };
 			((SteamPlatformInterface)PlatformInterface.Instance).SignOut(Lorrevia.PlayerIndex.One);
-			PlayerRun.RunUntil(() => menu == null);
+			PlayerRun.RunUntil(() => menu == null && PanelManager.Instance.CurrentPanel is UIMessageBoxContainer);
+			Assert.Equal(Localization.Get("SignedOutTitle").ToUpper(), Top<UIMessageBoxContainer>().Title.text);
 			Assert.False(GameManager.MainPlayerIndex.HasValue);
 			Assert.Equal(1f, Time.timeScale);
 			Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);

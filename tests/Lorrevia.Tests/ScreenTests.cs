@@ -38,6 +38,14 @@ namespace Lorrevia.Tests
 		// its Canvas), run until its start panel is pushed and started.
 		internal static GameObject Menu()
 		{
+			GameObject menu = MenuScene();
+			EngineLoop.Run(2);
+			return menu;
+		}
+
+		// The MainMenu scene's root objects, as its load wakes them.
+		internal static GameObject MenuScene()
+		{
 			PlayerRun.AddCameraAndJukebox();
 			new GameObject("EventSystem", typeof(EventSystem), typeof(MilkInputModule));
 			GameObject menu = new GameObject("Menu");
@@ -46,7 +54,6 @@ namespace Lorrevia.Tests
 			menu.AddComponent<PanelManager>();
 			menu.AddComponent<MenuScreenScript>();
 			menu.SetActive(true);
-			EngineLoop.Run(2);
 			return menu;
 		}
 
