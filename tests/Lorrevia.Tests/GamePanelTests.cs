@@ -33,11 +33,11 @@ namespace Lorrevia.Tests
 
 		public GamePanelTests()
 		{
+			// The title, answered with the pad's A (the prompts switch to a pad at most every half second from the start).
 			Menu();
-			Push<PressAToStart>("UI/Menu/Title");
 			EngineLoop.Run(30);
 			Press(Pad.SDL_CONTROLLER_BUTTON_A);
-			PlayerRun.RunUntil(() => Config.GameConfig.Initialized && FarmManager.Instance.Initialized);
+			PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
 			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader header));
 			header.SetPlayMode(PlayMode.Local);
 			stage = PlayFarm(header);
@@ -69,15 +69,11 @@ namespace Lorrevia.Tests
 
 		static MilkPanel Panel => PanelManager.Instance.CurrentPanel;
 
-		static T Find<T>(string suffix) where T : Component
+		// A confirmation takes answers half a second after it shows.
+		static void Answer(string button)
 		{
-			return Panel.gameObject.GetComponentInChildWithSuffix<T>(suffix, true);
-		}
-
-		static void Click(string suffix)
-		{
-			Find<Button>(suffix).onClick.Invoke();
-			EngineLoop.Run(3);
+			EngineLoop.Run(31);
+			Click(button);
 		}
 
 		static string Text(string path)
@@ -112,7 +108,7 @@ namespace Lorrevia.Tests
 		public void HudShowsTheFarmAndTheTileUnderThePlayer()
 		{
 			Assert.Equal("UI/Game/GameHud", Panel.name);
-			TextMeshProUGUI coins = Find<TextMeshProUGUI>("Coins");
+			TextMeshProUGUI coins = Widget<TextMeshProUGUI>("Coins");
 			Assert.Equal(FarmMoney.ToStringPretty(farm.Money.Coins) + Localization.GetSnippet("{Coins}"), coins.text);
 			StringWriter errors = new StringWriter();
 			TextWriter console = Console.Error;
@@ -134,8 +130,8 @@ namespace Lorrevia.Tests
 			Assert.Equal("ActionPlow", Panel.transform.Find("Actions/Main/Icon").GetComponent<Image>().sprite.name);
 		}
 
-		// Job 15: Start pauses the player under the Pause panel; its farm settings screen offers an offline farm only the
-		// clearing of its contents; Resume lets the player go again.
+		// Job 15: Start pauses the player under the Pause panel, which opens the settings and the farm settings (an offline
+		// farm offers only the clearing of its contents); Resume lets the player go again.
 		[Fact]
 		public void StartPausesThePlayerAndResumeLetsThemGo()
 		{
@@ -145,9 +141,12 @@ namespace Lorrevia.Tests
 			Assert.Equal(LocalPlayerScript.BusyStates.Pause, player.BusyState);
 			Assert.False(player.Controller.EnableInput);
 
+			Click("Settings");
+			Top<SettingsScreen>();
+			Click("Back");
 			Click("FarmSettings");
-			Assert.IsType<FarmSettingsScreen>(Panel);
-			Assert.False(Find<MilkUISelector>("GuestPermissions").gameObject.activeSelf);
+			Top<FarmSettingsScreen>();
+			Assert.False(Panel.gameObject.GetComponentInChildWithSuffix<MilkUISelector>("GuestPermissions", true).gameObject.activeSelf);
 			Assert.Equal("Button|ClearContents", EventSystem.current.currentSelectedGameObject.name);
 			Click("Back");
 			Assert.Equal("UI/Game/Pause", Panel.name);
@@ -158,6 +157,27 @@ namespace Lorrevia.Tests
 			Assert.True(player.Controller.EnableInput);
 		}
 
+		// Job 52: Clear contents in the farm settings asks twice; after two Yes the player's building is gone and its price
+		// refunded. A No leaves the farm as it was.
+		[Fact]
+		public void ClearContentsEmptiesTheFarmAfterTwoYes()
+		{
+			Building silo = Place<Building>("BuildingSilo", -4, 4);
+			long coins = farm.Money.Coins;
+			Press(Pad.SDL_CONTROLLER_BUTTON_START);
+			Click("FarmSettings");
+			Click("ClearContents");
+			Answer("No");
+			Assert.Contains(silo, farm.Buildings);
+			Click("ClearContents");
+			Answer("Yes");
+			Top<UIMessageBoxContainer>();
+			Answer("Yes");
+			Top<FarmSettingsScreen>();
+			Assert.DoesNotContain(silo, farm.Buildings);
+			Assert.Equal(coins + silo.Definition.Price.Coins, farm.Money.Coins);
+		}
+
 		// Job 75: the farm settings' welcome message screen (its button shows on an online farm) fills a line from the
 		// preset lines' dialog and stores the message on Back; the welcome dialog shows it as a visitor sees it on joining.
 		[Fact]
@@ -165,21 +185,21 @@ namespace Lorrevia.Tests
 		{
 			Press(Pad.SDL_CONTROLLER_BUTTON_START);
 			Click("FarmSettings");
-			((FarmSettingsScreen)Panel).ActionWelcomeMessage();
+			Top<FarmSettingsScreen>().ActionWelcomeMessage();
 			EngineLoop.Run(3);
-			Assert.IsType<EditWelcomeMessageScreen>(Panel);
+			Top<EditWelcomeMessageScreen>();
 			Button[] lines = Items("Content");
 			Assert.Equal(4, lines.Length);
 			Assert.Equal(Localization.Get("Empty"), Text("Content/WelcomeMessageButton(Clone)/Name"));
 
 			lines[0].onClick.Invoke();
 			EngineLoop.Run(3);
-			Assert.IsType<EditWelcomeMessageTextDialog>(Panel);
+			Top<EditWelcomeMessageTextDialog>();
 			Button[] presets = Items("List/Content");
 			Assert.Equal(WelcomeMessageManager.LinesCount, presets.Length);
 			presets[1].onClick.Invoke();
 			EngineLoop.Run(3);
-			Assert.IsType<EditWelcomeMessageScreen>(Panel);
+			Top<EditWelcomeMessageScreen>();
 			string line = WelcomeMessageManager.GetLine(1).GetDefaultText();
 			Assert.Equal(line, Text("Content/WelcomeMessageButton(Clone)/Name"));
 			Click("Back");
@@ -191,7 +211,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(line, Text("Body"));
 			Click("OK");
 			Assert.True(closed);
-			Assert.IsType<FarmSettingsScreen>(Panel);
+			Top<FarmSettingsScreen>();
 		}
 
 		// Job 20: on a plowed tile, letting go of A opens the shop on its crops; picking the crop closes the shop and puts the
@@ -205,7 +225,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(FarmTileState.Plow, tile.Floor);
 
 			Press(Pad.SDL_CONTROLLER_BUTTON_A);
-			Assert.IsType<FarmShopHud>(Panel);
+			Top<FarmShopHud>();
 			Assert.Equal(Localization.Get("CategoryCropName"), Text("CategoryTitle/Label"));
 			Button broccoli = Assert.Single(Items("Items/Content"));
 			Press(Pad.SDL_CONTROLLER_BUTTON_Y);
@@ -213,7 +233,7 @@ namespace Lorrevia.Tests
 			Assert.False(player.IsBusy);
 
 			Press(Pad.SDL_CONTROLLER_BUTTON_Y);
-			Assert.IsType<FarmShopHud>(Panel);
+			Top<FarmShopHud>();
 			broccoli.onClick.Invoke();
 			EngineLoop.Run(3);
 			Assert.Equal("UI/Game/GameHud", Panel.name);
@@ -241,7 +261,7 @@ namespace Lorrevia.Tests
 
 			StandOn(-4, 3);
 			Press(Pad.SDL_CONTROLLER_BUTTON_A);
-			Assert.IsType<SignEditPanel>(Panel);
+			Top<SignEditPanel>();
 			Assert.True(player.IsBusy);
 			Items("Grid")[0].onClick.Invoke();
 			EngineLoop.Run(3);
@@ -250,21 +270,21 @@ namespace Lorrevia.Tests
 
 			StandOn(-1, 3);
 			Press(Pad.SDL_CONTROLLER_BUTTON_A);
-			Assert.IsType<FlagEditPanel>(Panel);
+			Top<FlagEditPanel>();
 			Items("Grid")[0].onClick.Invoke();
 			EngineLoop.Run(3);
 			Assert.Same(ShopManager.FlagList.First(), flag.FlagContents.Flag);
 
 			StandOn(2, 3);
 			Press(Pad.SDL_CONTROLLER_BUTTON_A);
-			Assert.IsType<PlanterEditPanel>(Panel);
+			Top<PlanterEditPanel>();
 			Items("Grid")[0].onClick.Invoke();
 			EngineLoop.Run(3);
 			Assert.Same(ShopManager.GetPlanterItems().First(), planter.PlanterContents.Item);
 
 			StandOn(-4, 7);
 			Press(Pad.SDL_CONTROLLER_BUTTON_A);
-			Assert.IsType<GuestBookPanel>(Panel);
+			Top<GuestBookPanel>();
 			Click("Guestbook2");
 			Assert.Equal(2, Assert.Single(book.GuestBookContents.Entries).EntryText);
 			Assert.Equal("UI/Game/GameHud", Panel.name);
@@ -277,7 +297,7 @@ namespace Lorrevia.Tests
 		public void TeleportMapTakesThePlayerToTheTeleporterPicked()
 		{
 			Press(Pad.SDL_CONTROLLER_BUTTON_A);
-			Assert.IsType<TeleportPanel>(Panel);
+			Top<TeleportPanel>();
 			Click("Back");
 			Assert.False(player.IsBusy);
 
@@ -285,7 +305,7 @@ namespace Lorrevia.Tests
 			Building second = Place<Building>("BuildingTeleport", 3, 4);
 			StandOn(-4, 4);
 			Press(Pad.SDL_CONTROLLER_BUTTON_A);
-			Assert.Equal(0, ((TeleportPanel)Panel).CurrentTeleportIndex);
+			Assert.Equal(0, Top<TeleportPanel>().CurrentTeleportIndex);
 			Button[] teleporters = Items("Map/Buttons");
 			Assert.Equal(new[] { "1", "2" }, teleporters.Select(b => b.GetComponentInChildren<TextMeshProUGUI>().text).OrderBy(t => t));
 			teleporters.Single(b => b.GetComponentInChildren<TextMeshProUGUI>().text == "2").onClick.Invoke();
@@ -304,15 +324,15 @@ namespace Lorrevia.Tests
 			farm.EarnResources(new FarmResource(FarmResourceType.GoldNugget, 5));
 			StandOn(-4, 4);
 			Press(Pad.SDL_CONTROLLER_BUTTON_A);
-			Assert.IsType<SellGoldScreen>(Panel);
+			Top<SellGoldScreen>();
 			Assert.StartsWith("5", Text("Inventory/Label"));
 			Button coins = Items("List/Content")[0];
 			Assert.Equal(FarmMoney.ToStringPretty(10000) + Localization.GetSnippet("{Coins}"), coins.transform.Find("Right").GetComponent<TextMeshProUGUI>().text);
 
 			coins.onClick.Invoke();
 			EngineLoop.Run(3);
-			Assert.IsType<SellGoldAmountPanel>(Panel);
-			Find<UISliderEx>("GoldAmountSlider").value = 2;
+			Top<SellGoldAmountPanel>();
+			Widget<UISliderEx>("GoldAmountSlider").value = 2;
 			Assert.Equal(FarmMoney.ToStringPretty(20000) + Localization.GetSnippet("{Coins}"), Text("ResourceAmountLabel"));
 			long before = farm.Money.Coins;
 			Click("Submit");
@@ -330,7 +350,7 @@ namespace Lorrevia.Tests
 		{
 			typeof(LocalPlayerScript).GetMethod("QuestLog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(player, null);
 			EngineLoop.Run(3);
-			Assert.IsType<QuestLogScreen>(Panel);
+			Top<QuestLogScreen>();
 			Assert.True(player.IsBusy);
 			Button[] entries = Items("List/Content");
 			Assert.Equal(FarmManager.Instance.ActiveEvents.Count + farm.ActiveQuests.Count, entries.Length);
@@ -362,7 +382,7 @@ namespace Lorrevia.Tests
 			PlayerRun.RunUntil(() => player.IsInHouse);
 
 			Press(Pad.SDL_CONTROLLER_BUTTON_Y);
-			Assert.IsType<HouseShopHud>(Panel);
+			Top<HouseShopHud>();
 			Assert.Equal(Localization.Get("CategoryToolsName"), Text("CategoryTitle/Label"));
 			long coins = farm.Money.Coins;
 			Assert.Single(Items("Items/Content")).onClick.Invoke();
@@ -377,7 +397,7 @@ namespace Lorrevia.Tests
 
 			farm.EarnResources(new FarmResource(FarmResourceType.Vegetable, 2));
 			Press(Pad.SDL_CONTROLLER_BUTTON_A);
-			Assert.IsType<RecipeSelectPanel>(Panel);
+			Top<RecipeSelectPanel>();
 			Assert.Equal(Localization.Get("RecipesFood"), Text("Title"));
 			Assert.Single(Items("Items/Content")).onClick.Invoke();
 			EngineLoop.Run(3);
