@@ -25,7 +25,6 @@ namespace Lorrevia.Tests
 	public class GamePanelTests : MenuTest
 	{
 		readonly SDLStandInPad pad = SDLStandIn.AttachPad(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE);
-		readonly StageScript stage;
 		readonly LocalPlayerScript player;
 		readonly FarmData farm;
 		// The tile of the spawn point, where the player starts.
@@ -40,7 +39,7 @@ namespace Lorrevia.Tests
 			PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
 			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader header));
 			header.SetPlayMode(PlayMode.Local);
-			stage = PlayFarm(header);
+			StageScript stage = PlayFarm(header);
 			player = stage.LocalPlayer;
 			farm = stage.FarmData;
 			start = player.CurrentTile.TileId.WorldTile;

@@ -9,10 +9,9 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 20, 36-43, 49 and 75 on a farm made by the new-farm path (FarmTest). StageScript.Instance
-	// stays null on the stand-ins (its mixer bundle is missing), so the screens and the local player's stage calls
-	// stop there; these tests run the part of each job under them (FarmData, buildings, players as the network
-	// makes remote ones).
+	// Jobs 20, 36-43, 49 and 75 on a farm made by the new-farm path (FarmTest), with no stage: the part of each job
+	// under the screens and the local player's stage calls (FarmData, buildings, players as the network makes remote
+	// ones). The screens themselves are played on a stage in GamePanelTests.
 	public class GameplayJobTests : FarmTest
 	{
 		// A visitor as StageScript.LoadPlayer makes one for a network selection, on the parts of the Player prefab
@@ -182,7 +181,7 @@ namespace Lorrevia.Tests
 			Assert.False(new PlayerSpawnInfo(waver).HasGestureIndex);
 		}
 
-		// TeleportPanel and the local player's teleport stop at StageScript.Instance (null here).
+		// The numbering under the teleport map, and a visitor's teleport.
 		[Fact]
 		public void TeleportersAreNumberedAndAnyoneCanUseThem()
 		{
@@ -201,7 +200,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(second.WorldPosition, arrived);
 		}
 
-		// SellGoldScreen and Building.Work(SellGold) stop at StageScript.Instance (null here): the exchange under them.
+		// The exchange under the gold panels: its packing, its prices and its limits.
 		[Fact]
 		public void GoldNuggetsAreExchangedForCurrencyOrResource()
 		{
@@ -301,7 +300,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(new FarmMoney(2000, 10, 0, 0), GameGlobals.LevelUpReward(2));
 		}
 
-		// The local player's entry and the house view stop at StageScript.Instance (null here): the move as the network replays it.
+		// A visitor's move into the house and out, as the network replays it.
 		[Fact]
 		public void PlayerEntersAndLeavesTheHouse()
 		{
@@ -327,7 +326,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(new[] { true, false }, ended);
 		}
 
-		// EditWelcomeMessageScreen stops at StageScript.Instance (null here): the message it stores and a visitor's copy.
+		// The message that the welcome message screen stores, a visitor's copy and its save.
 		[Fact]
 		public void WelcomeMessageSetByTheOwnerReachesVisitors()
 		{
@@ -350,7 +349,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(copy.WelcomeMessage.GetText(), reloaded.WelcomeMessage.GetText());
 		}
 
-		// FarmShopHud stops at StageScript.Instance (null here): the farm's answers that it shows per item.
+		// The farm's answers that the shop shows per item.
 		[Fact]
 		public void ShopItemsAreLockedOrBuyableByTheFarmsState()
 		{
