@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Config;
@@ -9,7 +10,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 10-13 and 68: the farm index farms.xml (FarmManager, LocalFarmHeader), a new farm (FarmManager.CreateFarm,
+	// Jobs 10-13, 68 and 76: the farm index farms.xml (FarmManager, LocalFarmHeader), a new farm (FarmManager.CreateFarm,
 	// which builds it through FarmData.InitializeFarm), the farm file (gzip JSON, with its .bak) and the network copy
 	// (FarmData.ToBinary/FromBinary); catalogs loaded as GameInit.Preload loads them, the profile as
 	// PressAToStart.PlayerChosen opens it.
@@ -172,6 +173,21 @@ namespace Lorrevia.Tests
 			WaitForStorage();
 			Assert.Empty(Directory.GetFiles(steamDir, "farm_0.data", SearchOption.AllDirectories));
 			Assert.Equal(0, CreateFarm("Third").Slot);
+		}
+
+		// Job 76: the persistent recent-player list keeps the 25 latest, oldest first, without repeats.
+		[Fact]
+		public void RecentPlayersKeepTheLatestTwentyFive()
+		{
+			for (int i = 0; i < 27; i++)
+				FarmManager.Instance.AddRecentPlayer("7656119000000" + (1000 + i));
+			FarmManager.Instance.AddRecentPlayer("76561190000001005");
+
+			List<string> recent = FarmManager.Instance.RecentPlayers.ToList();
+			Assert.Equal(25, recent.Count);
+			Assert.Equal("76561190000001002", recent[0]);
+			Assert.Equal("76561190000001005", recent[24]);
+			Assert.Single(recent, id => id == "76561190000001005");
 		}
 	}
 }

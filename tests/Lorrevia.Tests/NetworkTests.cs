@@ -16,26 +16,12 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// UNET inside one process: the game's network manager hosting over the Steam transport with its local client,
-	// and the game's messages carried to a client on a transport-fed connection.
+	// Job 71 on UNET inside one process: the game's network manager (the shipped prefab) hosting over the Steam transport
+	// with its local client, and the chat carried through it.
 	public class NetworkTests : IDisposable
 	{
-		// One end of an in-memory link: what it sends arrives at its peer, as a custom transport delivers it.
-		class LinkedConnection : NetworkConnection
-		{
-			public LinkedConnection Peer;
-
-			public override bool TransportSend(byte[] bytes, int numBytes, int channelId, out byte error)
-			{
-				error = 0;
-				Peer.TransportReceive(bytes, numBytes, channelId);
-				return true;
-			}
-		}
-
 		readonly string steamDir = Directory.CreateTempSubdirectory("lorrevia-steam").FullName;
 		readonly string dataDir = Directory.CreateTempSubdirectory("lorrevia-data").FullName;
-		readonly GameObject prefabs;
 		PlatformPump pump;
 
 		public NetworkTests()
@@ -47,9 +33,6 @@ namespace Lorrevia.Tests
 			Environment.SetEnvironmentVariable("LORREVIA_STEAM_USER_NAME", "Tester");
 			Environment.SetEnvironmentVariable("LORREVIA_EXTERNAL_IP_URL", "http://127.0.0.1:9/");
 			EngineLoop.Reset();
-			// Prefabs are not shipped: they are built here, under an inactive holder so the originals never run.
-			prefabs = new GameObject("Prefabs");
-			prefabs.SetActive(false);
 		}
 
 		public void Dispose()
@@ -63,28 +46,6 @@ namespace Lorrevia.Tests
 			EngineLoop.Reset();
 			Directory.Delete(steamDir, true);
 			Directory.Delete(dataDir, true);
-		}
-
-		// A prefab built under the inactive holder prefabs (prefabs are not shipped), so the original never runs.
-		internal static GameObject Prefab(GameObject prefabs, string name, params Type[] components)
-		{
-			GameObject prefab = new GameObject(name);
-			prefab.transform.SetParent(prefabs.transform);
-			foreach (Type component in components)
-				prefab.AddComponent(component);
-			return prefab;
-		}
-
-		// The manager of the "Network/MilkNetworkManager" prefab, as SetupServer instantiates it, with its player and
-		// server object prefabs.
-		internal static MilkNetworkManager NewManager(GameObject prefabs)
-		{
-			GameObject player = Prefab(prefabs, "NetworkPlayer", typeof(MilkNetworkPlayerBehaviour), typeof(FWFNetworkLogicBehaviour));
-			player.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
-			MilkNetworkManager manager = new GameObject("MilkNetworkManager").AddComponent<MilkNetworkManager>();
-			manager.playerPrefab = player;
-			manager.ServerObjectPrefab = Prefab(prefabs, "NetworkServer", typeof(MilkNetworkServerBehaviour), typeof(FWFNetworkLogicBehaviour), typeof(FWFNetworkServerBehaviour));
-			return manager;
 		}
 
 		// BaseGameInit.InitializePlatform's steps, then a hosted lobby as NetworkMenuScript.CreateGame makes it.
@@ -109,12 +70,12 @@ namespace Lorrevia.Tests
 			return created.Value;
 		}
 
-		// NetworkMenuScript.SetupServer with the prefabs of the "Network/MilkNetworkManager" prefab: the Steam transport
-		// starts the UNET host, whose local client joins and gets its player object.
+		// NetworkMenuScript.SetupServer with the shipped "Network/MilkNetworkManager" prefab: the Steam transport starts the
+		// UNET host, whose local client joins and gets its player object.
 		FWFNetworkLogic HostFarm(out MilkNetworkManager manager)
 		{
 			ISession session = HostSession();
-			manager = NewManager(prefabs);
+			manager = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Network/MilkNetworkManager")).GetComponent<MilkNetworkManager>();
 			FWFNetworkLogic logic = new FWFNetworkLogic(manager);
 			manager.SetSession(session);
 			session.InitializeTransport(manager);
@@ -151,45 +112,6 @@ namespace Lorrevia.Tests
 			FWFNetworkLogic.ChatEntry warning = Assert.Single(logic.ChatEntries, e => e.msgType == FWFNetworkLogic.ChatMsgTypes.ChatLimitWarning);
 			Assert.Equal("8", warning.Gamertag);
 			Assert.DoesNotContain(logic.ChatEntries, e => e.Text == "Chat 4");
-		}
-
-		[Fact]
-		public void FarmDataIsSentInChunksAndReadBackWhole()
-		{
-			new GameObject("NetworkManager").AddComponent<NetworkManager>().StartHost();
-			// A guest's connection as the Steam transport hands it in (SteamTransport.CreateP2PConnectionWithPeer).
-			LinkedConnection toGuest = new LinkedConnection();
-			LinkedConnection toHost = new LinkedConnection { Peer = toGuest };
-			toGuest.Peer = toHost;
-			toGuest.ForceInitialize(NetworkServer.hostTopology);
-			toHost.ForceInitialize(NetworkServer.hostTopology);
-			NetworkServer.AddExternalConnection(toGuest);
-			NetworkClient guest = new NetworkClient(toHost);
-
-			// The guest's side of FWFNetworkLogic.FarmDataReceived.
-			byte[] received = null;
-			int chunks = 0;
-			bool complete = false;
-			guest.RegisterHandler(FarmDataMsg.MessageID, msg =>
-			{
-				FarmDataMsg chunk = msg.ReadMessage<FarmDataMsg>();
-				if (chunk.IsFirstMessage)
-					received = new byte[chunk.FarmDataSize];
-				Array.Copy(chunk.DataBuffer, 0, received, chunk.DataBufferOffset, chunk.DataRead);
-				chunks++;
-				complete = chunk.IsLastMessage;
-			});
-
-			// The host's side of FWFNetworkLogic.SendFarmData.
-			GameObject stageObject = Prefab(prefabs, "Stage", typeof(StageScript));
-			byte[] farm = Enumerable.Range(0, 70000).Select(i => (byte)(i * 31 + i / 256)).ToArray();
-			ushort count = (ushort)((farm.Length + FarmDataMsg.MaxDataBufferSize - 1) / FarmDataMsg.MaxDataBufferSize);
-			for (ushort i = 0; i < count; i++)
-				NetworkServer.SendToClient(toGuest.connectionId, FarmDataMsg.MessageID, new FarmDataMsg(stageObject.GetComponent<StageScript>(), farm, i, count));
-
-			Assert.Equal(3, chunks);
-			Assert.True(complete);
-			Assert.Equal(farm, received);
 		}
 	}
 }

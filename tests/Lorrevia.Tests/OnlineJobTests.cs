@@ -1,9 +1,9 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Logic.Events;
+using System.Xml.Linq;
+using Logic;
 using Logic.Mode;
 using Lorrevia.Game;
 using Lorrevia.Game.Network;
@@ -11,166 +11,311 @@ using Lorrevia.Game.Steam.Network;
 using Lorrevia.Game.Steam.Network.Transport;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Utils;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 74, 76 and 77: a hosted farm (the game's MilkNetworkManager over the Steam transport, as
-	// NetworkMenuScript.SetupServer starts it with the "Network/MilkNetworkManager" prefab's objects) and the
-	// player's profile (farms.xml), with a guest's connection handed in as the Steam transport hands it in.
-	public partial class OnlineHostJobTests : SteamStorageTest
+	// A guest of a hosted farm. The host's end of their link is handed to UNET as SteamTransport hands in a P2P peer; the
+	// guest's own end is a client that handles only what a test reads (the guest's scene is not this process's).
+	sealed class Guest : NetworkConnection
 	{
-		// The host's end of a guest's link: what the host sends is kept as message ids (the guest has no client here).
-		class GuestConnection : NetworkConnection
+		sealed class End : NetworkConnection
 		{
-			public readonly List<short> Received = new List<short>();
+			internal Guest Host;
 
 			public override bool TransportSend(byte[] bytes, int numBytes, int channelId, out byte error)
 			{
 				error = 0;
-				for (int at = 0; at + 4 <= numBytes; at += 4 + (bytes[at] | bytes[at + 1] << 8))
-					Received.Add((short)(bytes[at + 2] | bytes[at + 3] << 8));
+				Host.TransportReceive(bytes, numBytes, channelId);
 				return true;
 			}
+		}
 
-			// A message from the guest, framed as UNET frames it ([ushort size][short id][payload]).
-			public void FromGuest(short msgType, params byte[] payload)
+		// A message the guest writes as UNET's client or the weaver output writes it.
+		sealed class Message : MessageBase
+		{
+			readonly Action<NetworkWriter> write;
+
+			internal Message(Action<NetworkWriter> write)
 			{
-				byte[] bytes = new byte[4 + payload.Length];
-				bytes[0] = (byte)payload.Length;
-				bytes[1] = (byte)(payload.Length >> 8);
-				bytes[2] = (byte)msgType;
-				bytes[3] = (byte)(msgType >> 8);
-				payload.CopyTo(bytes, 4);
-				TransportReceive(bytes, bytes.Length, 0);
+				this.write = write;
+			}
+
+			public override void Serialize(NetworkWriter writer)
+			{
+				write?.Invoke(writer);
 			}
 		}
 
-		// UNET's MsgType.AddPlayer: what a guest's ClientScene.AddPlayer sends (a short playerControllerId).
+		// UNET's MsgType.AddPlayer and the weaver's hash of MilkNetworkPlayerBehaviour.CmdUpdateUniqueId.
 		const short AddPlayerMsg = 37;
+		const uint CmdUpdateUniqueId = 526621246;
 
-		class Runner : MonoBehaviour
+		public readonly NetworkClient Client;
+		public readonly List<short> Received = new List<short>();
+		public readonly List<FarmDataMsg> FarmChunks = new List<FarmDataMsg>();
+		public FarmPlayerDataMsg PlayerData;
+
+		public Guest()
 		{
+			this.ForceInitialize(NetworkServer.hostTopology);
+			Client = new NetworkClient(new End { Host = this });
+			Client.handlers.Clear();
+			Client.RegisterHandler(FarmDataMsg.MessageID, msg => FarmChunks.Add(msg.ReadMessage<FarmDataMsg>()));
+			Client.RegisterHandler(FarmPlayerDataMsg.MessageID, msg => PlayerData = msg.ReadMessage<FarmPlayerDataMsg>());
+			NetworkServer.AddExternalConnection(this);
 		}
 
-		readonly GameObject prefabs;
-		MilkNetworkManager manager;
-
-		public OnlineHostJobTests()
+		public override bool TransportSend(byte[] bytes, int numBytes, int channelId, out byte error)
 		{
-			Environment.SetEnvironmentVariable("LORREVIA_EXTERNAL_IP_URL", "http://127.0.0.1:9/");
-			// Prefabs are not shipped: they are built here, under an inactive holder so the originals never run.
-			prefabs = new GameObject("Prefabs");
-			prefabs.SetActive(false);
-			// GameInit.Preload's catalogs, then PressAToStart.PlayerChosen's main player, config and farm index.
-			ShopManager.RefreshCollection();
-			CharacterManager.RefreshCollection();
-			VehicleManager.RefreshCollection();
-			PetManager.RefreshCollection();
-			EventManager.RefreshCollection();
-			GameManager.Clear();
-			GameManager.SetMainPlayer(PlayerIndex.One);
-			Config.GameConfig.InitInstance(PlayerIndex.One);
-			WaitForStorage();
-			FarmManager.Initialize(PlayerIndex.One);
-			RunUntil(() => Config.GameConfig.Initialized && FarmManager.Instance.Initialized);
+			error = 0;
+			for (int at = 0, size; at + 4 <= numBytes; at += size)
+			{
+				size = 4 + (bytes[at] | bytes[at + 1] << 8);
+				short id = (short)(bytes[at + 2] | bytes[at + 3] << 8);
+				Received.Add(id);
+				if (Client.connection != null && Client.handlers.ContainsKey(id))
+					Client.connection.TransportReceive(bytes.Skip(at).Take(size).ToArray(), size, channelId);
+			}
+			return true;
 		}
 
-		public override void Dispose()
+		public void Send(short msgType, Action<NetworkWriter> write = null)
 		{
-			WaitForStorage();
-			FarmManager.ClearInstance();
-			GameManager.Clear();
-			base.Dispose();
+			Client.Send(msgType, new Message(write));
 		}
 
-		// NetworkMenuScript.CreateGame's lobby, then SetupServer's steps: the manager from the prefab, the session,
-		// the farm's ban list, the Steam transport that starts the UNET host whose local client joins.
-		void HostFarm()
+		// What the guest's client does once connected: ready, ask for a player object; the player object's
+		// OnStartLocalPlayer then sends the gamer's id (CmdUpdateUniqueId). Returns the guest's player on the host.
+		public MilkNetworkPlayerBehaviour Join(string gamerData)
 		{
-			List<ISignedInGamer> players = new List<ISignedInGamer> { PlatformInterface.Instance.GetGamer(PlayerIndex.One) };
-			ISessionProperties properties = NetworkInterface.Instance.CreateSessionProperties();
-			properties[0] = 79;
-			Future<ISession, SessionJoinError, long> created = new Future<ISession, SessionJoinError, long>();
-			PlayerRun.RunCoroutine(new GameObject("Runner").AddComponent<Runner>(), NetworkInterface.Instance.Create(SessionType.Multiplayer, SessionVisibility.Private, players, 16, properties, false, created));
-			Assert.NotNull(created.Value);
-
-			manager = NetworkTests.NewManager(prefabs);
-			new FWFNetworkLogic(manager);
-			manager.SetSession(created.Value);
-			created.Value.InitializeTransport(manager);
-			manager.SetBannedPlayers(FarmManager.Instance.BannedPlayers);
-			Assert.True(EngineLoop.RunUntil(() => manager.LocalPlayer != null && manager.LocalPlayer.HasGamer && manager.ServerBehaviour != null, 30));
+			Send(MsgType.Ready);
+			Send(AddPlayerMsg, w => w.Write((short)0));
+			MilkNetworkPlayerBehaviour player = MilkNetworkManager.singleton.GetPlayerFromConnection(this);
+			if (gamerData != null)
+				Send(MsgType.Command, w => { w.WritePackedUInt32(CmdUpdateUniqueId); w.Write(player.netId); w.Write(gamerData); });
+			EngineLoop.Step();
+			return player;
 		}
 
-		// A guest's connection, handed to UNET as SteamTransport hands in a new P2P peer.
-		static GuestConnection Connect()
+		// The farm as the guest's FWFNetworkLogic.FarmDataReceived puts its chunks together.
+		public global::Logic.Farm.FarmData Farm()
 		{
-			GuestConnection guest = new GuestConnection();
-			guest.ForceInitialize(NetworkServer.hostTopology);
-			Assert.True(NetworkServer.AddExternalConnection(guest));
-			return guest;
+			byte[] data = new byte[FarmChunks[0].FarmDataSize];
+			foreach (FarmDataMsg chunk in FarmChunks)
+				Array.Copy(chunk.DataBuffer, 0, data, chunk.DataBufferOffset, chunk.DataRead);
+			return global::Logic.Farm.FarmData.FromBinary(new MemoryStream(data));
 		}
 
-		// Job 77: MilkNetworkManager.OnServerConnect refuses a guest when every player slot is taken.
-		[Fact]
-		public void FullFarmRefusesANewGuest()
+		// What the guest's FWFNetworkLogic sends once the farm is in: their avatar, which the host puts on the stage.
+		public void Enter(MilkNetworkPlayerBehaviour player)
 		{
-			HostFarm();
-			manager.maxPlayers = 2;
-			GuestConnection first = Connect();
-			first.FromGuest(AddPlayerMsg, 0, 0);
-			Assert.Equal(2, manager.numPlayers);
-			Assert.Same(first, NetworkServer.connections[first.connectionId]);
-
-			GuestConnection second = Connect();
-			EngineLoop.Run(2);
-			Assert.DoesNotContain(second, NetworkServer.connections);
-			Assert.Equal(2, manager.numPlayers);
-		}
-
-		// Job 74: a player on the farm's ban list is kicked as soon as their gamer id arrives.
-		[Fact]
-		public void BannedGuestIsKickedWhenTheirIdArrives()
-		{
-			IGamer rude = PlatformInterface.Instance.ReadGamer(PlayerIndex.One, "76561190000000078:Rude");
-			FarmManager.Instance.BanPlayer(rude);
-			HostFarm();
-			GuestConnection guest = Connect();
-			guest.FromGuest(AddPlayerMsg, 0, 0);
-			MilkNetworkPlayerBehaviour player = manager.Slots.Last(p => p != null);
-			Assert.NotSame(manager.LocalPlayer, player);
-
-			// What the guest's CmdUpdateUniqueId sets on a host.
-			player.NetworkUniqueId = PlatformInterface.Instance.WriteGamer(rude);
-			EngineLoop.Run(3);
-
-			Assert.DoesNotContain(guest, NetworkServer.connections);
-			Assert.Equal(1, manager.numPlayers);
-			Assert.Contains(MsgType.Disconnect, guest.Received);
-		}
-
-		// Job 76: the persistent recent-player list keeps the 25 latest, oldest first, without repeats.
-		[Fact]
-		public void RecentPlayersKeepTheLatestTwentyFive()
-		{
-			for (int i = 0; i < 27; i++)
-				FarmManager.Instance.AddRecentPlayer("7656119000000" + (1000 + i));
-			FarmManager.Instance.AddRecentPlayer("76561190000001005");
-
-			List<string> recent = FarmManager.Instance.RecentPlayers.ToList();
-			Assert.Equal(25, recent.Count);
-			Assert.Equal("76561190000001002", recent[0]);
-			Assert.Equal("76561190000001005", recent[24]);
-			Assert.Single(recent, id => id == "76561190000001005");
+			FarmManager profile = FarmManager.Instance;
+			Client.Send(NewPlayerDataMsg.MessageID, new NewPlayerDataMsg(profile.Avatar, player.slot, profile.PlayerExperience, profile.PlayerEffort, new PlayerSpawnInfo(Vector3.zero, 0)));
+			EngineLoop.Step();
 		}
 	}
 
-	// Jobs 66-69 and 78 from the menu of a booted game (as ScreenTests boots it), with the shipped menu views.
-	// "Network/MilkNetworkManager" is a prefab that Resources does not have, so hosting and joining stop where
-	// NetworkMenuScript instantiates it, and the tests check what the lobby holds up to there.
+	// Jobs 66, 68, 73, 74, 76 and 77: a public farm hosted from the main menu (MainScreen.PlayFarm, then
+	// NetworkMenuScript's CreateGame and SetupServer with the shipped "Network/MilkNetworkManager" prefab) up to its stage,
+	// and guests who come in on the Steam transport's path.
+	public class HostedFarmTests : MenuTest
+	{
+		const string Alice = "76561190000000401:Alice";
+		const string Bob = "76561190000000402:Bob";
+
+		readonly LocalFarmHeader farm;
+		readonly StageScript stage;
+		readonly MilkNetworkManager manager;
+
+		public HostedFarmTests()
+		{
+			Menu();
+			PressStart();
+			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out farm));
+			farm.SetPermissions(PlayMode.Public, PlayerPermissions.Plant, PlayerPermissions.Quests);
+			stage = PlayFarm(farm);
+			manager = MilkNetworkManager.singleton;
+		}
+
+		// A guest who joins and whose avatar is put on the stage.
+		MilkNetworkPlayerBehaviour Visit(Guest guest, string gamerData)
+		{
+			MilkNetworkPlayerBehaviour player = guest.Join(gamerData);
+			guest.Enter(player);
+			Assert.NotNull(stage.GetPlayerFromSlot(player.slot));
+			return player;
+		}
+
+		static T Open<T>(string view) where T : MilkPanel
+		{
+			PanelManager.Instance.Push(view);
+			EngineLoop.Run(3);
+			return Top<T>();
+		}
+
+		// Yes on the confirmation dialog, once its half-second delay has passed.
+		static void Confirm()
+		{
+			EngineLoop.Run(31);
+			Click("Yes");
+		}
+
+		static GameObject[] Rows(Component list)
+		{
+			Transform content = list.transform.Find("List/Content");
+			return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).gameObject).ToArray();
+		}
+
+		static string Text(GameObject row, string child)
+		{
+			return row.transform.Find(child).GetComponent<TextMeshProUGUI>().text;
+		}
+
+		// Job 66: the farm plays online as the host, in a friends-only Steam lobby (found through the host's presence) of
+		// 16 slots with network version 79 and the farm's badges, which the server object rewrites every 20 s.
+		[Fact]
+		public void PublicFarmIsHostedWithItsLobbyOpen()
+		{
+			Assert.True(stage.IsOnline && stage.IsHost);
+			Assert.Same(manager.LocalPlayer, manager.GetHostPlayer());
+			Assert.Same(manager.ServerBehaviour.GetComponent<FWFNetworkLogicBehaviour>(), stage.NetworkLogic);
+			Future<IAvailableSessionCollection> found = new Future<IAvailableSessionCollection>();
+			PlayerRun.RunCoroutine(stage, NetworkInterface.Instance.FindUsers(new List<ISignedInGamer> { PlatformInterface.Instance.GetGamer(Lorrevia.PlayerIndex.One) }, new SessionFindProperties(), new List<string> { PlayerRun.UserId }, found));
+			SteamAvailableSession lobby = Assert.IsType<SteamAvailableSession>(Assert.Single(found.Value));
+			Assert.Equal("Tester", lobby.HostGamertag);
+			Assert.Equal(15, lobby.OpenPublicGamerSlots);
+			Assert.Equal(79, lobby.SessionProperties[(int)SessionProperties.Version]);
+			Assert.Equal((int)PlayerPermissions.Quests, lobby.SessionProperties[(int)SessionProperties.PublicPermissions]);
+
+			stage.FarmData.EarnMoney(new FarmMoney(2000000), stage.LocalPlayer);
+			EngineLoop.Run(20 * 60);
+			Assert.Equal(stage.FarmData.Money.ToReducedInt(MoneyTypes.Coins), manager.Session.SessionProperties[(int)SessionProperties.Money1]);
+		}
+
+		// Job 68: once a guest's gamer id arrives, FWFNetworkLogic.SendFarmData sends them the farm in 32 KB chunks and the
+		// player list with their permissions; their avatar then joins the stage and the farm's recent players (job 76).
+		[Fact]
+		public void GuestReceivesTheFarmAndComesOnTheStage()
+		{
+			Guest guest = new Guest();
+			MilkNetworkPlayerBehaviour player = guest.Join(Alice);
+
+			Assert.Equal("Alice", player.Gamer.Gamertag);
+			Assert.Equal((stage.FarmData.ToBinary().Length + FarmDataMsg.MaxDataBufferSize - 1) / FarmDataMsg.MaxDataBufferSize, guest.FarmChunks.Count);
+			Assert.Equal(stage.FarmData.Money, guest.Farm().Money);
+			Assert.Equal(PlayerPermissions.Quests, guest.PlayerData.Permissions);
+			Assert.Equal(manager.LocalSlot, Assert.Single(guest.PlayerData.SpawnData).Slot);
+
+			guest.Enter(player);
+			PlayerScript visitor = stage.GetPlayerFromSlot(player.slot);
+			Assert.IsType<RemotePlayerScript>(visitor);
+			Assert.Equal(PlayerPermissions.Quests, visitor.Permissions);
+			Assert.Equal(2, stage.Players.Count);
+			Assert.Contains("76561190000000401", FarmManager.Instance.RecentPlayers);
+		}
+
+		// Job 76: the recent players screen lists the session's guests with their join date and time on the farm; a guest
+		// who left opens as a bare gamer, without the kick control.
+		[Fact]
+		public void RecentPlayersListTheSessionsGuests()
+		{
+			Guest guest = new Guest();
+			Visit(guest, Alice);
+			Visit(new Guest(), Bob);
+			guest.Send(MsgType.Disconnect);
+			EngineLoop.Run(2);
+			Assert.Single(stage.Players, p => p is RemotePlayerScript);
+
+			RecentPlayersScreen screen = Open<RecentPlayersScreen>("UI/Game/RecentPlayers");
+			GameObject[] rows = Rows(screen);
+			Assert.Equal(new[] { "Alice", "Bob" }, rows.Select(r => Text(r, "Name")));
+			Assert.True(stage.RecentPlayers[0].HasLeft && !stage.RecentPlayers[1].HasLeft);
+			Assert.StartsWith(DateTime.Now.ToString(Localization.Get("DateFormat")), Text(rows[0], "Date"));
+
+			rows[0].GetComponent<Button>().onClick.Invoke();
+			Assert.Equal("ALICE", Top<PlayerDetailsMenu>().SectionTitle.text);
+			Assert.Null(Widget<Button>("Kick"));
+		}
+
+		// Job 74: the player details of a guest, opened from the recent players list, make them a favourite, kick
+		// them, and ban another (farms.xml), who is kicked again as soon as their id arrives on a later visit.
+		[Fact]
+		public void PlayerDetailsFavouriteKickAndBanGuests()
+		{
+			Guest alice = new Guest(), bob = new Guest();
+			Visit(alice, Alice);
+			Visit(bob, Bob);
+			RecentPlayersScreen list = Open<RecentPlayersScreen>("UI/Game/RecentPlayers");
+
+			Rows(list)[0].GetComponent<Button>().onClick.Invoke();
+			Click("Favorite");
+			Assert.Equal(new[] { "76561190000000401" }, FarmManager.Instance.FavoriteUniqueIds);
+			Assert.Equal(Localization.Get("RemoveFromFavorites", true), Widget<Button>("Favorite").GetComponentInChildren<TextMeshProUGUI>().text);
+			Click("Kick");
+			Confirm();
+			EngineLoop.Run(2);
+			Assert.Contains(MsgType.Disconnect, alice.Received);
+			Assert.DoesNotContain(alice, NetworkServer.connections);
+			Assert.Same(list, PanelManager.Instance.CurrentPanel);
+
+			Rows(list)[1].GetComponent<Button>().onClick.Invoke();
+			Click("Ban");
+			Confirm();
+			WaitForStorage();
+			Assert.DoesNotContain(bob, NetworkServer.connections);
+			XElement banned = XDocument.Load(run.CloudFile("farms.xml")).Root.Element("BannedPlayers");
+			Assert.Equal("76561190000000402", banned.Element("Player").Attribute("id").Value);
+
+			Guest again = new Guest();
+			again.Join(Bob);
+			EngineLoop.Run(2);
+			Assert.DoesNotContain(again, NetworkServer.connections);
+			Assert.Equal(1, manager.numPlayers);
+		}
+
+		// Job 73: a guest's own permission level, set in their player details, is applied to their player, saved with the
+		// farm and listed on the custom permissions screen.
+		[Fact]
+		public void GuestPermissionsAreSetSavedAndListed()
+		{
+			MilkNetworkPlayerBehaviour player = Visit(new Guest(), Alice);
+			Rows(Open<RecentPlayersScreen>("UI/Game/RecentPlayers"))[0].GetComponent<Button>().onClick.Invoke();
+			MilkUISelector permissions = Widget<MilkUISelector>("Permissions");
+			Assert.Equal(0, permissions.Value);
+			permissions.Value = (int)PlayerPermissions.Build + 1;
+			Click("Back");
+			WaitForStorage();
+
+			Assert.Equal(PlayerPermissions.Build, stage.GetPlayerFromSlot(player.slot).Permissions);
+			XElement user = XDocument.Load(run.CloudFile("farms.xml")).Descendants("User").Single();
+			Assert.Equal("Build", user.Attribute("permissions").Value);
+
+			GameObject row = Assert.Single(Rows(Open<CustomPermissionsScreen>("UI/Game/CustomPermissions")));
+			Assert.Equal("Alice", Text(row, "Name"));
+			Assert.Equal(Localization.Get("PermissionBuild"), Text(row, "Permissions"));
+		}
+
+		// Job 77: MilkNetworkManager.OnServerConnect refuses a guest once its 17 player slots are taken.
+		[Fact]
+		public void FullFarmRefusesANewGuest()
+		{
+			for (int i = 1; i < manager.maxPlayers; i++)
+				new Guest().Join(null);
+			Assert.Equal(17, manager.numPlayers);
+
+			Guest late = new Guest();
+			EngineLoop.Run(2);
+			Assert.DoesNotContain(late, NetworkServer.connections);
+			Assert.Equal(17, manager.numPlayers);
+		}
+	}
+
+	// Jobs 68, 69 and 78 from the menu of a booted game (as ScreenTests boots it), through the shipped menu views.
 	public class OnlineMenuJobTests : MenuTest
 	{
 		class Runner : MonoBehaviour
@@ -192,14 +337,14 @@ namespace Lorrevia.Tests
 			run.Dispose();
 		}
 
-		void RunCoroutine(IEnumerator routine)
+		void RunCoroutine(System.Collections.IEnumerator routine)
 		{
 			PlayerRun.RunCoroutine(runner, routine);
 		}
 
 		static List<ISignedInGamer> Me()
 		{
-			return new List<ISignedInGamer> { PlatformInterface.Instance.GetGamer(PlayerIndex.One) };
+			return new List<ISignedInGamer> { PlatformInterface.Instance.GetGamer(Lorrevia.PlayerIndex.One) };
 		}
 
 		// The listed (public, joinable) lobbies of the given network version, as a farm search finds them.
@@ -209,14 +354,6 @@ namespace Lorrevia.Tests
 			find[0] = new FindCondition(FindCondition.Conditions.Equals, version);
 			Future<IAvailableSessionCollection> found = new Future<IAvailableSessionCollection>();
 			RunCoroutine(NetworkInterface.Instance.Find(SessionType.Multiplayer, SearchRange.Far, Me(), find, found));
-			return found.Value.Cast<SteamAvailableSession>().ToList();
-		}
-
-		// The lobby a user is in, found through their "lobby" rich presence (the Favorites/Recent search).
-		List<SteamAvailableSession> FindUserLobbies(string uniqueId)
-		{
-			Future<IAvailableSessionCollection> found = new Future<IAvailableSessionCollection>();
-			RunCoroutine(NetworkInterface.Instance.FindUsers(Me(), new SessionFindProperties(), new List<string> { uniqueId }, found));
 			return found.Value.Cast<SteamAvailableSession>().ToList();
 		}
 
@@ -230,30 +367,9 @@ namespace Lorrevia.Tests
 			return created.Value;
 		}
 
-		// Job 66: playing a public farm opens a public lobby with 16 slots, network version 79 and the farm's badges.
-		[Fact]
-		public void PlayingAPublicFarmOpensItsLobby()
-		{
-			PressStart();
-			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
-			farm.SetPermissions(PlayMode.Public, PlayerPermissions.Plant, PlayerPermissions.Quests);
-			WaitForStorage();
-			MainScreen.PlayFarm(farm);
-			NetworkMenuScript panel = Top<NetworkMenuScript>();
-			PlayerRun.RunUntil(() => panel.MessageLabel.text == Localization.Get("CreatingGame", true));
-
-			// A public farm's lobby is a friends-only Steam lobby, so it is looked up through the host's presence.
-			SteamAvailableSession lobby = Assert.Single(FindUserLobbies(PlayerRun.UserId));
-			Assert.Equal("Tester", lobby.HostGamertag);
-			Assert.Equal(15, lobby.OpenPublicGamerSlots);
-			Assert.Equal(79, lobby.SessionProperties[(int)SessionProperties.Version]);
-			Assert.Equal((int)PlayerPermissions.Quests, lobby.SessionProperties[(int)SessionProperties.PublicPermissions]);
-			Assert.Equal(farm.Money.ToReducedInt(MoneyTypes.Coins), lobby.SessionProperties[(int)SessionProperties.Money1]);
-			Assert.Same(farm, GameManager.GetGameData<FarmWithFriendsGameData>().Farm);
-		}
-
-		// Job 68: joining a farm whose host runs another network version leaves its lobby again. The stand-in has one
-		// Steam user, so the "older host" lobby is made by the same user, and leaving it as its last member closes it.
+		// Job 68: joining a farm whose host runs another network version leaves its lobby again and says why. The
+		// stand-in has one Steam user, so the "older host" lobby is made by the same user, and leaving it as its last
+		// member closes it.
 		[Fact]
 		public void JoiningAnotherNetworkVersionLeavesTheLobby()
 		{
@@ -261,13 +377,12 @@ namespace Lorrevia.Tests
 			CreateLobby(SessionVisibility.Private, 78);
 			SteamAvailableSession session = Assert.Single(FindLobbies(78));
 
-			NetworkMenuScript panel = PanelManager.Instance.Push("UI/Menu/NetworkStatus").GetComponent<NetworkMenuScript>();
-			panel.SetJoinGame(session);
+			PanelManager.Instance.Push("UI/Menu/NetworkStatus").GetComponent<NetworkMenuScript>().SetJoinGame(session);
 			// Two seconds of frames: the join waits half a second for the lobby data.
 			EngineLoop.Run(120);
 
 			Assert.Empty(FindLobbies(78));
-			Assert.Equal(Localization.Get("JoiningLobby", true), panel.MessageLabel.text);
+			Assert.Contains(Localization.Get("JoinError_VersionMismatch", true), Top<UIMessageBoxContainer>().Body.text);
 		}
 
 		// Job 69: an accepted invite joins the inviter's lobby (NetworkMenuScript.JoinInvited calls this with the
@@ -289,30 +404,39 @@ namespace Lorrevia.Tests
 			Assert.Null(joined.Value);
 		}
 
-		// Job 78: the dedicated server signs in without a gamepad and plays the farm of slot 0 (no "-slot" argument),
-		// creating it. PlayFarm then opens the NetworkStatus panel, which hosts it.
+		// Job 78: the "-dedicated" start mutes the game and reloads the menu with the dedicated server panel, which signs in
+		// without a gamepad, creates the farm of slot 0 (no "-slot" argument) and hosts it as a public farm with a
+		// 17-member lobby, up to its stage, without a HUD.
 		[Fact]
-		public void DedicatedServerCreatesAndPlaysTheFarmOfItsSlot()
+		public void DedicatedServerHostsTheFarmOfItsSlot()
 		{
 			List<Lorrevia.Input.GamepadIndex> pads = Lorrevia.Input.InputManager.PlayerIndices.ToList();
 			try
 			{
-				PanelManager.Instance.Push("UI/Menu/DedicatedServer");
-				PlayerRun.RunUntil(() => GameManager.TryGetGameData<FarmWithFriendsGameData>(out _));
+				StageScript stage = PlayStage(() =>
+				{
+					bool reloaded = false;
+					UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => reloaded |= scene.name == "MainMenu";
+					GameInit.Instance.StartDedicated();
+					PlayerRun.RunUntil(() => reloaded);
+					Menu();
+				});
 
 				LocalFarmHeader farm = FarmManager.Instance.GetSlot(0);
-				Assert.NotNull(farm);
-				Assert.Same(farm, GameManager.GetGameData<FarmWithFriendsGameData>().Farm);
-				Assert.Equal(PlayerIndex.One, GameManager.MainPlayerIndex);
-				Assert.Equal(Lorrevia.Input.GamepadIndex.Invalid, PlatformInterface.Instance.GetGamer(PlayerIndex.One).MainGamepad);
+				Assert.Same(farm, stage.FarmData.LocalFarmHeader);
+				Assert.True(stage.IsOnline && stage.IsHost);
+				Assert.Equal(16, ((SteamSession)MilkNetworkManager.singleton.Session).OpenPublicGamerSlots);
+				Assert.Equal(Lorrevia.Input.GamepadIndex.Invalid, PlatformInterface.Instance.GetGamer(Lorrevia.PlayerIndex.One).MainGamepad);
 				Assert.Equal(new[] { Lorrevia.Input.GamepadIndex.Invalid }, Lorrevia.Input.InputManager.PlayerIndices);
-				WaitForStorage();
-				Assert.Single(Directory.GetFiles(run.SteamDir, "farm_0.data", SearchOption.AllDirectories));
+				Assert.Equal(0f, AudioListener.volume);
+				Assert.Null(PanelManager.Instance.CurrentPanel);
 			}
 			finally
 			{
-				// The input binding is process-wide: the next test's player starts with the bindings of before.
+				// The input binding and the listener's volume are process-wide: the next test's player starts with those of
+				// before.
 				Lorrevia.Input.InputManager.SetIndices(pads);
+				AudioListener.volume = 1f;
 			}
 		}
 	}

@@ -95,16 +95,24 @@ namespace Lorrevia.Tests
 		internal static StageScript PlayFarm(LocalFarmHeader farm)
 		{
 			WaitForStorage();
+			return PlayStage(() => MainScreen.PlayFarm(farm));
+		}
+
+		// The stage that play (a farm played from the menu) loads, once it plays and the menu scene is let go.
+		internal static StageScript PlayStage(Action play)
+		{
 			StageScript script = null;
 			SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Stage") script = AddStage(); };
-			MainScreen.PlayFarm(farm);
+			play();
 			PlayerRun.RunUntil(() => script != null && script.BaseState == BaseStageScript.BaseStageState.Playing && SceneManager.sceneCount == 1);
 			return script;
 		}
 
-		// The farm's stage object, woken as the Stage scene wakes it (its mixer is an asset of the "Audio" bundle).
+		// The farm's stage object, woken as the Stage scene wakes it (its mixer is an asset of the "Audio" bundle), and the
+		// scene's event system.
 		internal static StageScript AddStage()
 		{
+			new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
 			GameObject stage = new GameObject("Stage");
 			stage.SetActive(false);
 			StageScript script = stage.AddComponent<StageScript>();

@@ -131,40 +131,4 @@ namespace Lorrevia.Tests
 			Assert.True(Widget<Button>("NewFarm") != null && Widget<Button>("Resume") == null);
 		}
 	}
-
-	public partial class OnlineHostJobTests
-	{
-		// Job 74: a guest made a favourite in the player details menu is stored under their gamer id, which IsFavorite
-		// and the Favorites search look up. Their id's arrival makes FWFNetworkLogic send the farm, and SetPlayer reads
-		// the guest's permissions, both from the stage (null on the stand-ins): each stops there.
-		[Fact]
-		public void FavouriteGuestIsStoredUnderTheirGamerId()
-		{
-			HostFarm();
-			Connect().FromGuest(AddPlayerMsg, 0, 0);
-			MilkNetworkPlayerBehaviour guest = manager.Slots.Last(p => p != null);
-			IGamer alice = PlatformInterface.Instance.ReadGamer(PlayerIndex.One, "76561190000000401:Alice");
-			Assert.Throws<NullReferenceException>(() => guest.NetworkUniqueId = PlatformInterface.Instance.WriteGamer(alice));
-
-			T Child<T>(GameObject parent, string name) where T : Component
-			{
-				GameObject child = new GameObject(name);
-				child.transform.SetParent(parent.transform);
-				return child.AddComponent<T>();
-			}
-			GameObject go = new GameObject("UI/Game/PlayerDetails");
-			go.SetActive(false);
-			foreach (string name in new[] { "Mute", "Permissions" })
-				Child<MilkUISelector>(go, "Selector|" + name).onValueChanged = new MilkUISelectorEvent();
-			Child<TextMeshProUGUI>(Child<Button>(go, "Button|Favorite").gameObject, "Label");
-			PlayerDetailsMenu menu = go.AddComponent<PlayerDetailsMenu>();
-			menu.QuickActions = new ActionData[0];
-			go.SetActive(true);
-			Assert.Throws<NullReferenceException>(() => menu.SetPlayer(guest));
-			menu.ActionFavorite();
-
-			Assert.True(FarmManager.Instance.IsFavorite(alice.UniqueId));
-			Assert.Equal(new[] { "76561190000000401" }, FarmManager.Instance.FavoriteUniqueIds);
-		}
-	}
 }
