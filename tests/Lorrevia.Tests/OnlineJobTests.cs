@@ -120,7 +120,7 @@ namespace Lorrevia.Tests
 		}
 	}
 
-	// Jobs 66, 68, 73, 74, 76 and 77: a public farm hosted from the main menu (MainScreen.PlayFarm, then
+	// Jobs 66, 68, 73-77: a public farm hosted from the main menu (MainScreen.PlayFarm, then
 	// NetworkMenuScript's CreateGame and SetupServer with the shipped "Network/MilkNetworkManager" prefab) up to its stage,
 	// and guests who come in on the Steam transport's path.
 	public class HostedFarmTests : MenuTest
@@ -197,17 +197,22 @@ namespace Lorrevia.Tests
 			Assert.Equal(stage.FarmData.Money.ToReducedInt(MoneyTypes.Coins), manager.Session.SessionProperties[(int)SessionProperties.Money1]);
 		}
 
-		// Job 68: once a guest's gamer id arrives, FWFNetworkLogic.SendFarmData sends them the farm in 32 KB chunks and the
-		// player list with their permissions; their avatar then joins the stage and the farm's recent players (job 76).
+		// Job 68: once a guest's gamer id arrives, FWFNetworkLogic.SendFarmData sends them the farm in 32 KB chunks (with
+		// its welcome message, job 75) and the player list with their permissions; their avatar then joins the stage and
+		// the farm's recent players (job 76).
 		[Fact]
 		public void GuestReceivesTheFarmAndComesOnTheStage()
 		{
+			stage.FarmData.SetWelcomeMessage(new WelcomeMessage(new[] { new WelcomeMessage.WelcomeMessageLineData(WelcomeMessageManager.GetLine(0)) }));
 			Guest guest = new Guest();
 			MilkNetworkPlayerBehaviour player = guest.Join(Alice);
 
 			Assert.Equal("Alice", player.Gamer.Gamertag);
 			Assert.Equal((stage.FarmData.ToBinary().Length + FarmDataMsg.MaxDataBufferSize - 1) / FarmDataMsg.MaxDataBufferSize, guest.FarmChunks.Count);
-			Assert.Equal(stage.FarmData.Money, guest.Farm().Money);
+			global::Logic.Farm.FarmData copy = guest.Farm();
+			Assert.Equal(stage.FarmData.Money, copy.Money);
+			Assert.True(copy.WelcomeMessage.IsValid);
+			Assert.Equal(stage.FarmData.WelcomeMessage.GetText(), copy.WelcomeMessage.GetText());
 			Assert.Equal(PlayerPermissions.Quests, guest.PlayerData.Permissions);
 			Assert.Equal(manager.LocalSlot, Assert.Single(guest.PlayerData.SpawnData).Slot);
 
