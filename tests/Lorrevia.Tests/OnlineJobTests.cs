@@ -305,6 +305,31 @@ namespace Lorrevia.Tests
 			Assert.Equal(Localization.Get("PermissionBuild"), Text(row, "Permissions"));
 		}
 
+		// Job 73 for the whole farm: the pause panel's farm settings show a hosted farm's friend and guest levels, and Back
+		// saves the ones chosen with the farm.
+		[Fact]
+		public void FarmSettingsSaveTheFriendAndGuestLevels()
+		{
+			Open<GamepadDisconnectedScript>("UI/Game/Pause");
+			Click("FarmSettings");
+			Top<FarmSettingsScreen>();
+			Assert.Null(Widget<Button>("RecentPlayers"));
+			Assert.NotNull(Widget<Button>("WelcomeMessage"));
+			MilkUISelector guests = Widget<MilkUISelector>("GuestPermissions");
+			MilkUISelector friends = Widget<MilkUISelector>("FriendPermissions");
+			Assert.Equal((int)PlayerPermissions.Quests, guests.Value);
+			Assert.Equal((int)PlayerPermissions.Plant, friends.Value);
+			guests.Value = (int)PlayerPermissions.Harvest;
+			friends.Value = (int)PlayerPermissions.Build;
+			Click("Back");
+			WaitForStorage();
+
+			Assert.Equal(PlayerPermissions.Harvest, farm.PublicPermissions);
+			XElement saved = XDocument.Load(run.CloudFile("farms.xml")).Descendants().Single(e => e.Attribute("publicPermissions") != null);
+			Assert.Equal("Harvest", saved.Attribute("publicPermissions").Value);
+			Assert.Equal("Build", saved.Attribute("friendPermissions").Value);
+		}
+
 		// Job 77: MilkNetworkManager.OnServerConnect refuses a guest once its 17 player slots are taken.
 		[Fact]
 		public void FullFarmRefusesANewGuest()
