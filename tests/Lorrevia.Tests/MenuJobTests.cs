@@ -112,6 +112,21 @@ namespace Lorrevia.Tests
 			Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 		}
 
+		// Job 4: switching the profile on the main menu signs the player in again through the title, which is let go in
+		// the frame it opens, and comes back to the main menu with their profile.
+		[Fact]
+		public void ChangeUserComesBackToTheMainMenuWithTheProfile()
+		{
+			Menu();
+			PressStart();
+			Top<MainScreen>().ActionSwitchProfile();
+			PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
+			EngineLoop.Run(3);
+			Top<MainScreen>();
+			Assert.True(GameManager.MainPlayerIndex.HasValue);
+			Assert.True(FarmManager.HasInstance && Config.GameConfig.Initialized);
+		}
+
 		// Job 5: the first run's auto config measures the frame rate (60 fps on the stand-in's clock, under the
 		// 62 fps floor), steps each tier down to its lowest, then saves the config with the initial config done and
 		// opens the title.
