@@ -169,19 +169,13 @@ namespace UnityEngine
             return false;
         }
 
-        // Per message, the method that each behaviour class receives it with (null: none).
-        static readonly Dictionary<string, Dictionary<Type, System.Reflection.MethodInfo>> receivers = new Dictionary<string, Dictionary<Type, System.Reflection.MethodInfo>>();
-
         static void SendAll(string message) { SendAll(message, true); }
 
         static void SendAll(string message, bool onlyActive)
         {
-            if (!receivers.TryGetValue(message, out Dictionary<Type, System.Reflection.MethodInfo> byType))
-                receivers[message] = byType = new Dictionary<Type, System.Reflection.MethodInfo>();
             foreach (MonoBehaviour mb in ObjectModel.behaviours.ToArray())
             {
-                Type type = mb.GetType();
-                if (!byType.TryGetValue(type, out System.Reflection.MethodInfo m)) byType[type] = m = ObjectModel.FindMessage(type, message);
+                System.Reflection.MethodInfo m = ObjectModel.FindMessage(mb.GetType(), message);
                 if (m == null || mb.destroyed || !mb.awoken || (onlyActive && (!mb.started || !mb.isActiveAndEnabled))) continue;
                 ObjectModel.Invoke(mb, m, null);
             }
