@@ -98,28 +98,24 @@ namespace Lorrevia.Input
 		/// </summary>
 		public static bool ButtonReleased(List<GamepadIndex> indices, out Buttons button, ref GamepadIndex index)
 		{
-			foreach (GamepadIndex pad in indices)
-			{
-				for (button = Buttons.A; button <= Buttons.RTrigger; button++)
-				{
-					if (Released(pad, button))
-					{
-						index = pad;
-						return true;
-					}
-				}
-			}
-			button = Buttons.A;
-			return false;
+			return FirstButton(indices, Released, out button, ref index);
 		}
 
 		public static bool AnyButtonPressed(out Buttons button, ref GamepadIndex index)
 		{
-			foreach (GamepadIndex pad in GamepadManager.PadIndices)
+			return FirstButton(GamepadManager.PadIndices, Pressed, out button, ref index);
+		}
+
+		/// <summary>
+		/// The first button, on the first of the pads, for which the edge holds.
+		/// </summary>
+		static bool FirstButton(List<GamepadIndex> indices, Func<GamepadIndex, Buttons, bool> edge, out Buttons button, ref GamepadIndex index)
+		{
+			foreach (GamepadIndex pad in indices)
 			{
 				for (button = Buttons.A; button <= Buttons.RTrigger; button++)
 				{
-					if (Pressed(pad, button))
+					if (edge(pad, button))
 					{
 						index = pad;
 						return true;
