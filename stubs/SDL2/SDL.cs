@@ -1,7 +1,7 @@
 // Stand-in for the SDL2 game-controller API (a device), under the names that the SDL2-CS binding gives it: only the
 // calls that the game's SDL2GamepadManager makes. It holds a table of pads, empty unless a test attaches one
-// (SDLStandIn.AttachPad) and sets its buttons and axes; the rumble and the light bar that the game sets are kept on
-// the pad.
+// (SDLStandIn.AttachPad) and sets its buttons and axes; the rumble and the light bar that the game sets are answered
+// and not kept.
 using System;
 using System.Collections.Generic;
 
@@ -141,30 +141,19 @@ namespace SDL2
 		}
 
 		/// <summary>
-		/// A duration of 0 keeps the rumble until the next call. -1 for a controller that is not open.
+		/// The pad has no motors: 0 for a controller that is open, -1 for one that is not.
 		/// </summary>
 		public static int SDL_GameControllerRumble(IntPtr gamecontroller, ushort low_frequency_rumble, ushort high_frequency_rumble, uint duration_ms)
 		{
-			SDLStandInPad pad = Attached(gamecontroller);
-			if (pad == null)
-			{
-				return -1;
-			}
-			pad.LowFrequencyRumble = low_frequency_rumble;
-			pad.HighFrequencyRumble = high_frequency_rumble;
-			pad.RumbleDuration = duration_ms;
-			return 0;
+			return Attached(gamecontroller) != null ? 0 : -1;
 		}
 
+		/// <summary>
+		/// The pad has no light bar: 0 for a controller that is open, -1 for one that is not.
+		/// </summary>
 		public static int SDL_GameControllerSetLED(IntPtr gamecontroller, byte red, byte green, byte blue)
 		{
-			SDLStandInPad pad = Attached(gamecontroller);
-			if (pad == null)
-			{
-				return -1;
-			}
-			pad.Led = (red, green, blue);
-			return 0;
+			return Attached(gamecontroller) != null ? 0 : -1;
 		}
 
 		static SDLStandInPad Open(IntPtr gamecontroller)
@@ -210,11 +199,6 @@ namespace SDL2
 			InstanceId = instanceId;
 			Type = type;
 		}
-
-		public ushort LowFrequencyRumble { get; internal set; }
-		public ushort HighFrequencyRumble { get; internal set; }
-		public uint RumbleDuration { get; internal set; }
-		public (byte Red, byte Green, byte Blue) Led { get; internal set; }
 
 		public void SetButton(SDL.SDL_GameControllerButton button, bool down)
 		{

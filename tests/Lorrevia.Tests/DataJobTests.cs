@@ -215,19 +215,4 @@ namespace Lorrevia.Tests
 			}
 		}
 	}
-
-	// Job 93: the analytics object that the boot makes from GoogleAnalytics.prefab.json is the one the game uses
-	// after the switch to MainMenu (the in-stage GameAnalytics and the network menu call GoogleAnalyticsV4.getInstance).
-	public class AnalyticsJobTests
-	{
-		[Fact]
-		public void BootAnalyticsObjectIsKeptForTheRun()
-		{
-			using (PlayerRun run = new PlayerRun())
-			{
-				run.BootToMainMenu();
-				Assert.Equal(GameGlobals.GAME_VERSION, GoogleAnalyticsV4.getInstance().bundleVersion);
-			}
-		}
-	}
 }

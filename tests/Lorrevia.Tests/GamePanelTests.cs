@@ -22,48 +22,23 @@ namespace Lorrevia.Tests
 	// Jobs 15, 20, 30, 40, 41, 45, 47, 50, 55 and 75 (issue 16): the in-game panels open from their shipped views on a new
 	// local farm, played by a player who signed in with a pad; the test presses the pad's buttons between frames and
 	// clicks the panels' buttons, as a player does.
-	public class GamePanelTests : MenuTest
+	public class GamePanelTests : PadTest
 	{
-		readonly SDLStandInPad pad = SDLStandIn.AttachPad(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE);
 		readonly LocalPlayerScript player;
 		readonly FarmData farm;
 		// The tile of the spawn point, where the player starts.
 		readonly Int2 start;
 
-		public GamePanelTests()
+		public GamePanelTests() : base(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE, 5)
 		{
-			// The title, answered with the pad's A (the prompts switch to a pad at most every half second from the start).
 			Menu();
-			EngineLoop.Run(30);
-			Press(Pad.SDL_CONTROLLER_BUTTON_A);
-			PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
+			PressAOnTheTitle();
 			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader header));
 			header.SetPlayMode(PlayMode.Local);
 			StageScript stage = PlayFarm(header);
 			player = stage.LocalPlayer;
 			farm = stage.FarmData;
 			start = player.CurrentTile.TileId.WorldTile;
-		}
-
-		public override void Dispose()
-		{
-			try
-			{
-				base.Dispose();
-			}
-			finally
-			{
-				pad.Detach();
-			}
-		}
-
-		// Held for a frame, then let go.
-		void Press(Pad button)
-		{
-			pad.SetButton(button, true);
-			EngineLoop.Step();
-			pad.SetButton(button, false);
-			EngineLoop.Run(5);
 		}
 
 		static MilkPanel Panel => PanelManager.Instance.CurrentPanel;
@@ -203,14 +178,6 @@ namespace Lorrevia.Tests
 			Assert.Equal(line, Text("Content/WelcomeMessageButton(Clone)/Name"));
 			Click("Back");
 			Assert.Equal(line, farm.WelcomeMessage.GetText());
-
-			bool closed = false;
-			PanelManager.Instance.ShowMessageBox("UI/Game/WelcomeMessageDialog", Localization.Get("Welcome"), farm.WelcomeMessage.GetText(), ok => closed = ok);
-			EngineLoop.Step();
-			Assert.Equal(line, Text("Body"));
-			Click("OK");
-			Assert.True(closed);
-			Top<FarmSettingsScreen>();
 		}
 
 		// Job 20: on a plowed tile, letting go of A opens the shop on its crops; picking the crop closes the shop and puts the

@@ -12,42 +12,11 @@ namespace Lorrevia.Tests
 {
 	// Jobs 7, 64 and 2 with a pad (issue 19): the booted game finds its pads through the SDL2 stand-in, whose table
 	// holds the one pad that each test plugs in; the test presses its controls between frames, as a player does.
-	public class GamepadTests : MenuTest
+	public class GamepadTests : PadTest
 	{
-		readonly SDLStandInPad pad = SDLStandIn.AttachPad(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_PS4);
-
-		public GamepadTests()
+		public GamepadTests() : base(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_PS4, 1)
 		{
 			Menu();
-		}
-
-		public override void Dispose()
-		{
-			try
-			{
-				base.Dispose();
-			}
-			finally
-			{
-				pad.Detach();
-			}
-		}
-
-		// Held for a frame, then let go.
-		void Press(SDL.SDL_GameControllerButton button)
-		{
-			pad.SetButton(button, true);
-			EngineLoop.Step();
-			pad.SetButton(button, false);
-			EngineLoop.Step();
-		}
-
-		// The title, answered with the pad's A (the prompts switch to a pad at most every half second from the start).
-		void PressAOnTheTitle()
-		{
-			EngineLoop.Run(30);
-			Press(SDL.SDL_GameControllerButton.SDL_CONTROLLER_BUTTON_A);
-			PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
 		}
 
 		[Fact]

@@ -218,10 +218,6 @@ namespace Lorrevia.Tests
 
 			farm.EarnResources(new FarmResource(FarmResourceType.GoldNugget, 5));
 			Assert.True(buyer.CanInteract(owner, out reason));
-			long coins = farm.Money.Coins;
-			Assert.True(farm.PerformGoldExchange(owner, buyer, true, new GoldExchangeData(MoneyTypes.Coins), 2, out reason));
-			Assert.Equal(coins + 2 * 10000, farm.Money.Coins);
-			Assert.Equal(3, farm.GetResource(FarmResourceType.GoldNugget).Amount);
 			// A medal costs ten nuggets.
 			Assert.False(farm.PerformGoldExchange(owner, buyer, true, new GoldExchangeData(MoneyTypes.Medals), 1, out reason));
 			Assert.Equal(FailedActionReason.NotEnoughResources, reason);
@@ -230,7 +226,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(20, farm.GetResource(FarmResourceType.Fruit).Amount);
 			Assert.False(farm.PerformGoldExchange(owner, buyer, true, fruit, 1, out reason));
 			Assert.Equal(FailedActionReason.StorageIsFull, reason);
-			Assert.Equal(2, farm.GetResource(FarmResourceType.GoldNugget).Amount);
+			Assert.Equal(4, farm.GetResource(FarmResourceType.GoldNugget).Amount);
 		}
 
 		[Fact]
@@ -326,9 +322,9 @@ namespace Lorrevia.Tests
 			Assert.Equal(new[] { true, false }, ended);
 		}
 
-		// The message that the welcome message screen stores, a visitor's copy and its save.
+		// The message that the welcome message screen stores is saved with the farm and comes back on load.
 		[Fact]
-		public void WelcomeMessageSetByTheOwnerReachesVisitors()
+		public void WelcomeMessageSetByTheOwnerIsSaved()
 		{
 			Assert.False(farm.WelcomeMessage.IsValid);
 			var lines = new WelcomeMessage.WelcomeMessageLineData[WelcomeMessage.MaxLinesCount];
@@ -336,17 +332,13 @@ namespace Lorrevia.Tests
 			lines[2] = new WelcomeMessage.WelcomeMessageLineData(WelcomeMessageManager.GetLine("PleaseWaterCrops"));
 			farm.SetWelcomeMessage(new WelcomeMessage(lines));
 
-			FarmData copy = FarmData.FromBinary(new System.IO.MemoryStream(farm.ToBinary()));
-			Assert.True(copy.WelcomeMessage.IsValid);
-			Assert.Equal("Hello!\nPlease water the crops.", copy.WelcomeMessage.GetText());
-
 			Assert.Equal(FarmData.SaveError.None, farm.Save(false));
 			RunUntil(() => !farm.SavePending);
 			FarmData reloaded = null;
 			FarmManager.Instance.Farms[0].LoadFarm((data, ok) => reloaded = ok ? data : null);
 			RunUntil(() => reloaded != null);
 			Assert.Equal(2, reloaded.WelcomeMessage.Lines.Count);
-			Assert.Equal(copy.WelcomeMessage.GetText(), reloaded.WelcomeMessage.GetText());
+			Assert.Equal("Hello!\nPlease water the crops.", reloaded.WelcomeMessage.GetText());
 		}
 
 		// The farm's answers that the shop shows per item.

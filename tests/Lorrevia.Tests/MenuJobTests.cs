@@ -119,10 +119,11 @@ namespace Lorrevia.Tests
 		{
 			Menu();
 			PressStart();
-			Top<MainScreen>().ActionSwitchProfile();
+			MainScreen before = Top<MainScreen>();
+			before.ActionSwitchProfile();
 			PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
 			EngineLoop.Run(3);
-			Top<MainScreen>();
+			Assert.NotSame(before, Top<MainScreen>());
 			Assert.True(GameManager.MainPlayerIndex.HasValue);
 			Assert.True(FarmManager.HasInstance && Config.GameConfig.Initialized);
 		}

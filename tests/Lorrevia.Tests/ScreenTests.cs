@@ -5,6 +5,7 @@ using Logic.Mode;
 using Lorrevia.Game.Tasks;
 using Lorrevia.GameUtils.Mode;
 using Lorrevia.Utils;
+using SDL2;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
@@ -123,6 +124,50 @@ namespace Lorrevia.Tests
 		}
 	}
 
+	// A MenuTest with one pad plugged in through the SDL2 stand-in, whose table holds the one pad that each test plugs
+	// in; the test presses its controls between frames, as a player does.
+	public abstract class PadTest : MenuTest
+	{
+		internal readonly SDLStandInPad pad;
+		// The frames run after a button is let go.
+		readonly int settle;
+
+		protected PadTest(SDL.SDL_GameControllerType type, int settle)
+		{
+			pad = SDLStandIn.AttachPad(type);
+			this.settle = settle;
+		}
+
+		public override void Dispose()
+		{
+			try
+			{
+				base.Dispose();
+			}
+			finally
+			{
+				pad.Detach();
+			}
+		}
+
+		// Held for a frame, then let go.
+		internal void Press(SDL.SDL_GameControllerButton button)
+		{
+			pad.SetButton(button, true);
+			EngineLoop.Step();
+			pad.SetButton(button, false);
+			EngineLoop.Run(settle);
+		}
+
+		// The title, answered with the pad's A (the prompts switch to a pad at most every half second from the start).
+		internal void PressAOnTheTitle()
+		{
+			EngineLoop.Run(30);
+			Press(SDL.SDL_GameControllerButton.SDL_CONTROLLER_BUTTON_A);
+			PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
+		}
+	}
+
 	// Jobs 7, 11, 58, 62: the menu screens on a booted game, in the
 	// MainMenu scene as Menu makes it.
 	public class ScreenTests : MenuTest
@@ -165,8 +210,7 @@ namespace Lorrevia.Tests
 		}
 
 		// Every menu screen opens from the title by clicking the buttons of the screens before it, each from the main
-		// menu. (The emote slots screen comes last: without the SpriteLibrary asset it throws when it is covered or
-		// closed, so its slots do not open the emote screen yet.)
+		// menu.
 		[Fact]
 		public void EveryMenuScreenOpensByItsButtonsFromTheTitle()
 		{

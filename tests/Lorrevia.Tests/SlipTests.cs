@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Linq;
 using Logic.Farm;
 using Logic.Farm.Buildings;
 using Logic.Mode;
@@ -14,7 +15,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 18, 31, 52 and 59 on a farm made by the new-farm path (FarmTest).
+	// Jobs 18, 31 and 52 on a farm made by the new-farm path (FarmTest).
 	public class SlipFarmTests : FarmTest
 	{
 		bool Do(WorkType work, FarmTile tile, FarmItemDefinition item = null, int rotation = 0)
@@ -80,37 +81,40 @@ namespace Lorrevia.Tests
 			Assert.Equal(PlayerAvailableAction.Refuel, At(Tile(10, 10)));
 			Assert.True(Do(WorkType.Place, Tile(3, 3), Item<BuildingDefinition>("BuildingFarmhand")));
 			Assert.Equal(PlayerAvailableAction.Interact, At(Tile(3, 3)));
-			// Prepaid up to its limit, the shed refuses another hire.
-			for (int i = 0; i < 3; i++)
-				Assert.True(Do(WorkType.Harvest, Tile(3, 3)));
-			Assert.Equal(PlayerAvailableAction.Interact, At(Tile(3, 3)));
-		}
-
-		// Job 59: the farmhand screen shows the same generated farmhand each time it opens. Its preview model is in
-		// bundle "base", which the stand-ins do not have, so Start stops there, after choosing the look.
-		[Fact]
-		public void FarmhandPreviewLooksTheSameEachTime()
-		{
-			new GameObject("AvatarPreview");
-			long Look()
-			{
-				CustomizeFarmhandScreen screen = new GameObject("UI/Menu/CustomizeFarmhand").AddComponent<CustomizeFarmhandScreen>();
-				Assert.ThrowsAny<Exception>(screen.Start);
-				return (long)typeof(CustomizeFarmhandScreen).GetField("randomValue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
-			}
-			long first = Look();
-			GameMath.Random.NextUInt();
-			Assert.Equal(first, Look());
 		}
 	}
 
-	// Job 8 on a booted game in its MainMenu scene (MenuTest), the main player signed in.
+	// Jobs 8 and 59 on a booted game in its MainMenu scene (MenuTest), the main player signed in.
 	public class SlipMenuTests : MenuTest
 	{
 		public SlipMenuTests()
 		{
 			Menu();
 			PressStart();
+		}
+
+		// Job 59: the farmhand screen shows the same generated farmhand each time it opens, and the farmhand applied
+		// there is saved in farms.xml beside the avatar, where the next start reads it.
+		[Fact]
+		public void FarmhandScreenShowsOneLookAndSavesTheChoice()
+		{
+			string Look()
+			{
+				Click("Farmhand");
+				var look = new XElement("Look");
+				((CharacterSelection)typeof(CustomizeFarmhandScreen).GetField("selection", BindingFlags.NonPublic | BindingFlags.Instance)
+					.GetValue(Top<CustomizeFarmhandScreen>())).ToXml(look);
+				return look.ToString();
+			}
+			Click("Customize");
+			string first = Look();
+			Click("Back");
+			GameMath.Random.NextUInt();
+			Assert.Equal(first, Look());
+			Click("Apply");
+			WaitForStorage();
+			XElement farmhand = XDocument.Load(run.CloudFile("farms.xml")).Root.Element("Farmhand");
+			Assert.Equal(FarmManager.Instance.Farmhand.Body.FullId, (string)farmhand.Attribute("body"));
 		}
 
 		// Job 8: the main menu shows Continue once a farm exists and New farm once none does, each time it regains focus.

@@ -75,7 +75,10 @@ namespace Lorrevia.Tests
 
 			Assert.True(farm.TryBuy(farm.Money, null));
 			FarmTile next = farm.GetTile(new FarmTileId(tile.TileId.WorldTile + new Lorrevia.Utils.Int2(1, 0)));
-			player.StartWorking(WorkType.Plow, next);
+			player.Controller.SetPosition(next.WorldPosition, false);
+			EngineLoop.Step();
+			Assert.Same(next, player.CurrentTile);
+			player.ContextualAction(true, false);
 			PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle);
 			Assert.Equal(FarmTileState.Grass, next.Floor);
 			Assert.Equal(0, farm.Money.Coins);

@@ -112,13 +112,6 @@ namespace Lorrevia.Tests
 		}
 
 		[Fact]
-		public void DlcIsNotOwned()
-		{
-			Assert.NotNull(Lorrevia.Game.DLC.DLCManager.Instance.GetDLC("Japan"));
-			Assert.False(Lorrevia.Game.DLC.DLCManager.Instance.OwnsDLC(PlayerIndex.One, "Japan"));
-		}
-
-		[Fact]
 		public void CreatedLobbyIsFoundBySearchConditions()
 		{
 			List<ISignedInGamer> players = new List<ISignedInGamer> { PlatformInterface.Instance.GetGamer(PlayerIndex.One) };

@@ -5028,8 +5028,16 @@ namespace Logic.Farm
                 money = money + price;
                 if (performWork)
                 {
-                  if (tile.Contents is Contents.AnimalFieldContents animal) animal.Field.RemoveTile(animal);
-                  if (tile.Contents is Contents.PondContents pond) pond.Pond.RemoveTile(pond);
+                  var animal = tile.Contents as Contents.AnimalFieldContents;
+                  if (animal != null)
+                  {
+                    animal.Field.RemoveTile(animal);
+                  }
+                  var pond = tile.Contents as Contents.PondContents;
+                  if (pond != null)
+                  {
+                    pond.Pond.RemoveTile(pond);
+                  }
                   tile.ClearContents();
                   tile.SetGrass();
                 }

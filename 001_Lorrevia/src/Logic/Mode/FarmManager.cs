@@ -886,6 +886,9 @@ namespace Logic.Mode
 					XElement avatarEle = new XElement("Avatar");
 					avatar.ToXml(avatarEle);
 					save.Add(avatarEle);
+					XElement farmhandEle = new XElement("Farmhand");
+					farmhandSelection.ToXml(farmhandEle);
+					save.Add(farmhandEle);
 
 					XElement bannedPlayersEle = new XElement("BannedPlayers");
 					foreach (KeyValuePair<string, bool> pair in bannedPlayers)
