@@ -60,36 +60,39 @@ public static class Localization
 	/// <summary>True for a right-to-left language (one written in Arabic script).</summary>
 	public static bool IsRTL
 	{
-		get
+		get { return ArabicScript(language); }
+	}
+
+	static bool ArabicScript(string text)
+	{
+		foreach (char c in text)
 		{
-			foreach (char c in language)
+			if ((c >= '\u0600' && c <= '\u06FF') || (c >= '\uFB50' && c <= '\uFEFF'))
 			{
-				if ((c >= '\u0600' && c <= '\u06FF') || (c >= '\uFB50' && c <= '\uFEFF'))
-				{
-					return true;
-				}
+				return true;
 			}
-			return false;
 		}
+		return false;
 	}
 
 	/// <summary>
-	/// The text of key in the current language, with its tokens replaced. An untranslated key gives
-	/// the English text when fallbackEn is set, else (and for an unknown key) the key itself.
+	/// The text of key in the current language (English where that language has none), with its
+	/// tokens replaced; the key itself when the table does not hold it. The table already falls
+	/// back to English, so fallbackEn changes nothing.
 	/// </summary>
 	public static string Get(string key, bool fallbackEn = false)
 	{
-		string text = Lookup(key, fallbackEn);
+		string text = Lookup(key);
 		return ReplaceTags(text ?? key, false);
 	}
 
 	/// <summary>
 	/// Replaces the tokens of text: aliases, then tokens that name a table key with that key's text
-	/// (English when untranslated and fallbackEn is set). Other tokens stay.
+	/// (as Get gives it). Other tokens stay.
 	/// </summary>
 	public static string GetTags(string text, bool fallbackEn)
 	{
-		return ReplaceTags(text, true, fallbackEn);
+		return ReplaceTags(text, true);
 	}
 
 	/// <summary>The sprite or text that a {Token} alias stands for; empty when there is none.</summary>
@@ -138,7 +141,7 @@ public static class Localization
 		return token != null && snippetAliases.TryGetValue(token, out value);
 	}
 
-	static string Lookup(string key, bool fallbackEn)
+	static string Lookup(string key)
 	{
 		Load();
 		string[] row;
@@ -146,15 +149,11 @@ public static class Localization
 		{
 			return null;
 		}
-		string text = column < row.Length ? row[column] : null;
-		if (string.IsNullOrEmpty(text) && fallbackEn)
-		{
-			text = row.Length > 0 ? row[0] : null;
-		}
+		string text = row[column];
 		return string.IsNullOrEmpty(text) ? null : text;
 	}
 
-	static string ReplaceTags(string text, bool keys, bool fallbackEn = false)
+	static string ReplaceTags(string text, bool keys)
 	{
 		if (string.IsNullOrEmpty(text) || text.IndexOf('{') < 0)
 		{
@@ -176,7 +175,7 @@ public static class Localization
 			string value;
 			if (!TryGetAlias(token, out value))
 			{
-				value = keys ? Lookup(token.Substring(1, token.Length - 2), fallbackEn) ?? token : token;
+				value = keys ? Lookup(token.Substring(1, token.Length - 2)) ?? token : token;
 			}
 			sb.Append(value);
 			i = close + 1;
@@ -210,10 +209,12 @@ public static class Localization
 			{
 				continue;
 			}
+			// An empty cell takes the English text; a language written in Arabic script is reshaped for display.
 			string[] row = new string[languages.Length];
-			for (int c = 1; c < cells.Length && c <= row.Length; c++)
+			for (int c = 0; c < row.Length; c++)
 			{
-				row[c - 1] = cells[c].Replace("\\n", "\n");
+				string text = c + 1 < cells.Length ? cells[c + 1].Replace("\\n", "\n") : "";
+				row[c] = text.Length == 0 ? row[0] : ArabicScript(languages[c]) ? ArabicSupport.ArabicFixer.Fix(text) : text;
 			}
 			table[cells[0]] = row;
 		}

@@ -1,5 +1,8 @@
+using System;
 using System.Text;
 using ArabicSupport;
+using TMPro;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Lorrevia.Tests
@@ -34,45 +37,6 @@ namespace Lorrevia.Tests
             Assert.Equal(string.Empty, Localization.GetSnippet("{NoSuchToken}"));
         }
 
-        // Choosing a language switches the table column and tells the labels to refresh.
-        [Fact]
-        public void SwitchingLanguageChangesTextsAndNotifiesLabels()
-        {
-            Assert.Contains("Deutsch", Localization.knownLanguages);
-            int notified = 0;
-            System.Action onLocalize = () => notified++;
-            Localization.onLocalize += onLocalize;
-            try
-            {
-                Localization.language = "Deutsch";
-
-                Assert.Equal(1, notified);
-                Assert.Equal("Belohnung", Localization.Get("Reward"));
-                Assert.Equal("Sunny", Localization.Get("FarmName1", true));
-                Assert.Equal("FarmName1", Localization.Get("FarmName1"));
-                Assert.Equal("NoSuchKey", Localization.Get("NoSuchKey", true));
-                Assert.False(Localization.IsRTL);
-
-                Localization.language = "Klingon";
-                Assert.Equal("Deutsch", Localization.language);
-            }
-            finally
-            {
-                Localization.onLocalize -= onLocalize;
-                Localization.language = "English";
-            }
-            Assert.Equal("Reward", Localization.Get("Reward"));
-        }
-
-        // The Arabic language name in GeneralConfigSection is the fixed (shaped, display-ordered) form of "العربية".
-        [Fact]
-        public void ArabicWordsAreShapedForDisplay()
-        {
-            Assert.Equal("ﺔﻴﺑﺮﻌﻟﺍ", ArabicFixer.Fix("العربية"));
-            Assert.Equal("Farm 42", ArabicFixer.Fix("Farm 42"));
-            Assert.Contains("ﺔﻴﺑﺮﻌﻟﺍ", Localization.knownLanguages);
-        }
-
         // Marks are dropped unless asked for, and numbers keep their reading order (in Hindu digits when asked).
         [Fact]
         public void ArabicFixKeepsNumbersInOrderAndDropsMarks()
@@ -80,6 +44,64 @@ namespace Lorrevia.Tests
             Assert.Equal(ArabicFixer.Fix("باب"), ArabicFixer.Fix("بَاب", false, false));
             Assert.Equal("\u0661\u0662 \uFE8F\uFE8E\uFE91", ArabicFixer.Fix("باب 12", false, true));
             Assert.Equal("\uFE8F\uFE8E\uFE91\u064E", ArabicFixer.Fix("بَاب", true, false));
+        }
+    }
+
+    // A language chosen on the Settings screen relabels the menu's captions; an untranslated text shows its English.
+    public class LanguageSwitchTests : MenuTest
+    {
+        public override void Dispose()
+        {
+            Localization.language = "English";
+            base.Dispose();
+        }
+
+        // Settings > Game > language, Back, Back: the main menu comes back in that language.
+        static void ChooseLanguage(string language)
+        {
+            Menu();
+            PressStart();
+            Click("Settings");
+            Click("Game");
+            Widget<MilkUISelector>("Language").Value = Array.IndexOf(Localization.knownLanguages, language);
+            Click("Back");
+            Click("Back");
+            Top<MainScreen>();
+        }
+
+        static TextMeshProUGUI Caption(string button)
+        {
+            return Widget<Button>(button).GetComponentInChildren<TextMeshProUGUI>();
+        }
+
+        [Fact]
+        public void GermanRelabelsTheMenuAndShowsEnglishWhereItHasNoText()
+        {
+            ChooseLanguage("Deutsch");
+            Assert.Equal("Einstellungen", Caption("Settings").text);
+            Assert.False(Caption("Settings").isRightToLeftText);
+
+            Click("Settings");
+            Click("Video");
+            Widget<MilkUISelector>("Quality").Value++;
+            Click("Back");
+            UIMessageBoxContainer dialog = Top<UIMessageBoxContainer>();
+            Assert.Equal("Discard changes", dialog.Title.text);
+            Assert.Equal("You have unsaved changes. Leave without applying them?", dialog.Body.text);
+
+            Assert.Equal("NoSuchKey", Localization.Get("NoSuchKey"));
+            Localization.language = "Klingon";
+            Assert.Equal("Deutsch", Localization.language);
+        }
+
+        [Fact]
+        public void ArabicShowsTheMenuRightToLeftAndReshaped()
+        {
+            ChooseLanguage("ﺔﻴﺑﺮﻌﻟﺍ");
+            TextMeshProUGUI customize = Caption("Customize");
+            Assert.True(customize.isRightToLeftText);
+            // "تخصيص" in its joined letter forms, in display order.
+            Assert.Equal("\uFEBA\uFEF4\uFEBC\uFEA8\uFE97", customize.text);
         }
     }
 }
