@@ -1,0 +1,129 @@
+using System;
+using System.IO;
+using System.Linq;
+using Logic.Farm;
+using Logic.Mode;
+using Lorrevia.GameUtils.Mode;
+using Lorrevia.Input;
+using Lorrevia.Input.Controller;
+using Lorrevia.Utils;
+using SDL2;
+using UnityEngine;
+using Xunit;
+using Pad = SDL2.SDL.SDL_GameControllerButton;
+
+namespace Lorrevia.Tests
+{
+	// Issue 24: the models that the customize previews and the stage build from the shipped prefabs and resources.
+	public class ModelTests : MenuTest
+	{
+		// Job 58: an eye colour chosen on the avatar screen reaches the preview's eyes as that colour's ramp, and the
+		// preview runs without an error.
+		[Fact]
+		public void ChosenEyeColourReachesThePreviewModel()
+		{
+			Menu();
+			PressStart();
+			StringWriter errors = new StringWriter();
+			TextWriter console = Console.Error;
+			Console.SetError(errors);
+			int colour;
+			try
+			{
+				Click("Customize");
+				Click("Avatar");
+				MilkUISelectorColor selector = Widget<MilkUISelectorColor>("EyeColor");
+				colour = (selector.Value + 1) % CharacterManager.EyesColorList.Count;
+				selector.Value = colour;
+				EngineLoop.Run(5);
+			}
+			finally
+			{
+				Console.SetError(console);
+			}
+			Assert.Equal("", errors.ToString());
+			Texture ramp = CharacterManager.GetResources<ResourceTextureDefinition>(CharacterManager.EyesColorList[colour]).Texture;
+			Assert.NotNull(ramp);
+			Renderer eyes = GameObject.Find("AvatarPreview").GetComponentsInChildren<SkinnedMeshRenderer>().Single(r => r.name == "Eyes");
+			Assert.Same(ramp, eyes.material.GetTexture("_RampTex"));
+		}
+
+		// Jobs 17 and 18 on a pad (signed in with its A), with the vehicle and the second gesture mapped to its triggers as
+		// the controls screen maps them: the second emote plays, then the tractor is mounted and plows, all without an
+		// error.
+		[Fact]
+		public void SecondGestureAndTractorWorkPlayWithoutErrors()
+		{
+			SDLStandInPad pad = SDLStandIn.AttachPad(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE);
+			StringWriter errors = new StringWriter();
+			TextWriter console = Console.Error;
+			try
+			{
+				void Press(Pad button)
+				{
+					pad.SetButton(button, true);
+					EngineLoop.Step();
+					pad.SetButton(button, false);
+					EngineLoop.Run(5);
+				}
+				void Pull(SDL.SDL_GameControllerAxis trigger)
+				{
+					pad.SetAxis(trigger, short.MaxValue);
+					EngineLoop.Step();
+					pad.SetAxis(trigger, 0);
+					EngineLoop.Run(5);
+				}
+				Menu();
+				EngineLoop.Run(30);
+				Press(Pad.SDL_CONTROLLER_BUTTON_A);
+				PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
+				Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader header));
+				header.SetPlayMode(PlayMode.Local);
+				StageScript stage = PlayFarm(header);
+				LocalPlayerScript player = stage.LocalPlayer;
+				FarmData farm = stage.FarmData;
+				Int2 start = player.CurrentTile.TileId.WorldTile;
+				FarmTile StandOn(int x, int y)
+				{
+					FarmTile tile = farm.GetTile(new FarmTileId(start + new Int2(x, y)));
+					player.Controller.SetPosition(tile.WorldPosition, false);
+					EngineLoop.Step();
+					return tile;
+				}
+				GameController controls = GameControllerManager.Instance.GetPlayerController(PlayerIndex.One);
+				controls.GetBinds((int)CharacterInput.InputActions.Vehicle).SetBind(new GameControllerBind(Controller.Gamepad, GameControllerBind.InputCodeTypes.digitalButton, (int)Buttons.LTrigger));
+				controls.GetBinds((int)CharacterInput.InputActions.Gesture2).SetBind(new GameControllerBind(Controller.Gamepad, GameControllerBind.InputCodeTypes.digitalButton, (int)Buttons.RTrigger));
+				SceneUtils.BroadcastAll("OnSettingsChanged");
+				Console.SetError(errors);
+
+				Pull(SDL.SDL_GameControllerAxis.SDL_CONTROLLER_AXIS_TRIGGERRIGHT);
+				Assert.Equal(GestureIndex.Two, player.GestureIndex);
+				Assert.Same(CharacterManager.GetResources<ResourceEmoteDefinition>(FarmManager.Instance.Avatar.Selection.EmoteList[1]), player.CurrentGesture);
+				PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle);
+
+				// Fuel from a depot beside the start, then the tractor, which plows the grass.
+				farm.EarnMoney(new FarmMoney(coins: 5000), null);
+				FarmTile depot = farm.GetTile(new FarmTileId(start + new Int2(3, 0)));
+				Assert.True(farm.Work(player, true, depot, WorkType.Place, out FailedActionReason reason, ShopManager.GetFarmItem<FarmItemDefinition>("BuildingFuelDepot"), 0), reason.ToString());
+				StandOn(3, 0);
+				Press(Pad.SDL_CONTROLLER_BUTTON_A);
+				PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle);
+				Assert.True(player.CanSwitchVehicle);
+				Pull(SDL.SDL_GameControllerAxis.SDL_CONTROLLER_AXIS_TRIGGERLEFT);
+				Assert.True(player.UsingVehicle);
+				PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle);
+				FarmTile grass = StandOn(0, 2);
+				Assert.Equal(FarmTileState.Grass, grass.Floor);
+				Press(Pad.SDL_CONTROLLER_BUTTON_A);
+				PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle);
+				Assert.Equal(FarmTileState.Plow, grass.Floor);
+			}
+			finally
+			{
+				Console.SetError(console);
+				pad.Detach();
+			}
+			Assert.Equal("", errors.ToString());
+		}
+	}
+}
