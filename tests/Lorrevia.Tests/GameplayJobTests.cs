@@ -160,15 +160,14 @@ namespace Lorrevia.Tests
 		[Fact]
 		public void GestureShowsTheEmoteAndIsKeptForJoiners()
 		{
-			CharacterEmoteDefinition wave = CharacterManager.GetCharacterItem<CharacterEmoteDefinition>("EmoteWave");
-			FarmManager.Instance.Avatar.Selection.EmoteList[1] = wave;
+			CharacterEmoteDefinition second = FarmManager.Instance.Avatar.Selection.EmoteList[1];
 			RemotePlayerScript waver = RemotePlayer(Vector3.zero);
 			int started = 0;
 			waver.OnGestureStart += () => started++;
 
 			waver.StartGesture(GestureIndex.Two);
 			Assert.Equal(1, started);
-			Assert.Same(CharacterManager.GetResources<ResourceEmoteDefinition>(wave), waver.CurrentGesture);
+			Assert.Same(CharacterManager.GetResources<ResourceEmoteDefinition>(second), waver.CurrentGesture);
 			Assert.Equal(PlayerScript.PlayerState.Gesture, waver.State);
 			// A player who joins now is told the running gesture.
 			PlayerSpawnInfo joiner = new PlayerSpawnInfo(waver);

@@ -15,8 +15,12 @@ using Pad = SDL2.SDL.SDL_GameControllerButton;
 namespace Lorrevia.Tests
 {
 	// Issue 24: the models that the customize previews and the stage build from the shipped prefabs and resources.
-	public class ModelTests : MenuTest
+	public class ModelTests : PadTest
 	{
+		public ModelTests() : base(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE, 5)
+		{
+		}
+
 		// Job 58: an eye colour chosen on the avatar screen reaches the preview's eyes as that colour's ramp, and the
 		// preview runs without an error.
 		[Fact]
@@ -54,18 +58,10 @@ namespace Lorrevia.Tests
 		[Fact]
 		public void SecondGestureAndTractorWorkPlayWithoutErrors()
 		{
-			SDLStandInPad pad = SDLStandIn.AttachPad(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE);
 			StringWriter errors = new StringWriter();
 			TextWriter console = Console.Error;
 			try
 			{
-				void Press(Pad button)
-				{
-					pad.SetButton(button, true);
-					EngineLoop.Step();
-					pad.SetButton(button, false);
-					EngineLoop.Run(5);
-				}
 				void Pull(SDL.SDL_GameControllerAxis trigger)
 				{
 					pad.SetAxis(trigger, short.MaxValue);
@@ -74,9 +70,7 @@ namespace Lorrevia.Tests
 					EngineLoop.Run(5);
 				}
 				Menu();
-				EngineLoop.Run(30);
-				Press(Pad.SDL_CONTROLLER_BUTTON_A);
-				PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
+				PressAOnTheTitle();
 				Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader header));
 				header.SetPlayMode(PlayMode.Local);
 				StageScript stage = PlayFarm(header);
@@ -121,7 +115,6 @@ namespace Lorrevia.Tests
 			finally
 			{
 				Console.SetError(console);
-				pad.Detach();
 			}
 			Assert.Equal("", errors.ToString());
 		}
