@@ -135,6 +135,8 @@ public class CharacterInput
 
 	public bool SwitchCamera => inputGroup.IsPressed((int)InputActions.Camera);
 
+	public bool TextChat => inputGroup.IsReleased((int)InputActions.TextChat);
+
 	public CharacterInput()
 	{
 		CreateInputGroup();

@@ -41,6 +41,7 @@ public class ChatFilter : MonoBehaviour, MilkUIChatFilter
                     NetworkLogic_OnChatEntryAdded(chatEntry);
                 }
                 persistentGameData.NetworkLogic.OnChatEntryAdded += NetworkLogic_OnChatEntryAdded;
+                GetComponent<MilkUIChat>().OnSelected += ChatSelected;
             }
         }
     }
@@ -76,6 +77,16 @@ public class ChatFilter : MonoBehaviour, MilkUIChatFilter
                 MilkUIChat.PostMessage(string.Format(Localization.Get("Chat_LimitReached"), entry.Gamertag), (int)ChatMsgType.Server);
                 break;
         }
+    }
+
+    // The local player is busy chatting while the chat's input is selected.
+    private void ChatSelected(bool selected)
+    {
+        LocalPlayerScript player = StageScript.Instance.LocalPlayer;
+        if (selected)
+            player.Busy(LocalPlayerScript.BusyStates.Chat);
+        else if (player.BusyState == LocalPlayerScript.BusyStates.Chat)
+            player.Resume();
     }
 
     /// <summary>

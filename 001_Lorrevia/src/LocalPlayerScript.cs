@@ -484,6 +484,10 @@ public class LocalPlayerScript : PlayerScript
 					MoveItemHouse();
 				}
 			}
+			else if (input.TextChat && StageScript.Instance.IsOnline)
+			{
+				((MilkUIChat)FindObjectOfType(typeof(MilkUIChat))).Click();
+			}
 			else if (input.Pause)
 			{
 				Pause();

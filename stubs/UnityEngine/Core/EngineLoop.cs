@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     /// <summary>
     /// Entry point of the Unity stand-in: runs frames the way the Unity player does
-    /// (scene loads, Start, FixedUpdate, Update, coroutines, LateUpdate, end of frame, pending destroys).
+    /// (scene loads, input, Start, FixedUpdate, Update, coroutines, LateUpdate, OnGUI, end of frame, pending destroys).
     /// Every frame advances Time by a fixed 1/60 s.
     /// </summary>
     public static class EngineLoop
@@ -41,6 +41,7 @@ namespace UnityEngine
         {
             SceneManagement.SceneManager.ProcessPendingLoads();
             Time.NextFrame();
+            Input.NextFrame();
             if (!focusSent)
             {
                 focusSent = true;
@@ -67,6 +68,7 @@ namespace UnityEngine
             Coroutines.TickOperations();
             RunStarts();
             SendAll("LateUpdate");
+            Event.Send(() => SendAll("OnGUI"));
             ProcessDestroys();
             Coroutines.Resume(Coroutines.Phase.EndOfFrame);
             ProcessDestroys();
@@ -109,6 +111,7 @@ namespace UnityEngine
             Time.Reset();
             SceneManagement.SceneManager.Reset();
             PlayerPrefs.Reset();
+            Input.Reset();
             Resources.Reset();
             Resetting?.Invoke();
             quitRequested = false;

@@ -1,12 +1,13 @@
 // Stand-in for TextMesh Pro's TMP_InputField: holds the text (a change invokes onValueChanged); select, deselect and submit events
-// reach onSelect, onDeselect and onSubmit. There is no keyboard editing.
+// reach onSelect, onDeselect and onSubmit. While it is selected and interactable, the text typed on the keyboard
+// (Input.inputString) is added to it; there is no other editing.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, ISelectHandler, IDeselectHandler, ISubmitHandler
+    public class TMP_InputField : Selectable, ISelectHandler, IDeselectHandler, ISubmitHandler, IUpdateSelectedHandler
     {
         [System.Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
@@ -40,6 +41,12 @@ namespace TMPro
 
         public void OnSelect(BaseEventData eventData) { onSelect.Invoke(m_Text); }
         public void OnDeselect(BaseEventData eventData) { onDeselect.Invoke(m_Text); }
+
+        public void OnUpdateSelected(BaseEventData eventData)
+        {
+            if (IsActive() && IsInteractable())
+                text += UnityEngine.Input.inputString;
+        }
 
         public void OnSubmit(BaseEventData eventData)
         {

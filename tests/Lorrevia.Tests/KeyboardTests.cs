@@ -1,0 +1,90 @@
+using Logic.Mode;
+using Lorrevia.Input;
+using Lorrevia.Input.Controller;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Lorrevia.Tests
+{
+	// Issue 26: the keyboard through the keyboard and mouse stand-in (Input), which holds what the test presses or types
+	// between frames, as a player does: the remap dialog, the player's keys on the stage, and the text chat of an online
+	// farm.
+	public class KeyboardTests : MenuTest
+	{
+		public KeyboardTests()
+		{
+			Menu();
+			PressStart();
+		}
+
+		// Held for a frame, then let go.
+		static void Press(KeyCode key)
+		{
+			InputStandIn.SetKey(key, true);
+			EngineLoop.Step();
+			InputStandIn.SetKey(key, false);
+			EngineLoop.Step();
+		}
+
+		static LocalFarmHeader NewFarm()
+		{
+			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
+			return farm;
+		}
+
+		// The remap dialog, opened from the Controls screen, takes the key let go (its OnGUI key event); the player on the
+		// stage then opens the quest log with that key, and no longer with the old one.
+		[Fact]
+		public void RemappedKeyOpensTheQuestLogOnTheStage()
+		{
+			GameControllerBinds questLog = GameControllerManager.Instance.GetPlayerController(PlayerIndex.One).GetBinds((int)CharacterInput.InputActions.QuestLog);
+			InputTests.OpenDialog(InputTests.OpenControlsScreen(), questLog);
+			Press(KeyCode.K);
+			EngineLoop.Run(2);
+			Assert.Equal((int)KeyCode.K, Assert.Single(questLog.GetBindList(Controller.Keyboard)).Id);
+			Click("Back");
+
+			LocalFarmHeader farm = NewFarm();
+			farm.SetPlayMode(PlayMode.Local);
+			StageScript stage = PlayFarm(farm);
+			Press(KeyCode.J);
+			EngineLoop.Run(2);
+			Assert.False(stage.LocalPlayer.IsBusy);
+			Press(KeyCode.K);
+			EngineLoop.Run(2);
+			Top<QuestLogScreen>();
+			Assert.Equal(LocalPlayerScript.BusyStates.Dialog, stage.LocalPlayer.BusyState);
+		}
+
+		// On a hosted farm T opens the HUD's chat; the player is busy chatting while its input is selected, and the line
+		// typed and sent with Return comes back through the network into the chat, which frees the player.
+		[Fact]
+		public void HostTypesALineInTheTextChat()
+		{
+			LocalFarmHeader farm = NewFarm();
+			farm.SetPermissions(PlayMode.Public, PlayerPermissions.Plant, PlayerPermissions.Quests);
+			StageScript stage = PlayFarm(farm);
+			// The Stage scene's event system has the menu's input module, as the MainMenu scene's has.
+			EventSystem.current.gameObject.AddComponent<MilkInputModule>();
+			MilkUIChat chat = PanelManager.Instance.CurrentPanel.GetComponentInChildren<MilkUIChat>();
+			TMP_InputField input = chat.GetComponentInChildren<TMP_InputField>();
+
+			Press(KeyCode.T);
+			Assert.Same(input.gameObject, EventSystem.current.currentSelectedGameObject);
+			Assert.True(stage.LocalPlayer.IsBusy);
+			Assert.Equal(LocalPlayerScript.BusyStates.Chat, stage.LocalPlayer.BusyState);
+
+			InputStandIn.Type("Hello farm");
+			EngineLoop.Step();
+			Assert.Equal("Hello farm", input.text);
+			Press(KeyCode.Return);
+			EngineLoop.Run(2);
+
+			Assert.Contains("Tester</color>: Hello farm", chat.Text.text);
+			Assert.Null(EventSystem.current.currentSelectedGameObject);
+			Assert.False(stage.LocalPlayer.IsBusy);
+		}
+	}
+}
