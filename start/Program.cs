@@ -90,7 +90,7 @@ namespace Lorrevia.Start
 		/// <summary>
 		/// The main camera with its listener, and the jukebox whose mixer group gives OnConfigLoaded the mixer it sets
 		/// the volumes on (JukeboxScript.MainMixer before a stage exists; the jukebox follows the main camera's
-		/// listener). The mixer asset is a blank stand-in mixer.
+		/// listener): the game's one main mixer, the "audio" bundle's MainMixer, which the stage plays on too.
 		/// </summary>
 		internal static void AddCameraAndJukebox()
 		{
@@ -101,7 +101,7 @@ namespace Lorrevia.Start
 
 			GameObject jukebox = new GameObject("Jukebox");
 			jukebox.SetActive(false);
-			jukebox.AddComponent<JukeboxScript>().MixerGroup = new AudioMixer { name = "MainMixer" }.FindMatchingGroups("Master")[0];
+			jukebox.AddComponent<JukeboxScript>().MixerGroup = AssetBundleManager.LoadAsset<AudioMixer>("audio", "MainMixer").FindMatchingGroups("Master")[0];
 			jukebox.SetActive(true);
 		}
 	}

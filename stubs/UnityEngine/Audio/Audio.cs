@@ -128,7 +128,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
-    // mixers are assets, and no mixer asset is shipped: a mixer has no groups or snapshots of its own
+    // a mixer asset is a blank placeholder: it keeps the parameters set on it, and has no groups or snapshots of its own
     public class AudioMixer : Object
     {
         private readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
@@ -138,6 +138,9 @@ namespace UnityEngine.Audio
             parameters[name] = value;
             return true;
         }
+
+        // The value set last (for tests: the game only sets them).
+        public bool GetFloat(string name, out float value) => parameters.TryGetValue(name, out value);
 
         private AudioMixerGroup master;
 
