@@ -310,7 +310,7 @@ namespace Lorrevia.Tests
 		[Fact]
 		public void FarmSettingsSaveTheFriendAndGuestLevels()
 		{
-			Open<GamepadDisconnectedScript>("UI/Game/Pause");
+			Open<PausePanel>("UI/Game/Pause");
 			Click("FarmSettings");
 			Top<FarmSettingsScreen>();
 			Assert.Null(Widget<Button>("RecentPlayers"));

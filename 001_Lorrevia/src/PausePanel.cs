@@ -1,0 +1,47 @@
+using Lorrevia.Utils;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The in-game pause menu (UI/Game/Pause, pushed by LocalPlayerScript.Pause). Back resumes the
+/// player; it leaves the farm after a confirmation, and starts photo mode or, while it runs, ends it.
+/// </summary>
+public class PausePanel : MilkPanel
+{
+	public override void Awake()
+	{
+		bool photoMode = StageScript.Instance.PhotoMode;
+		gameObject.GetComponentInChildWithSuffix<Button>("PhotoMode").gameObject.SetActive(!photoMode);
+		gameObject.GetComponentInChildWithSuffix<Button>("EndPhotoMode").gameObject.SetActive(photoMode);
+		base.Awake();
+	}
+
+	public override void ActionBack()
+	{
+		base.ActionBack();
+		StageScript.Instance.Resume();
+	}
+
+	public void ActionLeaveFarm()
+	{
+		PanelManager.Instance.ShowDialog(Localization.Get("LeaveFarm"), Localization.Get("LeaveFarmConfirm"), true, delegate (bool yes)
+		{
+			if (yes)
+			{
+				StageScript.Instance.ExitGame();
+			}
+		});
+	}
+
+	public void ActionPhotoMode()
+	{
+		ActionBack();
+		new GameObject("PhotoMode").AddComponent<PhotoMode>();
+	}
+
+	public void ActionEndPhotoMode()
+	{
+		ActionBack();
+		Destroy(StageScript.Instance.PhotoModeBehaviour.gameObject);
+	}
+}

@@ -1,0 +1,113 @@
+using Logic.Farm;
+using Logic.Mode;
+using Lorrevia.GameUtils.Mode;
+using SDL2;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Button = UnityEngine.UI.Button;
+using Pad = SDL2.SDL.SDL_GameControllerButton;
+
+namespace Lorrevia.Tests
+{
+	// Jobs 14, 15 and 54 (issue 25): the pause panel that the pad's Start opens on a new local farm leaves the farm and
+	// starts and ends photo mode, by its buttons.
+	public class PauseTests : MenuTest
+	{
+		readonly SDLStandInPad pad = SDLStandIn.AttachPad(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE);
+		readonly StageScript stage;
+
+		public PauseTests()
+		{
+			Menu();
+			EngineLoop.Run(30);
+			Pause(Pad.SDL_CONTROLLER_BUTTON_A);
+			PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
+			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader header));
+			header.SetPlayMode(PlayMode.Local);
+			stage = PlayFarm(header);
+		}
+
+		public override void Dispose()
+		{
+			try
+			{
+				base.Dispose();
+			}
+			finally
+			{
+				pad.Detach();
+			}
+		}
+
+		// The pad's button (Start pauses), held for a frame, then let go.
+		void Pause(Pad button = Pad.SDL_CONTROLLER_BUTTON_START)
+		{
+			pad.SetButton(button, true);
+			EngineLoop.Step();
+			pad.SetButton(button, false);
+			EngineLoop.Run(5);
+		}
+
+		// A confirmation takes answers half a second after it shows.
+		static void Answer(string button)
+		{
+			EngineLoop.Run(31);
+			Click(button);
+		}
+
+		// Job 14: Leave farm asks first; No keeps the farm playing under the pause, Yes saves it and goes back to the main
+		// menu, whose Continue plays it again with the change made before leaving.
+		[Fact]
+		public void LeaveFarmAsksThenSavesTheFarmForContinue()
+		{
+			LocalPlayerScript player = stage.LocalPlayer;
+			FarmTileId tile = new FarmTileId(player.CurrentTile.TileId.WorldTile + new Lorrevia.Utils.Int2(0, 2));
+			player.StartWorking(WorkType.Plow, stage.FarmData.GetTile(tile));
+			PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle);
+
+			Pause();
+			Click("LeaveFarm");
+			Answer("No");
+			Top<PausePanel>();
+			Assert.Same(stage, StageScript.Instance);
+			Assert.Equal(BaseStageScript.BaseStageState.Playing, stage.BaseState);
+
+			SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "MainMenu") MenuScene(); };
+			Click("LeaveFarm");
+			Answer("Yes");
+			PlayerRun.RunUntil(() => PanelManager.Instance != null && PanelManager.Instance.CurrentPanel is MainScreen);
+			Assert.False(StageScript.HasInstance);
+			WaitForStorage();
+
+			// The Stage scene's object, unless the handler of the first play still makes it.
+			SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Stage" && !StageScript.HasInstance) AddStage(); };
+			Click("Resume");
+			PlayerRun.RunUntil(() => StageScript.HasInstance && StageScript.Instance.BaseState == BaseStageScript.BaseStageState.Playing && SceneManager.sceneCount == 1);
+			Assert.Equal(FarmTileState.Plow, StageScript.Instance.FarmData.GetTile(tile).Floor);
+		}
+
+		// Job 54: Photo mode closes the pause and turns the third-person camera off; paused again, the panel offers to end
+		// it, which gives the camera back.
+		[Fact]
+		public void PhotoModeStartsAndEndsFromThePause()
+		{
+			MilkThirdPersonCamera camera = stage.LocalPlayer.Controller.ThirdPersonCamera;
+			Pause();
+			Assert.Null(Widget<Button>("EndPhotoMode"));
+			Click("PhotoMode");
+			EngineLoop.Step();
+			Assert.Equal("UI/Game/GameHud", PanelManager.Instance.CurrentPanel.name);
+			Assert.True(stage.PhotoMode);
+			Assert.False(camera.enabled);
+
+			Pause();
+			Assert.Null(Widget<Button>("PhotoMode"));
+			Click("EndPhotoMode");
+			EngineLoop.Step();
+			Assert.False(stage.PhotoMode);
+			Assert.True(camera.enabled);
+			Assert.False(stage.LocalPlayer.IsBusy);
+		}
+	}
+}
