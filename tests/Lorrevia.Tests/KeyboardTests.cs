@@ -66,8 +66,6 @@ namespace Lorrevia.Tests
 			LocalFarmHeader farm = NewFarm();
 			farm.SetPermissions(PlayMode.Public, PlayerPermissions.Plant, PlayerPermissions.Quests);
 			StageScript stage = PlayFarm(farm);
-			// The Stage scene's event system has the menu's input module, as the MainMenu scene's has.
-			EventSystem.current.gameObject.AddComponent<MilkInputModule>();
 			MilkUIChat chat = PanelManager.Instance.CurrentPanel.GetComponentInChildren<MilkUIChat>();
 			TMP_InputField input = chat.GetComponentInChildren<TMP_InputField>();
 

@@ -12,41 +12,23 @@ namespace Lorrevia.Tests
 {
 	// Jobs 14, 15 and 54 (issue 25): the pause panel that the pad's Start opens on a new local farm leaves the farm and
 	// starts and ends photo mode, by its buttons.
-	public class PauseTests : MenuTest
+	public class PauseTests : PadTest
 	{
-		readonly SDLStandInPad pad = SDLStandIn.AttachPad(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE);
 		readonly StageScript stage;
 
-		public PauseTests()
+		public PauseTests() : base(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE, 5)
 		{
 			Menu();
-			EngineLoop.Run(30);
-			Pause(Pad.SDL_CONTROLLER_BUTTON_A);
-			PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
+			PressAOnTheTitle();
 			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader header));
 			header.SetPlayMode(PlayMode.Local);
 			stage = PlayFarm(header);
 		}
 
-		public override void Dispose()
+		// The pad's Start pauses.
+		void Pause()
 		{
-			try
-			{
-				base.Dispose();
-			}
-			finally
-			{
-				pad.Detach();
-			}
-		}
-
-		// The pad's button (Start pauses), held for a frame, then let go.
-		void Pause(Pad button = Pad.SDL_CONTROLLER_BUTTON_START)
-		{
-			pad.SetButton(button, true);
-			EngineLoop.Step();
-			pad.SetButton(button, false);
-			EngineLoop.Run(5);
+			Press(Pad.SDL_CONTROLLER_BUTTON_START);
 		}
 
 		// A confirmation takes answers half a second after it shows.
@@ -80,11 +62,8 @@ namespace Lorrevia.Tests
 			Assert.False(StageScript.HasInstance);
 			WaitForStorage();
 
-			// The Stage scene's object, unless the handler of the first play still makes it.
-			SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Stage" && !StageScript.HasInstance) AddStage(); };
-			Click("Resume");
-			PlayerRun.RunUntil(() => StageScript.HasInstance && StageScript.Instance.BaseState == BaseStageScript.BaseStageState.Playing && SceneManager.sceneCount == 1);
-			Assert.Equal(FarmTileState.Plow, StageScript.Instance.FarmData.GetTile(tile).Floor);
+			StageScript again = PlayStage(() => Click("Resume"));
+			Assert.Equal(FarmTileState.Plow, again.FarmData.GetTile(tile).Floor);
 		}
 
 		// Job 54: Photo mode closes the pause and turns the third-person camera off; paused again, the panel offers to end

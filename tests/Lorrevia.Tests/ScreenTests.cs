@@ -103,17 +103,31 @@ namespace Lorrevia.Tests
 		internal static StageScript PlayStage(Action play)
 		{
 			StageScript script = null;
-			SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Stage") script = AddStage(); };
-			play();
-			PlayerRun.RunUntil(() => script != null && script.BaseState == BaseStageScript.BaseStageState.Playing && SceneManager.sceneCount == 1);
+			void Wake(Scene scene, LoadSceneMode mode)
+			{
+				if (scene.name == "Stage")
+				{
+					script = AddStage();
+				}
+			}
+			SceneManager.sceneLoaded += Wake;
+			try
+			{
+				play();
+				PlayerRun.RunUntil(() => script != null && script.BaseState == BaseStageScript.BaseStageState.Playing && SceneManager.sceneCount == 1);
+			}
+			finally
+			{
+				SceneManager.sceneLoaded -= Wake;
+			}
 			return script;
 		}
 
 		// The farm's stage object, woken as the Stage scene wakes it (its mixer is an asset of the "Audio" bundle), and the
-		// scene's event system.
+		// scene's event system with the input module, as the MainMenu scene's has.
 		internal static StageScript AddStage()
 		{
-			new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+			new GameObject("EventSystem", typeof(EventSystem), typeof(MilkInputModule));
 			GameObject stage = new GameObject("Stage");
 			stage.SetActive(false);
 			StageScript script = stage.AddComponent<StageScript>();
