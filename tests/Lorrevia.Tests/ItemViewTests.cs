@@ -1,0 +1,194 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Logic.Farm;
+using Logic.Farm.Buildings;
+using Logic.Farm.Contents;
+using Logic.Mode;
+using Lorrevia.GameUtils.Mode;
+using Lorrevia.Utils;
+using SDL2;
+using UnityEngine;
+using Xunit;
+using Pad = SDL2.SDL.SDL_GameControllerButton;
+
+namespace Lorrevia.Tests
+{
+	// Issue 23: the items placed on a new local farm get the views that their shipped prefabs carry
+	// (Resources/ShopResources), and the player's pad drives them as in GamePanelTests.
+	public class ItemViewTests : MenuTest
+	{
+		readonly SDLStandInPad pad = SDLStandIn.AttachPad(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE);
+		readonly LocalPlayerScript player;
+		readonly FarmData farm;
+		readonly Int2 start;
+
+		public ItemViewTests()
+		{
+			Menu();
+			EngineLoop.Run(30);
+			Press(Pad.SDL_CONTROLLER_BUTTON_A);
+			PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
+			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader header));
+			header.SetPlayMode(PlayMode.Local);
+			StageScript stage = PlayFarm(header);
+			player = stage.LocalPlayer;
+			farm = stage.FarmData;
+			start = player.CurrentTile.TileId.WorldTile;
+		}
+
+		public override void Dispose()
+		{
+			try
+			{
+				base.Dispose();
+			}
+			finally
+			{
+				pad.Detach();
+			}
+		}
+
+		void Press(Pad button)
+		{
+			pad.SetButton(button, true);
+			EngineLoop.Step();
+			pad.SetButton(button, false);
+			EngineLoop.Run(5);
+		}
+
+		void Work()
+		{
+			PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle && !player.IsBusy);
+		}
+
+		// Near the left edge of the tile with edge, where the fence that the player takes, puts or recycles is the one on
+		// that edge, whichever way they face.
+		FarmTile StandOn(int x, int y, bool edge = false)
+		{
+			FarmTile tile = farm.GetTile(new FarmTileId(start + new Int2(x, y)));
+			player.Controller.SetPosition(tile.WorldPosition + (edge ? new Vector3(-0.8f, 0, 0) : Vector3.zero), false);
+			EngineLoop.Step();
+			return tile;
+		}
+
+		// The fence on the edge where the player stands.
+		FarmFence FenceAtPlayer()
+		{
+			FarmTileId id = farm.GetPosToBorder(player.transform.position, player.OrientationRotation, out Border border);
+			return farm.GetFence(id, border);
+		}
+
+		// A wood fence on the left edge of (x, y), placed as the player's planting does.
+		FarmFence Fence(int x, int y)
+		{
+			FarmTile tile = StandOn(x, y, true);
+			farm.GetPosToBorder(player.transform.position, player.OrientationRotation, out Border border);
+			Assert.True(farm.Work(player, true, tile, WorkType.Place, out FailedActionReason reason, ShopManager.GetFarmItem<FenceDefinition>("FenceWood"), BorderHelper.EncodeBorderFlip(border, false)), reason.ToString());
+			return FenceAtPlayer();
+		}
+
+		// The fences that have a view on the stage.
+		static List<FarmFence> Fences()
+		{
+			return Object.FindObjectsOfType<FarmFenceView>().Select(v => v.Fence).ToList();
+		}
+
+		// LB takes the fence at the player's edge, A puts it at the edge where they stand next, and X recycles it there
+		// (after Yes to the confirmation) and refunds it; its view follows it and goes with it.
+		[Fact]
+		public void FenceIsMovedAndRecycled()
+		{
+			FarmFence fence = Fence(-3, 3);
+			Assert.Equal(new[] { fence }, Fences());
+			Press(Pad.SDL_CONTROLLER_BUTTON_LEFTSHOULDER);
+			Assert.Equal(LocalPlayerScript.ControlStates.Moving, player.ControlState);
+			StandOn(1, 3, true);
+			Press(Pad.SDL_CONTROLLER_BUTTON_A);
+			Work();
+			FarmFence moved = Assert.IsType<FarmFence>(FenceAtPlayer());
+			Assert.Equal(new[] { moved }, Fences());
+
+			long coins = farm.Money.Coins;
+			Press(Pad.SDL_CONTROLLER_BUTTON_X);
+			EngineLoop.Run(31);
+			Click("Yes");
+			Work();
+			Assert.Null(FenceAtPlayer());
+			Assert.Empty(Fences());
+			Assert.Equal(coins + moved.Definition.RecycleMoney.Coins, farm.Money.Coins);
+		}
+
+		// Clear contents in the farm settings (two Yes) empties a farm with a fence: the fence and the flower go, with their
+		// views, and both are refunded.
+		[Fact]
+		public void FarmWithAFenceIsEmptiedFromTheFarmSettings()
+		{
+			FarmFence fence = Fence(-3, 3);
+			FarmTile flower = farm.GetTile(new FarmTileId(start + new Int2(2, 5)));
+			Assert.True(farm.Work(player, true, flower, WorkType.Place, out FailedActionReason reason, ShopManager.GetFarmItem<FlowerDefinition>("FlowerTulip"), 0), reason.ToString());
+			long coins = farm.Money.Coins;
+			Press(Pad.SDL_CONTROLLER_BUTTON_START);
+			Click("FarmSettings");
+			Click("ClearContents");
+			EngineLoop.Run(31);
+			Click("Yes");
+			EngineLoop.Run(31);
+			Click("Yes");
+			Top<FarmSettingsScreen>();
+			Assert.Empty(Fences());
+			Assert.True(flower.IsEmpty);
+			Assert.Equal(coins + fence.Definition.Price.Coins + ShopManager.GetFarmItem<FlowerDefinition>("FlowerTulip").Price.Coins, farm.Money.Coins);
+		}
+
+		// The broccoli planted with A fades in as it grows: its renderer's alpha follows the crop's growth.
+		[Fact]
+		public void CropViewFollowsTheCropsGrowth()
+		{
+			FarmTile tile = StandOn(0, 2);
+			Press(Pad.SDL_CONTROLLER_BUTTON_A);
+			Work();
+			Press(Pad.SDL_CONTROLLER_BUTTON_A);
+			Top<FarmShopHud>().transform.Find("Items/Content").GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+			EngineLoop.Run(3);
+			Press(Pad.SDL_CONTROLLER_BUTTON_A);
+			Work();
+			FarmCrop crop = Assert.IsType<FarmCrop>(tile.Contents);
+			FarmCropView view = Assert.Single(Object.FindObjectsOfType<FarmCropView>());
+			Assert.Equal(0.5f, Alpha(view), 3);
+
+			farm.Tick(crop.Definition.GrowTime / 2);
+			EngineLoop.Run(61);
+			Assert.InRange(crop.GrowthProgress, 0.1f, 0.99f);
+			Assert.Equal(Mathf.Lerp(0.5f, 1f, crop.GrowthProgress), Alpha(view), 3);
+		}
+
+		// The alpha of the albedo colour that the crop's view puts in its renderer's property block.
+		static float Alpha(FarmCropView view)
+		{
+			MaterialPropertyBlock block = new MaterialPropertyBlock();
+			view.GetComponentInChildren<MeshRenderer>().GetPropertyBlock(block);
+			var properties = (Dictionary<int, object>)typeof(MaterialPropertyBlock).GetField("properties", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(block);
+			return ((Color)properties[FarmCropView.AlbedoHash]).a;
+		}
+
+		// A at the ball decoration puts its ball back on its spot, through the decoration's view.
+		[Fact]
+		public void BallInteractionResetsTheBallOnItsView()
+		{
+			FarmTile tile = farm.GetTile(new FarmTileId(start + new Int2(-3, 3)));
+			Assert.True(farm.Work(player, true, tile, WorkType.Place, out FailedActionReason reason, ShopManager.GetFarmItem<DecorationDefinition>("DecorationBall"), 0), reason.ToString());
+			Decoration ball = farm.Buildings.OfType<Decoration>().Last();
+			StandOn(-3, 3);
+			EngineLoop.Run(60);
+			var view = (DecorationViewBall)StageScript.Instance.FarmScript.FarmDataView.GetBuildingView(ball);
+			SoccerBall soccer = view.GetComponentInChildren<SoccerBall>();
+			Vector3 spot = soccer.transform.localPosition;
+			soccer.transform.localPosition = spot + new Vector3(3, 0, 1);
+
+			Press(Pad.SDL_CONTROLLER_BUTTON_A);
+			Work();
+			Assert.Equal(spot, soccer.transform.localPosition);
+		}
+	}
+}
