@@ -33,9 +33,7 @@ namespace Lorrevia.Tests
 		{
 			Menu();
 			PressAOnTheTitle();
-			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader header));
-			header.SetPlayMode(PlayMode.Local);
-			StageScript stage = PlayFarm(header);
+			StageScript stage = PlayNewFarm();
 			player = stage.LocalPlayer;
 			farm = stage.FarmData;
 			start = player.CurrentTile.TileId.WorldTile;

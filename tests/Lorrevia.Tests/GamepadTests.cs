@@ -87,9 +87,7 @@ namespace Lorrevia.Tests
 		public void UnpluggingThePlayersPadInAFarmOpensTheGamepadDisconnectedPanel()
 		{
 			PressAOnTheTitle();
-			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
-			farm.SetPlayMode(PlayMode.Local);
-			StageScript stage = PlayFarm(farm);
+			StageScript stage = PlayNewFarm();
 			pad.Detach();
 			EngineLoop.Step();
 			Assert.IsType<GamepadDisconnectedScript>(PanelManager.Instance.CurrentPanel);

@@ -16,45 +16,20 @@ namespace Lorrevia.Tests
 {
 	// Issue 23: the items placed on a new local farm get the views that their shipped prefabs carry
 	// (Resources/ShopResources), and the player's pad drives them as in GamePanelTests.
-	public class ItemViewTests : MenuTest
+	public class ItemViewTests : PadTest
 	{
-		readonly SDLStandInPad pad = SDLStandIn.AttachPad(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE);
 		readonly LocalPlayerScript player;
 		readonly FarmData farm;
 		readonly Int2 start;
 
-		public ItemViewTests()
+		public ItemViewTests() : base(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE, 5)
 		{
 			Menu();
-			EngineLoop.Run(30);
-			Press(Pad.SDL_CONTROLLER_BUTTON_A);
-			PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
-			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader header));
-			header.SetPlayMode(PlayMode.Local);
-			StageScript stage = PlayFarm(header);
+			PressAOnTheTitle();
+			StageScript stage = PlayNewFarm();
 			player = stage.LocalPlayer;
 			farm = stage.FarmData;
 			start = player.CurrentTile.TileId.WorldTile;
-		}
-
-		public override void Dispose()
-		{
-			try
-			{
-				base.Dispose();
-			}
-			finally
-			{
-				pad.Detach();
-			}
-		}
-
-		void Press(Pad button)
-		{
-			pad.SetButton(button, true);
-			EngineLoop.Step();
-			pad.SetButton(button, false);
-			EngineLoop.Run(5);
 		}
 
 		void Work()

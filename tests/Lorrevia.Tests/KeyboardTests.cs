@@ -28,12 +28,6 @@ namespace Lorrevia.Tests
 			EngineLoop.Step();
 		}
 
-		static LocalFarmHeader NewFarm()
-		{
-			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
-			return farm;
-		}
-
 		// The remap dialog, opened from the Controls screen, takes the key let go (its OnGUI key event); the player on the
 		// stage then opens the quest log with that key, and no longer with the old one.
 		[Fact]
@@ -46,9 +40,7 @@ namespace Lorrevia.Tests
 			Assert.Equal((int)KeyCode.K, Assert.Single(questLog.GetBindList(Controller.Keyboard)).Id);
 			Click("Back");
 
-			LocalFarmHeader farm = NewFarm();
-			farm.SetPlayMode(PlayMode.Local);
-			StageScript stage = PlayFarm(farm);
+			StageScript stage = PlayNewFarm();
 			Press(KeyCode.J);
 			EngineLoop.Run(2);
 			Assert.False(stage.LocalPlayer.IsBusy);
@@ -63,7 +55,7 @@ namespace Lorrevia.Tests
 		[Fact]
 		public void HostTypesALineInTheTextChat()
 		{
-			LocalFarmHeader farm = NewFarm();
+			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
 			farm.SetPermissions(PlayMode.Public, PlayerPermissions.Plant, PlayerPermissions.Quests);
 			StageScript stage = PlayFarm(farm);
 			MilkUIChat chat = PanelManager.Instance.CurrentPanel.GetComponentInChildren<MilkUIChat>();

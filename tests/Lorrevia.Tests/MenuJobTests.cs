@@ -26,14 +26,6 @@ namespace Lorrevia.Tests
 			return Assert.Single(Directory.GetFiles(root, name, SearchOption.AllDirectories));
 		}
 
-		// A local farm played from the main menu.
-		static StageScript Stage()
-		{
-			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
-			farm.SetPlayMode(PlayMode.Local);
-			return PlayFarm(farm);
-		}
-
 		// Job 2: BaseGameInit.Update keeps the game running in the background; focus and settings changes reach
 		// input, frame rate and cursor lock. (No pad ever connects on these machines: the glyph switch does not run.)
 		[Fact]
@@ -252,7 +244,7 @@ namespace Lorrevia.Tests
 		{
 			Menu();
 			PressStart();
-			StageScript stage = Stage();
+			StageScript stage = PlayNewFarm();
 			WaitForStorage();
 			File.Delete(run.CloudFile("config.xml"));
 			StageLoader.LoadSection = StageLoader.Sections.Stage;

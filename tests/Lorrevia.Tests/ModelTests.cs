@@ -71,9 +71,7 @@ namespace Lorrevia.Tests
 				}
 				Menu();
 				PressAOnTheTitle();
-				Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader header));
-				header.SetPlayMode(PlayMode.Local);
-				StageScript stage = PlayFarm(header);
+				StageScript stage = PlayNewFarm();
 				LocalPlayerScript player = stage.LocalPlayer;
 				FarmData farm = stage.FarmData;
 				Int2 start = player.CurrentTile.TileId.WorldTile;

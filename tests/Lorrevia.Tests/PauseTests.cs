@@ -20,9 +20,7 @@ namespace Lorrevia.Tests
 		{
 			Menu();
 			PressAOnTheTitle();
-			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader header));
-			header.SetPlayMode(PlayMode.Local);
-			stage = PlayFarm(header);
+			stage = PlayNewFarm();
 		}
 
 		// The pad's Start pauses.

@@ -99,6 +99,14 @@ namespace Lorrevia.Tests
 			return PlayStage(() => MainScreen.PlayFarm(farm));
 		}
 
+		// A new local farm played from the main menu.
+		internal static StageScript PlayNewFarm()
+		{
+			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
+			farm.SetPlayMode(PlayMode.Local);
+			return PlayFarm(farm);
+		}
+
 		// The stage that play (a farm played from the menu) loads, once it plays and the menu scene is let go.
 		internal static StageScript PlayStage(Action play)
 		{

@@ -18,13 +18,6 @@ namespace Lorrevia.Tests
 			PressStart();
 		}
 
-		static StageScript PlayNewFarm()
-		{
-			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
-			farm.SetPlayMode(PlayMode.Local);
-			return PlayFarm(farm);
-		}
-
 		// The clip on the stage jukebox's main channel.
 		static AudioClip Ambience()
 		{
