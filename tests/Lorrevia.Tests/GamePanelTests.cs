@@ -22,31 +22,9 @@ namespace Lorrevia.Tests
 	// Jobs 15, 20, 30, 40, 41, 45, 47, 50, 55 and 75 (issue 16): the in-game panels open from their shipped views on a new
 	// local farm, played by a player who signed in with a pad; the test presses the pad's buttons between frames and
 	// clicks the panels' buttons, as a player does.
-	public class GamePanelTests : PadTest
+	public class GamePanelTests : PadFarmTest
 	{
-		readonly LocalPlayerScript player;
-		readonly FarmData farm;
-		// The tile of the spawn point, where the player starts.
-		readonly Int2 start;
-
-		public GamePanelTests() : base(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE, 5)
-		{
-			Menu();
-			PressAOnTheTitle();
-			StageScript stage = PlayNewFarm();
-			player = stage.LocalPlayer;
-			farm = stage.FarmData;
-			start = player.CurrentTile.TileId.WorldTile;
-		}
-
 		static MilkPanel Panel => PanelManager.Instance.CurrentPanel;
-
-		// A confirmation takes answers half a second after it shows.
-		static void Answer(string button)
-		{
-			EngineLoop.Run(31);
-			Click(button);
-		}
 
 		static string Text(string path)
 		{
@@ -57,14 +35,6 @@ namespace Lorrevia.Tests
 		static Button[] Items(string list)
 		{
 			return Panel.transform.Find(list).GetComponentsInChildren<Button>();
-		}
-
-		FarmTile StandOn(int x, int y)
-		{
-			FarmTile tile = farm.GetTile(new FarmTileId(start + new Int2(x, y)));
-			player.Controller.SetPosition(tile.WorldPosition, false);
-			EngineLoop.Step();
-			return tile;
 		}
 
 		T Place<T>(string fullId, int x, int y) where T : BaseBuilding

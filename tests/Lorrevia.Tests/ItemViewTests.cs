@@ -16,35 +16,11 @@ namespace Lorrevia.Tests
 {
 	// Issue 23: the items placed on a new local farm get the views that their shipped prefabs carry
 	// (Resources/ShopResources), and the player's pad drives them as in GamePanelTests.
-	public class ItemViewTests : PadTest
+	public class ItemViewTests : PadFarmTest
 	{
-		readonly LocalPlayerScript player;
-		readonly FarmData farm;
-		readonly Int2 start;
-
-		public ItemViewTests() : base(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE, 5)
-		{
-			Menu();
-			PressAOnTheTitle();
-			StageScript stage = PlayNewFarm();
-			player = stage.LocalPlayer;
-			farm = stage.FarmData;
-			start = player.CurrentTile.TileId.WorldTile;
-		}
-
 		void Work()
 		{
 			PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle && !player.IsBusy);
-		}
-
-		// Near the left edge of the tile with edge, where the fence that the player takes, puts or recycles is the one on
-		// that edge, whichever way they face.
-		FarmTile StandOn(int x, int y, bool edge = false)
-		{
-			FarmTile tile = farm.GetTile(new FarmTileId(start + new Int2(x, y)));
-			player.Controller.SetPosition(tile.WorldPosition + (edge ? new Vector3(-0.8f, 0, 0) : Vector3.zero), false);
-			EngineLoop.Step();
-			return tile;
 		}
 
 		// The fence on the edge where the player stands.

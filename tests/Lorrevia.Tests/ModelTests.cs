@@ -15,12 +15,8 @@ using Pad = SDL2.SDL.SDL_GameControllerButton;
 namespace Lorrevia.Tests
 {
 	// Issue 24: the models that the customize previews and the stage build from the shipped prefabs and resources.
-	public class ModelTests : PadTest
+	public class ModelTests : MenuTest
 	{
-		public ModelTests() : base(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE, 5)
-		{
-		}
-
 		// Job 58: an eye colour chosen on the avatar screen reaches the preview's eyes as that colour's ramp, and the
 		// preview runs without an error.
 		[Fact]
@@ -51,6 +47,10 @@ namespace Lorrevia.Tests
 			Renderer eyes = GameObject.Find("AvatarPreview").GetComponentsInChildren<SkinnedMeshRenderer>().Single(r => r.name == "Eyes");
 			Assert.Same(ramp, eyes.material.GetTexture("_RampTex"));
 		}
+	}
+
+	public class ModelStageTests : PadFarmTest
+	{
 
 		// Jobs 17 and 18 on a pad (signed in with its A), with the vehicle and the second gesture mapped to its triggers as
 		// the controls screen maps them: the second emote plays, then the tractor is mounted and plows, all without an
@@ -68,19 +68,6 @@ namespace Lorrevia.Tests
 					EngineLoop.Step();
 					pad.SetAxis(trigger, 0);
 					EngineLoop.Run(5);
-				}
-				Menu();
-				PressAOnTheTitle();
-				StageScript stage = PlayNewFarm();
-				LocalPlayerScript player = stage.LocalPlayer;
-				FarmData farm = stage.FarmData;
-				Int2 start = player.CurrentTile.TileId.WorldTile;
-				FarmTile StandOn(int x, int y)
-				{
-					FarmTile tile = farm.GetTile(new FarmTileId(start + new Int2(x, y)));
-					player.Controller.SetPosition(tile.WorldPosition, false);
-					EngineLoop.Step();
-					return tile;
 				}
 				GameController controls = GameControllerManager.Instance.GetPlayerController(PlayerIndex.One);
 				controls.GetBinds((int)CharacterInput.InputActions.Vehicle).SetBind(new GameControllerBind(Controller.Gamepad, GameControllerBind.InputCodeTypes.digitalButton, (int)Buttons.LTrigger));

@@ -12,28 +12,12 @@ namespace Lorrevia.Tests
 {
 	// Jobs 14, 15 and 54 (issue 25): the pause panel that the pad's Start opens on a new local farm leaves the farm and
 	// starts and ends photo mode, by its buttons.
-	public class PauseTests : PadTest
+	public class PauseTests : PadFarmTest
 	{
-		readonly StageScript stage;
-
-		public PauseTests() : base(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE, 5)
-		{
-			Menu();
-			PressAOnTheTitle();
-			stage = PlayNewFarm();
-		}
-
 		// The pad's Start pauses.
 		void Pause()
 		{
 			Press(Pad.SDL_CONTROLLER_BUTTON_START);
-		}
-
-		// A confirmation takes answers half a second after it shows.
-		static void Answer(string button)
-		{
-			EngineLoop.Run(31);
-			Click(button);
 		}
 
 		// Job 14: Leave farm asks first; No keeps the farm playing under the pause, Yes saves it and goes back to the main
@@ -41,7 +25,6 @@ namespace Lorrevia.Tests
 		[Fact]
 		public void LeaveFarmAsksThenSavesTheFarmForContinue()
 		{
-			LocalPlayerScript player = stage.LocalPlayer;
 			FarmTileId tile = new FarmTileId(player.CurrentTile.TileId.WorldTile + new Lorrevia.Utils.Int2(0, 2));
 			player.StartWorking(WorkType.Plow, stage.FarmData.GetTile(tile));
 			PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml.Linq;
+using Logic.Farm;
 using Logic.Mode;
 using Lorrevia.Game.Tasks;
 using Lorrevia.GameUtils.Mode;
@@ -187,6 +188,42 @@ namespace Lorrevia.Tests
 			EngineLoop.Run(30);
 			Press(SDL.SDL_GameControllerButton.SDL_CONTROLLER_BUTTON_A);
 			PlayerRun.RunUntil(() => PanelManager.Instance.CurrentPanel is MainScreen);
+		}
+	}
+
+	// A PadTest on a new local farm, played by the player who signed in on the title with the pad's A.
+	public abstract class PadFarmTest : PadTest
+	{
+		internal readonly StageScript stage;
+		internal readonly LocalPlayerScript player;
+		internal readonly FarmData farm;
+		// The tile of the spawn point, where the player starts.
+		internal readonly Int2 start;
+
+		protected PadFarmTest() : base(SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_XBOXONE, 5)
+		{
+			Menu();
+			PressAOnTheTitle();
+			stage = PlayNewFarm();
+			player = stage.LocalPlayer;
+			farm = stage.FarmData;
+			start = player.CurrentTile.TileId.WorldTile;
+		}
+
+		// A confirmation takes answers half a second after it shows.
+		internal static void Answer(string button)
+		{
+			EngineLoop.Run(31);
+			Click(button);
+		}
+
+		// The player put on the tile (x, y) from the start (near its left edge with edge), and a frame run.
+		internal FarmTile StandOn(int x, int y, bool edge = false)
+		{
+			FarmTile tile = farm.GetTile(new FarmTileId(start + new Int2(x, y)));
+			player.Controller.SetPosition(tile.WorldPosition + (edge ? new Vector3(-0.8f, 0, 0) : Vector3.zero), false);
+			EngineLoop.Step();
+			return tile;
 		}
 	}
 
