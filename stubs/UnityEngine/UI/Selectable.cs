@@ -1,4 +1,7 @@
-// Stand-in for UnityEngine.UI.Selectable (+ Navigation, AnimationTriggers): interactable state, selection through the EventSystem, explicit navigation.
+// Stand-in for UnityEngine.UI.Selectable (+ Navigation, AnimationTriggers): interactable state, selection through the EventSystem,
+// navigation. Layout is not computed, so Automatic, Vertical and Horizontal navigation take the previous (Up, Left) or next
+// (Down, Right) active, interactable Selectable among the same parent's children; Vertical answers only Up/Down, Horizontal
+// only Left/Right, Explicit its set neighbour, None nothing.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -47,11 +50,26 @@ namespace UnityEngine.UI
             EventSystem.current.SetSelectedGameObject(gameObject);
         }
 
-        // Layout is not computed, so only explicit navigation finds a neighbour.
-        public Selectable FindSelectableOnUp() { return navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnUp : null; }
-        public Selectable FindSelectableOnDown() { return navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnDown : null; }
-        public Selectable FindSelectableOnLeft() { return navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnLeft : null; }
-        public Selectable FindSelectableOnRight() { return navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnRight : null; }
+        public Selectable FindSelectableOnUp() { return Find(navigation.selectOnUp, Navigation.Mode.Vertical, -1); }
+        public Selectable FindSelectableOnDown() { return Find(navigation.selectOnDown, Navigation.Mode.Vertical, 1); }
+        public Selectable FindSelectableOnLeft() { return Find(navigation.selectOnLeft, Navigation.Mode.Horizontal, -1); }
+        public Selectable FindSelectableOnRight() { return Find(navigation.selectOnRight, Navigation.Mode.Horizontal, 1); }
+
+        Selectable Find(Selectable explicitNext, Navigation.Mode axis, int step)
+        {
+            if (navigation.mode == Navigation.Mode.Explicit)
+                return explicitNext;
+            Transform parent = transform.parent;
+            if ((navigation.mode != Navigation.Mode.Automatic && navigation.mode != axis) || parent == null)
+                return null;
+            for (int i = transform.GetSiblingIndex() + step; i >= 0 && i < parent.childCount; i += step)
+            {
+                Selectable next = parent.GetChild(i).GetComponent<Selectable>();
+                if (next != null && next.IsActive() && next.IsInteractable())
+                    return next;
+            }
+            return null;
+        }
 
         public virtual void OnMove(AxisEventData eventData)
         {
