@@ -28,6 +28,27 @@ namespace Lorrevia.Tests
 			EngineLoop.Step();
 		}
 
+		// The menus by keys: Down moves from the start button (New farm, with no farm yet) to Farms, whose screen Return
+		// opens and Escape leaves; on the farm list, Create's prompt takes the typed name, and Return makes the farm.
+		[Fact]
+		public void KeysMoveThroughTheMenusAndNameANewFarm()
+		{
+			Press(KeyCode.DownArrow);
+			Press(KeyCode.Return);
+			Top<FarmListScreen>();
+			Press(KeyCode.Escape);
+			Top<MainScreen>();
+
+			Press(KeyCode.Return);
+			Click("Create");
+			EngineLoop.Run(2);
+			InputStandIn.Type("Meadow");
+			Press(KeyCode.Return);
+			WaitForStorage();
+			Top<FarmListScreen>();
+			Assert.EndsWith("Meadow", Assert.Single(FarmManager.Instance.Farms).Name);
+		}
+
 		// The remap dialog, opened from the Controls screen, takes the key let go (its OnGUI key event); the player on the
 		// stage then opens the quest log with that key, and no longer with the old one.
 		[Fact]
