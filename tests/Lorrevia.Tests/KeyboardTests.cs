@@ -29,7 +29,8 @@ namespace Lorrevia.Tests
 		}
 
 		// The menus by keys: Down moves from the start button (New farm, with no farm yet) to Farms, whose screen Return
-		// opens and Escape leaves; on the farm list, Create's prompt takes the typed name, and Return makes the farm.
+		// opens and Escape leaves; on the farm list, Return presses Create (its start selection), whose prompt takes the
+		// typed name in place of the offered one, and Return makes the farm.
 		[Fact]
 		public void KeysMoveThroughTheMenusAndNameANewFarm()
 		{
@@ -40,13 +41,13 @@ namespace Lorrevia.Tests
 			Top<MainScreen>();
 
 			Press(KeyCode.Return);
-			Click("Create");
+			Press(KeyCode.Return);
 			EngineLoop.Run(2);
 			InputStandIn.Type("Meadow");
 			Press(KeyCode.Return);
 			WaitForStorage();
 			Top<FarmListScreen>();
-			Assert.EndsWith("Meadow", Assert.Single(FarmManager.Instance.Farms).Name);
+			Assert.Equal("Meadow", Assert.Single(FarmManager.Instance.Farms).Name);
 		}
 
 		// The remap dialog, opened from the Controls screen, takes the key let go (its OnGUI key event); the player on the

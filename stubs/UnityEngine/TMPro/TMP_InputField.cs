@@ -1,6 +1,7 @@
 // Stand-in for TextMesh Pro's TMP_InputField: holds the text (a change invokes onValueChanged); select, deselect and submit events
 // reach onSelect, onDeselect and onSubmit. While it is selected and interactable, the text typed on the keyboard
-// (Input.inputString) is added to it; there is no other editing.
+// (Input.inputString) is added to it, the first typing after a select replacing the whole text, as a field that selects
+// all on focus does; there is no other editing.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -17,6 +18,7 @@ namespace TMPro
         public class SelectionEvent : UnityEvent<string> { }
 
         private string m_Text = string.Empty;
+        private bool m_AllSelected;
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
@@ -39,13 +41,16 @@ namespace TMPro
             }
         }
 
-        public void OnSelect(BaseEventData eventData) { onSelect.Invoke(m_Text); }
+        public void OnSelect(BaseEventData eventData) { m_AllSelected = true; onSelect.Invoke(m_Text); }
         public void OnDeselect(BaseEventData eventData) { onDeselect.Invoke(m_Text); }
 
         public void OnUpdateSelected(BaseEventData eventData)
         {
-            if (IsActive() && IsInteractable())
-                text += UnityEngine.Input.inputString;
+            string typed = UnityEngine.Input.inputString;
+            if (!IsActive() || !IsInteractable() || typed.Length == 0)
+                return;
+            text = m_AllSelected ? typed : m_Text + typed;
+            m_AllSelected = false;
         }
 
         public void OnSubmit(BaseEventData eventData)
