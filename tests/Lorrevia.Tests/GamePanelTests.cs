@@ -99,12 +99,15 @@ namespace Lorrevia.Tests
 			Assert.True(player.Controller.EnableInput);
 		}
 
-		// Job 52: Clear contents in the farm settings asks twice; after two Yes the player's building is gone and its price
-		// refunded. A No leaves the farm as it was.
+		// Job 52: Clear contents in the farm settings asks twice; after two Yes the player's building and fence (with its
+		// view) are gone and their prices refunded. A No leaves the farm as it was.
 		[Fact]
 		public void ClearContentsEmptiesTheFarmAfterTwoYes()
 		{
 			Building silo = Place<Building>("BuildingSilo", -4, 4);
+			FenceDefinition wood = ShopManager.GetFarmItem<FenceDefinition>("FenceWood");
+			Assert.True(farm.Work(player, true, farm.GetTile(new FarmTileId(start + new Int2(2, 5))), WorkType.Place, out FailedActionReason reason, wood, BorderHelper.EncodeBorderFlip(Border.Left, false)), reason.ToString());
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<FarmFenceView>());
 			long coins = farm.Money.Coins;
 			Press(Pad.SDL_CONTROLLER_BUTTON_START);
 			Click("FarmSettings");
@@ -117,7 +120,8 @@ namespace Lorrevia.Tests
 			Answer("Yes");
 			Top<FarmSettingsScreen>();
 			Assert.DoesNotContain(silo, farm.Buildings);
-			Assert.Equal(coins + silo.Definition.Price.Coins, farm.Money.Coins);
+			Assert.Empty(UnityEngine.Object.FindObjectsOfType<FarmFenceView>());
+			Assert.Equal(coins + silo.Definition.Price.Coins + wood.Price.Coins, farm.Money.Coins);
 		}
 
 		// Job 75: the farm settings' welcome message screen (its button shows on an online farm) fills a line from the

@@ -70,40 +70,14 @@ namespace Lorrevia.Tests
 			Assert.Equal(coins + moved.Definition.RecycleMoney.Coins, farm.Money.Coins);
 		}
 
-		// Clear contents in the farm settings (two Yes) empties a farm with a fence: the fence and the flower go, with their
-		// views, and both are refunded.
-		[Fact]
-		public void FarmWithAFenceIsEmptiedFromTheFarmSettings()
-		{
-			FarmFence fence = Fence(-3, 3);
-			FarmTile flower = farm.GetTile(new FarmTileId(start + new Int2(2, 5)));
-			Assert.True(farm.Work(player, true, flower, WorkType.Place, out FailedActionReason reason, ShopManager.GetFarmItem<FlowerDefinition>("FlowerTulip"), 0), reason.ToString());
-			long coins = farm.Money.Coins;
-			Press(Pad.SDL_CONTROLLER_BUTTON_START);
-			Click("FarmSettings");
-			Click("ClearContents");
-			EngineLoop.Run(31);
-			Click("Yes");
-			EngineLoop.Run(31);
-			Click("Yes");
-			Top<FarmSettingsScreen>();
-			Assert.Empty(Fences());
-			Assert.True(flower.IsEmpty);
-			Assert.Equal(coins + fence.Definition.Price.Coins + ShopManager.GetFarmItem<FlowerDefinition>("FlowerTulip").Price.Coins, farm.Money.Coins);
-		}
-
-		// The broccoli planted with A fades in as it grows: its renderer's alpha follows the crop's growth.
+		// A broccoli fades in as it grows: its renderer's alpha follows the crop's growth.
 		[Fact]
 		public void CropViewFollowsTheCropsGrowth()
 		{
-			FarmTile tile = StandOn(0, 2);
-			Press(Pad.SDL_CONTROLLER_BUTTON_A);
-			Work();
-			Press(Pad.SDL_CONTROLLER_BUTTON_A);
-			Top<FarmShopHud>().transform.Find("Items/Content").GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
-			EngineLoop.Run(3);
-			Press(Pad.SDL_CONTROLLER_BUTTON_A);
-			Work();
+			FarmTile tile = farm.GetTile(new FarmTileId(start + new Int2(0, 2)));
+			Assert.True(farm.Work(player, true, tile, WorkType.Plow, out FailedActionReason reason), reason.ToString());
+			Assert.True(farm.Work(player, true, tile, WorkType.Place, out reason, ShopManager.GetFarmItem<CropDefinition>("CropBroccoli"), 0), reason.ToString());
+			EngineLoop.Step();
 			FarmCrop crop = Assert.IsType<FarmCrop>(tile.Contents);
 			FarmCropView view = Assert.Single(Object.FindObjectsOfType<FarmCropView>());
 			Assert.Equal(0.5f, Alpha(view), 3);

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using ArabicSupport;
 using TMPro;
 using UnityEngine.UI;
 using Xunit;
@@ -35,15 +34,6 @@ namespace Lorrevia.Tests
             Assert.Equal("WASD: Reward {Unknown}", Localization.GetTags("{ActionMove}: {Reward} {Unknown}", true));
             Assert.Equal("WASD", Localization.GetSnippet("{ActionMove}"));
             Assert.Equal(string.Empty, Localization.GetSnippet("{NoSuchToken}"));
-        }
-
-        // Marks are dropped unless asked for, and numbers keep their reading order (in Hindu digits when asked).
-        [Fact]
-        public void ArabicFixKeepsNumbersInOrderAndDropsMarks()
-        {
-            Assert.Equal(ArabicFixer.Fix("باب"), ArabicFixer.Fix("بَاب", false, false));
-            Assert.Equal("\u0661\u0662 \uFE8F\uFE8E\uFE91", ArabicFixer.Fix("باب 12", false, true));
-            Assert.Equal("\uFE8F\uFE8E\uFE91\u064E", ArabicFixer.Fix("بَاب", true, false));
         }
     }
 

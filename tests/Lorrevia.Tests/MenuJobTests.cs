@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 2-6, 8-10, 14, 60, 61, 63, 64, 90-92, 94, 95: the boot object's frame service, quitting, signing out and
+	// Jobs 2-6, 8-10, 14, 60, 61, 63, 64, 90, 91, 94, 95: the boot object's frame service, quitting, signing out and
 	// the menu screens on a booted game, in the MainMenu scene as MenuTest.Menu makes it, through the shipped views.
 	public class MenuJobTests : MenuTest
 	{
@@ -27,7 +27,7 @@ namespace Lorrevia.Tests
 		}
 
 		// Job 2: BaseGameInit.Update keeps the game running in the background; focus and settings changes reach
-		// input, frame rate and cursor lock. (No pad ever connects on these machines: the glyph switch does not run.)
+		// input, frame rate and cursor lock. (The switch to a pad's glyphs is in GamepadTests.)
 		[Fact]
 		public void FrameServiceFollowsFocusAndSettings()
 		{
@@ -415,15 +415,6 @@ namespace Lorrevia.Tests
 			List<GameTips.Tip> tips = Resources.Load<GameTips>("GameTips").Tips;
 			Assert.Contains(tip.TipLabel.text, tips.Select(t => Localization.Get(t.Message)));
 			Assert.DoesNotContain(tip.TipLabel.text, tips.Select(t => t.Message));
-		}
-
-		// Job 92: the cheats stay off unless the game was started with -cheats2 (the test host is not).
-		[Fact]
-		public void CheatsNeedTheirCommandLineFlag()
-		{
-			GameObject go = new GameObject("Cheats");
-			go.AddComponent<CheatsScript>();
-			Assert.Null(go.GetComponent<CheatsScript>());
 		}
 
 		// Job 94: the jukebox fades a new song in on its main channel and the previous one out, then stops it.

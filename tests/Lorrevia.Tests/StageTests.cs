@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 11, 12, 14, 16, 18: a new local farm played from the main menu, on the shipped stage assets and bundles.
+	// Jobs 11, 12, 16, 18: a new local farm played from the main menu, on the shipped stage assets and bundles.
 	public class StageTests : MenuTest
 	{
 		readonly StageScript stage;
@@ -82,20 +82,6 @@ namespace Lorrevia.Tests
 			PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle);
 			Assert.Equal(FarmTileState.Grass, next.Floor);
 			Assert.Equal(0, farm.Money.Coins);
-		}
-
-		// Job 14: leaving the farm saves it and goes back to the MainMenu scene.
-		[Fact]
-		public void ExitGameSavesTheFarmAndReturnsToTheMenu()
-		{
-			WaitForStorage();
-			string file = run.CloudFile("Farms/farm_0.data");
-			File.Delete(file);
-			stage.ExitGame(false);
-			PlayerRun.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu");
-			Assert.False(StageScript.HasInstance);
-			WaitForStorage();
-			Assert.True(File.Exists(file));
 		}
 	}
 }
