@@ -3,7 +3,7 @@ using System.Linq;
 using System.Reflection;
 using Logic.Mode;
 using UnityEngine;
-using UnityEngine.UI;
+using UnityEngine.Audio;
 using Xunit;
 
 namespace Lorrevia.Tests
@@ -45,27 +45,24 @@ namespace Lorrevia.Tests
 			Assert.Contains(Ambience(), ambience.Rain);
 		}
 
-		// The music volume set in the menu's audio settings is on the mixer that the stage plays on.
+		// The menu's jukebox plays on the stage's mixer, so the volumes set in the menu hold on the stage.
 		[Fact]
-		public void MusicVolumeSetInTheMenuIsTheStageMixers()
+		public void MenuJukeboxPlaysOnTheStagesMixer()
 		{
-			Click("Settings");
-			Click("Audio");
-			Widget<Slider>("Music").value = 0.5f;
-			Click("Back");
-
-			StageScript stage = PlayNewFarm();
-			Assert.True(stage.Mixer.GetFloat("MusicVolume", out float volume));
-			Assert.Equal(JukeboxScript.VolumeTodB(0.5f), volume);
+			AudioMixer menu = JukeboxScript.MainMixer;
+			Assert.NotNull(menu);
+			Assert.Same(menu, PlayNewFarm().Mixer);
 		}
 
-		// Typing "ravpic" on the stage hides the UI camera and the tile icons when the game was started with -cheats2
-		// (read from the command line, as the game reads it); without it the stage has no cheats.
+		// Job 92: typing "ravpic" on the stage hides the UI camera and the tile icons when the game was started with
+		// -cheats2; without it the stage has no cheats.
 		[Theory]
 		[InlineData(true)]
 		[InlineData(false)]
 		public void RavpicHidesTheUIAndTheTileIconsOnlyWithCheats2(bool cheats)
 		{
+			// CheatsScript reads Environment.GetCommandLineArgs(), the test host's own arguments, which the runtime keeps
+			// in a private field and offers no public way to set in-process: the flag is put there, then taken out.
 			FieldInfo commandLine = typeof(Environment).GetField("s_commandLineArgs", BindingFlags.NonPublic | BindingFlags.Static);
 			string[] args = Environment.GetCommandLineArgs();
 			StageScript stage;

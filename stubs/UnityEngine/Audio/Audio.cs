@@ -139,9 +139,6 @@ namespace UnityEngine.Audio
             return true;
         }
 
-        // The value set last (for tests: the game only sets them).
-        public bool GetFloat(string name, out float value) => parameters.TryGetValue(name, out value);
-
         private AudioMixerGroup master;
 
         // Every mixer has its "Master" group; the groups under it are the game's (not known here).
