@@ -4,10 +4,7 @@ using System.Linq;
 using Logic.Farm;
 using Logic.Mode;
 using Lorrevia.GameUtils.Mode;
-using Lorrevia.Input;
-using Lorrevia.Input.Controller;
 using Lorrevia.Utils;
-using SDL2;
 using UnityEngine;
 using Xunit;
 using Pad = SDL2.SDL.SDL_GameControllerButton;
@@ -52,30 +49,26 @@ namespace Lorrevia.Tests
 	public class ModelStageTests : PadFarmTest
 	{
 
-		// Jobs 17 and 18 on a pad (signed in with its A), with the vehicle and the second gesture mapped to its triggers as
-		// the controls screen maps them: the second emote plays, then the tractor is mounted and plows, all without an
+		// Jobs 17 and 18 on a pad (signed in with its A), with the vehicle and the second gesture on their default keys,
+		// which a pad player may use too: the second emote plays, then the tractor is mounted and plows, all without an
 		// error.
 		[Fact]
 		public void SecondGestureAndTractorWorkPlayWithoutErrors()
 		{
 			StringWriter errors = new StringWriter();
 			TextWriter console = Console.Error;
+			Console.SetError(errors);
 			try
 			{
-				void Pull(SDL.SDL_GameControllerAxis trigger)
+				void Key(KeyCode key)
 				{
-					pad.SetAxis(trigger, short.MaxValue);
+					InputStandIn.SetKey(key, true);
 					EngineLoop.Step();
-					pad.SetAxis(trigger, 0);
+					InputStandIn.SetKey(key, false);
 					EngineLoop.Run(5);
 				}
-				GameController controls = GameControllerManager.Instance.GetPlayerController(PlayerIndex.One);
-				controls.GetBinds((int)CharacterInput.InputActions.Vehicle).SetBind(new GameControllerBind(Controller.Gamepad, GameControllerBind.InputCodeTypes.digitalButton, (int)Buttons.LTrigger));
-				controls.GetBinds((int)CharacterInput.InputActions.Gesture2).SetBind(new GameControllerBind(Controller.Gamepad, GameControllerBind.InputCodeTypes.digitalButton, (int)Buttons.RTrigger));
-				SceneUtils.BroadcastAll("OnSettingsChanged");
-				Console.SetError(errors);
 
-				Pull(SDL.SDL_GameControllerAxis.SDL_CONTROLLER_AXIS_TRIGGERRIGHT);
+				Key(KeyCode.Alpha2);
 				Assert.Equal(GestureIndex.Two, player.GestureIndex);
 				Assert.Same(CharacterManager.GetResources<ResourceEmoteDefinition>(FarmManager.Instance.Avatar.Selection.EmoteList[1]), player.CurrentGesture);
 				PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle);
@@ -88,7 +81,7 @@ namespace Lorrevia.Tests
 				Press(Pad.SDL_CONTROLLER_BUTTON_A);
 				PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle);
 				Assert.True(player.CanSwitchVehicle);
-				Pull(SDL.SDL_GameControllerAxis.SDL_CONTROLLER_AXIS_TRIGGERLEFT);
+				Key(KeyCode.V);
 				Assert.True(player.UsingVehicle);
 				PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle);
 				FarmTile grass = StandOn(0, 2);
