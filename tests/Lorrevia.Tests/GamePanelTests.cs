@@ -12,6 +12,7 @@ using SDL2;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
 using Xunit;
 using Button = UnityEngine.UI.Button;
@@ -72,8 +73,9 @@ namespace Lorrevia.Tests
 			Assert.Equal("ActionPlow", Panel.transform.Find("Actions/Main/Icon").GetComponent<Image>().sprite.name);
 		}
 
-		// Job 15: Start pauses the player under the Pause panel, which opens the settings and the farm settings (an offline
-		// farm offers only the clearing of its contents); Resume lets the player go again.
+		// Job 15: Start pauses the player under the Pause panel, which opens the settings (the anti-aliasing applied there
+		// reaches the stage camera's effects) and the farm settings (an offline farm offers only the clearing of its
+		// contents); Resume lets the player go again.
 		[Fact]
 		public void StartPausesThePlayerAndResumeLetsThemGo()
 		{
@@ -85,6 +87,11 @@ namespace Lorrevia.Tests
 
 			Click("Settings");
 			Top<SettingsScreen>();
+			Click("VideoAdvanced");
+			Widget<MilkUISelector>("Antialiasing").Value = (int)Config.AntiAliasQuality.High;
+			Click("Apply");
+			Assert.Equal(PostProcessLayer.Antialiasing.TemporalAntialiasing, player.Controller.ThirdPersonCamera.GetComponent<PostProcessLayer>().antialiasingMode);
+			Click("Back");
 			Click("Back");
 			Click("FarmSettings");
 			Top<FarmSettingsScreen>();
