@@ -79,7 +79,9 @@ public class ChatFilter : MonoBehaviour, MilkUIChatFilter
         }
     }
 
-    // The local player is busy chatting while the chat's input is selected.
+    /// <summary>
+    /// The local player is busy chatting while the chat's input is selected.
+    /// </summary>
     private void ChatSelected(bool selected)
     {
         LocalPlayerScript player = StageScript.Instance.LocalPlayer;

@@ -486,7 +486,7 @@ public class LocalPlayerScript : PlayerScript
 			}
 			else if (input.TextChat && StageScript.Instance.IsOnline)
 			{
-				((MilkUIChat)FindObjectOfType(typeof(MilkUIChat))).Click();
+				(FindObjectOfType(typeof(MilkUIChat)) as MilkUIChat).Click();
 			}
 			else if (input.Pause)
 			{

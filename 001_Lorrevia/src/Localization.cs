@@ -214,7 +214,18 @@ public static class Localization
 			for (int c = 0; c < row.Length; c++)
 			{
 				string text = c + 1 < cells.Length ? cells[c + 1].Replace("\\n", "\n") : "";
-				row[c] = text.Length == 0 ? row[0] : ArabicScript(languages[c]) ? ArabicSupport.ArabicFixer.Fix(text) : text;
+				if (text.Length == 0)
+				{
+					row[c] = row[0];
+				}
+				else if (ArabicScript(languages[c]))
+				{
+					row[c] = ArabicSupport.ArabicFixer.Fix(text);
+				}
+				else
+				{
+					row[c] = text;
+				}
 			}
 			table[cells[0]] = row;
 		}
