@@ -56,7 +56,7 @@ class FarmCropView : FarmTileContentsView
 
 		base.Init(tileView, content);
 
-		this.cropRenderer = GetComponentInChildren<MeshRenderer>();
+		this.cropRenderer = GetComponentInChildren<MeshRenderer>(true);
 
 		crop.OnHarvest += Crop_OnHarvest;
 

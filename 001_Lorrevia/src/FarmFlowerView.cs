@@ -46,7 +46,7 @@ class FarmFlowerView : FarmTileContentsView
 
 		base.Init(tileView, content);
 
-		this.cropRenderer = GetComponentInChildren<MeshRenderer>();
+		this.cropRenderer = GetComponentInChildren<MeshRenderer>(true);
 
 		flower.OnHarvest += Crop_OnHarvest;
 

@@ -68,7 +68,7 @@ class TreeView : FarmTileContentsView
         base.Init(tileView, content);
         tree.OnHarvest += Tree_OnHarvest;
         tree.OnStateChange += Tree_OnStateChange;
-        treeRenderer = GetComponentInChildren<MeshRenderer>();
+        treeRenderer = GetComponentInChildren<MeshRenderer>(true);
 
         // Applies the current state at once instead of waiting for the next coroutine tick.
         Tree_OnStateChange(tree.State);

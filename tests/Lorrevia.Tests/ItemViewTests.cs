@@ -114,8 +114,8 @@ namespace Lorrevia.Tests
 			Assert.Equal(Mathf.Lerp(0.5f, 1f, crop.GrowthProgress), Alpha(view), 3);
 		}
 
-		// The alpha of the albedo colour that the crop's view puts in its renderer's property block.
-		static float Alpha(FarmCropView view)
+		// The alpha of the albedo colour that a crop's, flower's or tree's view puts in its renderer's property block.
+		internal static float Alpha(Component view)
 		{
 			MaterialPropertyBlock block = new MaterialPropertyBlock();
 			view.GetComponentInChildren<MeshRenderer>().GetPropertyBlock(block);

@@ -1,6 +1,9 @@
+using System.IO;
 using Logic.Farm;
+using Logic.Farm.Contents;
 using Logic.Mode;
 using Lorrevia.GameUtils.Mode;
+using Lorrevia.Utils;
 using SDL2;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -21,13 +24,17 @@ namespace Lorrevia.Tests
 		}
 
 		// Job 14: Leave farm asks first; No keeps the farm playing under the pause, Yes saves it and goes back to the main
-		// menu, whose Continue plays it again with the change made before leaving.
+		// menu, whose Continue plays it again with the changes made before leaving: the plowed tile's crop, a tree and a
+		// flower, whose views show their growth, nothing logged.
 		[Fact]
 		public void LeaveFarmAsksThenSavesTheFarmForContinue()
 		{
 			FarmTileId tile = new FarmTileId(player.CurrentTile.TileId.WorldTile + new Lorrevia.Utils.Int2(0, 2));
 			player.StartWorking(WorkType.Plow, stage.FarmData.GetTile(tile));
 			PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle);
+			foreach ((FarmTileId at, string item) in new[] { (tile, "CropBroccoli"), (new FarmTileId(start + new Int2(2, 0)), "TreeApple"), (new FarmTileId(start + new Int2(2, 5)), "FlowerTulip") })
+				Assert.True(farm.Work(player, true, farm.GetTile(at), WorkType.Place, out FailedActionReason reason, ShopManager.GetFarmItem<FarmItemDefinition>(item), 0), reason.ToString());
+			farm.Tick(100);
 
 			Pause();
 			Click("LeaveFarm");
@@ -43,8 +50,27 @@ namespace Lorrevia.Tests
 			Assert.False(StageScript.HasInstance);
 			WaitForStorage();
 
-			StageScript again = PlayStage(() => Click("Resume"));
+			StringWriter errors = new StringWriter();
+			TextWriter console = System.Console.Error;
+			System.Console.SetError(errors);
+			StageScript again;
+			try
+			{
+				again = PlayStage(() => Click("Resume"));
+				EngineLoop.Run(61);
+			}
+			finally
+			{
+				System.Console.SetError(console);
+			}
+			Assert.Equal("", errors.ToString());
 			Assert.Equal(FarmTileState.Plow, again.FarmData.GetTile(tile).Floor);
+			FarmCropView crop = Assert.Single(Object.FindObjectsOfType<FarmCropView>());
+			Assert.Equal(Mathf.Lerp(0.5f, 1f, ((FarmCrop)crop.Content).GrowthProgress), ItemViewTests.Alpha(crop), 3);
+			FarmFlowerView flower = Assert.Single(Object.FindObjectsOfType<FarmFlowerView>());
+			Assert.Equal(Mathf.Lerp(0.5f, 1f, ((FarmFlower)flower.Content).GrowthProgress), ItemViewTests.Alpha(flower), 3);
+			TreeView tree = Assert.Single(Object.FindObjectsOfType<TreeView>());
+			Assert.Equal(1f - ((FarmTree)tree.Content).TimeUntilNextFruit / 480f, ItemViewTests.Alpha(tree), 3);
 		}
 
 		// Job 54: Photo mode closes the pause and turns the third-person camera off; paused again, the panel offers to end
