@@ -143,6 +143,10 @@ public partial class PhotoMode : MonoBehaviour
                     this.autoDisabler.MaxActivationsPerFrame = this.baseActivationsPerFrame;
                 }
             }
+            if (PanelManager.Instance != null)
+            {
+                PanelManager.Instance.UICamera.enabled = true;
+            }
             bool flag9 = InputManager.Instance != null;
             if (flag9)
             {
@@ -160,6 +164,7 @@ public partial class PhotoMode : MonoBehaviour
             if (this.inputGroup.IsPressed(6))
             {
                 this.showHUD = !this.showHUD;
+                PanelManager.Instance.UICamera.enabled = this.showHUD;
             }
 
             Vector2 vector = this.inputGroup.GetAxis2Value(0);
@@ -280,6 +285,7 @@ public partial class PhotoMode : MonoBehaviour
                 // frame plus 50 ms, so the shot is rendered with them.
                 QualitySettings.SetQualityLevel(4, true);
                 this.showHUD = false;
+                PanelManager.Instance.UICamera.enabled = false;
                 yield return null;
                 yield return new WaitForSecondsRealtime(0.05f);
                 string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/" + Application.productName + "/";
@@ -308,6 +314,7 @@ public partial class PhotoMode : MonoBehaviour
                 QualitySettings.SetQualityLevel(qualityLevel, true);
                 yield return null;
                 this.showHUD = previousShowHUD;
+                PanelManager.Instance.UICamera.enabled = this.showHUD;
             }
         }
     }

@@ -73,12 +73,14 @@ namespace Lorrevia.Tests
 			Assert.Equal(1f - ((FarmTree)tree.Content).TimeUntilNextFruit / 480f, ItemViewTests.Alpha(tree), 3);
 		}
 
-		// Job 54: Photo mode closes the pause and turns the third-person camera off; paused again, the panel offers to end
-		// it, which gives the camera back.
+		// Job 54: Photo mode closes the pause and turns the third-person camera off, and A hides and shows the UI (the
+		// player stands in a locked chunk, where their own A does nothing); paused again, the panel offers to end it,
+		// which gives the camera and the UI back.
 		[Fact]
 		public void PhotoModeStartsAndEndsFromThePause()
 		{
 			MilkThirdPersonCamera camera = stage.LocalPlayer.Controller.ThirdPersonCamera;
+			StandOn(0, 10);
 			Pause();
 			Assert.Null(Widget<Button>("EndPhotoMode"));
 			Click("PhotoMode");
@@ -86,6 +88,11 @@ namespace Lorrevia.Tests
 			Assert.Equal("UI/Game/GameHud", PanelManager.Instance.CurrentPanel.name);
 			Assert.True(stage.PhotoMode);
 			Assert.False(camera.enabled);
+			foreach (bool shown in new[] { false, true, false })
+			{
+				Press(Pad.SDL_CONTROLLER_BUTTON_A);
+				Assert.Equal(shown, PanelManager.Instance.UICamera.enabled);
+			}
 
 			Pause();
 			Assert.Null(Widget<Button>("PhotoMode"));
@@ -93,6 +100,7 @@ namespace Lorrevia.Tests
 			EngineLoop.Step();
 			Assert.False(stage.PhotoMode);
 			Assert.True(camera.enabled);
+			Assert.True(PanelManager.Instance.UICamera.enabled);
 			Assert.False(stage.LocalPlayer.IsBusy);
 		}
 	}
