@@ -56,13 +56,14 @@ namespace Lorrevia.Tests
 			Assert.False(copy.GetTile(Tile(6, 12).TileId).Irrigated);
 		}
 
-		// Job 26: a feeder next to a pen fills it with grain for the pen's feed price; the animals then get ready.
+		// Job 26: a feeder next to a pen fills it with grain for the pen's feed price, then waits its interval; the animals
+		// then get ready.
 		[Fact]
 		public void FeederFillsTheNextPenWithGrain()
 		{
 			AnimalDefinition chicken = Item<AnimalDefinition>("AnimalChicken");
 			Assert.True(Do(WorkType.Place, Tile(10, 3), chicken));
-			Place("BuildingFeeder", Tile(11, 3));
+			Building feeder = Place("BuildingFeeder", Tile(11, 3));
 			Assert.False(Do(WorkType.Harvest, Tile(11, 3)));
 			Assert.Equal(FailedActionReason.NotEnoughResources, reason);
 			farm.EarnResources(new FarmResource(FarmResourceType.Cereal, 5));
@@ -71,6 +72,7 @@ namespace Lorrevia.Tests
 			// Two loads for the one tile: twice the feed money, and half a grain per load, rounded up.
 			Assert.Equal(coins - 2 * 20, farm.Money.Coins);
 			Assert.Equal(4, farm.GetResource(FarmResourceType.Cereal).Amount);
+			Assert.Equal(Building.BuildingState.Waiting, feeder.State);
 			farm.Tick(chicken.HarvestInterval);
 			Assert.True(Do(WorkType.Harvest, Tile(10, 3)));
 			Assert.Equal(1, farm.GetResource(FarmResourceType.Egg).Amount);
