@@ -45,7 +45,7 @@ namespace Lorrevia.Tests
 			Assert.Contains(Ambience(), ambience.Rain);
 		}
 
-		// The music volume set in the menu's audio settings is on the mixer that the stage plays on.
+		// The music volume set in the menu's audio settings is on the mixer that the stage, and its radio, play on.
 		[Fact]
 		public void MusicVolumeSetInTheMenuIsTheStageMixers()
 		{
@@ -57,6 +57,7 @@ namespace Lorrevia.Tests
 			StageScript stage = PlayNewFarm();
 			Assert.True(stage.Mixer.GetFloat("MusicVolume", out float volume));
 			Assert.Equal(JukeboxScript.VolumeTodB(0.5f), volume);
+			Assert.Same(stage.Mixer, stage.GetComponentInChildren<MusicScript>().GetComponent<AudioSource>().outputAudioMixerGroup.audioMixer);
 		}
 
 		// Typing "ravpic" on the stage hides the UI camera and the tile icons when the game was started with -cheats2
