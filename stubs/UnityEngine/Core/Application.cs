@@ -123,8 +123,8 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        static int level = 5;
-        public static string[] names { get; } = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
+        static int level = 4;
+        public static string[] names { get; } = { "Very Low", "Low", "Medium", "High", "Very High" };
         public static float lodBias { get; set; } = 1f;
         public static int vSyncCount { get; set; } = 1;
         public static int GetQualityLevel() { return level; }
