@@ -45,13 +45,16 @@ namespace Lorrevia.Tests
 			Assert.Contains(Ambience(), ambience.Rain);
 		}
 
-		// The menu's jukebox plays on the stage's mixer, so the volumes set in the menu hold on the stage.
+		// The menu's jukebox plays on the stage's mixer, so the volumes set in the menu hold on the stage, and the stage's
+		// radio plays on it too.
 		[Fact]
 		public void MenuJukeboxPlaysOnTheStagesMixer()
 		{
 			AudioMixer menu = JukeboxScript.MainMixer;
 			Assert.NotNull(menu);
-			Assert.Same(menu, PlayNewFarm().Mixer);
+			StageScript stage = PlayNewFarm();
+			Assert.Same(menu, stage.Mixer);
+			Assert.Same(menu, stage.GetComponentInChildren<MusicScript>().GetComponent<AudioSource>().outputAudioMixerGroup.audioMixer);
 		}
 
 		// Job 92: typing "ravpic" on the stage hides the UI camera and the tile icons when the game was started with
