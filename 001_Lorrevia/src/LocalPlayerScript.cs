@@ -401,11 +401,22 @@ public class LocalPlayerScript : PlayerScript
 
 	protected override void Update()
 	{
+		// Photo mode reads its own inputs and poses the player: the player's own only open the pause
+		// that ends it.
+		bool photoMode = StageScript.Instance.PhotoMode;
 		switch (base.State)
 		{
 		case PlayerState.Idle:
 			if (isBusy)
 			{
+				break;
+			}
+			if (photoMode)
+			{
+				if (input.Pause)
+				{
+					Pause();
+				}
 				break;
 			}
 			UpdateTiles();
@@ -524,14 +535,14 @@ public class LocalPlayerScript : PlayerScript
 			{
 				// A gesture is left by moving the stick after 0.3 s, or by pressing interact or
 				// cancel. It ends only if it has no looping middle animation.
-				if ((Time.time - animationStartTime > 0.3f && input.Movement.magnitude > 0.5f) || input.Interact || input.Cancel)
+				if (!photoMode && ((Time.time - animationStartTime > 0.3f && input.Movement.magnitude > 0.5f) || input.Interact || input.Cancel))
 				{
 					if (CurrentGesture.MiddleAnim.FrameCount <= 0)
 					{
 						EndGesture();
 					}
 				}
-				else if (input.QuestLog)
+				else if (!photoMode && input.QuestLog)
 				{
 					QuestLog();
 				}
@@ -542,8 +553,8 @@ public class LocalPlayerScript : PlayerScript
 			}
 			break;
 		}
-		// Movement input is only live when the player is idle and no panel is open.
-		controller.EnableInput = base.State == PlayerState.Idle && !isBusy;
+		// Movement input is only live when the player is idle, no panel is open and no photo is posed.
+		controller.EnableInput = base.State == PlayerState.Idle && !isBusy && !photoMode;
 		// Distance counts horizontal movement only. Teleports reset previousPosition so the jump
 		// is not counted.
 		walkDistance += GameMath._XZ(base.transform.position - previousPosition).magnitude;

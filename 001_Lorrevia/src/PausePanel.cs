@@ -5,6 +5,7 @@ using UnityEngine.UI;
 /// <summary>
 /// The in-game pause menu (UI/Game/Pause, pushed by LocalPlayerScript.Pause). Back resumes the
 /// player; it leaves the farm after a confirmation, and starts photo mode or, while it runs, ends it.
+/// Opened in photo mode, it shows over a hidden UI, and resuming puts the UI back as ShowHUD says.
 /// </summary>
 public class PausePanel : MilkPanel
 {
@@ -13,6 +14,7 @@ public class PausePanel : MilkPanel
 		bool photoMode = StageScript.Instance.PhotoMode;
 		gameObject.GetComponentInChildWithSuffix<Button>("PhotoMode").gameObject.SetActive(!photoMode);
 		gameObject.GetComponentInChildWithSuffix<Button>("EndPhotoMode").gameObject.SetActive(photoMode);
+		PanelManager.Instance.UICamera.enabled |= photoMode;
 		base.Awake();
 	}
 
@@ -20,6 +22,10 @@ public class PausePanel : MilkPanel
 	{
 		base.ActionBack();
 		StageScript.Instance.Resume();
+		if (StageScript.Instance.PhotoMode)
+		{
+			PanelManager.Instance.UICamera.enabled = StageScript.Instance.PhotoModeBehaviour.ShowHUD;
+		}
 	}
 
 	public void ActionLeaveFarm()

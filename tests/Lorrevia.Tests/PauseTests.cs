@@ -73,14 +73,16 @@ namespace Lorrevia.Tests
 			Assert.Equal(1f - ((FarmTree)tree.Content).TimeUntilNextFruit / 480f, ItemViewTests.Alpha(tree), 3);
 		}
 
-		// Job 54: Photo mode closes the pause and turns the third-person camera off, and A hides and shows the UI (the
-		// player stands in a locked chunk, where their own A does nothing); paused again, the panel offers to end it,
-		// which gives the camera and the UI back.
+		// Job 54: Photo mode closes the pause and turns the third-person camera off. On a plain tile, A hides and shows the
+		// UI and does none of the player's own actions (no shop, the tile unchanged), and the left stick moves the camera,
+		// not the player; Start with the UI hidden opens a pause that shows, which offers to end photo mode and gives the
+		// camera and the UI back.
 		[Fact]
 		public void PhotoModeStartsAndEndsFromThePause()
 		{
 			MilkThirdPersonCamera camera = stage.LocalPlayer.Controller.ThirdPersonCamera;
-			StandOn(0, 10);
+			FarmTile tile = StandOn(0, 2);
+			FarmTileState floor = tile.Floor;
 			Pause();
 			Assert.Null(Widget<Button>("EndPhotoMode"));
 			Click("PhotoMode");
@@ -93,8 +95,21 @@ namespace Lorrevia.Tests
 				Press(Pad.SDL_CONTROLLER_BUTTON_A);
 				Assert.Equal(shown, PanelManager.Instance.UICamera.enabled);
 			}
+			EngineLoop.Run(30);
+			Assert.Equal("UI/Game/GameHud", PanelManager.Instance.CurrentPanel.name);
+			Assert.Equal(floor, tile.Floor);
+			Assert.False(player.IsBusy);
+
+			Vector3 at = player.transform.position, center = stage.PhotoModeBehaviour.CenterPosition;
+			pad.SetAxis(SDL.SDL_GameControllerAxis.SDL_CONTROLLER_AXIS_LEFTY, -30000);
+			EngineLoop.Run(30);
+			pad.SetAxis(SDL.SDL_GameControllerAxis.SDL_CONTROLLER_AXIS_LEFTY, 0);
+			Assert.NotEqual(center, stage.PhotoModeBehaviour.CenterPosition);
+			Assert.Equal(at, player.transform.position);
 
 			Pause();
+			Top<PausePanel>();
+			Assert.True(PanelManager.Instance.UICamera.enabled);
 			Assert.Null(Widget<Button>("PhotoMode"));
 			Click("EndPhotoMode");
 			EngineLoop.Step();
