@@ -80,15 +80,20 @@ public class ChatFilter : MonoBehaviour, MilkUIChatFilter
     }
 
     /// <summary>
-    /// The local player is busy chatting while the chat's input is selected.
+    /// The local player is busy chatting while the chat's input is selected, and until the end of
+    /// the frame that deselects it, so the key that ends the chat (Escape) does not also pause.
     /// </summary>
     private void ChatSelected(bool selected)
     {
         LocalPlayerScript player = StageScript.Instance.LocalPlayer;
         if (selected)
             player.Busy(LocalPlayerScript.BusyStates.Chat);
-        else if (player.BusyState == LocalPlayerScript.BusyStates.Chat)
-            player.Resume();
+        else
+            StartCoroutine(Coroutines.DelayUntilEndOfFrame(() =>
+            {
+                if (player.BusyState == LocalPlayerScript.BusyStates.Chat)
+                    player.Resume();
+            }));
     }
 
     /// <summary>

@@ -50,6 +50,61 @@ namespace Lorrevia.Tests
 			Assert.Equal("Meadow", Assert.Single(FarmManager.Instance.Farms).Name);
 		}
 
+		// The name of the selected control.
+		static string Selected()
+		{
+			return EventSystem.current.currentSelectedGameObject.name;
+		}
+
+		// Every control by keys: each screen opens on a selection. Settings > Audio opens on the sound volume, which Right
+		// raises by a tenth; on the farm list, Down leaves the farm's row for the buttons below it, Details opens the
+		// farm's details, whose Delete asks twice, Yes (each box's start selection) deleting the farm.
+		[Fact]
+		public void KeysReachSlidersListButtonsAndDialogs()
+		{
+			for (int i = 0; i < 4; i++)
+				Press(KeyCode.DownArrow);
+			Assert.Equal("Button|Settings", Selected());
+			Press(KeyCode.Return);
+			Top<SettingsScreen>();
+			Press(KeyCode.DownArrow);
+			Press(KeyCode.Return);
+			Top<SettingsAudioScreen>();
+			Assert.Equal("Slider|Sound", Selected());
+			Press(KeyCode.RightArrow);
+			Assert.Equal(0.9f, Config.GameConfig.SoundVolume, 3);
+			Press(KeyCode.Escape);
+			Press(KeyCode.Escape);
+			Top<MainScreen>();
+
+			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
+			WaitForStorage();
+			for (int i = 0; i < 3; i++)
+				Press(KeyCode.UpArrow);
+			Assert.Equal("Button|Farms", Selected());
+			Press(KeyCode.Return);
+			EngineLoop.Run(2);
+			Assert.StartsWith("FarmButton", Selected());
+			Press(KeyCode.DownArrow);
+			Press(KeyCode.DownArrow);
+			Assert.Equal("Button|Details", Selected());
+			Press(KeyCode.Return);
+			Top<FarmDetailsScreen>();
+			for (int i = 0; i < 4 && Selected() != "Button|Delete"; i++)
+				Press(KeyCode.DownArrow);
+			Assert.Equal("Button|Delete", Selected());
+			Press(KeyCode.Return);
+			for (int i = 0; i < 2; i++)
+			{
+				EngineLoop.Run(31);
+				Assert.Equal("Button|Yes", Selected());
+				Press(KeyCode.Return);
+			}
+			WaitForStorage();
+			Top<FarmListScreen>();
+			Assert.Empty(FarmManager.Instance.Farms);
+		}
+
 		// The remap dialog, opened from the Controls screen, takes the key let go (its OnGUI key event); the player on the
 		// stage then opens the quest log with that key, and no longer with the old one.
 		[Fact]
@@ -72,8 +127,9 @@ namespace Lorrevia.Tests
 			Assert.Equal(LocalPlayerScript.BusyStates.Dialog, stage.LocalPlayer.BusyState);
 		}
 
-		// On a hosted farm T opens the HUD's chat; the player is busy chatting while its input is selected, and the line
-		// typed and sent with Return comes back through the network into the chat, which frees the player.
+		// On a hosted farm T opens the HUD's chat; the player is busy chatting while its input is selected. Escape throws
+		// the typed line away and frees the player (no pause opens); the line typed and sent with Return comes back
+		// through the network into the chat, which frees the player.
 		[Fact]
 		public void HostTypesALineInTheTextChat()
 		{
@@ -82,6 +138,15 @@ namespace Lorrevia.Tests
 			StageScript stage = PlayFarm(farm);
 			MilkUIChat chat = PanelManager.Instance.CurrentPanel.GetComponentInChildren<MilkUIChat>();
 			TMP_InputField input = chat.GetComponentInChildren<TMP_InputField>();
+
+			Press(KeyCode.T);
+			InputStandIn.Type("Never mind");
+			EngineLoop.Step();
+			Press(KeyCode.Escape);
+			EngineLoop.Run(2);
+			Assert.Null(EventSystem.current.currentSelectedGameObject);
+			Assert.False(stage.LocalPlayer.IsBusy);
+			Assert.Equal("UI/Game/GameHud", PanelManager.Instance.CurrentPanel.name);
 
 			Press(KeyCode.T);
 			Assert.Same(input.gameObject, EventSystem.current.currentSelectedGameObject);
@@ -95,6 +160,7 @@ namespace Lorrevia.Tests
 			EngineLoop.Run(2);
 
 			Assert.Contains("Tester</color>: Hello farm", chat.Text.text);
+			Assert.DoesNotContain("Never mind", chat.Text.text);
 			Assert.Null(EventSystem.current.currentSelectedGameObject);
 			Assert.False(stage.LocalPlayer.IsBusy);
 		}

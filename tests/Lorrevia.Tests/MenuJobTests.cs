@@ -143,7 +143,7 @@ namespace Lorrevia.Tests
 		}
 
 		// Job 6: a start panel request is read once: a disconnect clears the game and opens the main menu with the
-		// Disconnected box over it, and the next menu load falls back to the title.
+		// Disconnected box over it (OK selected, Escape closes it), and the next menu load falls back to the title.
 		[Fact]
 		public void MenuRoutesADisconnectToTheMainMenuOnce()
 		{
@@ -158,7 +158,11 @@ namespace Lorrevia.Tests
 			Assert.Null(GameManager.GetGameData<FarmWithFriendsGameData>());
 			Assert.Equal(1f, Time.timeScale);
 			Assert.Equal(Localization.Get("DisconnectedTitle", true), Top<UIMessageBoxContainer>().Title.text);
-			Click("OK");
+			Assert.Same(Widget<Button>("OK").gameObject, UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
+			InputStandIn.SetKey(KeyCode.Escape, true);
+			EngineLoop.Step();
+			InputStandIn.SetKey(KeyCode.Escape, false);
+			EngineLoop.Run(2);
 			Top<MainScreen>();
 			UnityEngine.Object.DestroyImmediate(menu);
 			Menu();
@@ -264,7 +268,7 @@ namespace Lorrevia.Tests
 		}
 
 		// Job 61: the game settings screen shows the player's settings, saves the changed ones on Back and shows them
-		// again.
+		// again, each selector in its caption.
 		[Fact]
 		public void GameSettingsAreSavedOnBackAndReadBack()
 		{
@@ -285,6 +289,7 @@ namespace Lorrevia.Tests
 			Assert.Contains("<Show3DIcons>1</Show3DIcons>", config);
 			Click("Game");
 			Assert.Equal(showTutorial, Widget<MilkUISelector>("Tutorial").AsToggle);
+			Assert.Equal(Localization.Get(showTutorial ? "Yes" : "No"), Widget<MilkUISelector>("Tutorial").caption.text);
 			Assert.Equal((int)Config.GameConfigSection.IconSize.EnabledSmall, Widget<MilkUISelector>("Show3DIcons").Value);
 		}
 

@@ -1,7 +1,8 @@
 // Stand-in for TextMesh Pro's TMP_InputField: holds the text (a change invokes onValueChanged); select, deselect and submit events
 // reach onSelect, onDeselect and onSubmit. While it is selected and interactable, the text typed on the keyboard
 // (Input.inputString) is added to it, the first typing after a select replacing the whole text, as a field that selects
-// all on focus does; there is no other editing.
+// all on focus does; there is no other editing. Escape let go while it is selected (the edge on which the menus take
+// Cancel) cancels the editing: wasCanceled is set (until the next select) and onSubmit is invoked.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -25,7 +26,7 @@ namespace TMPro
         public SelectionEvent onSelect { get; set; } = new SelectionEvent();
         public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
 
-        /// <summary>True when editing ended with cancel; editing never happens here.</summary>
+        /// <summary>True when editing ended with cancel (Escape), until the next select.</summary>
         public bool wasCanceled { get; private set; }
 
         public string text
@@ -41,12 +42,18 @@ namespace TMPro
             }
         }
 
-        public void OnSelect(BaseEventData eventData) { m_AllSelected = true; onSelect.Invoke(m_Text); }
+        public void OnSelect(BaseEventData eventData) { m_AllSelected = true; wasCanceled = false; onSelect.Invoke(m_Text); }
         public void OnDeselect(BaseEventData eventData) { onDeselect.Invoke(m_Text); }
 
         public void OnUpdateSelected(BaseEventData eventData)
         {
             string typed = UnityEngine.Input.inputString;
+            if (IsActive() && IsInteractable() && UnityEngine.Input.GetKeyUp(UnityEngine.KeyCode.Escape))
+            {
+                wasCanceled = true;
+                onSubmit.Invoke(m_Text);
+                return;
+            }
             if (!IsActive() || !IsInteractable() || typed.Length == 0)
                 return;
             text = m_AllSelected ? typed : m_Text + typed;

@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine.UI.Selectable (+ Navigation, AnimationTriggers): interactable state, selection through the EventSystem,
 // navigation. Layout is not computed, so Automatic, Vertical and Horizontal navigation take the previous (Up, Left) or next
-// (Down, Right) active, interactable Selectable among the same parent's children; Vertical answers only Up/Down, Horizontal
-// only Left/Right, Explicit its set neighbour, None nothing.
+// (Down, Right) active, interactable Selectable among the same parent's children; finding none there, they go on from the
+// parent among the parent's siblings (and so on up), taking the first (Down, Right) or last (Up, Left) active, interactable
+// Selectable in the next sibling's subtree. Vertical answers only Up/Down, Horizontal only Left/Right, Explicit its set
+// neighbour, None nothing.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -59,14 +61,20 @@ namespace UnityEngine.UI
         {
             if (navigation.mode == Navigation.Mode.Explicit)
                 return explicitNext;
-            Transform parent = transform.parent;
-            if ((navigation.mode != Navigation.Mode.Automatic && navigation.mode != axis) || parent == null)
+            if (navigation.mode != Navigation.Mode.Automatic && navigation.mode != axis)
                 return null;
-            for (int i = transform.GetSiblingIndex() + step; i >= 0 && i < parent.childCount; i += step)
+            for (Transform from = transform; from.parent != null; from = from.parent)
             {
-                Selectable next = parent.GetChild(i).GetComponent<Selectable>();
-                if (next != null && next.IsActive() && next.IsInteractable())
-                    return next;
+                Transform parent = from.parent;
+                for (int i = from.GetSiblingIndex() + step; i >= 0 && i < parent.childCount; i += step)
+                {
+                    Selectable[] inside = parent.GetChild(i).GetComponentsInChildren<Selectable>();
+                    for (int j = step > 0 ? 0 : inside.Length - 1; j >= 0 && j < inside.Length; j += step)
+                    {
+                        if (inside[j].IsActive() && inside[j].IsInteractable())
+                            return inside[j];
+                    }
+                }
             }
             return null;
         }
