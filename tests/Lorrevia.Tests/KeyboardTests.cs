@@ -20,7 +20,7 @@ namespace Lorrevia.Tests
 		}
 
 		// Held for a frame, then let go.
-		static void Press(KeyCode key)
+		internal static void Press(KeyCode key)
 		{
 			InputStandIn.SetKey(key, true);
 			EngineLoop.Step();

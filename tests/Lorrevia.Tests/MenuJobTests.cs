@@ -159,10 +159,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(1f, Time.timeScale);
 			Assert.Equal(Localization.Get("DisconnectedTitle", true), Top<UIMessageBoxContainer>().Title.text);
 			Assert.Same(Widget<Button>("OK").gameObject, UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
-			InputStandIn.SetKey(KeyCode.Escape, true);
-			EngineLoop.Step();
-			InputStandIn.SetKey(KeyCode.Escape, false);
-			EngineLoop.Run(2);
+			KeyboardTests.Press(KeyCode.Escape);
 			Top<MainScreen>();
 			UnityEngine.Object.DestroyImmediate(menu);
 			Menu();

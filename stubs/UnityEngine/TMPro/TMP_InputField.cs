@@ -47,14 +47,16 @@ namespace TMPro
 
         public void OnUpdateSelected(BaseEventData eventData)
         {
-            string typed = UnityEngine.Input.inputString;
-            if (IsActive() && IsInteractable() && UnityEngine.Input.GetKeyUp(UnityEngine.KeyCode.Escape))
+            if (!IsActive() || !IsInteractable())
+                return;
+            if (UnityEngine.Input.GetKeyUp(UnityEngine.KeyCode.Escape))
             {
                 wasCanceled = true;
                 onSubmit.Invoke(m_Text);
                 return;
             }
-            if (!IsActive() || !IsInteractable() || typed.Length == 0)
+            string typed = UnityEngine.Input.inputString;
+            if (typed.Length == 0)
                 return;
             text = m_AllSelected ? typed : m_Text + typed;
             m_AllSelected = false;

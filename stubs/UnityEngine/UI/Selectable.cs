@@ -1,9 +1,8 @@
 // Stand-in for UnityEngine.UI.Selectable (+ Navigation, AnimationTriggers): interactable state, selection through the EventSystem,
-// navigation. Layout is not computed, so Automatic, Vertical and Horizontal navigation take the previous (Up, Left) or next
-// (Down, Right) active, interactable Selectable among the same parent's children; finding none there, they go on from the
-// parent among the parent's siblings (and so on up), taking the first (Down, Right) or last (Up, Left) active, interactable
-// Selectable in the next sibling's subtree. Vertical answers only Up/Down, Horizontal only Left/Right, Explicit its set
-// neighbour, None nothing.
+// navigation. Layout is not computed, so Automatic, Vertical and Horizontal navigation take the first (Down, Right) or last
+// (Up, Left) active, interactable Selectable in the subtree of the next or previous sibling, nearest first; finding none
+// there, they go on from the parent among the parent's siblings, and so on up. Vertical answers only Up/Down, Horizontal
+// only Left/Right, Explicit its set neighbour, None nothing.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
