@@ -20,7 +20,7 @@ namespace Lorrevia.Tests
 			PressStart();
 			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
 			farm.SetPlayMode(PlayMode.Local);
-			FarmManager.Instance.Avatar.PetSelection.Body = PetManager.GetPetItem<PetBodyDefinition>("PetCat");
+			FarmManager.Instance.Avatar.PetSelection.Body = PetManager.GetPetItem<PetBodyDefinition>("PetDog");
 			stage = PlayFarm(farm);
 		}
 
