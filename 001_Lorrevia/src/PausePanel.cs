@@ -21,7 +21,9 @@ public class PausePanel : MilkPanel
 	public override void ActionBack()
 	{
 		base.ActionBack();
-		StageScript.Instance.Resume();
+		// Resumed at the end of the frame, on the stage (this panel is gone by then), so the input
+		// that closed the pause does not also reach the player.
+		StageScript.Instance.StartCoroutine(Coroutines.DelayUntilEndOfFrame(() => StageScript.Instance.Resume()));
 		if (StageScript.Instance.PhotoMode)
 		{
 			PanelManager.Instance.UICamera.enabled = StageScript.Instance.PhotoModeBehaviour.ShowHUD;

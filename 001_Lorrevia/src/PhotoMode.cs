@@ -161,6 +161,12 @@ public partial class PhotoMode : MonoBehaviour
         base.transform.rotation = this._camera.transform.rotation;
         for (;;)
         {
+            // Under the pause and the screens it opens, photo mode reads no input and changes nothing.
+            if (StageScript.Instance.LocalPlayer.IsBusy)
+            {
+                yield return null;
+                continue;
+            }
             if (this.inputGroup.IsPressed(6))
             {
                 this.showHUD = !this.showHUD;

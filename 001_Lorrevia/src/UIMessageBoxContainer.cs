@@ -84,14 +84,15 @@ public class UIMessageBoxContainer : MilkPanel {
 	}
 
 	/// <summary>
-	/// OK-only layout: hides Yes and No, and OK is selected at the start in place of Yes. OK is
-	/// never re-enabled, so reusing a box after a yes/no call keeps it hidden.
+	/// OK-only layout: hides Yes and No. OK is never re-enabled, so reusing a box after a yes/no
+	/// call keeps it hidden.
 	/// </summary>
 	public virtual void SetValues(string titleText, string bodyText, string okText, bool delayInteraction)
 	{
 		gameObject.SetActive(true);
 		yesButton.SetActive(false);
 		noButton.SetActive(false);
+		// OK is selected at the start in place of the hidden Yes.
 		startSelected = okButton.GetComponent<Selectable>();
 
 		this.delayInteraction = delayInteraction;

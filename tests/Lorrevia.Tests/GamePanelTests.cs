@@ -75,7 +75,7 @@ namespace Lorrevia.Tests
 
 		// Job 15: Start pauses the player under the Pause panel, which opens the settings (the anti-aliasing applied there
 		// reaches the stage camera's effects) and the farm settings (an offline farm offers only the clearing of its
-		// contents); Resume lets the player go again.
+		// contents); Resume lets the player go again at the end of the frame.
 		[Fact]
 		public void StartPausesThePlayerAndResumeLetsThemGo()
 		{
@@ -101,6 +101,7 @@ namespace Lorrevia.Tests
 			Assert.Equal("UI/Game/Pause", Panel.name);
 
 			Click("Resume");
+			EngineLoop.Step();
 			Assert.Equal("UI/Game/GameHud", Panel.name);
 			Assert.False(player.IsBusy);
 			Assert.True(player.Controller.EnableInput);

@@ -1,6 +1,7 @@
 using Logic.Mode;
 using Lorrevia.Input;
 using Lorrevia.Input.Controller;
+using Lorrevia.Utils;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -57,8 +58,8 @@ namespace Lorrevia.Tests
 		}
 
 		// Every control by keys: each screen opens on a selection. Settings > Audio opens on the sound volume, which Right
-		// raises by a tenth; on the farm list, Down leaves the farm's row for the buttons below it, Details opens the
-		// farm's details, whose Delete asks twice, Yes (each box's start selection) deleting the farm.
+		// raises by a tenth; on the farm list of two farms, Right leaves the first farm's row for the buttons beside the
+		// list, Details opens that farm's details, whose Delete asks twice, Yes (each box's start selection) deleting it.
 		[Fact]
 		public void KeysReachSlidersListButtonsAndDialogs()
 		{
@@ -77,20 +78,24 @@ namespace Lorrevia.Tests
 			Press(KeyCode.Escape);
 			Top<MainScreen>();
 
-			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out LocalFarmHeader farm));
+			Assert.True(FarmManager.Instance.CreateFarm("Meadow", out _));
+			Assert.True(FarmManager.Instance.CreateFarm("Brook", out _));
 			WaitForStorage();
 			for (int i = 0; i < 3; i++)
 				Press(KeyCode.UpArrow);
 			Assert.Equal("Button|Farms", Selected());
 			Press(KeyCode.Return);
 			EngineLoop.Run(2);
-			Assert.StartsWith("FarmButton", Selected());
-			Press(KeyCode.DownArrow);
-			Press(KeyCode.DownArrow);
+			GameObject row = EventSystem.current.currentSelectedGameObject;
+			Assert.Equal(0, row.transform.GetSiblingIndex());
+			string first = row.GetComponentInChildrenWithSuffix<TextMeshProUGUI>("Name").text;
+			Press(KeyCode.RightArrow);
+			Assert.Equal("Button|Create", Selected());
+			Press(KeyCode.RightArrow);
 			Assert.Equal("Button|Details", Selected());
 			Press(KeyCode.Return);
 			Top<FarmDetailsScreen>();
-			for (int i = 0; i < 4 && Selected() != "Button|Delete"; i++)
+			for (int i = 0; i < 4; i++)
 				Press(KeyCode.DownArrow);
 			Assert.Equal("Button|Delete", Selected());
 			Press(KeyCode.Return);
@@ -102,7 +107,7 @@ namespace Lorrevia.Tests
 			}
 			WaitForStorage();
 			Top<FarmListScreen>();
-			Assert.Empty(FarmManager.Instance.Farms);
+			Assert.NotEqual(first, Assert.Single(FarmManager.Instance.Farms).Name);
 		}
 
 		// The remap dialog, opened from the Controls screen, takes the key let go (its OnGUI key event); the player on the
@@ -127,9 +132,9 @@ namespace Lorrevia.Tests
 			Assert.Equal(LocalPlayerScript.BusyStates.Dialog, stage.LocalPlayer.BusyState);
 		}
 
-		// On a hosted farm T opens the HUD's chat; the player is busy chatting while its input is selected. Escape throws
-		// the typed line away and frees the player (no pause opens); the line typed and sent with Return comes back
-		// through the network into the chat, which frees the player.
+		// On a hosted farm T opens the HUD's chat; the player is busy chatting while its input is selected, which keeps the
+		// typed line and the selection when Up is pressed. Escape throws the typed line away and frees the player (no pause
+		// opens); the line typed and sent with Return comes back through the network into the chat, which frees the player.
 		[Fact]
 		public void HostTypesALineInTheTextChat()
 		{
@@ -155,7 +160,9 @@ namespace Lorrevia.Tests
 
 			InputStandIn.Type("Hello farm");
 			EngineLoop.Step();
+			Press(KeyCode.UpArrow);
 			Assert.Equal("Hello farm", input.text);
+			Assert.Same(input.gameObject, EventSystem.current.currentSelectedGameObject);
 			Press(KeyCode.Return);
 			EngineLoop.Run(2);
 

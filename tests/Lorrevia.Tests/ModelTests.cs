@@ -14,8 +14,8 @@ namespace Lorrevia.Tests
 	// Issue 24: the models that the customize previews and the stage build from the shipped prefabs and resources.
 	public class ModelTests : MenuTest
 	{
-		// Job 58: an eye colour chosen on the avatar screen reaches the preview's eyes as that colour's ramp, and the
-		// preview runs without an error.
+		// Job 58: an eye colour chosen on the avatar screen by a click right of the selector's centre shows on its preview
+		// and reaches the preview's eyes as that colour's ramp, and the preview runs without an error.
 		[Fact]
 		public void ChosenEyeColourReachesThePreviewModel()
 		{
@@ -31,8 +31,12 @@ namespace Lorrevia.Tests
 				Click("Avatar");
 				MilkUISelectorColor selector = Widget<MilkUISelectorColor>("EyeColor");
 				colour = (selector.Value + 1) % CharacterManager.EyesColorList.Count;
-				selector.Value = colour;
+				InputStandIn.MousePosition = new Vector3(Screen.width, 0f, 0f);
+				EngineLoop.Step();
+				selector.OnPointerClick(null);
 				EngineLoop.Run(5);
+				Assert.Equal(colour, selector.Value);
+				Assert.Equal(CharacterManager.EyesColorList[colour].PreviewColor, selector.ColorPreview.color);
 			}
 			finally
 			{

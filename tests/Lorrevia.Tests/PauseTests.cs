@@ -73,16 +73,23 @@ namespace Lorrevia.Tests
 			Assert.Equal(1f - ((FarmTree)tree.Content).TimeUntilNextFruit / 480f, ItemViewTests.Alpha(tree), 3);
 		}
 
-		// Job 54: Photo mode closes the pause and turns the third-person camera off. On a plain tile, A hides and shows the
-		// UI and does none of the player's own actions (no shop, the tile unchanged), and the left stick moves the camera,
-		// not the player; Start with the UI hidden opens a pause that shows, which offers to end photo mode and gives the
-		// camera and the UI back.
+		// Job 54: on a plowed tile, A on the pause's Resume opens no shop. Photo mode closes the pause and turns the
+		// third-person camera off. A hides and shows the UI and does none of the player's own actions (no shop, the tile
+		// unchanged), and the left stick moves the camera, not the player; Start with the UI hidden opens a pause that
+		// shows, and B gives the UI back hidden; A on Resume keeps a shown UI shown. The pause offers to end photo mode,
+		// which gives the camera and the UI back.
 		[Fact]
 		public void PhotoModeStartsAndEndsFromThePause()
 		{
 			MilkThirdPersonCamera camera = stage.LocalPlayer.Controller.ThirdPersonCamera;
 			FarmTile tile = StandOn(0, 2);
+			Press(Pad.SDL_CONTROLLER_BUTTON_A);
+			PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle);
 			FarmTileState floor = tile.Floor;
+			Pause();
+			Press(Pad.SDL_CONTROLLER_BUTTON_A);
+			Assert.Equal("UI/Game/GameHud", PanelManager.Instance.CurrentPanel.name);
+			Assert.False(player.IsBusy);
 			Pause();
 			Assert.Null(Widget<Button>("EndPhotoMode"));
 			Click("PhotoMode");
@@ -110,6 +117,14 @@ namespace Lorrevia.Tests
 			Pause();
 			Top<PausePanel>();
 			Assert.True(PanelManager.Instance.UICamera.enabled);
+			Press(Pad.SDL_CONTROLLER_BUTTON_B);
+			Assert.False(PanelManager.Instance.UICamera.enabled);
+			Press(Pad.SDL_CONTROLLER_BUTTON_A);
+			Pause();
+			Press(Pad.SDL_CONTROLLER_BUTTON_A);
+			Assert.Equal("UI/Game/GameHud", PanelManager.Instance.CurrentPanel.name);
+			Assert.True(PanelManager.Instance.UICamera.enabled);
+			Pause();
 			Assert.Null(Widget<Button>("PhotoMode"));
 			Click("EndPhotoMode");
 			EngineLoop.Step();

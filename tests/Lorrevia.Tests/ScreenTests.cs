@@ -37,7 +37,7 @@ namespace Lorrevia.Tests
 		}
 
 		// The MainMenu scene's camera, jukebox, event system and menu object (PanelManager and MenuScreenScript with
-		// its Canvas), run until its start panel is pushed and started.
+		// its Canvas and UI camera), run until its start panel is pushed and started.
 		internal static GameObject Menu()
 		{
 			GameObject menu = MenuScene();
@@ -53,6 +53,7 @@ namespace Lorrevia.Tests
 			GameObject menu = new GameObject("Menu");
 			menu.SetActive(false);
 			new GameObject("Canvas", typeof(Canvas)).transform.SetParent(menu.transform);
+			new GameObject("UICamera", typeof(Camera)).transform.SetParent(menu.transform);
 			menu.AddComponent<PanelManager>();
 			menu.AddComponent<MenuScreenScript>();
 			menu.SetActive(true);

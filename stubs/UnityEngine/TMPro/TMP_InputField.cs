@@ -1,8 +1,10 @@
 // Stand-in for TextMesh Pro's TMP_InputField: holds the text (a change invokes onValueChanged); select, deselect and submit events
 // reach onSelect, onDeselect and onSubmit. While it is selected and interactable, the text typed on the keyboard
 // (Input.inputString) is added to it, the first typing after a select replacing the whole text, as a field that selects
-// all on focus does; there is no other editing. Escape let go while it is selected (the edge on which the menus take
-// Cancel) cancels the editing: wasCanceled is set (until the next select) and onSubmit is invoked.
+// all on focus does; there is no other editing. As a focused field does, it uses every update event then, so no move or
+// submit reaches the menus' navigation: arrows and the stick keep it selected. Return or keypad Enter let go while it is
+// selected (the edge on which the menus take Submit) invokes onSubmit; Escape let go (their Cancel edge) cancels the
+// editing: wasCanceled is set (until the next select) and onSubmit is invoked.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -49,9 +51,15 @@ namespace TMPro
         {
             if (!IsActive() || !IsInteractable())
                 return;
+            eventData.Use();
             if (UnityEngine.Input.GetKeyUp(UnityEngine.KeyCode.Escape))
             {
                 wasCanceled = true;
+                onSubmit.Invoke(m_Text);
+                return;
+            }
+            if (UnityEngine.Input.GetKeyUp(UnityEngine.KeyCode.Return) || UnityEngine.Input.GetKeyUp(UnityEngine.KeyCode.KeypadEnter))
+            {
                 onSubmit.Invoke(m_Text);
                 return;
             }

@@ -1,8 +1,9 @@
 // Stand-in for UnityEngine.UI.Selectable (+ Navigation, AnimationTriggers): interactable state, selection through the EventSystem,
 // navigation. Layout is not computed, so Automatic, Vertical and Horizontal navigation take the first (Down, Right) or last
 // (Up, Left) active, interactable Selectable in the subtree of the next or previous sibling, nearest first; finding none
-// there, they go on from the parent among the parent's siblings, and so on up. Vertical answers only Up/Down, Horizontal
-// only Left/Right, Explicit its set neighbour, None nothing.
+// there, they go on from the parent among the parent's siblings, and so on up. The content of a ScrollRect that scrolls only
+// vertically (horizontal false) is a column: Left/Right from inside it skip its rows and go on from the ScrollRect.
+// Vertical answers only Up/Down, Horizontal only Left/Right, Explicit its set neighbour, None nothing.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -62,7 +63,8 @@ namespace UnityEngine.UI
                 return explicitNext;
             if (navigation.mode != Navigation.Mode.Automatic && navigation.mode != axis)
                 return null;
-            for (Transform from = transform; from.parent != null; from = from.parent)
+            ScrollRect column = axis == Navigation.Mode.Horizontal ? GetComponentInParent<ScrollRect>() : null;
+            for (Transform from = column != null && !column.horizontal ? column.transform : transform; from.parent != null; from = from.parent)
             {
                 Transform parent = from.parent;
                 for (int i = from.GetSiblingIndex() + step; i >= 0 && i < parent.childCount; i += step)
