@@ -86,6 +86,7 @@ namespace Lorrevia.Tests
 			Press(Pad.SDL_CONTROLLER_BUTTON_A);
 			PlayerRun.RunUntil(() => player.State == PlayerScript.PlayerState.Idle);
 			FarmTileState floor = tile.Floor;
+			Assert.Equal(FarmTileState.Plow, floor);
 			Pause();
 			Press(Pad.SDL_CONTROLLER_BUTTON_A);
 			Assert.Equal("UI/Game/GameHud", PanelManager.Instance.CurrentPanel.name);
