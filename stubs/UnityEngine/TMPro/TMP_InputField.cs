@@ -1,5 +1,5 @@
-// Stand-in for TextMesh Pro's TMP_InputField: holds the text (a change invokes onValueChanged); select, deselect and submit events
-// reach onSelect, onDeselect and onSubmit. While it is selected and interactable, the text typed on the keyboard
+// Stand-in for TextMesh Pro's TMP_InputField: holds the text (a change invokes onValueChanged); select and deselect events
+// reach onSelect and onDeselect. While it is selected and interactable, the text typed on the keyboard
 // (Input.inputString) is added to it, the first typing after a select replacing the whole text, as a field that selects
 // all on focus does; there is no other editing. As a focused field does, it uses every update event then, so no move or
 // submit reaches the menus' navigation: arrows and the stick keep it selected. Return or keypad Enter let go while it is
@@ -11,7 +11,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, ISelectHandler, IDeselectHandler, ISubmitHandler, IUpdateSelectedHandler
+    public class TMP_InputField : Selectable, ISelectHandler, IDeselectHandler, IUpdateSelectedHandler
     {
         [System.Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
@@ -68,12 +68,6 @@ namespace TMPro
                 return;
             text = m_AllSelected ? typed : m_Text + typed;
             m_AllSelected = false;
-        }
-
-        public void OnSubmit(BaseEventData eventData)
-        {
-            if (IsActive() && IsInteractable())
-                onSubmit.Invoke(m_Text);
         }
     }
 }
