@@ -28,6 +28,22 @@ namespace Lorrevia.Tests
 			// BaseGameInit's service switched the prompts to the pad's own icons.
 			Assert.Equal(GamepadTypes.PS4, GameInit.Instance.GamepadType);
 			Assert.Contains("PS4_Gamepad_A", Localization.Get("{Interact}"));
+
+			// The pad alone makes a farm: the stick down to Farms, A on Create (the list's start selection), and A on the
+			// name prompt, whose field keeps the pad's moves, takes the offered name.
+			pad.SetAxis(SDL.SDL_GameControllerAxis.SDL_CONTROLLER_AXIS_LEFTY, 30000);
+			EngineLoop.Step();
+			pad.SetAxis(SDL.SDL_GameControllerAxis.SDL_CONTROLLER_AXIS_LEFTY, 0);
+			EngineLoop.Step();
+			Press(SDL.SDL_GameControllerButton.SDL_CONTROLLER_BUTTON_A);
+			Top<FarmListScreen>();
+			Press(SDL.SDL_GameControllerButton.SDL_CONTROLLER_BUTTON_A);
+			EngineLoop.Run(2);
+			string offered = Top<UITextInputContainer>().InputField.text;
+			Press(SDL.SDL_GameControllerButton.SDL_CONTROLLER_BUTTON_A);
+			WaitForStorage();
+			Top<FarmListScreen>();
+			Assert.Equal(offered, Assert.Single(FarmManager.Instance.Farms).Name);
 		}
 
 		// The pad's controls screen, and the rebind dialog that clicking one of its actions opens.

@@ -64,7 +64,8 @@ namespace UnityEngine.UI
             if (navigation.mode != Navigation.Mode.Automatic && navigation.mode != axis)
                 return null;
             ScrollRect column = axis == Navigation.Mode.Horizontal ? GetComponentInParent<ScrollRect>() : null;
-            for (Transform from = column != null && !column.horizontal ? column.transform : transform; from.parent != null; from = from.parent)
+            for (Transform from = column != null && !column.horizontal ? column.transform : transform;
+                from.parent != null; from = from.parent)
             {
                 Transform parent = from.parent;
                 for (int i = from.GetSiblingIndex() + step; i >= 0 && i < parent.childCount; i += step)
