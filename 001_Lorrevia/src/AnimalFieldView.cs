@@ -99,6 +99,7 @@ public class AnimalFieldView : MonoBehaviour {
 	void OnStageFinished() {
 		if(paths != null) {
 			paths.Destroy();
+			paths = null;
 		}
 	}
 
