@@ -286,6 +286,13 @@ namespace Lorrevia.Tests
 			// The price, then every step but the first (which the purchase starts).
 			Assert.Equal(coins - 1000 - 200 * (house.Definition.ConstructionSteps - 1), farm.Money.Coins);
 			Assert.Single(house.HouseData.Rooms);
+
+			// A save made before the cottage had its room gets the room new, and saves again.
+			var saved = house.HouseData.ToJson();
+			saved[HouseData.JSON_ROOMS] = new Newtonsoft.Json.Linq.JArray();
+			HouseData loaded = HouseData.FromJson(house, saved);
+			Assert.NotNull(loaded.GetRoom(0));
+			Assert.Single((Newtonsoft.Json.Linq.JArray)loaded.ToJson()[HouseData.JSON_ROOMS]);
 		}
 
 		[Fact]

@@ -851,6 +851,11 @@ namespace Logic.Farm.House
                     houseData.rooms[i] = HouseRoom.FromJson(houseData, joRooms[i] as JObject);
                 }
             }
+            for (int i = 0; i < houseData.rooms.Length; i++)
+            {
+                if (houseData.rooms[i] == null)
+                    houseData.rooms[i] = new HouseRoom(houseData, i, houseData.ChunkDefinition.Rooms[i]);
+            }
 
             if (json.GetValue(JSON_FURNITURE) is JArray joFurnitures)
             {
@@ -934,6 +939,10 @@ namespace Logic.Farm.House
             for (int i = 0; i < roomCount; i++)
             {
                 houseData.rooms[i] = HouseRoom.FromBinary(houseData, i, reader);
+            }
+            for (int i = roomCount; i < houseData.rooms.Length; i++)
+            {
+                houseData.rooms[i] = new HouseRoom(houseData, i, houseData.ChunkDefinition.Rooms[i]);
             }
 
             int furnitureCount = reader.ReadInt16();
