@@ -183,8 +183,8 @@ namespace Logic.Farm.House.Furniture
             if (definition == null)
             {
                 UnityEngine.Debug.LogError("Building definition not found! " + hash);
-                // Unlike FromJson there is no failure result, so the object is still returned with
-                // a null definition and no centre computed.
+                // Unlike FromJson there is no failure result, so the static FromBinary checks the
+                // definition afterwards and returns null.
                 return;
             }
 
@@ -237,6 +237,7 @@ namespace Logic.Farm.House.Furniture
             if (baseFurniture == null) return null;
 
             baseFurniture.FromBinary(reader);
+            if (baseFurniture.definition == null) return null;
 
             return baseFurniture;
         }
