@@ -19,6 +19,11 @@ public class AudioGroupRandom : MonoBehaviour {
 		coroutine = null;
 	}
 	
+	private void Start() {
+		// Start runs after every Awake, so the group's audio source is set by now.
+		OnEnable();
+	}
+	
 	private void OnEnable() {
 		if (aGroup != null && aGroup.Audio != null && coroutine == null ) {
 			// The check uses squared distance, so no square root is taken each tick; the source's
