@@ -81,7 +81,8 @@ public abstract class BaseBuildingView : NightLightsView, AutoDisabler.IAutoDisa
 
 	/// <summary>
 	/// Repeated calls with the same value are ignored, so a running wobble is not restarted. On
-	/// disable the object is not deactivated here, which leaves the wobble free to hide it.
+	/// disable the object is deactivated here only when it does not wobble, which leaves the
+	/// wobble free to hide it.
 	/// </summary>
 	void AutoDisabler.IAutoDisable.SetEnabled(bool value) {
 		if(targetEnabledValue == value) {
@@ -89,7 +90,7 @@ public abstract class BaseBuildingView : NightLightsView, AutoDisabler.IAutoDisa
 		}
 		targetEnabledValue = value;
 		transform.localScale = Vector3.one;
-		if(value) {
+		if(value || !Wobble) {
 			gameObject.SetActive(value);
 		}
 
@@ -127,7 +128,9 @@ public abstract class BaseBuildingView : NightLightsView, AutoDisabler.IAutoDisa
 		transform.position = baseBuilding.WorldPosition;
 		transform.localRotation = Quaternion.AngleAxis(-baseBuilding.Rotation * 90, Vector3.up);
 
-		farmDataView.AutoDisabler.MoveItem(lastPosition, transform.position, this);
+		if(AutoDisable) {
+			farmDataView.AutoDisabler.MoveItem(lastPosition, transform.position, this);
+		}
 		
 		if(gameObject.activeInHierarchy) {
 			transform.localScale = Vector3.one;
