@@ -254,10 +254,10 @@ public abstract partial class BaseFurnitureView : MonoBehaviour
 			if(view == null)
 			{
 				Debug.LogWarning("No 'BaseFurnitureView' found in item " + building.Id + " " + obj.name);
+				return null;
 			}
 			
-			// Init is called even when the warning above fired, so a prefab without this component
-			// throws here.
+			// Init is called only when the component was found; otherwise null was returned above.
 			view.Init(data, building);
 			
 			return view;
