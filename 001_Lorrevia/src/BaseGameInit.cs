@@ -29,6 +29,7 @@ public abstract partial class BaseGameInit : MonoBehaviour
 
     private float lastMouseMove = 0;
     private CursorLockMode lockMode;
+    private CursorLockMode requestedLockMode;
     private bool showCursor = true;
     private bool lockCursor = true;
 
@@ -119,6 +120,7 @@ public abstract partial class BaseGameInit : MonoBehaviour
     {
         get { return lockMode; }
         set {
+            requestedLockMode = value;
             if (value == CursorLockMode.Confined)
             {
                 lockMode = lockCursor ? CursorLockMode.Confined : CursorLockMode.None;
@@ -330,10 +332,10 @@ public abstract partial class BaseGameInit : MonoBehaviour
     private void OnSettingsChanged()
     {
         lockCursor = GlobalConfig.Instance.LockCursor;
-        // Re-applies the current mode so a changed LockCursor setting takes effect; a Locked
+        // Re-applies the requested mode so a changed LockCursor setting takes effect; a Locked
         // cursor is left alone.
         if (lockMode != CursorLockMode.Locked)
-            CursorLockMode = lockMode;
+            CursorLockMode = requestedLockMode;
 
         UpdateFramerate();
         UpdateFonts();

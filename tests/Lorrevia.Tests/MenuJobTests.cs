@@ -41,6 +41,10 @@ namespace Lorrevia.Tests
 			Assert.Equal(75, Application.targetFrameRate);
 			GameInit.Instance.CursorLockMode = CursorLockMode.Confined;
 			Assert.Equal(CursorLockMode.None, GameInit.Instance.CursorLockMode);
+			// Turned on again, the setting confines the cursor as asked.
+			Config.GlobalConfig.Instance.LockCursor = true;
+			Lorrevia.Utils.SceneUtils.BroadcastAll("OnSettingsChanged");
+			Assert.Equal(CursorLockMode.Confined, GameInit.Instance.CursorLockMode);
 
 			GameInit.Instance.gameObject.SendMessage("OnApplicationFocus", false, SendMessageOptions.RequireReceiver);
 			Assert.False(InputManager.Instance.Enabled);
