@@ -793,7 +793,7 @@ public abstract class BaseShopHud : MilkPanel
         Image priceLabelImage = priceLabel.transform.parent.GetComponent<Image>();
 
         // An empty text hides the label and its backing image. The non-empty branch re-enables
-        // only the image, so a label disabled by an earlier empty text stays hidden.
+        // both, so a label disabled by an earlier empty text is shown again.
         if (text.Length > 0)
         {
             priceLabel.SetText(text);
@@ -807,6 +807,7 @@ public abstract class BaseShopHud : MilkPanel
                 labelColor.a = 0;
             }
             priceLabelImage.color = labelColor;
+            priceLabel.enabled = true;
             priceLabelImage.enabled = true;
         }
         else
