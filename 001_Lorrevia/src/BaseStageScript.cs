@@ -231,8 +231,8 @@ public class BaseStageScript : MonoBehaviour {
             return false;
         }
 
-        // Only a normal pause restores time scale and raises OnResume; resuming from GuidePaused,
-        // Loading or Finished just sets Playing and leaves time scale as it was.
+        // Only a normal pause raises OnResume; resuming from GuidePaused restores time scale
+        // without it, and Loading or Finished just sets Playing and leaves time scale as it was.
         if(baseState == BaseStageState.Paused) {
             Time.timeScale = 1;
             //game already stoped, no need to call resume
@@ -240,6 +240,8 @@ public class BaseStageScript : MonoBehaviour {
             if(OnResume != null) {
                 OnResume();
             }
+        } else if(baseState == BaseStageState.GuidePaused) {
+            Time.timeScale = 1;
         }
 
         baseState = BaseStageState.Playing;
