@@ -21,6 +21,13 @@ internal class BuildingView : BaseBuildingView {
 		}
 	}
 
+	protected override void OnDestroy() {
+		if(building != null) {
+			building.OnStateChange -= Building_OnStateChange;
+		}
+		base.OnDestroy();
+	}
+
 	void Building_OnStateChange(Building.BuildingState state) {
 		// Hidden views skip the effects.
 		if(!gameObject.activeInHierarchy) {

@@ -29,6 +29,11 @@ class DecorationViewBall : DecorationView {
 		}
 	}
 
+	protected override void OnDestroy() {
+		if(Decoration != null) Decoration.OnDataChange -= OnDataChange;
+		base.OnDestroy();
+	}
+
 	void OnDataChange(Decoration.DecorationData decorationData) {
 		switch(Decoration.Definition.Interaction) {
 			case DecorationDefinition.DecorationInteractionTypes.Ball:

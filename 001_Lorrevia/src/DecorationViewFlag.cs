@@ -34,6 +34,12 @@ internal class DecorationViewFlag : DecorationView
         }
     }
 
+    protected override void OnDestroy()
+    {
+        if (Decoration != null) Decoration.OnDataChange -= OnDataChange;
+        base.OnDestroy();
+    }
+
     private void OnDataChange(Decoration.DecorationData decorationData)
     {
         DecorationDefinition.DecorationInteractionTypes type = Decoration.Definition.Interaction;

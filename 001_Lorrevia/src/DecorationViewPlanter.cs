@@ -47,6 +47,12 @@ internal class DecorationViewPlanter : DecorationView
         }
     }
 
+    protected override void OnDestroy()
+    {
+        if (Decoration != null) Decoration.OnDataChange -= OnDataChange;
+        base.OnDestroy();
+    }
+
     private void OnDataChange(Decoration.DecorationData decorationData)
     {
         DecorationDefinition.DecorationInteractionTypes type = Decoration.Definition.Interaction;

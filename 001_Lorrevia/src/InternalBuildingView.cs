@@ -38,6 +38,12 @@ public class InternalBuildingView : BaseBuildingView
         }
     }
 
+    protected override void OnDestroy()
+    {
+        if (building != null) building.OnInteract -= Building_OnInteract;
+        base.OnDestroy();
+    }
+
     private void Building_OnInteract()
     {
         // No effect prefab set means interaction shows nothing.
