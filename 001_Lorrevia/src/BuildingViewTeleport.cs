@@ -10,6 +10,9 @@ class BuildingViewTeleport : BuildingView {
 	public override void Init(FarmDataView farmDataView, BaseBuilding baseBuilding) {
 		base.Init(farmDataView, baseBuilding);
 		var building = (Building) baseBuilding;
+		if(building == null) {
+			return;
+		}
 
 		if(building.Definition.Interaction == BuildingDefinition.BuildingInteractions.Teleport) {
 			// Labels show the index counting from 1, so TeleportIndex 0 is shown as "1".
