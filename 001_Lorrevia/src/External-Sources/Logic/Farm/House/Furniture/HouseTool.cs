@@ -515,8 +515,10 @@ namespace Logic.Farm.House.Furniture
                 case ToolStates.InProgress:
                 case ToolStates.NeedsInteraction:
                 {
-                    // Unlike the JSON path, there is no fallback when the hash matches no recipe.
+                    // As in the JSON path, a hash that matches no recipe falls back to the tool
+                    // type's default recipe.
                     currentRecipe = ShopManager.GetRecipeByHash(reader.ReadInt32());
+                    if (currentRecipe == null && Definition != null) currentRecipe = ShopManager.GetDefaultRecipe(Definition.ToolType);
                     waitTimeElapsed = reader.ReadUInt32();
                     recipeCompletedSteps = reader.ReadByte();
                     break;
