@@ -180,8 +180,9 @@ namespace Logic.Farm.House
         public static HouseAppliance FromBinary(HouseDecoration decoration, int slotIndex, BinaryReader reader)
         {
             var appliance = new HouseAppliance(decoration, slotIndex);
-            // Always returns an appliance, unlike the JSON path which returns null on failure.
+            // Returns null when the definition is missing, like the JSON path.
             appliance.FromBinary(reader);
+            if (appliance.definition == null) return null;
             return appliance;
 
         }
