@@ -163,6 +163,15 @@ public class FarmChunkView : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        if (chunkData == null)
+            return;
+
+        chunkData.OnFencePlaced -= ChunkData_OnFencePlaced;
+        chunkData.OnFenceRemoved -= ChunkData_OnFenceRemoved;
+        chunkData.FarmData.OnChunkUnlocked -= FarmData_OnChunkUnlocked;
+    }
 
     private void ChunkData_OnFencePlaced(FarmFence obj)
     {

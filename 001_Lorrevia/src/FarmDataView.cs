@@ -137,6 +137,23 @@ public class FarmDataView : MonoBehaviour
 
     }
 
+    void OnDestroy()
+    {
+        if (farmData == null)
+            return;
+
+        farmData.OnBuildingPlaced -= OnBuildingPlaced;
+        farmData.OnBuildingRemoved -= OnBuildingRemoved;
+
+        farmData.OnAnimalFieldPlaced -= OnAnimalFieldPlaced;
+        farmData.OnAnimalFieldUpdated -= OnAnimalFieldUpdated;
+        farmData.OnAnimalFieldRemoved -= OnAnimalFieldRemoved;
+
+        farmData.OnPondPlaced -= OnPondPlaced;
+        farmData.OnPondUpdated -= OnPondUpdated;
+        farmData.OnPondRemoved -= OnPondRemoved;
+    }
+
     private void Instance_OnPlayerSet(GameObject obj)
     {
         autoDisabler.RefTransform = obj.transform;

@@ -117,6 +117,12 @@ public class FarmScript : MonoBehaviour {
         }
     }
 
+    void OnDestroy() {
+        if(farmData != null) {
+            farmData.OnBuildingPlaced -= FarmData_OnBuildingPlaced;
+        }
+    }
+
     /// <summary>
     /// Sets stopped before disabling so OnDisable does not log an error for an intentional stop.
     /// </summary>
