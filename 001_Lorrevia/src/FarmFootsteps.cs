@@ -2,6 +2,8 @@
 ///     Footsteps for farm work levels
 /// </summary>
 public class FarmFootsteps : CharacterFootsteps {
+    private PlayerScript subscribedPlayer;
+
     protected override void Start() {
         base.Start();
 
@@ -9,10 +11,21 @@ public class FarmFootsteps : CharacterFootsteps {
         if ( BaseStageScript.HasInstance ) {
             StageScript.Instance.FarmData.OnSeasonChange += FarmData_OnSeasonChange;
             if ( StageScript.Instance.HasLocalPlayer ) {
-                StageScript.Instance.LocalPlayer.OnEndHouseTransition += LocalPlayer_OnEndHouseTransition;
+                subscribedPlayer = StageScript.Instance.LocalPlayer;
+                subscribedPlayer.OnEndHouseTransition += LocalPlayer_OnEndHouseTransition;
             }
 
             updateFootsteps();
+        }
+    }
+
+    private void OnDestroy() {
+        if ( BaseStageScript.HasInstance ) {
+            StageScript.Instance.FarmData.OnSeasonChange -= FarmData_OnSeasonChange;
+        }
+        if ( subscribedPlayer != null ) {
+            subscribedPlayer.OnEndHouseTransition -= LocalPlayer_OnEndHouseTransition;
+            subscribedPlayer = null;
         }
     }
 
