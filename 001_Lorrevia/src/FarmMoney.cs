@@ -247,14 +247,13 @@ public struct FarmMoney : IComparable<FarmMoney>
     
     /// <summary>
     /// The low 24 bits hold the number and the top 8 bits hold a count of thousands groups.
-    /// Example: 5 with places 2 is 5 * 10^6 = 5,000,000. The product is worked out in int before it
-    /// is widened, so it can overflow when places is 3 or more.
+    /// Example: 5 with places 2 is 5 * 10^6 = 5,000,000. The product is worked out in long.
     /// </summary>
     public static long FromReducedInt(int value)
     {
         int number = value & ((1 << 24) - 1);
         byte places = (byte)(value >> 24);
-        int power = Mathf.RoundToInt((float) Math.Pow(10,3 * places));
+        long power = (long) Math.Round(Math.Pow(10, 3 * places));
         long raw = (number * power);
         return raw;
     }
@@ -276,9 +275,8 @@ public struct FarmMoney : IComparable<FarmMoney>
         int index = 0;
         for (; index < 6; index++)
         {
-            // Powers from 10^12 upward do not fit in an int; RoundToInt saturates them, and the
-            // loop in practice stops for ints by index 3.
-            int power = Mathf.RoundToInt((float) Math.Pow(10, 3*(index+1)));
+            // Powers are worked out in long, so 10^12 and above stay exact.
+            long power = (long) Math.Round(Math.Pow(10, 3*(index+1)));
             if (number < power)
             {
                 break;
@@ -290,7 +288,7 @@ public struct FarmMoney : IComparable<FarmMoney>
             index--;
         }
 
-        int pow = Mathf.RoundToInt((float) Math.Pow(10, 3 * index));
+        long pow = (long) Math.Round(Math.Pow(10, 3 * index));
         int reducedValue = (int) (number / pow);
         if (negativeValue)
         {

@@ -76,6 +76,8 @@ namespace Lorrevia.Tests
             Assert.Equal(money.Bills, loaded.Bills);
             Assert.Equal(money.Medals, loaded.Medals);
             Assert.Equal(money.Tickets, loaded.Tickets);
+            // The farm search's session property keeps the coins in three to six digits and a count of thousands.
+            Assert.Equal(money.Coins, FarmMoney.FromReducedInt(money.ToReducedInt(MoneyTypes.Coins)));
         }
 
         // A fence jump takes the side the player moves toward.
