@@ -90,7 +90,8 @@ public class CharacterAnimatorFX : MonoBehaviour
 			player.OnStateChanged += StateChanged;
 			// Only the local character's footsteps may rumble the gamepad; remote players' steps
 			// stay silent on the controller.
-			footsteps.EnableVibration = !player.IsRemote;
+			if (footsteps != null)
+				footsteps.EnableVibration = !player.IsRemote;
 			player.OnTeleport += Player_OnTeleport;
 			player.OnBeginHouseTransition += Player_OnBeginHouseTransition;
 			// Remote players also get an effect at the end of a house transition, so observers see

@@ -38,7 +38,8 @@ public class FarmhandAnimatorFX : MonoBehaviour
     if (farmhand != null)
     {
       farmhand.OnStartWork += Player_OnStartWork;
-      footsteps.EnableVibration = false;
+      if (footsteps != null)
+        footsteps.EnableVibration = false;
 
       farmhand.OnTeleport += Player_OnTeleport;
       farmhand.OnStateChanged += Player_OnStateChanged;
