@@ -64,11 +64,16 @@ public class GameObjectPool : MonoBehaviour {
     }
 
     public GameObject Grab() {
+      // Entries destroyed outside the pool are dropped before refilling.
+      while (this.data.Count > 0 && this.data.Peek() == null) {
+        this.data.Pop();
+      }
+
       if (this.data.Count <= 0) {
         fill(Math.Max(1, this.startSize / 4));
       }
 
-      // Unity's null check also catches an entry destroyed outside the pool.
+      // Kept as a guard; entries destroyed outside the pool were dropped above.
       GameObject t = this.data.Peek();
 
       if (t == null) {
