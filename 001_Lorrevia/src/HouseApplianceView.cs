@@ -61,11 +61,15 @@ partial class HouseApplianceView : MonoBehaviour
         {
             // Adds a random offset in [-RotationVariation, RotationVariation]; e.g. a variation of
             // 10 yields between 80 and 100 degrees from a 90 base. With zero variation the
-            // rotation computed above is not applied.
+            // rotation computed above is applied as is.
             gameObject.transform.localRotation = Quaternion.AngleAxis(
                 rotation + Mathf.Lerp(-RotationVariation, RotationVariation, GameMath.Random.NextFloat()),
                 Vector3.up
             );
+        }
+        else
+        {
+            gameObject.transform.localRotation = Quaternion.AngleAxis(rotation, Vector3.up);
         }
 
         // randomize position
@@ -135,10 +139,10 @@ partial class HouseApplianceView : MonoBehaviour
             if (view == null)
             {
                 Debug.LogWarning("No 'BaseBuildingView' found in item " + building.Id);
+                return null;
             }
 
-            // As in the furniture factory, Init runs even after the warning, so a missing
-            // component throws.
+            // Init runs only when the component was found.
             view.Init(data, building);
 
             return view;

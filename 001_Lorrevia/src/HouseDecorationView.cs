@@ -83,7 +83,7 @@ class HouseDecorationView : BaseFurnitureView
         // The last matching view wins; only one view is removed per event.
         foreach(var it in appliances)
         {
-            if(it.Appliance == arg1)
+            if(it != null && it.Appliance == arg1)
             {
                 toremove = it;
             }
