@@ -84,8 +84,8 @@ internal class HouseBuildingView : BaseBuildingView
         
 
         HouseBuildingResourceDefinition res = ShopManager.GetResources<HouseBuildingResourceDefinition>(hb.Definition);
-        // The model follows the building's completed step count, not the stepsComplete argument.
-        GameObject pre = res.GetConstructionPrefab(hb.CompletedConstructionSteps);
+        // The model follows the stepsComplete argument, which may differ from the building's count.
+        GameObject pre = res.GetConstructionPrefab(stepsComplete);
 
         stepInstance = Instantiate(pre, transform);
         stepInstance.transform.Reset();
