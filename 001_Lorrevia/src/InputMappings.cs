@@ -123,9 +123,8 @@ class InputMappings : MilkPanel
 			// than the bind list.
 			if (gcBinds != null)
 			{
-				// i is the index into the sorted list, used as the Id key here; buttons.Count is
-				// the visible row index.
-				setButton(i, buttons.Count, gameControllerInputCode);
+				// The bind Id is the key here; buttons.Count is the visible row index.
+				setButton(gameControllerInputCode.Id, buttons.Count, gameControllerInputCode);
 			}
 		}
 
@@ -257,9 +256,13 @@ class InputMappings : MilkPanel
 			if( foundConflict )
 			{
 				gcBinds.ClearBinds( controller );
-				// buttons is keyed by Id, so a conflicting bind without a row (such as hidden
-				// voice) throws here.
-				FillInputControl(buttons[gcBinds.Id], gcBinds);
+				// buttons is keyed by Id; a conflicting bind without a row (such as hidden
+				// voice) has nothing to redraw.
+				GameObject conflictRow;
+				if (buttons.TryGetValue(gcBinds.Id, out conflictRow))
+				{
+					FillInputControl(conflictRow, gcBinds);
+				}
 
 				didConflict = true;
 			}
