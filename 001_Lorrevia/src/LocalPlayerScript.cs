@@ -995,7 +995,7 @@ public class LocalPlayerScript : PlayerScript
 			return false;
 		}
 		Border border;
-		FarmTileId posToBorder = StageScript.Instance.FarmData.GetPosToBorder(base.transform.position, PlacementRotation, out border);
+		FarmTileId posToBorder = StageScript.Instance.FarmData.GetPosToBorder(base.transform.position, base.OrientationRotation, out border);
 		FarmFence fence = StageScript.Instance.FarmData.GetFence(posToBorder, border);
 		// At most 50 items can be queued, and the same fence cannot be added twice. The recycle
 		// hook drops the fence from the queue if it disappears.
