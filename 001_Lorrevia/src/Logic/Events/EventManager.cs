@@ -78,7 +78,7 @@ namespace Logic.Events
 
         /// <summary>
         /// Returns seconds until the nearest future start among enabled events, or -1 if none lies
-        /// ahead. A yearly event whose start already passed is moved one year on, so it always
+        /// ahead. A yearly event whose start already passed is moved on by whole years, so it always
         /// counts. Example: start 1 March, now 2 March, next start is 1 March next year.
         /// </summary>
         public static int GetSecondsToClosestEventStart()
@@ -88,7 +88,7 @@ namespace Logic.Events
             foreach (var ed in eventList)
             {
                 DateTime eventStartDate = new DateTime(ed.StartYear, ed.StartMonth, ed.StartDay);
-                if (ed.RepeatYearly && currDate > eventStartDate)
+                while (ed.RepeatYearly && currDate > eventStartDate)
                 {
                     eventStartDate = eventStartDate.AddYears(1);
                 }
