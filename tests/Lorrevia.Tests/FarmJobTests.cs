@@ -275,6 +275,12 @@ namespace Lorrevia.Tests
 			Assert.True(tier.Complete);
 			Assert.Equal(new ItemDefinition[] { scarecrow }, unlocked);
 			Assert.False(FarmManager.Instance.IsLockedEvent(scarecrow));
+
+			// A profile saved while the event had a second tier loads the tier that it still has.
+			var saved = new System.Xml.Linq.XElement("Events");
+			festival.ToXml(saved);
+			saved.Add(System.Xml.Linq.XElement.Parse("<Progress index=\"1\" progress=\"3\"/>"));
+			Assert.True(EventProgress.FromXml(saved).TierProgress.Single().Complete);
 		}
 
 		[Fact]

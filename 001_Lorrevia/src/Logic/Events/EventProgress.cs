@@ -114,7 +114,7 @@ namespace Logic.Events
 
         /// <summary>
         /// Returns null when the event id is no longer loaded. Tiers whose index no longer exists
-        /// come back as null entries in the list.
+        /// are left out of the list.
         /// </summary>
         public static EventProgress FromXml(XElement xe)
         {
@@ -132,7 +132,10 @@ namespace Logic.Events
             foreach (var xe2 in xe.Elements())
             {
                 var etp = EventTierProgress.ParseXml(xe2, seasonEvent);
-                seasonProgress.tierProgress.Add(etp);
+                if (etp != null)
+                {
+                    seasonProgress.tierProgress.Add(etp);
+                }
             }
 
             return seasonProgress;
