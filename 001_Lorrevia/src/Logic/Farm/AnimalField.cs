@@ -158,7 +158,7 @@ namespace Logic.Farm
                 {
                     return null;
                 }
-                // Returns null for an unknown id; the caller adds it to races as is.
+                // Returns null for an unknown id; the caller skips it.
                 return new FieldRaceData(animal) { Food = food, ExtraFood = extraFood }; ;
             }
 
@@ -953,7 +953,10 @@ namespace Logic.Farm
                 for (int i = 0; i < racesList.Count; i++)
                 {
                     var frd = FieldRaceData.FromJson(racesList[i] as JObject);
-                    races.Add(frd);
+                    if (frd != null)
+                    {
+                        races.Add(frd);
+                    }
                 }
             }
 
@@ -1005,7 +1008,10 @@ namespace Logic.Farm
             for (int i = 0; i < racesCount; i++)
             {
                 var frd = FieldRaceData.FromBinary(reader);
-                races.Add(frd);
+                if (frd.Definition != null)
+                {
+                    races.Add(frd);
+                }
             }
 
             lastFeederTileIndex = reader.ReadUInt16();

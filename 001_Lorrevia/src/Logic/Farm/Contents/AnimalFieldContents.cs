@@ -369,8 +369,8 @@ namespace Logic.Farm.Contents {
             shopItemDefinition = ShopManager.GetFarmItemByHash<AnimalDefinition>(definitionId);
 
             // A missing field is tolerated here, unlike in JSON loading, and the tile is then left
-            // without a field.
-            if (field != null) {
+            // without a field; so is an unknown animal, whose race the field left out.
+            if (field != null && Definition != null) {
                 field.AddTile(this);
             }
 
