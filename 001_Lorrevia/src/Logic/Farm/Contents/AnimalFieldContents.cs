@@ -376,6 +376,9 @@ namespace Logic.Farm.Contents {
 
             State = (AnimalState)reader.ReadByte();
             foodConsumed = reader.ReadUInt32();
+            if (Definition != null) {
+                foodConsumed = Math.Min(foodConsumed, HarvestInterval);
+            }
         }
         #endregion
     }
