@@ -415,10 +415,11 @@ namespace Logic.Farm.Contents {
             int definitionId = reader.ReadInt32();
             shopItemDefinition = definition = ShopManager.GetFarmItemByHash<CropDefinition>(definitionId);
 
-            // Unlike JSON, no default is used; the definition stays null and the tile is still
+            // As with JSON, an unknown hash falls back to the default crop, and the tile is still
             // loaded.
             if (definition == null) {
                 Debug.LogError("Crop definition not found! " + definitionId);
+                shopItemDefinition = definition = ShopManager.GetDefaultCrop();
             }
 
             state = (PlantState)reader.ReadByte();
