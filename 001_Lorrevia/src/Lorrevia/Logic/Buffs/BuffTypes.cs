@@ -7,7 +7,6 @@ namespace Lorrevia.Logic.Buffs
 	{
 		SetValue,
 		Additive,
-		Multiplicative,
-		Base = SetValue
+		Multiplicative
 	}
 }

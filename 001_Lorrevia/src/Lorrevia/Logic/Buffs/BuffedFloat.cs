@@ -73,7 +73,7 @@ namespace Lorrevia.Logic.Buffs {
 
         /// <summary>
         /// Example with base 10, Additive 5 and Multiplicative 2: 10 + 5 = 15, then 15 * 2 = 30, if
-        /// Additive sorts before Multiplicative. A Base buff replaces everything applied before it.
+        /// Additive sorts before Multiplicative. A SetValue buff replaces everything applied before it.
         /// </summary>
         public void UpdateFinalValue() {
             finalValue = value;
@@ -82,7 +82,7 @@ namespace Lorrevia.Logic.Buffs {
 
                 BuffFloat buffFloat = buffs[i];
 
-                if(buffFloat.BuffType == BuffTypes.Base) {
+                if(buffFloat.BuffType == BuffTypes.SetValue) {
                     finalValue = buffFloat.Value;
                 } else if(buffFloat.BuffType == BuffTypes.Additive) {
                     finalValue += buffFloat.Value;
