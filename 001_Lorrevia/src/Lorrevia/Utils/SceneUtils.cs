@@ -761,8 +761,12 @@ public static class SceneUtils
 			//UV layer 0 and colors
 			ci.mesh.GetUVs(0, tempUV);
 			orderedUvs.AddRange(tempUV);
+			for (int i = tempUV.Count; i < tempVertices.Count; i++)
+				orderedUvs.Add(Vector2.zero);
 			ci.mesh.GetColors(tempColor);
 			orderedColors.AddRange(tempColor);
+			for (int i = tempColor.Count; i < tempVertices.Count; i++)
+				orderedColors.Add(new Color32(255, 255, 255, 255));
 			//Increment mesh number
 			meshIndex++;
 		}
@@ -1120,7 +1124,7 @@ public static class SceneUtils
 			r.transform.localRotation = Quaternion.identity;
 
 			// remove other bones
-			for (int j = 0; j < r.transform.childCount; j++)
+			for (int j = r.transform.childCount - 1; j >= 0; j--)
 			{
 				GameObject go = r.transform.GetChild(j).gameObject;
 				go.SetActive(false);
@@ -1188,7 +1192,7 @@ public static class SceneUtils
 	static public bool IsPointInFrustum(Vector3 position, Camera cam)
 	{
 		Vector3 viewport = cam.WorldToViewportPoint(position);
-		if (GameMath.Between(0, 1, viewport.x) && GameMath.Between(0, 1, viewport.y))
+		if (viewport.z > 0 && GameMath.Between(0, 1, viewport.x) && GameMath.Between(0, 1, viewport.y))
 			return true;
 		return false;
 	}
@@ -1315,7 +1319,7 @@ public static class SceneUtils
 		{
 			obj.transform.position = hit.point;
 			// Aligns the object's up axis with the surface normal.
-			obj.transform.rotation = Quaternion.LookRotation(Vector3.Cross(obj.transform.forward, hit.normal), hit.normal);
+			obj.transform.rotation = Quaternion.LookRotation(Vector3.Cross(obj.transform.right, hit.normal), hit.normal);
 		}
 
 	}
