@@ -83,7 +83,7 @@ public partial class MilkLOD : MonoBehaviour
 			// the pivot is used instead.
 			if (foundRenderer)
 			{
-				boundingDistance = vector3.magnitude;
+				boundingDistance = vector3.magnitude / Math.Max(1E-07f, transform.lossyScale.magnitude / SquareRoot3);
 				boundingOffset = vector4 - transform.position;
 			}
 			else
@@ -106,7 +106,7 @@ public partial class MilkLOD : MonoBehaviour
 			}
 			// Radius reaches the far corner of the bounds as seen from the pivot, so the pivot
 			// sphere covers every renderer.
-			boundingDistance = Vector3.Magnitude(GameMath.VectorAbs(bounds2.center - transform.position) + bounds2.extents);
+			boundingDistance = Vector3.Magnitude(GameMath.VectorAbs(bounds2.center - transform.position) + bounds2.extents) / Math.Max(1E-07f, transform.lossyScale.magnitude / SquareRoot3);
 		}
 	}
 
