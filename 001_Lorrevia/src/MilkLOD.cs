@@ -224,7 +224,7 @@ public partial class MilkLOD : MonoBehaviour
 		}
 		// Objects up to slightly behind the view direction count as in front; others appear
 		// farther by dividing by BackDistanceFactor, e.g. 3 / 0.3 = 10.
-		bool inCameraFront = Vector3.Dot(camera.forward, vector / num) >= -0.3f;
+		bool inCameraFront = Vector3.Dot(camera.forward, vector.normalized) >= -0.3f;
 		float num3 = inCameraFront ? num : (num / BackDistanceFactor);
 		if (UseLODBias)
 		{
