@@ -62,8 +62,10 @@ class MilkMigrationManager : NetworkMigrationManager {
 
                         if(success) {
                             // Other players are told about the new host only if starting it
-                            // succeeded; failure ends the wait anyway.
+                            // succeeded; failure is handled as a normal disconnect.
                             networkManager.BecameHost(peers[i].connectionId, peers);
+                        } else {
+                            networkManager.OnClientDisconnect(conn);
                         }
                         yield break;
                     }
