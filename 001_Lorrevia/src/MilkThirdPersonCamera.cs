@@ -482,14 +482,14 @@ public partial class MilkThirdPersonCamera : MonoBehaviour
 		dir.Normalize ();
 		// Slightly smaller radius than the first cast, so a sphere already touching a wall is less
 		// likely to count as a hit.
-		if (Physics.SphereCast(safeTarget, CameraCollisionOffset-.02f, dir, out hit, ThirdPersonDistance, (int)CameraCollisionMask)) 
+		if (Physics.SphereCast(safeTarget, CameraCollisionOffset-.02f, dir, out hit, camDist, (int)CameraCollisionMask)) 
 		{
 			//See if we can see from the safetarget to the idealCamPos with a spherecast. If we can't try and see if we can see with a raytrace instead.
 			//These two if cases handle the collision distance.
 			camDist = Mathf.Max(0.01f, hit.distance);
 			safeCameraDist =  Mathf.SmoothDamp(safeCameraDist, camDist, ref safeCameraDistVel, .12f);
 		}
-		else if (Physics.Raycast(safeTarget, dir, out hit, ThirdPersonDistance, (int)CameraCollisionMask)) 
+		else if (Physics.Raycast(safeTarget, dir, out hit, camDist, (int)CameraCollisionMask)) 
 		{
 			camDist = Mathf.Max(0.01f, hit.distance - CameraCollisionOffset);
 			safeCameraDist =  Mathf.SmoothDamp(safeCameraDist, camDist, ref safeCameraDistVel, .12f);
