@@ -134,6 +134,8 @@ public class MilkUIChat : MonoBehaviour
 		inputField.Select();
 
 		stopFade();
+		if (updateScroll != null)
+			StopCoroutine(updateScroll);
 		updateScroll = StartCoroutine(UpdateScroll());
 	}
 
