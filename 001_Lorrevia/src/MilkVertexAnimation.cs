@@ -100,12 +100,14 @@ public class MilkVertexAnimation : MonoBehaviour
     /// </summary>
     void OnEnable()
     {
-        //Set the blend param to 1, so it won't have a blend when starting
+        //Set the blend param to 0, where every transition ends, so it won't have a blend when starting
         rend.GetPropertyBlock(vertexAnimBlock);
-        vertexAnimBlock.SetFloat(animationBlendHash, 1f);
+        vertexAnimBlock.SetFloat(animationBlendHash, 0f);
         rend.SetPropertyBlock(vertexAnimBlock);
 
         startAnimationEvents();
+
+        if (!AnimationData.AnimationList[mainAnim].Loop) StartCoroutine(NonLoopEndTransition());
     }
 
     void Start()
@@ -244,7 +246,7 @@ public class MilkVertexAnimation : MonoBehaviour
     {
         // Returns to clip 0 one transition early so the fade ends as the clip does; at least 0.02
         // s even when the clip is shorter than the transition.
-        yield return new WaitForSeconds(Mathf.Max(0.02f, AnimationData.AnimationList[mainAnim].Length - TransitionTime));
+        yield return new WaitForSeconds(Mathf.Max(0.02f, AnimationData.AnimationList[mainAnim].Length - TransitionTime - (Time.timeSinceLevelLoad - lastAnimationChangeTime)));
 
         //Quit time transition and go back to base animation
         PlayAnimation(0);
