@@ -17,9 +17,10 @@ public class ParticleSharedSeed : MonoBehaviour
         
 		foreach (ParticleSystem ps in psList)
 		{
+			ps.Stop(false, ParticleSystemStopBehavior.StopEmittingAndClear);
 			ps.randomSeed = seed;
 			// Restart with the new seed; a running system does not take a changed seed otherwise.
-			ps.Simulate(0, false, false);
+			ps.Simulate(0, false, true);
 			ps.Play(false);
 		}
 	}

@@ -2,6 +2,7 @@
 namespace UnityEngine
 {
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
 
     public sealed class ParticleSystem : Component
     {
@@ -26,6 +27,7 @@ namespace UnityEngine
         public void Play() { Play(true); }
         public void Play(bool withChildren) { ForEach(withChildren, ps => ps.playing = true); }
         public void Stop() { ForEach(true, ps => ps.playing = false); }
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { ForEach(withChildren, ps => ps.playing = false); }
         public void Clear() { }
 
         public void Simulate(float t, bool withChildren, bool restart) { }
