@@ -434,9 +434,8 @@ public class CharacterBody : MonoBehaviour {
         }
 
         if (eyesMaterial != null) {
-			// The feature indices select entries directly in the colour lists, so an index outside
-			// a list's range throws here.
-			ColorTintDefinition eyesColor = CharacterManager.EyesColorList[selection.Features.EyeColor];
+			// The feature indices are clamped to the colour lists, as PetManager.GetEyeColor does.
+			ColorTintDefinition eyesColor = CharacterManager.EyesColorList[Mathf.Clamp(selection.Features.EyeColor, 0, CharacterManager.EyesColorList.Count - 1)];
             ResourceTextureDefinition resource = CharacterManager.GetResources<ResourceTextureDefinition>(eyesColor);
             if (resource != null) {
                 resource.ApplyRamp(eyesMaterial);
@@ -445,7 +444,7 @@ public class CharacterBody : MonoBehaviour {
         }
 			
 		if (eyebrowsMaterial != null || hairMaterial != null || facialHairMaterial != null) {
-			ColorTintDefinition hairColor = CharacterManager.HairColorList[selection.Features.HairColor];
+			ColorTintDefinition hairColor = CharacterManager.HairColorList[Mathf.Clamp(selection.Features.HairColor, 0, CharacterManager.HairColorList.Count - 1)];
             ResourceTextureDefinition resource = CharacterManager.GetResources<ResourceTextureDefinition>(hairColor);
             if (resource != null) {
                 resource.ApplyRamp(eyebrowsMaterial);
@@ -461,7 +460,7 @@ public class CharacterBody : MonoBehaviour {
         }
 
         if (bodyMaterial != null || headMaterial != null) {
-			ColorTintDefinition skinColor = CharacterManager.SkinColorList[selection.Features.SkinColor];
+			ColorTintDefinition skinColor = CharacterManager.SkinColorList[Mathf.Clamp(selection.Features.SkinColor, 0, CharacterManager.SkinColorList.Count - 1)];
 			ResourceTextureDefinition resource = CharacterManager.GetResources<ResourceTextureDefinition>(skinColor);
         	if (resource != null) {
                 resource.ApplyRamp(bodyMaterial);

@@ -63,9 +63,9 @@ public class PetBody : MonoBehaviour {
 			bodyDef = selection.Body;
 
 			ResourcePrefabDefinition prefabDef = PetManager.GetResources<ResourcePrefabDefinition>(bodyDef);
-			// GetResources returns null for a null definition, and this line reads Prefab from the
-			// result without a check.
-			if(prefabDef.Prefab != null) {
+			// GetResources returns null for a null definition, so the result is checked before
+			// reading Prefab.
+			if(prefabDef != null && prefabDef.Prefab != null) {
 
 				bodyInstance = Instantiate(prefabDef.Prefab);
 				bodyInstance.transform.parent = transform;
@@ -132,7 +132,7 @@ public class PetBody : MonoBehaviour {
 		if(collarModified && body != null && body.CollarSocket != null) {
 			collarDef = selection.Collar;
 			ResourcePrefabDefinition prefabDef = PetManager.GetResources<ResourcePrefabDefinition>(collarDef);
-			if(prefabDef.Prefab != null) {
+			if(prefabDef != null && prefabDef.Prefab != null) {
 
 				collarInstance = Instantiate(prefabDef.Prefab);
 				collarInstance.transform.parent = body.CollarSocket.transform;
@@ -157,7 +157,7 @@ public class PetBody : MonoBehaviour {
 		if(tagModified && body != null && body.TagSocket != null) {
 			tagDef = selection.Tag;
 			ResourcePrefabDefinition prefabDef = PetManager.GetResources<ResourcePrefabDefinition>(tagDef);
-			if(prefabDef.Prefab != null) {
+			if(prefabDef != null && prefabDef.Prefab != null) {
 
 				tagInstance = Instantiate(prefabDef.Prefab);
 				tagInstance.transform.parent = body.TagSocket.transform;
@@ -173,8 +173,7 @@ public class PetBody : MonoBehaviour {
 		collarColor = selection.CollarColor;
 		detailColor = selection.DetailColor;
 
-		// These clamped lookups go unused below; the collar colours are read from VehicleManager
-		// and the eye colour by raw index.
+		// The collar lookups go unused below; the collar colours are read from VehicleManager.
 		ColorTintDefinition eyeDef = PetManager.GetEyeColor(eyeColor);
 		ColorTintDefinition collarTintDef = PetManager.GetCollarColor(collarColor);
 		ColorTintDefinition detailDef = PetManager.GetCollarColor(detailColor);
@@ -213,8 +212,8 @@ public class PetBody : MonoBehaviour {
 
 		// Apply the eye color.
 		if(eyesMaterial != null) {
-			// Unlike GetEyeColor, this index is not clamped.
-			ColorTintDefinition eyeTint = PetManager.EyesColorList[eyeColor];
+			// Uses the clamped lookup from GetEyeColor.
+			ColorTintDefinition eyeTint = eyeDef;
 			ResourceTextureDefinition eyeRamp = CharacterManager.GetResources<ResourceTextureDefinition>(eyeTint);
 			if(eyeRamp != null) {
 				eyeRamp.ApplyRamp(eyesMaterial);

@@ -41,6 +41,28 @@ namespace Lorrevia.Tests
             Assert.Same(avatar.VehicleSelection.Pattern, loaded.VehicleSelection.Pattern);
         }
 
+        // A profile saved with more colours than the catalogs hold now: the pet and the avatar take the last colour and
+        // are still built.
+        [Fact]
+        public void ColoursBeyondTheCatalogsStillBuildThePetAndTheAvatar()
+        {
+            CharacterManager.RefreshCollection();
+            VehicleManager.RefreshCollection();
+            PetManager.RefreshCollection();
+            var avatar = new PlayerAvatar();
+            avatar.PetSelection.Body = PetManager.GetPetItem<PetBodyDefinition>("PetDog");
+            avatar.PetSelection.EyeColor = 99;
+            avatar.Selection.Features.EyeColor = avatar.Selection.Features.HairColor = avatar.Selection.Features.SkinColor = 99;
+
+            // The stage's player and pet prefabs, as StageScript.LoadPlayer instantiates them.
+            var pet = Object.Instantiate(ShopManager.LoadResourceGameObject("base", "Pet", "Pets/")).GetComponent<PetBody>();
+            pet.SetPet(avatar.PetSelection, false);
+            Assert.NotNull(pet.BodyInstance);
+            var body = Object.Instantiate(ShopManager.LoadResourceGameObject("base", "Player", "Characters/")).GetComponent<CharacterBody>();
+            body.SetAvatar(avatar.Selection, false);
+            Assert.NotNull(body.BodyInstance);
+        }
+
         // Farmhands: the look comes from the farm's farmhand body and the hiring building's seed, so every peer
         // dresses the same farmhand alike, with body, head and hair of the one body type.
         [Fact]
