@@ -142,7 +142,7 @@ public class PlayerAnimator : CharacterAnimator
 	{
 		checkIK();
 
-		if (player.UsingVehicle && !this.vehicle.gameObject.activeSelf) this.vehicle.gameObject.SetActive(true);
+		if (player.UsingVehicle && this.vehicle != null && !this.vehicle.gameObject.activeSelf) this.vehicle.gameObject.SetActive(true);
 
 		var controller = this.GetComponent<CharacterBody>();
 
