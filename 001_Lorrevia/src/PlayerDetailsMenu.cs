@@ -107,13 +107,12 @@ public class PlayerDetailsMenu : MilkPanel {
 				}
 			}
 
-			// The local player check sits outside the null check, so a local player with no kick
-			// control found would reach SetActive on null.
-			if ((kick != null && !MilkNetworkManager.singleton.IsHost) || player.isLocalPlayer) {
+			// Kick and ban are hidden from a guest and for the local player, where found.
+			if (kick != null && (!MilkNetworkManager.singleton.IsHost || player.isLocalPlayer)) {
 				kick.gameObject.SetActive(false);
 			}
 
-			if ((ban != null && !MilkNetworkManager.singleton.IsHost) || player.isLocalPlayer) {
+			if (ban != null && (!MilkNetworkManager.singleton.IsHost || player.isLocalPlayer)) {
 				ban.gameObject.SetActive(false);
 			}
 
