@@ -25,20 +25,22 @@ public class PrefabProxy : MonoBehaviour {
   private const float YieldInterval = 1.0f / 10.0f;
   /// <summary>
   /// result is set before children open, so it may still contain proxies until the coroutine ends.
-  /// OpenOnAwake is restored only if the coroutine runs to its end.
+  /// OpenOnAwake is restored when the coroutine ends or throws.
   /// </summary>
   public static IEnumerator InstantiateCoroutine(GameObject resource, Future<GameObject> result) {
     OpenOnAwake = false;
-    GameObject instance = Instantiate(resource);
-    result.Value = instance;
-    lastYield = Time.realtimeSinceStartup;
-    
-    IEnumerator co = OpenChildren(instance);
-    while (co.MoveNext()) {
-      yield return null;
+    try {
+      GameObject instance = Instantiate(resource);
+      result.Value = instance;
+      lastYield = Time.realtimeSinceStartup;
+      
+      IEnumerator co = OpenChildren(instance);
+      while (co.MoveNext()) {
+        yield return null;
+      }
+    } finally {
+      OpenOnAwake = true;
     }
-
-    OpenOnAwake = true;
   }
 
   private static IEnumerator OpenChildren(GameObject instance) {
