@@ -477,6 +477,8 @@ namespace Logic.Farm.Buildings
                             int numberOfItems;
                             DecodeSellGoldData(rotation, out exchangeData, out numberOfItems);
                             farmData.PerformGoldExchange(StageScript.Instance.LocalPlayer, this, performWork, exchangeData, numberOfItems, out failReason);
+                            if (failReason != FailedActionReason.None)
+                                return false;
                             break;
 					}
 
