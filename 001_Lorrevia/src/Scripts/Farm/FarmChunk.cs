@@ -105,9 +105,9 @@ namespace Logic.Farm
 
 		public FarmFence GetFence( Int2 tilePos, FenceOrientation orientation )
 		{
-			// The bounds check uses the tile range, so fences on the extra right and top edge
-			// slots cannot be read here, although Fences exposes them.
-			if( tilePos.x < 0 || tilePos.x >= GameGlobals.ChunkSize.x || tilePos.y < 0 || tilePos.y >= GameGlobals.ChunkSize.y )
+			// The bounds check uses the fence grid range, so fences on the extra right and top edge
+			// slots can be read here too.
+			if( tilePos.x < 0 || tilePos.x > GameGlobals.ChunkSize.x || tilePos.y < 0 || tilePos.y > GameGlobals.ChunkSize.y )
 			{
 				return null;
 			}
