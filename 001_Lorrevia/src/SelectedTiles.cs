@@ -327,8 +327,8 @@ internal partial class SelectedTiles : MonoBehaviour
 					{
 						if (val5 == null)
 						{
-							// A null material gets no dictionary entry, and the lookup in the next
-							// loop then fails for that renderer.
+							// A null material gets no dictionary entry, and the next loop leaves
+							// that slot empty.
 							Debug.LogWarning("Null material!" + def.name);
 						}
 						else if (!dictionary.ContainsKey(val5))
@@ -371,12 +371,15 @@ internal partial class SelectedTiles : MonoBehaviour
 					}
 					val8.motionVectorGenerationMode = MotionVectorGenerationMode.Camera;
 					Material[] sharedMaterials2 = val8.sharedMaterials;
-					// Reading .materials makes per-renderer instances; every slot is then replaced
+					// Reading .materials makes per-renderer instances; every filled slot is then replaced
 					// from the dictionary so the preview copies are used.
 					Material[] materials = val8.materials;
 					for (int j = 0; j < sharedMaterials2.Length; j++)
 					{
-						materials[j] = dictionary[sharedMaterials2[j]];
+						if (sharedMaterials2[j] != null)
+						{
+							materials[j] = dictionary[sharedMaterials2[j]];
+						}
 					}
 					val8.materials = materials;
 					val8.shadowCastingMode = ShadowCastingMode.Off;
