@@ -263,7 +263,10 @@ public partial class SimpleAnimation : MonoBehaviour {
         ParticleGroup particleGroup = go.GetComponent<ParticleGroup>();
         if (particleGroup != null)
         {
-            particleGroup.Play();
+            if (play)
+                particleGroup.Play();
+            else
+                particleGroup.Stop();
             return;
         }
         else
@@ -354,7 +357,7 @@ public partial class SimpleAnimation : MonoBehaviour {
         if (ResetAtEnd)
             ApplyAnimation(0f);
         else if (Loop)
-            Play(applyDelay: false);
+            Play(Reverse, false);
         else if (PingPong)
             Play(!Reverse, false);
     }
