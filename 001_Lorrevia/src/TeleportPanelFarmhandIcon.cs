@@ -35,6 +35,9 @@ public class TeleportPanelFarmhandIcon : MonoBehaviour {
     }
 
     private void Update() {
+        if (buttonRoot == null || rectTransform == null) {
+            return;
+        }
         RectTransform rect = buttonRoot.GetComponent<RectTransform>();
         // World X/Z divided by farm size gives a 0..1 fraction; e.g. x 50 on a 200-wide farm over
         // a 400-wide rect lands at 100.
