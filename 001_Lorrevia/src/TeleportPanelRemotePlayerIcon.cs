@@ -46,7 +46,9 @@ class TeleportPanelRemotePlayerIcon : MonoBehaviour {
 
 
     void Update() {
-
+        if (player == null || buttonRoot == null || rectTransform == null) {
+            return;
+        }
 
         Vector3 position;
         // While inside, the marker sits on the house rather than the player's hidden transform
