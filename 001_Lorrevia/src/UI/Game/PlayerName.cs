@@ -101,6 +101,7 @@ namespace UI.Game {
                 if (RefTransform != null) {
                     if (cam == null) {
                         cam = Camera.main;
+                        cameraTransform = cam.transform;
                     }
 
                     // Basic world / distance check:
