@@ -126,6 +126,16 @@ public class UIGridGroupNavigation : MonoBehaviour
 	{
 		Refresh ();
 	}
+
+	// Deactivation stops the rebuild coroutine with the flag still set; the rebuild runs again on enable.
+	void OnEnable()
+	{
+		if (processingChildren)
+		{
+			processingChildren = false;
+			Refresh ();
+		}
+	}
 	
 	/// <summary>
 	/// The flag coalesces several child changes in one frame into a single rebuild.
@@ -204,7 +214,7 @@ public class UIGridGroupNavigation : MonoBehaviour
 				EventSystem.current.SetSelectedGameObject (transform.GetChild(last).gameObject);
 			}
 
-			if (direction == toNextDir)
+			if (direction == toNextDir && last > 0)
 			{
 				EventSystem.current.SetSelectedGameObject (transform.GetChild (1).gameObject);
 			}
@@ -227,7 +237,7 @@ public class UIGridGroupNavigation : MonoBehaviour
 				EventSystem.current.SetSelectedGameObject (transform.GetChild (0).gameObject);
 			}
 
-			if (direction == toPreviousDir)
+			if (direction == toPreviousDir && last > 0)
 			{
 				EventSystem.current.SetSelectedGameObject (transform.GetChild (last - 1).gameObject);
 			}
