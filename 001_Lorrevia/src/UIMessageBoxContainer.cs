@@ -84,12 +84,12 @@ public class UIMessageBoxContainer : MilkPanel {
 	}
 
 	/// <summary>
-	/// OK-only layout: hides Yes and No. OK is never re-enabled, so reusing a box after a yes/no
-	/// call keeps it hidden.
+	/// OK-only layout: shows OK and hides Yes and No.
 	/// </summary>
 	public virtual void SetValues(string titleText, string bodyText, string okText, bool delayInteraction)
 	{
 		gameObject.SetActive(true);
+		okButton.SetActive(true);
 		yesButton.SetActive(false);
 		noButton.SetActive(false);
 		// OK is selected at the start in place of the hidden Yes.
@@ -106,6 +106,8 @@ public class UIMessageBoxContainer : MilkPanel {
 	{
 		gameObject.SetActive(true);
 		okButton.SetActive(false);
+		yesButton.SetActive(true);
+		noButton.SetActive(true);
 
 		this.delayInteraction = delayInteraction;
 		
