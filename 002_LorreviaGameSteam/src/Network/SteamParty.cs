@@ -94,9 +94,12 @@ namespace Lorrevia.Game.Steam.Network
 
         private void lobby_LobbyDataUpdated(LobbyDataUpdate_t args)
         {
-            // Unlike the chat handler, this one does not filter by lobby id, so updates from any
-            // lobby run the refresh, which reads its kick and join keys from the sending lobby.
-            this.RefreshLobby(new CSteamID(args.m_ulSteamIDLobby));
+            // Like the chat handler, this one filters by lobby id, so only updates from this
+            // party's lobby run the refresh, which reads its kick and join keys from that lobby.
+            if (args.m_ulSteamIDLobby == (ulong)this.lobby)
+            {
+                this.RefreshLobby(new CSteamID(args.m_ulSteamIDLobby));
+            }
         }
 
         /// <summary>
