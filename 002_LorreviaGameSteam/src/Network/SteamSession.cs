@@ -160,6 +160,12 @@ namespace Lorrevia.Game.Steam.Network
                     SteamMatchmaking.SetLobbyData(lobby, "owner", gamer.UniqueId);
                 }
             }
+
+            if (!IsHost)
+            {
+                sessionState = (SessionState)GameMath.ParseInt(SteamMatchmaking.GetLobbyData(lobby, SteamNetworkInterface.LobbySessionState));
+                allowJoinInProgress = (SteamMatchmaking.GetLobbyData(lobby, SteamNetworkInterface.LobbyAllowJoinInProgress) == "1");
+            }
         }
 
         public void StartGame()
