@@ -148,6 +148,20 @@ namespace Steamworks
 			return true;
 		}
 
+		/// <summary>Only the owner may delete data; a removal reaches the members as LobbyDataUpdate_t.</summary>
+		public static bool DeleteLobbyData(CSteamID steamIDLobby, string pchKey)
+		{
+			CSteamID me = SteamStandIn.User;
+			lock (gate)
+			{
+				Lobby lobby = Joined(steamIDLobby);
+				if (lobby == null || lobby.Owner != me || lobby.Data.RemoveAll(kv => kv.Key == pchKey) == 0)
+					return false;
+			}
+			Dispatcher.Post(new LobbyDataUpdate_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID, m_bSuccess = 1 });
+			return true;
+		}
+
 		public static int GetLobbyDataCount(CSteamID steamIDLobby)
 		{
 			SteamStandIn.Check();

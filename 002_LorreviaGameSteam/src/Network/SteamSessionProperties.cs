@@ -204,8 +204,11 @@ namespace Lorrevia.Game.Steam.Network
 					int? oldValue = values[index];
 					if (oldValue != value)
 					{
-						values[index] = value.Value;
-						SteamMatch.SetLobbyData(lobby, GameMath.IntToString(index), GameMath.IntToString(value.Value));
+						values[index] = value;
+						if (value.HasValue)
+							SteamMatch.SetLobbyData(lobby, GameMath.IntToString(index), GameMath.IntToString(value.Value));
+						else
+							SteamMatch.DeleteLobbyData(lobby, GameMath.IntToString(index));
 					}
 				}
 			}
