@@ -195,7 +195,7 @@ namespace Lorrevia.Game.Steam.Scores
                 switch (location)
                 {
                     case ScoreLocations.Friends:
-                        requestedStartRank = 1;
+                        requestedStartRank = startIndex + 1;
                         requestedCount = (endIndex - startIndex);
                         Debug.Log("Requesting friend entries to Steam");
 
@@ -222,7 +222,7 @@ namespace Lorrevia.Game.Steam.Scores
                         // The wanted rows are cut out of the wider block later using this start
                         // rank and count.
                         requestedStartRank = startIndex + 1;
-                        requestedCount = maxIndex - minIndex;
+                        requestedCount = numRequested;
 
                         Debug.Log("Requesting entries to Steam (minindex " + minIndex + " maxindex " + maxIndex);
 
@@ -259,7 +259,7 @@ namespace Lorrevia.Game.Steam.Scores
                 var result = SteamUserStats.DownloadLeaderboardEntries(
                     leaderboard,
                     ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser,
-                    rowsBelow,
+                    -rowsBelow,
                     rowsAfter);
                 SteamPlatformInterface.SetCallResult(result, manager.LeaderboardScoresDownloadedCallResult,
                               LeaderboardScoresDownloaded_t.k_iCallback, leaderboard_LeaderboardEntriesReceived);
@@ -306,10 +306,13 @@ namespace Lorrevia.Game.Steam.Scores
             if (args.m_hSteamLeaderboard != leaderboard)
                 return;
 
-            // If Steam kept the older score, no file is shared, and the pending entry stays in the
-            // list.
+            // If Steam kept the older score, no file is shared, and the pending entry is removed
+            // from the list.
             if (args.m_bSuccess == 0 || args.m_bScoreChanged == 0)
+            {
+                attachedFiles.Clear();
                 return;
+            }
 
             //find file w the same name as we saved to find the score, and apply it
             byte[] fileToSave = null;
