@@ -54,7 +54,7 @@ namespace Lorrevia.Game.Steam.Stats
                             var stat = pstat.Stat as SteamStat;
 
                             if (stat.LinkedAwards == null)
-                                break;
+                                continue;
 
                             //look for awardmanager system
                             var am = AwardManager.Instance as Steam.Awards.SteamAwardManager;
@@ -69,7 +69,6 @@ namespace Lorrevia.Game.Steam.Stats
                                 AwardManager.Instance.SetAwardProgress(pstats.Value.PlayerIndex, stat.StatValue, a.Id,
                                                                        false);
                             }
-                            break;
                         }
                     }
                 }
