@@ -67,7 +67,7 @@ namespace Lorrevia.Game.Steam {
             var arrayToFillHalfLength = destinationArray.Length / 2;
             int copyLength;
 
-            for (copyLength = 1; copyLength < arrayToFillHalfLength; copyLength <<= 1) {
+            for (copyLength = 1; copyLength <= arrayToFillHalfLength; copyLength <<= 1) {
                 System.Array.Copy(destinationArray, 0, destinationArray, copyLength, copyLength);
             }
 
