@@ -213,7 +213,7 @@ namespace Lorrevia.Game.Steam.Storage
 					// A zero-byte read is treated as a failed read and retried once with a larger
 					// buffer. The buffer is twice the reported size but at least 10 MiB, so a
 					// reported size of 0 still gets a 10 MiB buffer. A genuinely empty file
-					// therefore always throws here.
+					// therefore throws here unless the mode is OpenOrCreate.
 					if( resultSize == 0 )
 					{
 						Thread.Sleep(100);
@@ -223,6 +223,11 @@ namespace Lorrevia.Game.Steam.Storage
 							resultSize = SteamRemoteStorage.FileRead(filename, buffer, buffer.Length);
 						if( resultSize <= 0 )
 						{
+							if( fileMode == FileMode.OpenOrCreate )
+							{
+								memoryStream = new MemoryStream();
+								break;
+							}
 							UnityEngine.Debug.LogError("Error loading file: " + filename);
 							throw new Exception("Could not load Steam file " + filename);
 						}
@@ -235,7 +240,8 @@ namespace Lorrevia.Game.Steam.Storage
                     // close.
                     if( fileMode == FileMode.Append)
                     {
-                        memoryStream.Seek(0, SeekOrigin.End);
+                        memoryStream = new MemoryStream();
+                        memoryStream.Write(buffer, 0, resultSize);
                         saveContents = true;
                     }
 					break;
