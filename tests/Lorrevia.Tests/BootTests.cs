@@ -115,7 +115,7 @@ namespace Lorrevia.Tests
 		}
 	}
 
-	// Job 1 (issue 11): GameInit boots the game on the stand-ins and switches to the MainMenu scene.
+	// GameInit boots the game on the stand-ins and switches to the MainMenu scene.
 	public class BootTests
 	{
 		[Fact]

@@ -72,7 +72,7 @@ namespace Lorrevia.Tests
 		}
 	}
 
-	// Job 65: global_config.xml and config.xml, written through StorageManager and read back.
+	// The files global_config.xml and config.xml, written through StorageManager and read back.
 	public class ConfigTests : SteamStorageTest
 	{
 		[Fact]

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 22, 26, 29, 30, 36 and 87 on the item kinds and the DLC catalog that ship in Resources, on a farm made by
+	// The jobs on the item kinds and the DLC catalog that ship in Resources, on a farm made by
 	// the new-farm path (FarmTest). StageScript.Instance stays null on the stand-ins, so a decoration's edit and kick
 	// (SetSignData, SignGuestbook, ResetBall) stop there; these tests run what each kind keeps and shows under them.
 	public class DataJobTests : FarmTest
@@ -38,7 +38,7 @@ namespace Lorrevia.Tests
 			return FarmData.FromBinary(new MemoryStream(farm.ToBinary()));
 		}
 
-		// Job 22: an irrigation fence waters the tiles on both its sides, and the farm finds them again on load.
+		// An irrigation fence waters the tiles on both its sides, and the farm finds them again on load.
 		[Fact]
 		public void IrrigationFenceWatersTheCropsOnBothSides()
 		{
@@ -56,7 +56,7 @@ namespace Lorrevia.Tests
 			Assert.False(copy.GetTile(Tile(6, 12).TileId).Irrigated);
 		}
 
-		// Job 26: a feeder next to a pen fills it with grain for the pen's feed price, then waits its interval; the animals
+		// A feeder next to a pen fills it with grain for the pen's feed price, then waits its interval; the animals
 		// then get ready.
 		[Fact]
 		public void FeederFillsTheNextPenWithGrain()
@@ -78,7 +78,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(1, farm.GetResource(FarmResourceType.Egg).Amount);
 		}
 
-		// Job 29: the feed store sells grain for coins, then waits its interval.
+		// The feed store sells grain for coins, then waits its interval.
 		[Fact]
 		public void FeedStoreSellsGrainOncePerInterval()
 		{
@@ -94,7 +94,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(10, farm.GetResource(FarmResourceType.Cereal).Amount);
 		}
 
-		// Job 29: the bank changes a bill into coins, for the farm's owners only.
+		// The bank changes a bill into coins, for the farm's owners only.
 		[Fact]
 		public void BankExchangesBillsForCoins()
 		{
@@ -107,7 +107,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(money + new FarmMoney(coins: 1000, bills: -1), farm.Money);
 		}
 
-		// Job 29: the cannery turns fruit into jam.
+		// The cannery turns fruit into jam.
 		[Fact]
 		public void CanneryTurnsFruitIntoJam()
 		{
@@ -122,7 +122,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(coins + 10, farm.Money.Coins);
 		}
 
-		// Jobs 29 and 36: the beehive is harvested once per interval, by a player or by a farmhand (no player).
+		// The beehive is harvested once per interval, by a player or by a farmhand (no player).
 		[Fact]
 		public void BeehiveIsHarvestedEachIntervalAlsoByTheFarmhand()
 		{
@@ -140,7 +140,7 @@ namespace Lorrevia.Tests
 			Assert.False(FarmhandScript.CanWorkTile(Tile(3, 3).TileId, farm, out work));
 		}
 
-		// Job 30: a sign saved with an item shows it, and guests receive it.
+		// A sign saved with an item shows it, and guests receive it.
 		[Fact]
 		public void SignKeepsTheItemItShows()
 		{
@@ -154,7 +154,7 @@ namespace Lorrevia.Tests
 			Assert.Same(sign.SignContents.Item, copy.SignContents.Item);
 		}
 
-		// Job 30: a new planter grows the default crop, and the farm saves and loads it.
+		// A new planter grows the default crop, and the farm saves and loads it.
 		[Fact]
 		public void PlanterGrowsTheDefaultCropAndIsSaved()
 		{
@@ -168,7 +168,7 @@ namespace Lorrevia.Tests
 			Assert.Same(planter.PlanterContents.Item, reloaded.Buildings.OfType<Decoration>().Single(b => b.Id == planter.Id).PlanterContents.Item);
 		}
 
-		// Job 30: a guest book's entries show their prepared texts, and guests receive them.
+		// A guest book's entries show their prepared texts, and guests receive them.
 		[Fact]
 		public void GuestBookEntriesShowTheirTexts()
 		{
@@ -182,7 +182,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(entry.UniqueId, copy.GuestBookContents.Entries.Single().UniqueId);
 		}
 
-		// Job 30: a ball is kicked (an action), it opens no dialog, and it keeps no data: the guest copy reads on past it.
+		// A ball is kicked (an action), it opens no dialog, and it keeps no data: the guest copy reads on past it.
 		[Fact]
 		public void BallOpensNoDialogAndKeepsNoData()
 		{
@@ -194,7 +194,7 @@ namespace Lorrevia.Tests
 			Assert.Same(planter.PlanterContents.Item, copy.Buildings.OfType<Decoration>().Single(b => b.Id == planter.Id).PlanterContents.Item);
 		}
 
-		// Job 87: the DLC catalog holds one DLC per GameDLCs value with the platform's ids; none is owned until the
+		// The DLC catalog holds one DLC per GameDLCs value with the platform's ids; none is owned until the
 		// store says so, and an item of a DLC stays locked until then.
 		[Fact]
 		public void DlcItemIsLockedUntilItsDlcIsOwned()

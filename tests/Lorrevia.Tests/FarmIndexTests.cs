@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 10-13, 68 and 76: the farm index farms.xml (FarmManager, LocalFarmHeader), a new farm (FarmManager.CreateFarm,
+	// The farm index farms.xml (FarmManager, LocalFarmHeader), a new farm (FarmManager.CreateFarm,
 	// which builds it through FarmData.InitializeFarm), the farm file (gzip JSON, with its .bak) and the network copy
 	// (FarmData.ToBinary/FromBinary); catalogs loaded as GameInit.Preload loads them, the profile as
 	// PressAToStart.PlayerChosen opens it.
@@ -175,7 +175,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(0, CreateFarm("Third").Slot);
 		}
 
-		// Job 76: the persistent recent-player list keeps the 25 latest, oldest first, without repeats.
+		// The persistent recent-player list keeps the 25 latest, oldest first, without repeats.
 		[Fact]
 		public void RecentPlayersKeepTheLatestTwentyFive()
 		{

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 16-35 and 42-52: the farm jobs (FarmData.Work and friends) on a farm made by the new-farm path
+	// The farm jobs (FarmData.Work and friends) on a farm made by the new-farm path
 	// (FarmManager.CreateFarm, then the header's LoadFarm) from the shipped Resources data, with the catalogs loaded as
 	// GameInit.Preload loads them and the profile opened as PressAToStart.PlayerChosen opens it.
 	public class FarmJobTests : FarmTest

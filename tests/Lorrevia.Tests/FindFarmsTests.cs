@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Job 67 (issue 20): "Find farms" from the booted menu, the screen and its filter from their shipped views, over
+	// "Find farms" from the booted menu, the screen and its filter from their shipped views, over
 	// lobbies hosted in the Steam stand-in (by its one user, as NetworkMenuScript.CreateGame hosts a farm).
 	public class FindFarmsTests : MenuTest
 	{

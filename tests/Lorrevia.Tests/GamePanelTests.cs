@@ -20,7 +20,7 @@ using Pad = SDL2.SDL.SDL_GameControllerButton;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 15, 20, 30, 40, 41, 45, 47, 50, 55 and 75 (issue 16): the in-game panels open from their shipped views on a new
+	// The in-game panels open from their shipped views on a new
 	// local farm, played by a player who signed in with a pad; the test presses the pad's buttons between frames and
 	// clicks the panels' buttons, as a player does.
 	public class GamePanelTests : PadFarmTest
@@ -45,7 +45,7 @@ namespace Lorrevia.Tests
 			return farm.Buildings.OfType<T>().Last();
 		}
 
-		// Job 55: the HUD is up over the farm with the farm's money and the tile under the player, and its per-frame code
+		// The HUD is up over the farm with the farm's money and the tile under the player, and its per-frame code
 		// (and the stage's tile icons, selection lines and weather) runs without errors.
 		[Fact]
 		public void HudShowsTheFarmAndTheTileUnderThePlayer()
@@ -73,7 +73,7 @@ namespace Lorrevia.Tests
 			Assert.Equal("ActionPlow", Panel.transform.Find("Actions/Main/Icon").GetComponent<Image>().sprite.name);
 		}
 
-		// Job 15: Start pauses the player under the Pause panel, which opens the settings (the anti-aliasing applied there
+		// Start pauses the player under the Pause panel, which opens the settings (the anti-aliasing applied there
 		// reaches the stage camera's effects) and the farm settings (an offline farm offers only the clearing of its
 		// contents); Resume lets the player go again at the end of the frame.
 		[Fact]
@@ -107,7 +107,7 @@ namespace Lorrevia.Tests
 			Assert.True(player.Controller.EnableInput);
 		}
 
-		// Job 52: Clear contents in the farm settings asks twice; after two Yes the player's building and fence (with its
+		// Clear contents in the farm settings asks twice; after two Yes the player's building and fence (with its
 		// view) are gone and their prices refunded. A No leaves the farm as it was.
 		[Fact]
 		public void ClearContentsEmptiesTheFarmAfterTwoYes()
@@ -132,7 +132,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(coins + silo.Definition.Price.Coins + wood.Price.Coins, farm.Money.Coins);
 		}
 
-		// Job 75: the farm settings' welcome message screen (its button shows on an online farm) fills a line from the
+		// The farm settings' welcome message screen (its button shows on an online farm) fills a line from the
 		// preset lines' dialog and stores the message on Back; the welcome dialog shows it as a visitor sees it on joining.
 		[Fact]
 		public void WelcomeMessageEditedInTheFarmSettingsIsShownToVisitors()
@@ -160,7 +160,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(line, farm.WelcomeMessage.GetText());
 		}
 
-		// Job 20: on a plowed tile, letting go of A opens the shop on its crops; picking the crop closes the shop and puts the
+		// On a plowed tile, letting go of A opens the shop on its crops; picking the crop closes the shop and puts the
 		// player in planting mode, where A plants and pays for it. Y closes the shop unchanged.
 		[Fact]
 		public void ShopItemPickedIsPlantedWithA()
@@ -195,7 +195,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(coins - player.SelectedShopItem.Price.Coins, farm.Money.Coins);
 		}
 
-		// Job 30: A on a sign, a flag pole, a planter and a guest book opens its panel; the item picked (or the text signed)
+		// A on a sign, a flag pole, a planter and a guest book opens its panel; the item picked (or the text signed)
 		// is stored on the decoration once the panel has closed, and the player is let go.
 		[Fact]
 		public void DecorationPanelsChangeWhatTheDecorationShows()
@@ -237,7 +237,7 @@ namespace Lorrevia.Tests
 			Assert.False(player.IsBusy);
 		}
 
-		// Job 40: A at a teleporter opens the map with a numbered button for each teleporter; the other one's button takes
+		// A at a teleporter opens the map with a numbered button for each teleporter; the other one's button takes
 		// the player there. Back from the map of the spawn point lets the player go where they stood.
 		[Fact]
 		public void TeleportMapTakesThePlayerToTheTeleporterPicked()
@@ -261,7 +261,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(second.WorldPosition, player.transform.position);
 		}
 
-		// Job 41: A at the gold buyer lists the exchanges with the farm's nuggets; coins for two nuggets, set on the amount
+		// A at the gold buyer lists the exchanges with the farm's nuggets; coins for two nuggets, set on the amount
 		// panel, are paid once the player's work at the buyer is done.
 		[Fact]
 		public void GoldBuyerExchangesTheNuggetsSetOnTheAmountPanel()
@@ -288,7 +288,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(3, farm.GetResource(FarmResourceType.GoldNugget).Amount);
 		}
 
-		// Job 45: the quest log (opened by the player's quest-log key, which only a keyboard binds) lists the running event
+		// The quest log (opened by the player's quest-log key, which only a keyboard binds) lists the running event
 		// and the farm's quests; a quest picked shows its story, and Pin pins it, closes the log, lets the player go and puts
 		// the quest on the HUD.
 		[Fact]
@@ -311,7 +311,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(quest.Lore.Title, Text("Quest/Title"));
 		}
 
-		// Jobs 49, 50 and 47: letting go of A at a built house takes the player in; Y there opens the house shop, whose stove
+		// Letting go of A at a built house takes the player in; Y there opens the house shop, whose stove
 		// A places and pays for; B leaves placing, and A at the stove opens its recipes, where the soup picked starts cooking.
 		[Fact]
 		public void HouseShopStovePlacedCooksTheRecipePicked()

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 7, 64 and 2 with a pad (issue 19): the booted game finds its pads through the SDL2 stand-in, whose table
+	// The menus and the stage with a pad: the booted game finds its pads through the SDL2 stand-in, whose table
 	// holds the one pad that each test plugs in; the test presses its controls between frames, as a player does.
 	public class GamepadTests : PadTest
 	{

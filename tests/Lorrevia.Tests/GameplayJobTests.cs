@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 20, 36-43, 49 and 75 on a farm made by the new-farm path (FarmTest), with no stage: the part of each job
+	// The jobs on a farm made by the new-farm path (FarmTest), with no stage: the part of each job
 	// under the screens and the local player's stage calls (FarmData, buildings, players as the network makes remote
 	// ones). The screens themselves are played on a stage in GamePanelTests.
 	public class GameplayJobTests : FarmTest

@@ -14,7 +14,7 @@ using Pad = SDL2.SDL.SDL_GameControllerButton;
 
 namespace Lorrevia.Tests
 {
-	// Issue 23: the items placed on a new local farm get the views that their shipped prefabs carry
+	// The items placed on a new local farm get the views that their shipped prefabs carry
 	// (Resources/ShopResources), and the player's pad drives them as in GamePanelTests.
 	public class ItemViewTests : PadFarmTest
 	{

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Issue 26: the keyboard through the keyboard and mouse stand-in (Input), which holds what the test presses or types
+	// The keyboard through the keyboard and mouse stand-in (Input), which holds what the test presses or types
 	// between frames, as a player does: the remap dialog, the player's keys on the stage, and the text chat of an online
 	// farm.
 	public class KeyboardTests : MenuTest

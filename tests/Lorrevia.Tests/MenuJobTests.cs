@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 2-6, 8-10, 14, 60, 61, 63, 64, 90, 91, 94, 95: the boot object's frame service, quitting, signing out and
+	// The boot object's frame service, quitting, signing out and
 	// the menu screens on a booted game, in the MainMenu scene as MenuTest.Menu makes it, through the shipped views.
 	public class MenuJobTests : MenuTest
 	{
@@ -26,7 +26,7 @@ namespace Lorrevia.Tests
 			return Assert.Single(Directory.GetFiles(root, name, SearchOption.AllDirectories));
 		}
 
-		// Job 2: BaseGameInit.Update keeps the game running in the background; focus and settings changes reach
+		// BaseGameInit.Update keeps the game running in the background; focus and settings changes reach
 		// input, frame rate and cursor lock. (The switch to a pad's glyphs is in GamepadTests.)
 		[Fact]
 		public void FrameServiceFollowsFocusAndSettings()
@@ -52,7 +52,7 @@ namespace Lorrevia.Tests
 			Assert.True(InputManager.Instance.Enabled);
 		}
 
-		// Job 2: the main player's pad going missing opens the GamepadDisconnected panel, once: that panel does not
+		// The main player's pad going missing opens the GamepadDisconnected panel, once: that panel does not
 		// give way to another.
 		[Fact]
 		public void AMissingPadOpensTheGamepadDisconnectedPanelOnce()
@@ -65,7 +65,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(2, PanelManager.Instance.PanelCount);
 		}
 
-		// Job 3: quitting (the main menu's Exit, confirmed) saves the farm index and shuts the gamepads and storage down.
+		// Quitting (the main menu's Exit, confirmed) saves the farm index and shuts the gamepads and storage down.
 		[Fact]
 		public void QuitSavesTheFarmIndexAndShutsDown()
 		{
@@ -92,7 +92,7 @@ namespace Lorrevia.Tests
 			Lorrevia.Game.Storage.StorageManager.Instance.Dispose();
 		}
 
-		// Job 4: the main player signing out clears the game and reloads the MainMenu scene, which tells them so.
+		// The main player signing out clears the game and reloads the MainMenu scene, which tells them so.
 		[Fact]
 		public void SignOutClearsTheGameAndReloadsTheMenu()
 		{
@@ -108,7 +108,7 @@ namespace Lorrevia.Tests
 			Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 		}
 
-		// Job 4: switching the profile on the main menu signs the player in again through the title, which is let go in
+		// Switching the profile on the main menu signs the player in again through the title, which is let go in
 		// the frame it opens, and comes back to the main menu with their profile.
 		[Fact]
 		public void ChangeUserComesBackToTheMainMenuWithTheProfile()
@@ -124,7 +124,7 @@ namespace Lorrevia.Tests
 			Assert.True(FarmManager.HasInstance && Config.GameConfig.Initialized);
 		}
 
-		// Job 5: the first run's auto config measures the frame rate (60 fps on the stand-in's clock, under the
+		// The first run's auto config measures the frame rate (60 fps on the stand-in's clock, under the
 		// 62 fps floor), steps each tier down to its lowest, then saves the config with the initial config done and
 		// opens the title.
 		[Fact]
@@ -146,7 +146,7 @@ namespace Lorrevia.Tests
 			Top<PressAToStart>();
 		}
 
-		// Job 6: a start panel request is read once: a disconnect clears the game and opens the main menu with the
+		// A start panel request is read once: a disconnect clears the game and opens the main menu with the
 		// Disconnected box over it (OK selected, Escape closes it), and the next menu load falls back to the title.
 		[Fact]
 		public void MenuRoutesADisconnectToTheMainMenuOnce()
@@ -170,7 +170,7 @@ namespace Lorrevia.Tests
 			Assert.Equal("UI/Menu/Title", PanelManager.Instance.StartPanel);
 		}
 
-		// Jobs 8 and 10: without farms the main menu offers New Farm rather than Continue; its name prompt creates the
+		// Without farms the main menu offers New Farm rather than Continue; its name prompt creates the
 		// farm under the entered name and plays it (a new farm is online: the network status panel opens). Exit asks
 		// first, and No stays.
 		[Fact]
@@ -191,7 +191,7 @@ namespace Lorrevia.Tests
 			Top<NetworkMenuScript>();
 		}
 
-		// Job 9: the farm list creates a farm through the name prompt (an empty name is refused with a message) and
+		// The farm list creates a farm through the name prompt (an empty name is refused with a message) and
 		// opens the selected farm's details, which rename it, keep the chosen visibility and permissions in farms.xml
 		// on Back, and delete it after two confirmations (No keeps it).
 		[Fact]
@@ -242,7 +242,7 @@ namespace Lorrevia.Tests
 			Top<FarmListScreen>();
 		}
 
-		// Job 14: leaving the farm (here after a disconnect) disables the stage, saves the config and routes the
+		// Leaving the farm (here after a disconnect) disables the stage, saves the config and routes the
 		// menu to the Disconnected box; a second exit does nothing. (The farm itself never loaded: see the stage above.)
 		[Fact]
 		public void LeavingTheFarmRoutesToTheMenu()
@@ -268,7 +268,7 @@ namespace Lorrevia.Tests
 			UnityEngine.Object.DestroyImmediate(stage.gameObject);
 		}
 
-		// Job 61: the game settings screen shows the player's settings, saves the changed ones on Back and shows them
+		// The game settings screen shows the player's settings, saves the changed ones on Back and shows them
 		// again, each selector in its caption.
 		[Fact]
 		public void GameSettingsAreSavedOnBackAndReadBack()
@@ -294,7 +294,7 @@ namespace Lorrevia.Tests
 			Assert.Equal((int)Config.GameConfigSection.IconSize.EnabledSmall, Widget<MilkUISelector>("Show3DIcons").Value);
 		}
 
-		// Job 63: the video settings screen applies the chosen quality and fullscreen and saves them; a change left
+		// The video settings screen applies the chosen quality and fullscreen and saves them; a change left
 		// unapplied asks before Back discards it (No stays). The advanced screen applies and saves its own.
 		[Fact]
 		public void VideoSettingsApplyAndSave()
@@ -330,7 +330,7 @@ namespace Lorrevia.Tests
 			Assert.Contains("<LockCursor>" + lockCursor.ToString().ToLowerInvariant() + "</LockCursor>", config);
 		}
 
-		// Job 64: the controls screen saves the inverted look on Back and shows it again; its keyboard button opens the
+		// The controls screen saves the inverted look on Back and shows it again; its keyboard button opens the
 		// remap screen with a row per bind.
 		[Fact]
 		public void ControlsSettingsAreSavedOnBackAndOpenTheRemapScreen()
@@ -352,7 +352,7 @@ namespace Lorrevia.Tests
 			Assert.NotEqual(0, Widget<UICenterOnSelected>("List").transform.GetChild(0).childCount);
 		}
 
-		// Job 60: the emote slots screen labels each slot's button with its key and shows its emote's icon (from the
+		// The emote slots screen labels each slot's button with its key and shows its emote's icon (from the
 		// SpriteLibrary), and a slot's button picks that slot for the emote screen.
 		[Fact]
 		public void EmoteSlotButtonPicksItsSlot()
@@ -373,7 +373,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(2, CustomizeEmoteScreen.SelectedEmoteSlot);
 		}
 
-		// Job 90: the credits show each enabled section of the shipped credits in turn (title, then content) and go
+		// The credits show each enabled section of the shipped credits in turn (title, then content) and go
 		// back after the last.
 		[Fact]
 		public void CreditsShowTheEnabledSectionsThenGoBack()
@@ -396,7 +396,7 @@ namespace Lorrevia.Tests
 			Top<ExtrasScreen>();
 		}
 
-		// Job 91: the main menu's news panel shows the running event (or the news text), and the loading panel's tip
+		// The main menu's news panel shows the running event (or the news text), and the loading panel's tip
 		// shows one of the shipped tips.
 		[Fact]
 		public void NewsShowTheRunningEventAndALoadingTipShowsATip()
@@ -423,7 +423,7 @@ namespace Lorrevia.Tests
 			Assert.DoesNotContain(tip.TipLabel.text, tips.Select(t => t.Message));
 		}
 
-		// Job 94: the jukebox fades a new song in on its main channel and the previous one out, then stops it.
+		// The jukebox fades a new song in on its main channel and the previous one out, then stops it.
 		[Fact]
 		public void JukeboxCrossfadesToTheNextSong()
 		{
@@ -447,7 +447,7 @@ namespace Lorrevia.Tests
 			Assert.False(one.isPlaying);
 		}
 
-		// Job 95: panels stack: a push makes the panel below non-interactable, a pop gives it back, a switch
+		// Panels stack: a push makes the panel below non-interactable, a pop gives it back, a switch
 		// replaces the stack, and listeners hear each change.
 		[Fact]
 		public void PanelsStackPopAndSwitch()

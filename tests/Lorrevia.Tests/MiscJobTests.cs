@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 12 and 18 on the platform as BaseGameInit starts it, with the catalogs loaded as GameInit.Preload loads
+	// The jobs on the platform as BaseGameInit starts it, with the catalogs loaded as GameInit.Preload loads
 	// them and the profile opened as PressAToStart.PlayerChosen opens it.
 	public class MiscJobTests : ProfileTest
 	{
@@ -24,7 +24,7 @@ namespace Lorrevia.Tests
 			OpenProfile();
 		}
 
-		// Job 12, the part that runs: FarmScript's autosave timer stops at StageScript.Instance (null on the stand-ins,
+		// The part of the autosave that runs: FarmScript's autosave timer stops at StageScript.Instance (null on the stand-ins,
 		// see MiscStageJobTests), so this is the explicit FarmData.Save it calls: a save while one is pending is
 		// refused, and a write that fails raises OnSaveError (the route to the SaveError menu) and frees the farm
 		// for the next save.
@@ -57,7 +57,7 @@ namespace Lorrevia.Tests
 			Directory.Delete(file);
 		}
 
-		// Job 18, as far as it runs without the stage: the tile under the player comes from StageScript.Instance
+		// The contextual action, as far as it runs without the stage: the tile under the player comes from StageScript.Instance
 		// (LocalPlayerScript.UpdateFarmTiles), which stays null on the stand-ins, so the choice is the no-tile one:
 		// the shop for a player allowed to buy, a refusal (reported once per 0.6 s) for one who is not.
 		[Fact]
@@ -84,7 +84,7 @@ namespace Lorrevia.Tests
 		}
 	}
 
-	// Jobs 16 and 72 on a booted game (PlayerRun) with the MainMenu scene's menu object, as ScreenTests sets it up.
+	// The jobs on a booted game (PlayerRun) with the MainMenu scene's menu object, as ScreenTests sets it up.
 	public class MiscStageJobTests : MenuTest
 	{
 		public MiscStageJobTests()
@@ -101,7 +101,7 @@ namespace Lorrevia.Tests
 			return header;
 		}
 
-		// Job 72, as far as it runs on the stand-ins (no microphone, so SteamSession never has voice to send, and one
+		// Voice chat, as far as it runs on the stand-ins (no microphone, so SteamSession never has voice to send, and one
 		// signed-in user, so no second peer to mute): the voice mode chosen in the audio settings switches Steam voice
 		// on or off (GameConfigSection.Apply) and reaches the network manager (its OnSettingsChanged, by broadcast).
 		[Fact]

@@ -11,10 +11,10 @@ using Pad = SDL2.SDL.SDL_GameControllerButton;
 
 namespace Lorrevia.Tests
 {
-	// Issue 24: the models that the customize previews and the stage build from the shipped prefabs and resources.
+	// The models that the customize previews and the stage build from the shipped prefabs and resources.
 	public class ModelTests : MenuTest
 	{
-		// Job 58: an eye colour chosen on the avatar screen by a click right of the selector's centre shows on its preview
+		// An eye colour chosen on the avatar screen by a click right of the selector's centre shows on its preview
 		// and reaches the preview's eyes as that colour's ramp, and the preview runs without an error.
 		[Fact]
 		public void ChosenEyeColourReachesThePreviewModel()
@@ -53,7 +53,7 @@ namespace Lorrevia.Tests
 	public class ModelStageTests : PadFarmTest
 	{
 
-		// Jobs 17 and 18 on a pad (signed in with its A), with the vehicle and the second gesture on their default keys,
+		// The jobs on a pad (signed in with its A), with the vehicle and the second gesture on their default keys,
 		// which a pad player may use too: the second emote plays, then the tractor is mounted and plows, all without an
 		// error.
 		[Fact]

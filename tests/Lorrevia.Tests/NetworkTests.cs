@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Job 71 on UNET inside one process: the game's network manager (the shipped prefab) hosting over the Steam transport
+	// The text chat on UNET inside one process: the game's network manager (the shipped prefab) hosting over the Steam transport
 	// with its local client, and the chat carried through it.
 	public class NetworkTests : IDisposable
 	{

@@ -120,7 +120,7 @@ namespace Lorrevia.Tests
 		}
 	}
 
-	// Jobs 66, 68, 73-77: a public farm hosted from the main menu (MainScreen.PlayFarm, then
+	// A public farm hosted from the main menu (MainScreen.PlayFarm, then
 	// NetworkMenuScript's CreateGame and SetupServer with the shipped "Network/MilkNetworkManager" prefab) up to its stage,
 	// and guests who come in on the Steam transport's path.
 	public class HostedFarmTests : MenuTest
@@ -176,7 +176,7 @@ namespace Lorrevia.Tests
 			return row.transform.Find(child).GetComponent<TextMeshProUGUI>().text;
 		}
 
-		// Job 66: the farm plays online as the host, in a friends-only Steam lobby (found through the host's presence) of
+		// The farm plays online as the host, in a friends-only Steam lobby (found through the host's presence) of
 		// 16 slots with network version 79 and the farm's badges, which the server object rewrites every 20 s.
 		[Fact]
 		public void PublicFarmIsHostedWithItsLobbyOpen()
@@ -197,7 +197,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(stage.FarmData.Money.ToReducedInt(MoneyTypes.Coins), manager.Session.SessionProperties[(int)SessionProperties.Money1]);
 		}
 
-		// Job 68: once a guest's gamer id arrives, FWFNetworkLogic.SendFarmData sends them the farm in 32 KB chunks (with
+		// Once a guest's gamer id arrives, FWFNetworkLogic.SendFarmData sends them the farm in 32 KB chunks (with
 		// its welcome message, job 75) and the player list with their permissions; their avatar then joins the stage and
 		// the farm's recent players (job 76).
 		[Fact]
@@ -224,7 +224,7 @@ namespace Lorrevia.Tests
 			Assert.Contains("76561190000000401", FarmManager.Instance.RecentPlayers);
 		}
 
-		// Job 76: the recent players screen lists the session's guests with their join date and time on the farm; a guest
+		// The recent players screen lists the session's guests with their join date and time on the farm; a guest
 		// who left opens as a bare gamer, without the kick control.
 		[Fact]
 		public void RecentPlayersListTheSessionsGuests()
@@ -247,7 +247,7 @@ namespace Lorrevia.Tests
 			Assert.Null(Widget<Button>("Kick"));
 		}
 
-		// Job 74: the player details of a guest, opened from the recent players list, make them a favourite, kick
+		// The player details of a guest, opened from the recent players list, make them a favourite, kick
 		// them, and ban another (farms.xml), who is kicked again as soon as their id arrives on a later visit.
 		[Fact]
 		public void PlayerDetailsFavouriteKickAndBanGuests()
@@ -283,7 +283,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(1, manager.numPlayers);
 		}
 
-		// Job 73: a guest's own permission level, set in their player details, is applied to their player, saved with the
+		// A guest's own permission level, set in their player details, is applied to their player, saved with the
 		// farm and listed on the custom permissions screen.
 		[Fact]
 		public void GuestPermissionsAreSetSavedAndListed()
@@ -305,7 +305,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(Localization.Get("PermissionBuild"), Text(row, "Permissions"));
 		}
 
-		// Job 73 for the whole farm: the pause panel's farm settings show a hosted farm's friend and guest levels, and Back
+		// Permissions for the whole farm: the pause panel's farm settings show a hosted farm's friend and guest levels, and Back
 		// saves the ones chosen with the farm.
 		[Fact]
 		public void FarmSettingsSaveTheFriendAndGuestLevels()
@@ -330,7 +330,7 @@ namespace Lorrevia.Tests
 			Assert.Equal("Build", saved.Attribute("friendPermissions").Value);
 		}
 
-		// Job 77: MilkNetworkManager.OnServerConnect refuses a guest once its 17 player slots are taken.
+		// MilkNetworkManager.OnServerConnect refuses a guest once its 17 player slots are taken.
 		[Fact]
 		public void FullFarmRefusesANewGuest()
 		{
@@ -345,7 +345,7 @@ namespace Lorrevia.Tests
 		}
 	}
 
-	// Jobs 68, 69 and 78 from the menu of a booted game (as ScreenTests boots it), through the shipped menu views.
+	// The jobs from the menu of a booted game (as ScreenTests boots it), through the shipped menu views.
 	public class OnlineMenuJobTests : MenuTest
 	{
 		class Runner : MonoBehaviour
@@ -397,7 +397,7 @@ namespace Lorrevia.Tests
 			return created.Value;
 		}
 
-		// Job 68: joining a farm whose host runs another network version leaves its lobby again and says why. The
+		// Joining a farm whose host runs another network version leaves its lobby again and says why. The
 		// stand-in has one Steam user, so the "older host" lobby is made by the same user, and leaving it as its last
 		// member closes it.
 		[Fact]
@@ -415,7 +415,7 @@ namespace Lorrevia.Tests
 			Assert.Contains(Localization.Get("JoinError_VersionMismatch", true), Top<UIMessageBoxContainer>().Body.text);
 		}
 
-		// Job 69: an accepted invite joins the inviter's lobby (NetworkMenuScript.JoinInvited calls this with the
+		// An accepted invite joins the inviter's lobby (NetworkMenuScript.JoinInvited calls this with the
 		// invite's lobby id). The stand-in cannot deliver a friend's invite or a +connect_lobby command line, so the
 		// test starts here.
 		[Fact]
@@ -434,7 +434,7 @@ namespace Lorrevia.Tests
 			Assert.Null(joined.Value);
 		}
 
-		// Job 78: the "-dedicated" start mutes the game and reloads the menu with the dedicated server panel, which signs in
+		// The "-dedicated" start mutes the game and reloads the menu with the dedicated server panel, which signs in
 		// without a gamepad, creates the farm of slot 0 (no "-slot" argument) and hosts it as a public farm with a
 		// 17-member lobby, up to its stage, without a HUD.
 		[Fact]

@@ -13,7 +13,7 @@ using Pad = SDL2.SDL.SDL_GameControllerButton;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 14, 15 and 54 (issue 25): the pause panel that the pad's Start opens on a new local farm leaves the farm and
+	// The pause panel that the pad's Start opens on a new local farm leaves the farm and
 	// starts and ends photo mode, by its buttons.
 	public class PauseTests : PadFarmTest
 	{
@@ -23,7 +23,7 @@ namespace Lorrevia.Tests
 			Press(Pad.SDL_CONTROLLER_BUTTON_START);
 		}
 
-		// Job 14: Leave farm asks first; No keeps the farm playing under the pause, Yes saves it and goes back to the main
+		// Leave farm asks first; No keeps the farm playing under the pause, Yes saves it and goes back to the main
 		// menu, whose Continue plays it again with the changes made before leaving: the plowed tile's crop, a tree and a
 		// flower, whose views show their growth, nothing logged.
 		[Fact]
@@ -73,7 +73,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(1f - ((FarmTree)tree.Content).TimeUntilNextFruit / 480f, ItemViewTests.Alpha(tree), 3);
 		}
 
-		// Job 54: on a plowed tile, A on the pause's Resume opens no shop. Photo mode closes the pause and turns the
+		// On a plowed tile, A on the pause's Resume opens no shop. Photo mode closes the pause and turns the
 		// third-person camera off. A hides and shows the UI and does none of the player's own actions (no shop, the tile
 		// unchanged), and the left stick moves the camera, not the player; Start with the UI hidden opens a pause that
 		// shows, and B gives the UI back hidden; A on Resume keeps a shown UI shown. The pause offers to end photo mode,

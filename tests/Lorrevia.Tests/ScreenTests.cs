@@ -228,7 +228,7 @@ namespace Lorrevia.Tests
 		}
 	}
 
-	// Jobs 7, 11, 58, 62: the menu screens on a booted game, in the
+	// The menu screens on a booted game, in the
 	// MainMenu scene as Menu makes it.
 	public class ScreenTests : MenuTest
 	{
@@ -309,7 +309,7 @@ namespace Lorrevia.Tests
 			}
 		}
 
-		// Job 62: the audio settings keep the sliders' volumes on Back and show them again.
+		// The audio settings keep the sliders' volumes on Back and show them again.
 		[Fact]
 		public void AudioSettingsAreSavedOnBackAndReadBack()
 		{
@@ -326,7 +326,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(0.25f, Widget<Slider>("Sound").value);
 		}
 
-		// Job 58: a customization screen's change is applied to the avatar and saved to farms.xml, and applying the
+		// A customization screen's change is applied to the avatar and saved to farms.xml, and applying the
 		// tractor grants its award.
 		[Fact]
 		public void VehicleColorAppliedIsSavedWithTheAward()

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 18, 31 and 52 on a farm made by the new-farm path (FarmTest).
+	// The jobs on a farm made by the new-farm path (FarmTest).
 	public class SlipFarmTests : FarmTest
 	{
 		bool Do(WorkType work, FarmTile tile, FarmItemDefinition item = null, int rotation = 0)
@@ -23,7 +23,7 @@ namespace Lorrevia.Tests
 			return farm.Work(owner, true, tile, work, out reason, item, rotation);
 		}
 
-		// Job 31: taking away the fence between two pens (ponds) of one race leaves one pen (pond) on the farm, as
+		// Taking away the fence between two pens (ponds) of one race leaves one pen (pond) on the farm, as
 		// placing an animal between them does.
 		[Fact]
 		public void RemovingTheFenceBetweenTwoPensOrPondsLeavesOne()
@@ -48,7 +48,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(2, removed.Count);
 		}
 
-		// Job 52: emptying the farm takes its pens and ponds away with their tiles.
+		// Emptying the farm takes its pens and ponds away with their tiles.
 		[Fact]
 		public void EmptyFarmRemovesPensAndPonds()
 		{
@@ -60,7 +60,7 @@ namespace Lorrevia.Tests
 			Assert.Empty(farm.Ponds);
 		}
 
-		// Job 18 at a building: the action chosen for the fuel depot and the farmhand shed is one that the HUD
+		// The contextual action at a building: the action chosen for the fuel depot and the farmhand shed is one that the HUD
 		// (HudActions, SelectedTiles) shows. The tile under the player comes from the stage (null on the stand-ins),
 		// so it is set here.
 		[Fact]
@@ -84,7 +84,7 @@ namespace Lorrevia.Tests
 		}
 	}
 
-	// Jobs 8 and 59 on a booted game in its MainMenu scene (MenuTest), the main player signed in.
+	// The jobs on a booted game in its MainMenu scene (MenuTest), the main player signed in.
 	public class SlipMenuTests : MenuTest
 	{
 		public SlipMenuTests()
@@ -93,7 +93,7 @@ namespace Lorrevia.Tests
 			PressStart();
 		}
 
-		// Job 59: the farmhand screen shows the same generated farmhand each time it opens, and the farmhand applied
+		// The farmhand screen shows the same generated farmhand each time it opens, and the farmhand applied
 		// there is saved in farms.xml beside the avatar, where the next start reads it.
 		[Fact]
 		public void FarmhandScreenShowsOneLookAndSavesTheChoice()
@@ -117,7 +117,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(FarmManager.Instance.Farmhand.Body.FullId, (string)farmhand.Attribute("body"));
 		}
 
-		// Job 8: the main menu shows Continue once a farm exists and New farm once none does, each time it regains focus.
+		// The main menu shows Continue once a farm exists and New farm once none does, each time it regains focus.
 		[Fact]
 		public void MainMenuSwitchesContinueAndNewFarmWithTheFarmCount()
 		{

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Issue 27: the stage's player-side audio and cheats, from the shipped base/StageItems, on a new local farm played from
+	// The stage's player-side audio and cheats, from the shipped base/StageItems, on a new local farm played from
 	// the main menu; the jukeboxes of the start and the menu play on the same main mixer as the stage.
 	public class StageAudioTests : MenuTest
 	{
@@ -57,7 +57,7 @@ namespace Lorrevia.Tests
 			Assert.Same(menu, stage.GetComponentInChildren<MusicScript>().GetComponent<AudioSource>().outputAudioMixerGroup.audioMixer);
 		}
 
-		// Job 92: typing "ravpic" on the stage hides the UI camera and the tile icons when the game was started with
+		// Typing "ravpic" on the stage hides the UI camera and the tile icons when the game was started with
 		// -cheats2; without it the stage has no cheats.
 		[Theory]
 		[InlineData(true)]

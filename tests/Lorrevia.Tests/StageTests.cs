@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Lorrevia.Tests
 {
-	// Jobs 11, 12, 16, 18: a new local farm played from the main menu, on the shipped stage assets and bundles.
+	// A new local farm played from the main menu, on the shipped stage assets and bundles.
 	public class StageTests : MenuTest
 	{
 		readonly StageScript stage;
@@ -24,7 +24,7 @@ namespace Lorrevia.Tests
 			stage = PlayFarm(farm);
 		}
 
-		// Job 11: the farm comes up with its local player and pet, the stage camera and the HUD's panel manager; the
+		// The farm comes up with its local player and pet, the stage camera and the HUD's panel manager; the
 		// menu scene is let go and the presence says the player is on a farm.
 		[Fact]
 		public void PlayedFarmReachesPlayingWithItsPlayer()
@@ -39,7 +39,7 @@ namespace Lorrevia.Tests
 			Assert.Equal("Playing on a farm", SteamFriends.GetFriendRichPresence(SteamUser.GetSteamID(), "status"));
 		}
 
-		// Jobs 12 and 16: FarmScript ticks the farm once a second and saves it once a minute.
+		// FarmScript ticks the farm once a second and saves it once a minute.
 		[Fact]
 		public void FarmScriptTicksAndAutosavesTheFarm()
 		{
@@ -55,7 +55,7 @@ namespace Lorrevia.Tests
 			Assert.True(File.Exists(file));
 		}
 
-		// Job 18: the contextual action on the grass under the player plows it and pays for it; with no money left the
+		// The contextual action on the grass under the player plows it and pays for it; with no money left the
 		// same action on the next tile changes nothing.
 		[Fact]
 		public void ContextualActionPlowsTheGrassUnderThePlayer()
