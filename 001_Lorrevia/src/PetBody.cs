@@ -213,8 +213,7 @@ public class PetBody : MonoBehaviour {
 		// Apply the eye color.
 		if(eyesMaterial != null) {
 			// Uses the clamped lookup from GetEyeColor.
-			ColorTintDefinition eyeTint = eyeDef;
-			ResourceTextureDefinition eyeRamp = CharacterManager.GetResources<ResourceTextureDefinition>(eyeTint);
+			ResourceTextureDefinition eyeRamp = CharacterManager.GetResources<ResourceTextureDefinition>(eyeDef);
 			if(eyeRamp != null) {
 				eyeRamp.ApplyRamp(eyesMaterial);
 			}
