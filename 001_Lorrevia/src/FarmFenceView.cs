@@ -42,8 +42,8 @@ public class FarmFenceView : NightLightsView, AutoDisabler.IAutoDisable
        
         view.FarmDataView.AutoDisabler.AddItem(transform.position, this);
 
-        // The object was just deactivated, so activeInHierarchy is false and this coroutine does
-        // not start here.
+        // AddItem above activates the object at once when it lies near the player, so the check
+        // starts here for such a fence; one out of range needs none.
         if (fence.Definition.AllowJump)
         {
             LocalPlayerScript player = StageScript.Instance.LocalPlayer;

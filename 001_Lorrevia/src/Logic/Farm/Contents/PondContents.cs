@@ -172,8 +172,8 @@ namespace Logic.Farm.Contents
 
         public override void Moved(FarmTile from, FarmTile to)
         {
-            // The tile leaves its pond first, and the pond is refreshed only if tiles remain,
-            // before a new pond is placed at the destination.
+            // The tile leaves its pond first, and the pond is refreshed only if more than one
+            // tile remains, before a new pond is placed at the destination.
             pond.RemoveTile(this);
             if (pond.Tiles.Count > 1)
                 pond.Data.PondUpdated(pond);
