@@ -34,11 +34,11 @@ internal partial class SelectedTiles : MonoBehaviour
 		this.lines = new LineRenderer[SelectedTiles.MaxTiles];
 		for (int i = 0; i < SelectedTiles.MaxTiles; i++)
 		{
-			GameObject val = new GameObject("LineBorder " + i);
-			val.transform.parent = base.transform;
-			val.transform.rotation = this.lineBaseRotation;
-			val.SetActive(false);
-			this.lines[i] = val.AddComponent<LineRenderer>();
+			GameObject lineObject = new GameObject("LineBorder " + i);
+			lineObject.transform.parent = base.transform;
+			lineObject.transform.rotation = this.lineBaseRotation;
+			lineObject.SetActive(false);
+			this.lines[i] = lineObject.AddComponent<LineRenderer>();
 			this.lines[i].shadowCastingMode = ShadowCastingMode.Off;
 			this.lines[i].sharedMaterial = this.BorderMaterial;
 			this.lines[i].startWidth = this.lines[i].endWidth = 1f;
@@ -62,33 +62,33 @@ internal partial class SelectedTiles : MonoBehaviour
 
 	private void updatePointData(int xTiles = 1, int yTiles = 1, bool forHouse = false)
 	{
-		float num = (!forHouse) ? 2f : 1f;
+		float tileUnit = (!forHouse) ? 2f : 1f;
 		// Negative counts are clamped to zero, so the outline never flips inside out.
 		xTiles = Mathf.Max(0, xTiles);
 		yTiles = Mathf.Max(0, yTiles);
-		float num2 = 0f;
+		float inset = 0f;
 		if (forHouse)
 		{
-			num2 = SelectedTiles.LineInset_House;
+			inset = SelectedTiles.LineInset_House;
 		}
 		else
 		{
-			num2 = SelectedTiles.LineInset;
+			inset = SelectedTiles.LineInset;
 		}
 		// Half-extent of the outline: a farm tile spans 2 units and a house tile 1, so half the
 		// span is tiles * unit * 0.5, less the inset. Example: 3 farm tiles give 3 * 2 * 0.5 - 0.1
 		// = 2.9. The floor of twice the inset keeps a zero-size axis (as used for fences) a thin
 		// 0.2-wide box instead of a collapsed or inverted one.
-		float num3 = Mathf.Max(num2 * 2f, (float)xTiles * num * 0.5f - num2);
-		float num4 = Mathf.Max(num2 * 2f, (float)yTiles * num * 0.5f - num2);
-		float num5 = (!forHouse) ? SelectedTiles.LineOffsetY : SelectedTiles.LineOffsetY_House;
+		float halfExtentX = Mathf.Max(inset * 2f, (float)xTiles * tileUnit * 0.5f - inset);
+		float halfExtentY = Mathf.Max(inset * 2f, (float)yTiles * tileUnit * 0.5f - inset);
+		float lineLift = (!forHouse) ? SelectedTiles.LineOffsetY : SelectedTiles.LineOffsetY_House;
 		// Points lie in the line's local XY plane because each line object is tilted 90 degrees
-		// about X; local -Z then maps to world up, so -num5 lifts the outline just above the
+		// about X; local -Z then maps to world up, so -lineLift lifts the outline just above the
 		// ground to avoid z-fighting.
-		this.linePoints[0] = new Vector3(-num3, -num4, -num5);
-		this.linePoints[1] = new Vector3(num3, -num4, -num5);
-		this.linePoints[2] = new Vector3(num3, num4, -num5);
-		this.linePoints[3] = new Vector3(-num3, num4, -num5);
+		this.linePoints[0] = new Vector3(-halfExtentX, -halfExtentY, -lineLift);
+		this.linePoints[1] = new Vector3(halfExtentX, -halfExtentY, -lineLift);
+		this.linePoints[2] = new Vector3(halfExtentX, halfExtentY, -lineLift);
+		this.linePoints[3] = new Vector3(-halfExtentX, halfExtentY, -lineLift);
 	}
 
 	private void setActiveBorders(int visibleLines)
@@ -97,18 +97,18 @@ internal partial class SelectedTiles : MonoBehaviour
 		// proportional to the change and not to MaxTiles.
 		for (int i = this.shownTiles; i < visibleLines; i++)
 		{
-			GameObject gameObject = this.lines[i].gameObject;
-			if (!gameObject.activeSelf)
+			GameObject lineObject = this.lines[i].gameObject;
+			if (!lineObject.activeSelf)
 			{
-				gameObject.SetActive(true);
+				lineObject.SetActive(true);
 			}
 		}
 		for (int j = visibleLines; j < this.shownTiles; j++)
 		{
-			GameObject gameObject2 = this.lines[j].gameObject;
-			if (gameObject2.activeSelf)
+			GameObject lineObject = this.lines[j].gameObject;
+			if (lineObject.activeSelf)
 			{
-				gameObject2.SetActive(false);
+				lineObject.SetActive(false);
 			}
 		}
 		// shownTiles must always match the number of active leading lines; showPreview and later
@@ -232,18 +232,18 @@ internal partial class SelectedTiles : MonoBehaviour
 		{
 			FarmItemDefinition farmItemDefinition = def as FarmItemDefinition;
 			ShopResourceDefinition resources = ShopManager.GetResources(farmItemDefinition);
-			GameObject val = (!(resources.PreviewPrefab != null)) ? resources.Prefab : resources.PreviewPrefab;
+			GameObject prefab = (!(resources.PreviewPrefab != null)) ? resources.Prefab : resources.PreviewPrefab;
 			isPreview = (resources.PreviewPrefab != null);
 			clone = (farmItemDefinition.Category == ShopItemType.Crop || farmItemDefinition.Category == ShopItemType.Tree);
-			return Object.Instantiate<GameObject>(val);
+			return Object.Instantiate<GameObject>(prefab);
 		}
 		if (def is HouseItemDefinition)
 		{
-			HouseResourceDefinition resources2 = ShopManager.GetResources(def as HouseItemDefinition);
-			GameObject val2 = (!(resources2.PreviewPrefab != null)) ? resources2.Prefab : resources2.PreviewPrefab;
-			isPreview = (resources2.PreviewPrefab != null);
+			HouseResourceDefinition houseResources = ShopManager.GetResources(def as HouseItemDefinition);
+			GameObject prefab = (!(houseResources.PreviewPrefab != null)) ? houseResources.Prefab : houseResources.PreviewPrefab;
+			isPreview = (houseResources.PreviewPrefab != null);
 			clone = false;
-			return Object.Instantiate<GameObject>(val2);
+			return Object.Instantiate<GameObject>(prefab);
 		}
 		isPreview = false;
 		clone = false;
@@ -266,128 +266,124 @@ internal partial class SelectedTiles : MonoBehaviour
 		if (def != null && def != this.previewDef)
 		{
 			bool isPreview;
-			bool flag;
-			GameObject val = this.InstantiatePreviewPrefab(def, out isPreview, out flag);
+			bool clone;
+			GameObject previewObject = this.InstantiatePreviewPrefab(def, out isPreview, out clone);
 			// A full game prefab is reduced to bare meshes under a fresh root: colliders,
 			// animations and animators are removed so the ghost neither blocks the player nor
 			// plays.
 			if (!isPreview)
 			{
-				MeshRenderer[] componentsInChildren = val.GetComponentsInChildren<MeshRenderer>();
-				GameObject val2 = new GameObject();
-				val2.transform.position = val.transform.position;
-				MeshRenderer[] array = componentsInChildren;
-				foreach (MeshRenderer val3 in array)
+				MeshRenderer[] meshRenderers = previewObject.GetComponentsInChildren<MeshRenderer>();
+				GameObject meshRoot = new GameObject();
+				meshRoot.transform.position = previewObject.transform.position;
+				foreach (MeshRenderer meshRenderer in meshRenderers)
 				{
-					val3.transform.parent = val2.transform;
-					Collider component = val3.GetComponent<Collider>();
-					if (component != null)
+					meshRenderer.transform.parent = meshRoot.transform;
+					Collider attachedCollider = meshRenderer.GetComponent<Collider>();
+					if (attachedCollider != null)
 					{
-						Object.Destroy(component);
+						Object.Destroy(attachedCollider);
 					}
-					Animation component2 = val3.GetComponent<Animation>();
-					if (component2 != null)
+					Animation attachedAnimation = meshRenderer.GetComponent<Animation>();
+					if (attachedAnimation != null)
 					{
-						Object.Destroy(component2);
+						Object.Destroy(attachedAnimation);
 					}
-					Animator component3 = val3.GetComponent<Animator>();
-					if (component3 != null)
+					Animator attachedAnimator = meshRenderer.GetComponent<Animator>();
+					if (attachedAnimator != null)
 					{
-						Object.Destroy(component3);
+						Object.Destroy(attachedAnimator);
 					}
 				}
-				MeshRenderer[] array2 = componentsInChildren;
-				foreach (MeshRenderer val4 in array2)
+				foreach (MeshRenderer meshRenderer in meshRenderers)
 				{
 					// Children of each mesh are destroyed after all meshes have been reparented,
 					// so no mesh still to be moved is lost with its parent.
-					SceneUtils.DestroyChildren(val4.gameObject, false);
+					SceneUtils.DestroyChildren(meshRenderer.gameObject, false);
 				}
-				Object.Destroy(val);
-				val = val2;
+				Object.Destroy(previewObject);
+				previewObject = meshRoot;
 			}
-			val.name = "Preview";
-			val.transform.parent = base.transform;
-			this.previews[0] = val;
-			Renderer[] componentsInChildren2 = val.GetComponentsInChildren<Renderer>();
-			if (componentsInChildren2.Length > 0)
+			previewObject.name = "Preview";
+			previewObject.transform.parent = base.transform;
+			this.previews[0] = previewObject;
+			Renderer[] renderers = previewObject.GetComponentsInChildren<Renderer>();
+			if (renderers.Length > 0)
 			{
 				// One preview material is made per distinct source material, so renderers sharing
 				// a material also share its tinted copy, and each copy is tinted only once per
 				// frame.
-				Dictionary<Material, Material> dictionary = new Dictionary<Material, Material>();
-				int num = Shader.PropertyToID("_BumpMap");
-				int num2 = Shader.PropertyToID("_Cutoff");
-				int num3 = Shader.PropertyToID("_MainTex");
-				Renderer[] array3 = componentsInChildren2;
-				foreach (Renderer componentsInChild in array3)
+				Dictionary<Material, Material> previewCopies = new Dictionary<Material, Material>();
+				int bumpMapId = Shader.PropertyToID("_BumpMap");
+				int cutoffId = Shader.PropertyToID("_Cutoff");
+				int mainTexId = Shader.PropertyToID("_MainTex");
+				foreach (Renderer childRenderer in renderers)
 				{
-					Material[] sharedMaterials = componentsInChild.sharedMaterials;
-					foreach (Material val5 in sharedMaterials)
+					Material[] sharedMaterials = childRenderer.sharedMaterials;
+					foreach (Material sourceMaterial in sharedMaterials)
 					{
-						if (val5 == null)
+						if (sourceMaterial == null)
 						{
 							// A null material gets no dictionary entry, and the next loop leaves
 							// that slot empty.
 							Debug.LogWarning("Null material!" + def.name);
 						}
-						else if (!dictionary.ContainsKey(val5))
+						else if (!previewCopies.ContainsKey(sourceMaterial))
 						{
-							Material val6 = new Material(this.PreviewMaterial);
-							Texture texture = val5.GetTexture(num);
-							float num4 = 0f;
-							if (val5.HasProperty(num2))
+							Material previewCopy = new Material(this.PreviewMaterial);
+							Texture bumpMap = sourceMaterial.GetTexture(bumpMapId);
+							float cutoff = 0f;
+							if (sourceMaterial.HasProperty(cutoffId))
 							{
-								num4 = val5.GetFloat(num2);
+								cutoff = sourceMaterial.GetFloat(cutoffId);
 							}
-							Texture val7 = null;
+							Texture mainTex = null;
 							// The main texture is copied only for alpha-cutout materials (_Cutoff
 							// above zero), so leaves and similar cutouts keep their shape; opaque
 							// ones use the plain preview look.
-							if (num4 > 0f)
+							if (cutoff > 0f)
 							{
-								val7 = val5.GetTexture(num3);
+								mainTex = sourceMaterial.GetTexture(mainTexId);
 							}
-							if (val7 != null)
+							if (mainTex != null)
 							{
-								val6.SetTexture(num3, val7);
+								previewCopy.SetTexture(mainTexId, mainTex);
 							}
-							val6.SetTexture(num, texture);
-							val6.SetFloat(num2, num4);
-							dictionary.Add(val5, val6);
-							this.previewMaterials.Add(val6);
+							previewCopy.SetTexture(bumpMapId, bumpMap);
+							previewCopy.SetFloat(cutoffId, cutoff);
+							previewCopies.Add(sourceMaterial, previewCopy);
+							this.previewMaterials.Add(previewCopy);
 						}
 					}
 				}
-				Renderer[] array4 = componentsInChildren2;
-				foreach (Renderer val8 in array4)
+				foreach (Renderer childRenderer in renderers)
 				{
 					// Particle renderers are hidden, not retinted, so effects do not show on the
 					// ghost.
-					if (val8 is ParticleSystemRenderer)
+					if (childRenderer is ParticleSystemRenderer)
 					{
-						val8.enabled = false;
+						childRenderer.enabled = false;
 						continue;
 					}
-					val8.motionVectorGenerationMode = MotionVectorGenerationMode.Camera;
-					Material[] sharedMaterials2 = val8.sharedMaterials;
+					childRenderer.motionVectorGenerationMode = MotionVectorGenerationMode.Camera;
+					Material[] sharedMaterials = childRenderer.sharedMaterials;
 					// Reading .materials makes per-renderer instances; every filled slot is then replaced
 					// from the dictionary so the preview copies are used.
-					Material[] materials = val8.materials;
-					for (int j = 0; j < sharedMaterials2.Length; j++)
+					Material[] materials = childRenderer.materials;
+					for (int j = 0; j < sharedMaterials.Length; j++)
 					{
-						if (sharedMaterials2[j] != null)
+						if (sharedMaterials[j] != null)
 						{
-							materials[j] = dictionary[sharedMaterials2[j]];
+							materials[j] = previewCopies[sharedMaterials[j]];
 						}
 					}
-					val8.materials = materials;
-					val8.shadowCastingMode = ShadowCastingMode.Off;
+					childRenderer.materials = materials;
+					childRenderer.shadowCastingMode = ShadowCastingMode.Off;
 				}
 			}
 			// Crops and trees fill all MaxPreviews slots with clones of slot 0, one per
 			// highlighted tile; other items keep just slot 0.
-			if (flag)
+			if (clone)
 			{
 				for (int k = 1; k < this.previews.Length; k++)
 				{
@@ -420,20 +416,19 @@ internal partial class SelectedTiles : MonoBehaviour
 	{
 		LocalPlayerScript localPlayer = StageScript.Instance.LocalPlayer;
 		FarmData farmData = StageScript.Instance.FarmData;
-		List<FarmTile> list;
+		List<FarmTile> targetTiles;
 		if (localPlayer.State == PlayerScript.PlayerState.Working)
 		{
-			list = localPlayer.WorkState.WorkTiles;
+			targetTiles = localPlayer.WorkState.WorkTiles;
 		}
 		else
 		{
-			list = localPlayer.WorkableTiles;
+			targetTiles = localPlayer.WorkableTiles;
 		}
-		bool flag = !this.expertMode;
 		// No tile under the player while control is active: show one red cell at the player's
 		// position, with height snapped to the nearest 0.5 (1.26 becomes 1.5) to match tile floor
 		// levels.
-		if (localPlayer.CurrentTile == null && (int)localPlayer.ControlState != 0)
+		if (localPlayer.CurrentTile == null && localPlayer.ControlState != LocalPlayerScript.ControlStates.Default)
 		{
 			this.setActiveBorders(1);
 			this.setBorderColor(0, SelectedTiles.NotValidColor);
@@ -447,7 +442,7 @@ internal partial class SelectedTiles : MonoBehaviour
 			this.showPreview(true, false);
 			this.CheckMoveTiles(1);
 		}
-		else if (localPlayer.CurrentTile == null || list.Count <= 0 || StageScript.Instance.PhotoMode || localPlayer.State == PlayerScript.PlayerState.Working || (!flag && (int)localPlayer.ControlState == 0))
+		else if (localPlayer.CurrentTile == null || targetTiles.Count <= 0 || StageScript.Instance.PhotoMode || localPlayer.State == PlayerScript.PlayerState.Working || (this.expertMode && localPlayer.ControlState == LocalPlayerScript.ControlStates.Default))
 		{
 			this.setActiveBorders(0);
 			this.showPreview(false, false);
@@ -461,11 +456,11 @@ internal partial class SelectedTiles : MonoBehaviour
 			base.transform.position = localPlayer.CurrentTile.WorldPosition;
 			this.updatePointData(1, 1, false);
 			this.lines[0].SetPositions(this.linePoints);
-			this.lines[0].transform.position = list[0].WorldPosition;
+			this.lines[0].transform.position = targetTiles[0].WorldPosition;
 			this.setActiveBorders(1);
 			this.setBorderColor(0, SelectedTiles.SelectionColor);
 			Color color = SelectedTiles.InteractableColor;
-			bool flag2 = false;
+			bool useCustomPosition = false;
 			if (localPlayer.State == PlayerScript.PlayerState.Working)
 			{
 				if (localPlayer.WorkPerformed)
@@ -490,7 +485,7 @@ internal partial class SelectedTiles : MonoBehaviour
 					break;
 				case WorkType.MoveFence:
 					this.applyFenceSettings(color);
-					flag2 = true;
+					useCustomPosition = true;
 					this.CheckMoveTiles(1);
 					break;
 				case WorkType.Recycle:
@@ -514,7 +509,7 @@ internal partial class SelectedTiles : MonoBehaviour
 					else if (workState.WorkItemDefinition != null && workState.WorkItemDefinition.Category == ShopItemType.Fence)
 					{
 						this.applyFenceSettings(color);
-						flag2 = true;
+						useCustomPosition = true;
 					}
 					else if (!workState.WorkTiles[0].IsEmpty && workState.WorkTiles[0].Contents.IsBaseBuilding)
 					{
@@ -601,14 +596,14 @@ internal partial class SelectedTiles : MonoBehaviour
 							break;
 						default:
 							this.setBorderColor(0, color);
-							this.lines[0].transform.position = list[0].WorldPosition;
+							this.lines[0].transform.position = targetTiles[0].WorldPosition;
 							break;
 						}
 					}
 					else
 					{
 						this.setBorderColor(0, color);
-						this.lines[0].transform.position = list[0].WorldPosition;
+						this.lines[0].transform.position = targetTiles[0].WorldPosition;
 					}
 					break;
 				}
@@ -623,24 +618,24 @@ internal partial class SelectedTiles : MonoBehaviour
 					{
 						break;
 					}
-					ShopItemType category2 = localPlayer.SelectedShopItem.Category;
-					if (ShopItemTypeHelper.IsBuilding(category2))
+					ShopItemType itemCategory = localPlayer.SelectedShopItem.Category;
+					if (ShopItemTypeHelper.IsBuilding(itemCategory))
 					{
 						this.applyBuildingSettings(color, localPlayer.SelectedShopItem as BaseBuildingDefinition);
 					}
 					else
 					{
-						switch (category2)
+						switch (itemCategory)
 						{
 						case ShopItemType.Fence:
 						{
 							this.applyFenceSettings(color);
-							flag2 = true;
+							useCustomPosition = true;
 							// Fences place one line per workable tile; this relies on
 							// applyFenceSettings having left enough lines active.
-							for (int j = 0; j < list.Count; j++)
+							for (int j = 0; j < targetTiles.Count; j++)
 							{
-								this.lines[j].transform.position = list[j].WorldPosition;
+								this.lines[j].transform.position = targetTiles[j].WorldPosition;
 							}
 							break;
 						}
@@ -649,7 +644,7 @@ internal partial class SelectedTiles : MonoBehaviour
 							break;
 						default:
 							this.setBorderColor(0, color);
-							this.lines[0].transform.position = list[0].WorldPosition;
+							this.lines[0].transform.position = targetTiles[0].WorldPosition;
 							break;
 						}
 					}
@@ -661,7 +656,7 @@ internal partial class SelectedTiles : MonoBehaviour
 					LocalPlayerScript.MoveItemData? nextMoveItem = localPlayer.GetNextMoveItem();
 					// Number of lines already used by the target outline; a farmhand building
 					// returns 2, so moving-item outlines start after its range line.
-					int num3 = 1;
+					int linesUsed = 1;
 					if (nextMoveItem.HasValue)
 					{
 						switch (nextMoveItem.Value.itemType)
@@ -672,23 +667,23 @@ internal partial class SelectedTiles : MonoBehaviour
 								// Move targets are red whenever the move is denied, overriding the
 								// colour chosen above.
 								this.applyFenceSettings((localPlayer.AvailableAction == PlayerAvailableAction.Move) ? color : SelectedTiles.NotValidColor);
-								flag2 = true;
+								useCustomPosition = true;
 							}
 							break;
 						case LocalPlayerScript.MoveItemData.ItemType.FarmTile:
 							if (nextMoveItem.Value.farmTile != null && ShopItemTypeHelper.IsBuilding(nextMoveItem.Value.farmTile.Contents.Category))
 							{
-								num3 = this.applyBuildingSettings((localPlayer.AvailableAction == PlayerAvailableAction.Move) ? color : SelectedTiles.NotValidColor, nextMoveItem.Value.farmTile.Contents.ShopItemDefinition as BaseBuildingDefinition);
+								linesUsed = this.applyBuildingSettings((localPlayer.AvailableAction == PlayerAvailableAction.Move) ? color : SelectedTiles.NotValidColor, nextMoveItem.Value.farmTile.Contents.ShopItemDefinition as BaseBuildingDefinition);
 							}
 							else
 							{
 								this.setBorderColor(0, (localPlayer.AvailableAction == PlayerAvailableAction.Move) ? color : SelectedTiles.NotValidColor);
-								this.lines[0].transform.position = list[0].WorldPosition;
+								this.lines[0].transform.position = targetTiles[0].WorldPosition;
 							}
 							break;
 						}
 					}
-					this.CheckMoveTiles(num3);
+					this.CheckMoveTiles(linesUsed);
 					break;
 				}
 				case PlayerAvailableAction.Plow:
@@ -709,7 +704,7 @@ internal partial class SelectedTiles : MonoBehaviour
 					break;
 				}
 			}
-			this.showPreview(false, flag2);
+			this.showPreview(false, useCustomPosition);
 		}
 	}
 
@@ -728,8 +723,7 @@ internal partial class SelectedTiles : MonoBehaviour
 		{
 			houseTile = localPlayer.CurrentHouseTile;
 		}
-		bool flag = !this.expertMode;
-		if (localPlayer.CurrentHouseTile == null || houseTile == null || StageScript.Instance.PhotoMode || localPlayer.State == PlayerScript.PlayerState.Working || (!flag && (int)localPlayer.ControlState == 0))
+		if (localPlayer.CurrentHouseTile == null || houseTile == null || StageScript.Instance.PhotoMode || localPlayer.State == PlayerScript.PlayerState.Working || (this.expertMode && localPlayer.ControlState == LocalPlayerScript.ControlStates.Default))
 		{
 			this.setActiveBorders(0);
 			this.showPreview(false, false);
@@ -932,25 +926,25 @@ internal partial class SelectedTiles : MonoBehaviour
 	{
 		LocalPlayerScript localPlayer = StageScript.Instance.LocalPlayer;
 		FarmData farmData = StageScript.Instance.FarmData;
-		List<FarmTile> list;
+		List<FarmTile> targetTiles;
 		if (localPlayer.State == PlayerScript.PlayerState.Working)
 		{
-			list = localPlayer.WorkState.WorkTiles;
+			targetTiles = localPlayer.WorkState.WorkTiles;
 		}
 		else
 		{
-			list = localPlayer.WorkableTiles;
+			targetTiles = localPlayer.WorkableTiles;
 		}
 		FailedActionReason failedActionReason;
-		int i = list.Count;
+		int lineCount = targetTiles.Count;
 		FarmMoney farmMoney = new FarmMoney();
-		for (int j = 0; j < i; j++)
+		for (int j = 0; j < lineCount; j++)
 		{
 			// For placement, the running total of prices for earlier tiles is checked, so tiles
 			// past what the player can afford turn red.
-			bool flag = work != WorkType.Place || farmData.CanPay(farmMoney, out failedActionReason);
-			bool flag2 = farmData.Work(localPlayer, false, list[j], work, out failedActionReason, localPlayer.SelectedShopItem, -1);
-			if (flag && flag2)
+			bool canAfford = work != WorkType.Place || farmData.CanPay(farmMoney, out failedActionReason);
+			bool canWork = farmData.Work(localPlayer, false, targetTiles[j], work, out failedActionReason, localPlayer.SelectedShopItem, -1);
+			if (canAfford && canWork)
 			{
 				this.setBorderColor(j, (work == WorkType.Place) ? SelectedTiles.PlacingColor : SelectedTiles.InteractableColor);
 			}
@@ -960,7 +954,7 @@ internal partial class SelectedTiles : MonoBehaviour
 				// keep the full count.
 				if (j <= 0)
 				{
-					i = 1;
+					lineCount = 1;
 				}
 				this.setBorderColor(j, (work == WorkType.Place) ? SelectedTiles.NotValidColor : SelectedTiles.SelectionColor);
 			}
@@ -970,11 +964,11 @@ internal partial class SelectedTiles : MonoBehaviour
 			}
 		}
 		this.updatePointData(1, 1, false);
-		this.setActiveBorders(i);
-		for (int k = 0; k < i; k++)
+		this.setActiveBorders(lineCount);
+		for (int k = 0; k < lineCount; k++)
 		{
 			this.lines[k].SetPositions(this.linePoints);
-			this.lines[k].transform.position = list[k].WorldPosition;
+			this.lines[k].transform.position = targetTiles[k].WorldPosition;
 		}
 	}
 
@@ -1067,8 +1061,8 @@ internal partial class SelectedTiles : MonoBehaviour
 				this.setForBuilding(color, (bbtc.ShopItemDefinition as BaseBuildingDefinition).Size, bbtc.BaseBuilding.WorldPosition, bbtc.BaseBuilding.Rotation, true, false, 0);
 				// Farmhand range is the building size plus 6 tiles on each side (12 in total),
 				// drawn on line 1.
-				Int2 int2 = bbtc.BaseBuilding.Definition.Size + new Int2(12, 12);
-				this.updatePointData(int2.x, int2.y, false);
+				Int2 rangeSize = bbtc.BaseBuilding.Definition.Size + new Int2(12, 12);
+				this.updatePointData(rangeSize.x, rangeSize.y, false);
 				if (bbtc.BaseBuilding.WorldPosition.y > 0f)
 				{
 					for (int i = 0; i < this.linePoints.Length; i++)
@@ -1092,71 +1086,71 @@ internal partial class SelectedTiles : MonoBehaviour
 
 	private int applyBuildingSettings(Color color, BaseBuildingDefinition def)
 	{
-		bool flag = false;
-		int num = StageScript.Instance.LocalPlayer.PlacementRotation;
-		Vector3 vector = Vector3.zero;
+		bool isAlreadyPlaced = false;
+		int rotation = StageScript.Instance.LocalPlayer.PlacementRotation;
+		Vector3 worldPos = Vector3.zero;
 		if (StageScript.Instance.LocalPlayer.State == PlayerScript.PlayerState.Working)
 		{
 			PlayerScript.WorkStateInfo workState = StageScript.Instance.LocalPlayer.WorkState;
 			FarmTile farmTile = workState.WorkTiles[0];
 			if (workState.WorkType == WorkType.Place || workState.WorkType == WorkType.Move)
 			{
-				num = workState.WorkRotation;
+				rotation = workState.WorkRotation;
 			}
 			if (workState.WorkType == WorkType.Recycle)
 			{
 				BaseBuilding baseBuilding = (farmTile.Contents as BaseBuildingTileContents).BaseBuilding;
-				num = baseBuilding.Rotation;
-				vector = baseBuilding.WorldPosition;
-				flag = true;
+				rotation = baseBuilding.Rotation;
+				worldPos = baseBuilding.WorldPosition;
+				isAlreadyPlaced = true;
 			}
 			else
 			{
 				if (farmTile.Contents is BaseBuildingTileContents)
 				{
-					num = (farmTile.Contents as BaseBuildingTileContents).BaseBuilding.Rotation;
+					rotation = (farmTile.Contents as BaseBuildingTileContents).BaseBuilding.Rotation;
 				}
 				if (workState.WorkType == WorkType.Move)
 				{
-					vector = workState.WorkTiles[1].WorldPosition;
+					worldPos = workState.WorkTiles[1].WorldPosition;
 				}
 				else
 				{
-					vector = farmTile.WorldPosition;
+					worldPos = farmTile.WorldPosition;
 				}
 			}
 		}
 		else
 		{
-			FarmTileId buildingPlacementTile = StageScript.Instance.FarmData.GetBuildingPlacementTile(def, StageScript.Instance.LocalPlayer.transform.position, num);
+			FarmTileId buildingPlacementTile = StageScript.Instance.FarmData.GetBuildingPlacementTile(def, StageScript.Instance.LocalPlayer.transform.position, rotation);
 			FarmTile tile = StageScript.Instance.FarmData.GetTile(buildingPlacementTile);
 			if (tile != null)
 			{
-				vector = tile.WorldPosition;
+				worldPos = tile.WorldPosition;
 			}
 			else
 			{
-				float num2 = 0f;
+				float floorHeight = 0f;
 				if (StageScript.Instance.LocalPlayer.CurrentTile != null)
 				{
-					num2 = StageScript.Instance.LocalPlayer.CurrentTile.FloorHeight;
+					floorHeight = StageScript.Instance.LocalPlayer.CurrentTile.FloorHeight;
 				}
-				vector = GameGlobals.GetTilePosition(buildingPlacementTile, num2);
+				worldPos = GameGlobals.GetTilePosition(buildingPlacementTile, floorHeight);
 			}
 			BuildingDefinition buildingDefinition = def as BuildingDefinition;
 			if (buildingDefinition != null && buildingDefinition.Interaction == BuildingDefinition.BuildingInteractions.Farmhand)
 			{
-				this.setForBuilding(color, def.Size, vector, num, flag, false, 0);
-				Int2 int2 = buildingDefinition.Size + new Int2(12, 12);
-				this.updatePointData(int2.x, int2.y, false);
-				if (vector.y > 0f)
+				this.setForBuilding(color, def.Size, worldPos, rotation, isAlreadyPlaced, false, 0);
+				Int2 rangeSize = buildingDefinition.Size + new Int2(12, 12);
+				this.updatePointData(rangeSize.x, rangeSize.y, false);
+				if (worldPos.y > 0f)
 				{
 					for (int i = 0; i < this.linePoints.Length; i++)
 					{
-						this.linePoints[i].z += Mathf.Floor(vector.y);
+						this.linePoints[i].z += Mathf.Floor(worldPos.y);
 					}
 				}
-				this.lines[1].transform.position = vector;
+				this.lines[1].transform.position = worldPos;
 				this.lines[1].SetPositions(this.linePoints);
 				this.setBorderColor(1, SelectedTiles.FarmhandRangeColor);
 				this.setActiveBorders(2);
@@ -1165,13 +1159,13 @@ internal partial class SelectedTiles : MonoBehaviour
 				return 2;
 			}
 		}
-		this.setForBuilding(color, def.Size, vector, num, flag, false, 0);
+		this.setForBuilding(color, def.Size, worldPos, rotation, isAlreadyPlaced, false, 0);
 		return 1;
 	}
 
 	private void setForBuilding(Color color, Int2 size, Vector3 worldPos, int rotation, bool isAlreadyPlaced = false, bool forHouse = false, int lineIndex = 0)
 	{
-		float num = (!forHouse) ? 2f : 1f;
+		float tileUnit = (!forHouse) ? 2f : 1f;
 		this.updatePointData(size.x, size.y, forHouse);
 		this.lines[lineIndex].SetPositions(this.linePoints);
 		this.setActiveBorders(lineIndex + 1);
@@ -1184,12 +1178,12 @@ internal partial class SelectedTiles : MonoBehaviour
 			// For an unplaced building the position is its corner tile; the centre is offset by
 			// (size-1)/2 tiles along the rotated axes. Example: size 3x1 at rotation 0 on the farm
 			// shifts by +2 in X.
-			int num2 = ((rotation % 2 != 0) ? size.y : size.x);
-			int num3 = ((rotation % 2 != 0) ? size.x : size.y);
-			bool flag = rotation == 1 || rotation == 2;
-			bool flag2 = rotation == 2 || rotation == 3;
-			Vector2 val = new Vector2((float)(num2 - 1) * 0.5f * num * (float)((!flag) ? 1 : -1), (float)(num3 - 1) * 0.5f * num * (float)((!flag2) ? 1 : -1));
-			this.lines[lineIndex].transform.position = worldPos + new Vector3(val.x, 0f, val.y);
+			int rotatedSizeX = ((rotation % 2 != 0) ? size.y : size.x);
+			int rotatedSizeY = ((rotation % 2 != 0) ? size.x : size.y);
+			bool flipX = rotation == 1 || rotation == 2;
+			bool flipY = rotation == 2 || rotation == 3;
+			Vector2 centreOffset = new Vector2((float)(rotatedSizeX - 1) * 0.5f * tileUnit * (float)((!flipX) ? 1 : -1), (float)(rotatedSizeY - 1) * 0.5f * tileUnit * (float)((!flipY) ? 1 : -1));
+			this.lines[lineIndex].transform.position = worldPos + new Vector3(centreOffset.x, 0f, centreOffset.y);
 		}
 		// Yaw is -90 degrees per rotation step, applied on top of the base tilt.
 		this.lines[lineIndex].transform.rotation = Quaternion.AngleAxis((float)(-rotation * 90), Vector3.up) * this.lineBaseRotation;
@@ -1207,53 +1201,53 @@ internal partial class SelectedTiles : MonoBehaviour
 	private void applyHouseFurnitureSettings(Color color, HouseFurnitureDefinition def)
 	{
 		bool isAlreadyPlaced = false;
-		int num = StageScript.Instance.LocalPlayer.PlacementRotation;
-		Vector3 vector = Vector3.zero;
+		int rotation = StageScript.Instance.LocalPlayer.PlacementRotation;
+		Vector3 worldPos = Vector3.zero;
 		if (StageScript.Instance.LocalPlayer.State == PlayerScript.PlayerState.Working)
 		{
 			PlayerScript.WorkStateInfo workState = StageScript.Instance.LocalPlayer.WorkState;
 			HouseTile localFacingHouseTile = workState.HouseTiles[0];
 			if (workState.WorkType == WorkType.Place || workState.WorkType == WorkType.Move)
 			{
-				num = workState.WorkRotation;
+				rotation = workState.WorkRotation;
 			}
 			if (workState.WorkType == WorkType.Recycle)
 			{
 				BaseFurniture baseFurniture = localFacingHouseTile.ContentsAny.BaseFurniture;
-				num = baseFurniture.Rotation;
-				vector = baseFurniture.WorldPosition;
+				rotation = baseFurniture.Rotation;
+				worldPos = baseFurniture.WorldPosition;
 				isAlreadyPlaced = true;
 			}
 			else
 			{
 				if (localFacingHouseTile.ContentsAny != null)
 				{
-					num = localFacingHouseTile.ContentsAny.BaseFurniture.Rotation;
+					rotation = localFacingHouseTile.ContentsAny.BaseFurniture.Rotation;
 				}
 				if (workState.WorkType == WorkType.Move)
 				{
-					vector = workState.HouseTiles[1].WorldPosition;
+					worldPos = workState.HouseTiles[1].WorldPosition;
 				}
 				else
 				{
-					vector = localFacingHouseTile.WorldPosition;
+					worldPos = localFacingHouseTile.WorldPosition;
 				}
 			}
 		}
 		else
 		{
-			Int2 furniturePlacementTile = StageScript.Instance.LocalPlayer.House.HouseData.GetFurniturePlacementTile(def, StageScript.Instance.LocalPlayer.HousePlacementPosition, num);
+			Int2 furniturePlacementTile = StageScript.Instance.LocalPlayer.House.HouseData.GetFurniturePlacementTile(def, StageScript.Instance.LocalPlayer.HousePlacementPosition, rotation);
 			HouseTile tile = StageScript.Instance.LocalPlayer.House.HouseData.GetTile(furniturePlacementTile);
 			if (tile != null)
 			{
-				vector = tile.WorldPosition;
+				worldPos = tile.WorldPosition;
 			}
 			else
 			{
-				vector = GameGlobals.House_GetTilePosition(StageScript.Instance.LocalPlayer.CurrentHouseTileId);
+				worldPos = GameGlobals.House_GetTilePosition(StageScript.Instance.LocalPlayer.CurrentHouseTileId);
 			}
 		}
-		this.setForBuilding(color, def.Size, vector, num, isAlreadyPlaced, true, 0);
+		this.setForBuilding(color, def.Size, worldPos, rotation, isAlreadyPlaced, true, 0);
 	}
 
 	private bool applyHouseApplianceSettings(Color color, HouseApplianceDefinition def)
@@ -1287,37 +1281,37 @@ internal partial class SelectedTiles : MonoBehaviour
 	{
 		LocalPlayerScript localPlayer = StageScript.Instance.LocalPlayer;
 		Border border = Border.Top;
-		bool flag = false;
+		bool flip = false;
 		if (StageScript.Instance.LocalPlayer.State == PlayerScript.PlayerState.Working)
 		{
 			if (StageScript.Instance.LocalPlayer.WorkState.WorkTiles.Count > 0)
 			{
 				if (StageScript.Instance.LocalPlayer.WorkState.WorkType == WorkType.Move)
 				{
-					Border border2;
-					BorderHelper.DecodeBorder_Move(StageScript.Instance.LocalPlayer.WorkState.WorkRotation, out border2, out border, out flag);
+					Border fromBorder;
+					BorderHelper.DecodeBorder_Move(StageScript.Instance.LocalPlayer.WorkState.WorkRotation, out fromBorder, out border, out flip);
 				}
 				else
 				{
-					border = BorderHelper.DecodeBorderFlip(StageScript.Instance.LocalPlayer.WorkState.WorkRotation, out flag);
+					border = BorderHelper.DecodeBorderFlip(StageScript.Instance.LocalPlayer.WorkState.WorkRotation, out flip);
 				}
 			}
 		}
 		else
 		{
 			FarmTileId posToBorder = StageScript.Instance.FarmData.GetPosToBorder(localPlayer.transform.position, localPlayer.OrientationRotation, out border);
-			flag = localPlayer.PlacementFenceFlip;
+			flip = localPlayer.PlacementFenceFlip;
 		}
-		Vector3 vector = Vector3.zero;
+		Vector3 flipOffset = Vector3.zero;
 		// Flipped fences sit on the far side of the border: the border offset is doubled and
 		// projected onto XZ.
-		if (flag)
+		if (flip)
 		{
-			vector = GameMath._X0Y(BorderHelper.GetBorderOffset(border) * 2f);
+			flipOffset = GameMath._X0Y(BorderHelper.GetBorderOffset(border) * 2f);
 		}
 		// Taken from line 0 as placed before this call, so the line must be positioned first.
-		this.customPreviewPosition = this.lines[0].transform.position + vector;
-		if (flag)
+		this.customPreviewPosition = this.lines[0].transform.position + flipOffset;
+		if (flip)
 		{
 			this.customPreviewRotation = Quaternion.AngleAxis((float)((int)border * 90), Vector3.up);
 		}
