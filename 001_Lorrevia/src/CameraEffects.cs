@@ -169,20 +169,20 @@ internal class CameraEffects : MonoBehaviour
 	/// </summary>
 	private void ApplySettings(QualityOptions settings)
 	{
-		PostProcessLayer component = GetComponent<PostProcessLayer>();
+		PostProcessLayer postProcessLayer = GetComponent<PostProcessLayer>();
 
-		if (component == null)
+		if (postProcessLayer == null)
 		{
 			return;
 		}
 
-		PostProcessVolume component2 = GetComponent<PostProcessVolume>();
-		if (component2 == null)
+		PostProcessVolume postProcessVolume = GetComponent<PostProcessVolume>();
+		if (postProcessVolume == null)
 		{
 			return;
 		}
 
-		PostProcessProfile profile = component2.profile;
+		PostProcessProfile profile = postProcessVolume.profile;
 		if (profile == null)
 		{
 			return;
@@ -191,23 +191,23 @@ internal class CameraEffects : MonoBehaviour
 		switch (settings.AntiAlias)
 		{
 		case Config.AntiAliasQuality.Disabled:
-			component.antialiasingMode = PostProcessLayer.Antialiasing.None;
+			postProcessLayer.antialiasingMode = PostProcessLayer.Antialiasing.None;
 			break;
 		case Config.AntiAliasQuality.Low:
-			component.antialiasingMode = PostProcessLayer.Antialiasing.FastApproximateAntialiasing;
+			postProcessLayer.antialiasingMode = PostProcessLayer.Antialiasing.FastApproximateAntialiasing;
 			break;
 		case Config.AntiAliasQuality.Medium:
-			component.antialiasingMode = PostProcessLayer.Antialiasing.SubpixelMorphologicalAntialiasing;
+			postProcessLayer.antialiasingMode = PostProcessLayer.Antialiasing.SubpixelMorphologicalAntialiasing;
 			break;
 		case Config.AntiAliasQuality.High:
-			component.antialiasingMode = PostProcessLayer.Antialiasing.TemporalAntialiasing;
+			postProcessLayer.antialiasingMode = PostProcessLayer.Antialiasing.TemporalAntialiasing;
 			// Temporal anti-aliasing is the only mode that sets a blending value. The other modes
 			// leave it as it was.
-			component.temporalAntialiasing.motionBlending = 0.5f;
+			postProcessLayer.temporalAntialiasing.motionBlending = 0.5f;
 			break;
 		}
 
-		component.stopNaNPropagation = false;
+		postProcessLayer.stopNaNPropagation = false;
 
 		// Reflection and sunlight settings reach the weather only when a weather instance exists,
 		// so a later weather instance will not pick them up until settings are applied again.
@@ -242,136 +242,136 @@ internal class CameraEffects : MonoBehaviour
 			WeatherScript.Instance.SunlightCookie = settings.SunlightCookie;
 		}
 
-		if (profile.TryGetSettings<Bloom>(out Bloom component3))
+		if (profile.TryGetSettings<Bloom>(out Bloom bloom))
 		{
 			// Disabled is 0 and has no case below, so bloom parameters keep their previous values
 			// while inactive.
-			component3.active = (settings.Bloom != 0);
+			bloom.active = (settings.Bloom != BloomQuality.Disabled);
 			switch (settings.Bloom)
 			{
 			case BloomQuality.Low:
-				component3.diffusion.value = 2f;
-				component3.dirtIntensity.value = 0f;
-				component3.fastMode.value = true;
+				bloom.diffusion.value = 2f;
+				bloom.dirtIntensity.value = 0f;
+				bloom.fastMode.value = true;
 				break;
 			case BloomQuality.Medium:
-				component3.diffusion.value = 4f;
-				component3.dirtIntensity.value = 0f;
-				component3.fastMode.value = false;
+				bloom.diffusion.value = 4f;
+				bloom.dirtIntensity.value = 0f;
+				bloom.fastMode.value = false;
 				break;
 			case BloomQuality.High:
-				component3.diffusion.value = 7f;
-				component3.dirtIntensity.value = 9f;
-				component3.fastMode.value = false;
+				bloom.diffusion.value = 7f;
+				bloom.dirtIntensity.value = 9f;
+				bloom.fastMode.value = false;
 				break;
 			case BloomQuality.VeryHigh:
-				component3.diffusion.value = 9f;
-				component3.dirtIntensity.value = 9f;
-				component3.fastMode.value = false;
+				bloom.diffusion.value = 9f;
+				bloom.dirtIntensity.value = 9f;
+				bloom.fastMode.value = false;
 				break;
 			}
 		}
 
-		if (profile.TryGetSettings<ColorGrading>(out ColorGrading component4))
+		if (profile.TryGetSettings<ColorGrading>(out ColorGrading colorGrading))
 		{
-			component4.active = true;
+			colorGrading.active = true;
 		}
 
-		if (profile.TryGetSettings<Vignette>(out Vignette component5))
+		if (profile.TryGetSettings<Vignette>(out Vignette vignette))
 		{
-			component5.active = settings.Vignette;
+			vignette.active = settings.Vignette;
 		}
 
-		if (profile.TryGetSettings<DepthOfField>(out DepthOfField component6))
+		if (profile.TryGetSettings<DepthOfField>(out DepthOfField depthOfField))
 		{
 			// A level with no case below leaves the kernel and focal values of the last call.
-			component6.active = (settings.DepthOfField != Config.DepthOfFieldLevel.Disabled);
+			depthOfField.active = (settings.DepthOfField != Config.DepthOfFieldLevel.Disabled);
 			// Scale is fixed at 1, so the focal lengths are used as written.
 			float scale = 1f;
 
 			switch (settings.DepthOfField)
 			{
 			case Config.DepthOfFieldLevel.Low:
-				component6.kernelSize.value = KernelSize.Small;
-				component6.focalLength.value = 29f * scale;
-				component6.focusDistance.value = 5.27f;
+				depthOfField.kernelSize.value = KernelSize.Small;
+				depthOfField.focalLength.value = 29f * scale;
+				depthOfField.focusDistance.value = 5.27f;
 				break;
 			case Config.DepthOfFieldLevel.Medium:
-				component6.kernelSize.value = KernelSize.Medium;
-				component6.focalLength.value = 45f * scale;
-				component6.focusDistance.value = 5.27f;
+				depthOfField.kernelSize.value = KernelSize.Medium;
+				depthOfField.focalLength.value = 45f * scale;
+				depthOfField.focusDistance.value = 5.27f;
 				break;
 			case Config.DepthOfFieldLevel.High:
-				component6.kernelSize.value = KernelSize.Large;
-				component6.focalLength.value = 57f * scale;
-				component6.focusDistance.value = 4.77f;
+				depthOfField.kernelSize.value = KernelSize.Large;
+				depthOfField.focalLength.value = 57f * scale;
+				depthOfField.focusDistance.value = 4.77f;
 				break;
 			case Config.DepthOfFieldLevel.VeryHigh:
-				component6.kernelSize.value = KernelSize.VeryLarge;
-				component6.focalLength.value = 57f * scale;
-				component6.focusDistance.value = 4.77f;
+				depthOfField.kernelSize.value = KernelSize.VeryLarge;
+				depthOfField.focalLength.value = 57f * scale;
+				depthOfField.focusDistance.value = 4.77f;
 				break;
 			}
 		}
 
-		if (profile.TryGetSettings<AmbientOcclusion>(out AmbientOcclusion component7))
+		if (profile.TryGetSettings<AmbientOcclusion>(out AmbientOcclusion ambientOcclusion))
 		{
-			component7.active = (settings.AmbientOcclusion != Config.AmbientOcclusionLevel.Disabled);
+			ambientOcclusion.active = (settings.AmbientOcclusion != Config.AmbientOcclusionLevel.Disabled);
 			switch (settings.AmbientOcclusion)
 			{
 			case Config.AmbientOcclusionLevel.High:
-				component7.quality.value = AmbientOcclusionQuality.High;
+				ambientOcclusion.quality.value = AmbientOcclusionQuality.High;
 				break;
 			case Config.AmbientOcclusionLevel.VeryHigh:
-				component7.quality.value = AmbientOcclusionQuality.Ultra;
+				ambientOcclusion.quality.value = AmbientOcclusionQuality.Ultra;
 				break;
 			case Config.AmbientOcclusionLevel.Low:
-				component7.quality.value = AmbientOcclusionQuality.Low;
+				ambientOcclusion.quality.value = AmbientOcclusionQuality.Low;
 				break;
 			case Config.AmbientOcclusionLevel.Medium:
-				component7.quality.value = AmbientOcclusionQuality.Medium;
+				ambientOcclusion.quality.value = AmbientOcclusionQuality.Medium;
 				break;
 			}
 		}
 
-		if (profile.TryGetSettings<MotionBlur>(out MotionBlur component8))
+		if (profile.TryGetSettings<MotionBlur>(out MotionBlur motionBlur))
 		{
-			component8.active = (settings.MotionBlur != Config.MotionBlurQuality.Disabled);
+			motionBlur.active = (settings.MotionBlur != Config.MotionBlurQuality.Disabled);
 			switch (settings.MotionBlur)
 			{
 			case Config.MotionBlurQuality.Low:
-				component8.sampleCount.value = 4;
+				motionBlur.sampleCount.value = 4;
 				break;
 			case Config.MotionBlurQuality.Medium:
-				component8.sampleCount.value = 8;
+				motionBlur.sampleCount.value = 8;
 				break;
 			case Config.MotionBlurQuality.High:
-				component8.sampleCount.value = 12;
+				motionBlur.sampleCount.value = 12;
 				break;
 			case Config.MotionBlurQuality.VeryHigh:
-				component8.sampleCount.value = 16;
+				motionBlur.sampleCount.value = 16;
 				break;
 			}
 		}
 
-		Camera component9 = GetComponent<Camera>();
+		Camera cam = GetComponent<Camera>();
 		// Assumes a Camera on this object. There is no null check, unlike the other components.
-		component9.allowHDR = settings.HDR;
+		cam.allowHDR = settings.HDR;
 
-		SuperBlur.SuperBlurFake component10 = GetComponent<SuperBlur.SuperBlurFake>();
-		if (component10 != null)
+		SuperBlur.SuperBlurFake fakeBlur = GetComponent<SuperBlur.SuperBlurFake>();
+		if (fakeBlur != null)
 		{
-			component10.enabled = (settings.FakeBlur != FakeBlurQuality.Disabled);
+			fakeBlur.enabled = (settings.FakeBlur != FakeBlurQuality.Disabled);
 			switch (settings.FakeBlur)
 			{
 			case FakeBlurQuality.High:
-				component10.kernelSize = SuperBlur.BlurKernelSize.Big;
+				fakeBlur.kernelSize = SuperBlur.BlurKernelSize.Big;
 				break;
 			case FakeBlurQuality.Medium:
-				component10.kernelSize = SuperBlur.BlurKernelSize.Medium;
+				fakeBlur.kernelSize = SuperBlur.BlurKernelSize.Medium;
 				break;
 			case FakeBlurQuality.Low:
-				component10.kernelSize = SuperBlur.BlurKernelSize.Small;
+				fakeBlur.kernelSize = SuperBlur.BlurKernelSize.Small;
 				break;
 			}
 		}
