@@ -39,35 +39,31 @@ public class PetAnimator : MonoBehaviour
             // animator. Assigning a different animator makes a fresh look-at target object, and
             // any earlier one stays behind as a child.
             this.anim = value;
-            CharacterPet componentInParent = this.anim.GetComponentInParent<CharacterPet>();
-            bool flag = componentInParent != null;
-            if (flag)
+            CharacterPet characterPet = this.anim.GetComponentInParent<CharacterPet>();
+            if (characterPet != null)
             {
-                this.breathingLoop = componentInParent.GetComponentInChildren<AudioLoopHelper>();
-                bool flag2 = this.breathingLoop != null;
-                if (flag2)
+                this.breathingLoop = characterPet.GetComponentInChildren<AudioLoopHelper>();
+                if (this.breathingLoop != null)
                 {
                     // The initial volume is the baseline that the animator's breathing curve
                     // scales each frame.
                     this.startBreathVolume = this.breathingLoop.Audio.volume;
                 }
-                this.lookAt = componentInParent.GetComponentInChildren<LookAtIK>();
-                bool flag3 = this.lookAt != null;
-                if (flag3)
+                this.lookAt = characterPet.GetComponentInChildren<LookAtIK>();
+                if (this.lookAt != null)
                 {
                     this.lookAtTarget = new GameObject("LookAtTarget");
                     this.lookAtTarget.transform.parent = base.transform;
                     this.lookAt.solver.target = this.lookAtTarget.transform;
                 }
-                this.grounderQuad = componentInParent.GetComponentInChildren<GrounderQuadruped>();
+                this.grounderQuad = characterPet.GetComponentInChildren<GrounderQuadruped>();
             }
         }
     }
 
     private void Start()
     {
-        bool flag = !BaseStageScript.HasInstance;
-        if (flag)
+        if (!BaseStageScript.HasInstance)
         {
             // Outside a stage, such as on a customization screen, there is no PetScript or
             // physics, so only the timed animation loop runs.
@@ -76,14 +72,12 @@ public class PetAnimator : MonoBehaviour
         else
         {
             this.pet = base.GetComponent<PetScript>();
-            bool flag2 = this.pet != null;
-            if (flag2)
+            if (this.pet != null)
             {
                 this.pet.OnRespawn += this.Pet_OnRespawn;
             }
             this.rb = base.GetComponent<Rigidbody>();
-            bool flag3 = this.rb != null;
-            if (flag3)
+            if (this.rb != null)
             {
                 // This branch runs only when HasInstance is true, so the body always ends up
                 // non-kinematic with gravity on.
@@ -97,16 +91,14 @@ public class PetAnimator : MonoBehaviour
     {
         while (true)
         {
-            bool flag = this.anim != null;
-            if (flag)
+            if (this.anim != null)
             {
                 this.anim.SetInteger(CharacterAnimator.STATE_HASH, 0);
             }
             // Stays in state 0 for a random 6 to 20 seconds, then plays state 2 for about 2.67
             // seconds, and repeats forever.
             yield return new WaitForSeconds(Mathf.Lerp(6f, 20f, UnityEngine.Random.value));
-            bool flag2 = this.anim != null;
-            if (flag2)
+            if (this.anim != null)
             {
                 this.anim.SetInteger(CharacterAnimator.STATE_HASH, 2);
             }
@@ -116,20 +108,16 @@ public class PetAnimator : MonoBehaviour
 
     private void Pet_OnRespawn(Vector3 origin, Vector3 target)
     {
-        bool flag = this.TeleportFX != null;
-        if (flag)
+        if (this.TeleportFX != null)
         {
-            bool flag2 = CharacterAnimatorFX.isCloseToLocalPlayer(origin);
-            if (flag2)
+            if (CharacterAnimatorFX.isCloseToLocalPlayer(origin))
             {
                 UnityEngine.Object.Instantiate<GameObject>(this.TeleportFX, origin, Quaternion.identity);
             }
             // The arrival effect is skipped when a local player's pet lands inside the house.
-            bool flag3 = !this.pet.Player.IsInHouse || this.pet.Player.IsRemote;
-            if (flag3)
+            if (!this.pet.Player.IsInHouse || this.pet.Player.IsRemote)
             {
-                bool flag4 = CharacterAnimatorFX.isCloseToLocalPlayer(target);
-                if (flag4)
+                if (CharacterAnimatorFX.isCloseToLocalPlayer(target))
                 {
                     UnityEngine.Object.Instantiate<GameObject>(this.TeleportFX, target, Quaternion.identity);
                 }
@@ -140,50 +128,42 @@ public class PetAnimator : MonoBehaviour
     public void Update()
     {
         // Update relies on rb and pet, which Start assigns only when a stage instance exists.
-        bool flag = !BaseStageScript.HasInstance;
-        if (!flag)
+        if (BaseStageScript.HasInstance)
         {
-            bool flag2 = this.anim == null;
-            if (!flag2)
+            if (this.anim != null)
             {
-                bool flag3 = !this.anim.gameObject.activeInHierarchy;
-                if (!flag3)
+                if (this.anim.gameObject.activeInHierarchy)
                 {
                     // Horizontal speed is divided by the x scale, so bigger pets don't play the
                     // walk animation faster at the same world speed.
                     this.anim.SetFloat(CharacterAnimator.SPEED_HASH, GameMath._XZ(this.rb.velocity).magnitude * (1f / base.transform.localScale.x));
                     this.anim.SetInteger(CharacterAnimator.STATE_HASH, (int)this.pet.State);
-                    bool flag4 = this.lookAt != null;
-                    if (flag4)
+                    if (this.lookAt != null)
                     {
                         // The gaze aims 0.7 units above the owner's feet, and the target is
                         // smoothed so the head doesn't snap.
-                        Vector3 b = this.pet.Player.transform.position + new Vector3(0f, 0.7f, 0f);
-                        this.lookAtTarget.transform.position = Vector3.Lerp(this.lookAtTarget.transform.position, b, Time.deltaTime * 8f);
-                        float num = 0f;
-                        bool flag5 = !this.pet.Player.IsCurrentGestureSlotted && this.pet.State != PetScript.PetState.Jump;
-                        if (flag5)
+                        Vector3 lookPoint = this.pet.Player.transform.position + new Vector3(0f, 0.7f, 0f);
+                        this.lookAtTarget.transform.position = Vector3.Lerp(this.lookAtTarget.transform.position, lookPoint, Time.deltaTime * 8f);
+                        float lookWeight = 0f;
+                        if (!this.pet.Player.IsCurrentGestureSlotted && this.pet.State != PetScript.PetState.Jump)
                         {
                             // Weight follows how far the owner is in front of the pet. A dot
                             // product of 1/3 or more gives full weight, and anything behind gives
                             // zero.
-                            num = Vector2.Dot(GameMath._XZ(base.transform.forward), GameMath._XZ(this.pet.Player.transform.position - base.transform.position).normalized);
-                            num = Mathf.Clamp01(num * 3f);
+                            lookWeight = Vector2.Dot(GameMath._XZ(base.transform.forward), GameMath._XZ(this.pet.Player.transform.position - base.transform.position).normalized);
+                            lookWeight = Mathf.Clamp01(lookWeight * 3f);
                         }
                         // The animator's LOOKAT curve, and whether the pet can see the player,
                         // gate the result. Gestures and jumps force the weight to zero.
-                        num *= Mathf.Clamp01(this.anim.GetFloat(CharacterAnimator.LOOKAT_HASH));
-                        num *= (this.pet.CanSeePlayer ? 1f : 0f);
-                        this.lookAt.solver.IKPositionWeight = Mathf.Lerp(this.lookAt.solver.IKPositionWeight, num, Time.deltaTime * 8f);
+                        lookWeight *= Mathf.Clamp01(this.anim.GetFloat(CharacterAnimator.LOOKAT_HASH));
+                        lookWeight *= (this.pet.CanSeePlayer ? 1f : 0f);
+                        this.lookAt.solver.IKPositionWeight = Mathf.Lerp(this.lookAt.solver.IKPositionWeight, lookWeight, Time.deltaTime * 8f);
                     }
-                    bool flag13 = this.breathingLoop != null;
-                    if (flag13)
+                    if (this.breathingLoop != null)
                     {
-                        float @float = this.anim.GetFloat(CharacterAnimator.BREATHING_HASH);
-                        this.breathingLoop.Volume = this.startBreathVolume * @float;
+                        this.breathingLoop.Volume = this.startBreathVolume * this.anim.GetFloat(CharacterAnimator.BREATHING_HASH);
                     }
-                    bool flag14 = this.grounderQuad != null;
-                    if (flag14)
+                    if (this.grounderQuad != null)
                     {
                         // Ground alignment fades out during jumps, so the feet are not pinned to
                         // terrain in midair.
