@@ -34,13 +34,13 @@ public class OrbitCamera : MonoBehaviour
         }
         else
         {
-            float num = (!this.Realtime) ? Time.time : Time.unscaledTime;
-            float num2 = this.RangeMax - this.RangeMin;
+            float time = (!this.Realtime) ? Time.time : Time.unscaledTime;
+            float range = this.RangeMax - this.RangeMin;
             // The sine maps to 0..1, so the yaw swings across the whole range. One full sweep
             // takes range / speed seconds: for 180 degrees at 30 per second, that is 6 seconds
             // from end to end.
-            num2 *= 0.5f + Mathf.Sin(num * 3.14159274f / (num2 / this.RotationSpeed)) * 0.5f;
-            localEulerAngles.y = this.RangeMin + num2;
+            range *= 0.5f + Mathf.Sin(time * Mathf.PI / (range / this.RotationSpeed)) * 0.5f;
+            localEulerAngles.y = this.RangeMin + range;
         }
         localEulerAngles.x = this.Pitch;
         localEulerAngles.z = 0f;
