@@ -21,7 +21,7 @@ public class UIButtonSound : MonoBehaviour, ISelectHandler, ISubmitHandler, IPoi
         var slider = GetComponent<Slider>();
         if (slider != null)
         {
-            slider.onValueChanged.AddListener((float val) =>
+            slider.onValueChanged.AddListener((float value) =>
             {
                 ValueChanged();
             });
@@ -29,11 +29,11 @@ public class UIButtonSound : MonoBehaviour, ISelectHandler, ISubmitHandler, IPoi
 
         var selector = GetComponent<MilkUISelector>(); 
         if (selector != null)
-            selector.onValueChanged.AddListener((int val) => { ValueChanged(); });
+            selector.onValueChanged.AddListener((int value) => { ValueChanged(); });
 
         var colorSelector = GetComponent<MilkUISelectorColor>();
         if (colorSelector != null)
-            colorSelector.onValueChanged.AddListener((int val) => { ValueChanged(); });
+            colorSelector.onValueChanged.AddListener((int value) => { ValueChanged(); });
     }
 
     /// <summary>
