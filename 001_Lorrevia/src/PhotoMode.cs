@@ -53,8 +53,8 @@ public partial class PhotoMode : MonoBehaviour
     public void Start()
     {
         this._camera = StageScript.Instance.LocalPlayer.Controller.ThirdPersonCamera.gameObject;
-        CameraScript component = this._camera.GetComponent<CameraScript>();
-        component.SetPhotoMode(true);
+        CameraScript cameraScript = this._camera.GetComponent<CameraScript>();
+        cameraScript.SetPhotoMode(true);
         StageScript.Instance.SetPhotoMode(true, this);
         // The camera's own field of view is saved so OnDestroy can restore it. Photo mode then
         // starts from a fixed 45.
@@ -64,21 +64,21 @@ public partial class PhotoMode : MonoBehaviour
         this.orbitDistance = (this.desiredOrbitDistance = 3f);
         StageScript.Instance.LocalPlayer.Controller.ThirdPersonCamera.enabled = false;
         this.inputGroup = InputManager.Instance.CreateInputGroup();
-        this.inputGroup.AddInput<Axis2InputState>(0, new GamepadAxis2Input(Stick.Left));
-        this.inputGroup.AddInput<Axis2InputState>(0, new KeyboardAxis2Input(KeyCode.A, KeyCode.D, KeyCode.S, KeyCode.W));
-        this.inputGroup.AddInput<AxisInputState>(1, new KeyboardAxisInput(KeyCode.Q, KeyCode.E));
-        this.inputGroup.AddInput<AxisInputState>(1, new GamepadButtonAxisInput(Buttons.LeftShoulder, Buttons.RightShoulder));
-        this.inputGroup.AddInput<Axis2InputState>(2, new GamepadAxis2Input(Stick.Right));
-        this.inputGroup.AddInput<TriggerInputState>(3, new GamepadTriggerInput(Trigger.Right));
-        this.inputGroup.AddInput<TriggerInputState>(3, new MouseButton2TriggerInput(0));
-        this.inputGroup.AddInput<TriggerInputState>(4, new GamepadTriggerInput(Trigger.Left));
-        this.inputGroup.AddInput<TriggerInputState>(4, new MouseButton2TriggerInput(1));
-        this.inputGroup.AddInput<ButtonInputState>(5, new GamepadButtonInput(Buttons.Y));
-        this.inputGroup.AddInput<ButtonInputState>(5, new KeyboardButtonInput(KeyCode.Z));
-        this.inputGroup.AddInput<ButtonInputState>(6, new KeyboardButtonInput(KeyCode.Space));
-        this.inputGroup.AddInput<ButtonInputState>(6, new GamepadButtonInput(Buttons.A));
-        this.inputGroup.AddInput<ButtonInputState>(7, new KeyboardButtonInput(KeyCode.Return));
-        this.inputGroup.AddInput<ButtonInputState>(7, new GamepadButtonInput(Buttons.X));
+        this.inputGroup.AddInput<Axis2InputState>((int)PhotoInputActions.Movement, new GamepadAxis2Input(Stick.Left));
+        this.inputGroup.AddInput<Axis2InputState>((int)PhotoInputActions.Movement, new KeyboardAxis2Input(KeyCode.A, KeyCode.D, KeyCode.S, KeyCode.W));
+        this.inputGroup.AddInput<AxisInputState>((int)PhotoInputActions.UpDown, new KeyboardAxisInput(KeyCode.Q, KeyCode.E));
+        this.inputGroup.AddInput<AxisInputState>((int)PhotoInputActions.UpDown, new GamepadButtonAxisInput(Buttons.LeftShoulder, Buttons.RightShoulder));
+        this.inputGroup.AddInput<Axis2InputState>((int)PhotoInputActions.Aim, new GamepadAxis2Input(Stick.Right));
+        this.inputGroup.AddInput<TriggerInputState>((int)PhotoInputActions.ZoomIn, new GamepadTriggerInput(Trigger.Right));
+        this.inputGroup.AddInput<TriggerInputState>((int)PhotoInputActions.ZoomIn, new MouseButton2TriggerInput(0));
+        this.inputGroup.AddInput<TriggerInputState>((int)PhotoInputActions.ZoomOut, new GamepadTriggerInput(Trigger.Left));
+        this.inputGroup.AddInput<TriggerInputState>((int)PhotoInputActions.ZoomOut, new MouseButton2TriggerInput(1));
+        this.inputGroup.AddInput<ButtonInputState>((int)PhotoInputActions.LookHere, new GamepadButtonInput(Buttons.Y));
+        this.inputGroup.AddInput<ButtonInputState>((int)PhotoInputActions.LookHere, new KeyboardButtonInput(KeyCode.Z));
+        this.inputGroup.AddInput<ButtonInputState>((int)PhotoInputActions.ToggleHUD, new KeyboardButtonInput(KeyCode.Space));
+        this.inputGroup.AddInput<ButtonInputState>((int)PhotoInputActions.ToggleHUD, new GamepadButtonInput(Buttons.A));
+        this.inputGroup.AddInput<ButtonInputState>((int)PhotoInputActions.TakePicture, new KeyboardButtonInput(KeyCode.Return));
+        this.inputGroup.AddInput<ButtonInputState>((int)PhotoInputActions.TakePicture, new GamepadButtonInput(Buttons.X));
         InputManager.Instance.AddInputGroup(this.inputGroup);
         this.targetTransform = new GameObject("TargetTransform");
         this.targetTransform.transform.parent = base.transform;
@@ -97,45 +97,37 @@ public partial class PhotoMode : MonoBehaviour
 
     private void OnDestroy()
     {
-        bool flag = this._camera != null;
-        if (flag)
+        if (this._camera != null)
         {
             // Every setting changed in Start is undone here. Each object is null-checked because
             // this can run during scene teardown.
-            MilkThirdPersonCamera component = this._camera.GetComponent<MilkThirdPersonCamera>();
-            bool flag2 = component != null;
-            if (flag2)
+            MilkThirdPersonCamera thirdPersonCamera = this._camera.GetComponent<MilkThirdPersonCamera>();
+            if (thirdPersonCamera != null)
             {
-                component.enabled = true;
+                thirdPersonCamera.enabled = true;
             }
-            CameraScript component2 = this._camera.GetComponent<CameraScript>();
-            bool flag3 = component2 != null;
-            if (flag3)
+            CameraScript cameraScript = this._camera.GetComponent<CameraScript>();
+            if (cameraScript != null)
             {
-                component2.SetPhotoMode(false);
+                cameraScript.SetPhotoMode(false);
             }
-            Camera component3 = this._camera.GetComponent<Camera>();
-            bool flag4 = component3 != null;
-            if (flag4)
+            Camera cameraComponent = this._camera.GetComponent<Camera>();
+            if (cameraComponent != null)
             {
-                component3.fieldOfView = this.defaultFOV;
+                cameraComponent.fieldOfView = this.defaultFOV;
             }
-            bool flag5 = StageScript.Instance != null;
-            if (flag5)
+            if (StageScript.Instance != null)
             {
                 StageScript.Instance.SetPhotoMode(false, null);
-                bool flag6 = this.autoDisabler != null;
-                if (flag6)
+                if (this.autoDisabler != null)
                 {
-                    bool flag7 = StageScript.Instance.Player != null;
-                    if (flag7)
+                    if (StageScript.Instance.Player != null)
                     {
                         // The proxy reference goes back to the player, and the radius back to its
                         // unscaled value.
                         this.autoDisabler.RefTransform = StageScript.Instance.Player.transform;
                     }
-                    bool flag8 = StageScript.Instance.FarmScript != null && StageScript.Instance.FarmScript.FarmDataView != null;
-                    if (flag8)
+                    if (StageScript.Instance.FarmScript != null && StageScript.Instance.FarmScript.FarmDataView != null)
                     {
                         this.autoDisabler.EnableRadius = StageScript.Instance.FarmScript.FarmDataView.GetEnableRadius();
                     }
@@ -147,8 +139,7 @@ public partial class PhotoMode : MonoBehaviour
             {
                 PanelManager.Instance.UICamera.enabled = true;
             }
-            bool flag9 = InputManager.Instance != null;
-            if (flag9)
+            if (InputManager.Instance != null)
             {
                 InputManager.Instance.RemoveGroup(this.inputGroup);
             }
@@ -167,22 +158,22 @@ public partial class PhotoMode : MonoBehaviour
                 yield return null;
                 continue;
             }
-            if (this.inputGroup.IsPressed(6))
+            if (this.inputGroup.IsPressed((int)PhotoInputActions.ToggleHUD))
             {
                 this.showHUD = !this.showHUD;
                 PanelManager.Instance.UICamera.enabled = this.showHUD;
             }
 
-            Vector2 vector = this.inputGroup.GetAxis2Value(0);
-            Vector2 vector2 = this.inputGroup.GetAxis2Value(2);
+            Vector2 moveInput = this.inputGroup.GetAxis2Value((int)PhotoInputActions.Movement);
+            Vector2 aimInput = this.inputGroup.GetAxis2Value((int)PhotoInputActions.Aim);
             // Stick input is scaled to degrees per second, and higher sensitivity settings give
             // faster turning.
-            vector2 *= Mathf.Lerp(68.75494f, 257.83102f, Config.GameConfig.GameConfigSection.GamepadSensitivity) * Time.unscaledDeltaTime;
-            float triggerValue = this.inputGroup.GetTriggerValue(3);
-            float triggerValue2 = this.inputGroup.GetTriggerValue(4);
-            float axisValue = this.inputGroup.GetAxisValue(1);
-            vector2.x += Input.GetAxisRaw("Mouse X") * Config.GameConfig.GameConfigSection.MouseSensitivity;
-            vector2.y += Input.GetAxisRaw("Mouse Y") * Config.GameConfig.GameConfigSection.MouseSensitivity;
+            aimInput *= Mathf.Lerp(68.75494f, 257.83102f, Config.GameConfig.GameConfigSection.GamepadSensitivity) * Time.unscaledDeltaTime;
+            float zoomInInput = this.inputGroup.GetTriggerValue((int)PhotoInputActions.ZoomIn);
+            float zoomOutInput = this.inputGroup.GetTriggerValue((int)PhotoInputActions.ZoomOut);
+            float upDownInput = this.inputGroup.GetAxisValue((int)PhotoInputActions.UpDown);
+            aimInput.x += Input.GetAxisRaw("Mouse X") * Config.GameConfig.GameConfigSection.MouseSensitivity;
+            aimInput.y += Input.GetAxisRaw("Mouse Y") * Config.GameConfig.GameConfigSection.MouseSensitivity;
             GestureIndex gestureIndex;
             switch (StageScript.Instance.LocalPlayer.State)
             {
@@ -204,42 +195,42 @@ public partial class PhotoMode : MonoBehaviour
             // Below 85% stick deflection, or with no vertical input, the acceleration timer keeps
             // resetting. Pan speed ramps from 0.8 by 1.2 per second up to 20, and is scaled from
             // 0.8 to 1.2 times by orbit distance.
-            if (vector.magnitude < 0.85f && axisValue == 0f)
+            if (moveInput.magnitude < 0.85f && upDownInput == 0f)
             {
                 this.speedStartTime = Time.time;
             }
-            if (triggerValue == 0f && triggerValue2 == 0f)
+            if (zoomInInput == 0f && zoomOutInput == 0f)
             {
                 this.zoomStartTime = Time.time;
             }
-            this.desiredOrbitAngle += Vector2.Scale(vector2, new Vector2(0.5f, -0.5f));
+            this.desiredOrbitAngle += Vector2.Scale(aimInput, new Vector2(0.5f, -0.5f));
             // Pitch is limited to between -10 and 60 degrees, so the view can't flip over the top
             // or go far under the ground.
             this.desiredOrbitAngle.y = Mathf.Clamp(this.desiredOrbitAngle.y, -10f, 60f);
-            float num = Mathf.Min(0.8f + (Time.time - this.speedStartTime) * 1.2f, 20f) * Mathf.Lerp(0.8f, 1.2f, Mathf.InverseLerp(0.6f, 25f, this.orbitDistance));
-            Vector3 vector3 = new Vector3(vector.x, axisValue, vector.y) * Time.unscaledDeltaTime * num;
-            float num2 = Mathf.Min(0.8f + (Time.time - this.zoomStartTime) * 1.6f, 8f);
-            this.desiredOrbitDistance += (triggerValue2 - triggerValue) * Time.unscaledDeltaTime * num2;
-            this.orbitAngle.x = Mathf.SmoothDampAngle(this.orbitAngle.x, this.desiredOrbitAngle.x, ref this.orbitAngleLerp.x, 0.15f);
-            this.orbitAngle.y = Mathf.SmoothDampAngle(this.orbitAngle.y, this.desiredOrbitAngle.y, ref this.orbitAngleLerp.y, 0.15f);
-            Quaternion quaternion = Quaternion.Euler(this.orbitAngle.y, this.orbitAngle.x, 0f);
-            Vector3 vector4 = quaternion * Vector3.forward;
-            Vector3 vector5 = quaternion * Vector3.right;
+            float moveSpeed = Mathf.Min(0.8f + (Time.time - this.speedStartTime) * 1.2f, 20f) * Mathf.Lerp(0.8f, 1.2f, Mathf.InverseLerp(0.6f, 25f, this.orbitDistance));
+            Vector3 moveDelta = new Vector3(moveInput.x, upDownInput, moveInput.y) * Time.unscaledDeltaTime * moveSpeed;
+            float zoomSpeed = Mathf.Min(0.8f + (Time.time - this.zoomStartTime) * 1.6f, 8f);
+            this.desiredOrbitDistance += (zoomOutInput - zoomInInput) * Time.unscaledDeltaTime * zoomSpeed;
+            this.orbitAngle.x = Mathf.SmoothDampAngle(this.orbitAngle.x, this.desiredOrbitAngle.x, ref this.orbitAngleLerp.x, SmoothTime);
+            this.orbitAngle.y = Mathf.SmoothDampAngle(this.orbitAngle.y, this.desiredOrbitAngle.y, ref this.orbitAngleLerp.y, SmoothTime);
+            Quaternion orbitRotation = Quaternion.Euler(this.orbitAngle.y, this.orbitAngle.x, 0f);
+            Vector3 forward = orbitRotation * Vector3.forward;
+            Vector3 right = orbitRotation * Vector3.right;
             Vector3 up = Vector3.up;
             // Forward movement uses the yaw's flat forward direction, so tilting the camera
             // doesn't push the center into the ground or sky.
-            Vector3 vector6 = Vector3.Cross(vector5, up);
-            vector6 = vector6.normalized;
-            this.targetCenterPosition += up * vector3.y + vector5 * vector3.x + vector6 * vector3.z;
+            Vector3 flatForward = Vector3.Cross(right, up);
+            flatForward = flatForward.normalized;
+            this.targetCenterPosition += up * moveDelta.y + right * moveDelta.x + flatForward * moveDelta.z;
             if (!StageScript.Instance.LocalPlayer.IsInHouse)
             {
                 // On the farm the center stays inside the world bounds and 0.25 to 6 units high
                 // above the tile under it. Zoom is limited to 0.6 to 20.
                 this.targetCenterPosition.x = Mathf.Clamp(this.targetCenterPosition.x, 0f, GameGlobals.FarmWorldSize.x);
                 this.targetCenterPosition.z = Mathf.Clamp(this.targetCenterPosition.z, 0f, GameGlobals.FarmWorldSize.y);
-                FarmTileId posToTile = Logic.Farm.FarmData.GetPosToTile(this.targetCenterPosition);
-                float num3 = StageScript.Instance.FarmData.GetTileHeight(posToTile) + 0.25f;
-                this.targetCenterPosition.y = Mathf.Clamp(this.targetCenterPosition.y, num3, 6f);
+                FarmTileId centerTile = Logic.Farm.FarmData.GetPosToTile(this.targetCenterPosition);
+                float minHeight = StageScript.Instance.FarmData.GetTileHeight(centerTile) + 0.25f;
+                this.targetCenterPosition.y = Mathf.Clamp(this.targetCenterPosition.y, minHeight, 6f);
                 this.desiredOrbitDistance = Mathf.Clamp(this.desiredOrbitDistance, 0.6f, 20f);
             }
             else
@@ -251,38 +242,37 @@ public partial class PhotoMode : MonoBehaviour
                 this.targetCenterPosition.y = Mathf.Clamp(this.targetCenterPosition.y, 0.25f, 2f);
                 this.desiredOrbitDistance = Mathf.Clamp(this.desiredOrbitDistance, 0.6f, 5f);
             }
-            this.centerPosition = Vector3.SmoothDamp(this.centerPosition, this.targetCenterPosition, ref this.centerPositionLerp, 0.15f);
-            this.orbitDistance = Mathf.SmoothDamp(this.orbitDistance, this.desiredOrbitDistance, ref this.orbitDistanceLerp, 0.15f);
+            this.centerPosition = Vector3.SmoothDamp(this.centerPosition, this.targetCenterPosition, ref this.centerPositionLerp, SmoothTime);
+            this.orbitDistance = Mathf.SmoothDamp(this.orbitDistance, this.desiredOrbitDistance, ref this.orbitDistanceLerp, SmoothTime);
             RaycastHit raycastHit;
             // A sphere cast from the center backwards pulls the camera in front of terrain or
             // water, so it never clips through them.
-            if (Physics.SphereCast(this.centerPosition, 0.2f, -vector4, out raycastHit, this.desiredOrbitDistance, 1 << GameGlobals.LayerDefault | 1 << GameGlobals.LayerWater) && this.orbitDistance > raycastHit.distance)
+            if (Physics.SphereCast(this.centerPosition, CastRadius, -forward, out raycastHit, this.desiredOrbitDistance, 1 << GameGlobals.LayerDefault | 1 << GameGlobals.LayerWater) && this.orbitDistance > raycastHit.distance)
             {
                 this.orbitDistance = raycastHit.distance;
             }
             // The proxy sits horizontally ahead of the camera, 90% of the enable radius, so the
             // active area covers what is in view.
-            this.targetTransform.transform.position = this.centerPosition + GameMath._X0Z(vector4) * (-this.orbitDistance + this.enableRadius * 0.9f);
-            base.transform.position = this.centerPosition - vector4 * this.orbitDistance;
-            base.transform.rotation = quaternion;
+            this.targetTransform.transform.position = this.centerPosition + GameMath._X0Z(forward) * (-this.orbitDistance + this.enableRadius * 0.9f);
+            base.transform.position = this.centerPosition - forward * this.orbitDistance;
+            base.transform.rotation = orbitRotation;
             this._camera.transform.position = base.transform.position;
             this._camera.transform.rotation = base.transform.rotation;
-            bool buttonValue = this.inputGroup.GetButtonValue(5);
-            if (buttonValue && !StageScript.Instance.LocalPlayer.IsCurrentGestureSlotted)
+            if (this.inputGroup.GetButtonValue((int)PhotoInputActions.LookHere) && !StageScript.Instance.LocalPlayer.IsCurrentGestureSlotted)
             {
-                Vector3 vector7 = base.transform.position - StageScript.Instance.LocalPlayer.transform.position;
+                Vector3 toCamera = base.transform.position - StageScript.Instance.LocalPlayer.transform.position;
                 // Turns the player toward the camera. The 90-minus-angle conversion matches the
                 // controller's rotation convention, and the lerp of 0.2 per frame eases the turn.
-                float num4 = 90f - GameMath.VectorAngle(GameMath._XZ(vector7)) * 57.29578f;
-                float num5 = Mathf.LerpAngle(StageScript.Instance.LocalPlayer.Controller.Rotation, num4, 0.2f);
-                StageScript.Instance.LocalPlayer.Controller.SetRotation(num5);
+                float targetRotation = 90f - GameMath.VectorAngle(GameMath._XZ(toCamera)) * 57.29578f;
+                float newRotation = Mathf.LerpAngle(StageScript.Instance.LocalPlayer.Controller.Rotation, targetRotation, 0.2f);
+                StageScript.Instance.LocalPlayer.Controller.SetRotation(newRotation);
             }
 
             // The capture is handled after rendering, so HUD and quality changes take effect one
             // frame later.
             yield return new WaitForEndOfFrame();
 
-            if (this.inputGroup.IsPressed(7))
+            if (this.inputGroup.IsPressed((int)PhotoInputActions.TakePicture))
             {
                 bool previousShowHUD = this.showHUD;
                 this._camera.GetComponent<CameraEffects>().ApplySettings(true);
@@ -297,21 +287,21 @@ public partial class PhotoMode : MonoBehaviour
                 string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/" + Application.productName + "/";
                 // Invalid filename characters from the date and time are replaced with dashes, so
                 // the name is valid on every platform's locale.
-                string text = Application.productName + "-" + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + ".png";
+                string fileName = Application.productName + "-" + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + ".png";
                 char[] invalidFileNameChars = Path.GetInvalidFileNameChars();
                 for (int j = 0; j < invalidFileNameChars.Length; j++)
                 {
                     char oldChar = invalidFileNameChars[j];
-                    text = text.Replace(oldChar, '-');
+                    fileName = fileName.Replace(oldChar, '-');
                 }
                 Directory.CreateDirectory(folderPath);
                 // CaptureScreenshot writes the file later. The callback gets the path before the
                 // file exists on disk.
-                ScreenCapture.CaptureScreenshot(folderPath + text, 1);
+                ScreenCapture.CaptureScreenshot(folderPath + fileName, 1);
                 Action<string> onPictureTaken = this.OnPictureTaken;
                 if (onPictureTaken != null)
                 {
-                    onPictureTaken(folderPath + text);
+                    onPictureTaken(folderPath + fileName);
                 }
                 yield return null;
                 this._camera.GetComponent<CameraEffects>().ApplySettings(false);
