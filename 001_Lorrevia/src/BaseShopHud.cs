@@ -203,11 +203,11 @@ public abstract class BaseShopHud : MilkPanel
         // Clean previewGO
         if (itemPreviewPanel.gameObject != null)
         {
-            Camera camera1 = itemPreviewPanel.gameObject.GetComponentInChildren<Camera>(true);
-            if (camera1 != null)
+            Camera previewCamera = itemPreviewPanel.gameObject.GetComponentInChildren<Camera>(true);
+            if (previewCamera != null)
             {
-                camera1.enabled = false ;
-                camera1.targetTexture = null;
+                previewCamera.enabled = false ;
+                previewCamera.targetTexture = null;
             }
 
             GameObject.Destroy(itemPreviewPanel.gameObject);
@@ -533,8 +533,7 @@ public abstract class BaseShopHud : MilkPanel
         // button is focused.
         if (selectable != null && gameObject.activeInHierarchy)
         {
-            var kvp = selectable.Value;
-            StartCoroutine(SelectWithDelay(kvp.Key));
+            StartCoroutine(SelectWithDelay(selectable.Value.Key));
         }
 
         centerOnSelectedRef.SetWidgets(selectables.ToArray());
@@ -954,14 +953,14 @@ public abstract class BaseShopHud : MilkPanel
 
                 // Locked prerequisites are shown under a generic name, and their current level is
                 // left out.
-                UnlockState unlockState2 = StageScript.Instance.FarmData.IsUnlocked((ShopItemDefinition)prerequisiteItem);
+                UnlockState prerequisiteUnlockState = StageScript.Instance.FarmData.IsUnlocked((ShopItemDefinition)prerequisiteItem);
 
-                detailValues.Append(Localization.Get(unlockState2 == UnlockState.Unlocked ? prerequisiteItem.FullId : "LockedItemName"));
+                detailValues.Append(Localization.Get(prerequisiteUnlockState == UnlockState.Unlocked ? prerequisiteItem.FullId : "LockedItemName"));
 
                 if (missingPrerequisite)
                 {
                     detailValues.Append("</color>");
-                    if (unlockState2 == UnlockState.Unlocked)
+                    if (prerequisiteUnlockState == UnlockState.Unlocked)
                     { 
                         detailValues.Append("(");
                         detailValues.AppendNumber(itemLevel);
