@@ -141,7 +141,7 @@ public class FarmShopHud : BaseShopHud
     {
         // Index 5 is Building; it also lists House items, because the House type has no shop tab
         // of its own.
-        if (categoryIndex == 5)
+        if (categoryIndex == (int)ShopCategories.Building)
         {
             foreach (FarmItemDefinition sid in ShopManager.GetItemEnum(ShopItemType.Building))
                 yield return sid;
@@ -631,7 +631,7 @@ public class FarmShopHud : BaseShopHud
     {
         // The Plant on label turns red when the current season is not among the crop's planting
         // seasons.
-        bool itemIsUnlocked = (def.PlantSeasons & StageScript.Instance.FarmData.CurrentSeason) != 0;
+        bool plantableThisSeason = (def.PlantSeasons & StageScript.Instance.FarmData.CurrentSeason) != 0;
 
         SelectedLevelProgress.enabled = true;
 
@@ -640,12 +640,12 @@ public class FarmShopHud : BaseShopHud
         SelectedLevelProgress.Label.text = currentLevel.ToString();
 
         detailValues.Append("<align=left>");
-        if (!itemIsUnlocked)
+        if (!plantableThisSeason)
         {
             detailValues.Append(DetailRedTag);
         }
         detailValues.Append(Localization.Get("Plant on"));
-        if (!itemIsUnlocked)
+        if (!plantableThisSeason)
         {
             detailValues.Append("</color>");
         }
@@ -986,11 +986,11 @@ public class FarmShopHud : BaseShopHud
                 {
                     // Resource exchange reads exactly two entries, input then output, so it needs
                     // at least two entries.
-                    FarmResource res1 = def.ResourceVariation[0];
-                    res1.ToString(detailValues, true, true, false);
+                    FarmResource inputResource = def.ResourceVariation[0];
+                    inputResource.ToString(detailValues, true, true, false);
                     detailValues.Append(' ');
-                    FarmResource res2 = def.ResourceVariation[1];
-                    res2.ToString(detailValues, true, false, false);
+                    FarmResource outputResource = def.ResourceVariation[1];
+                    outputResource.ToString(detailValues, true, false, false);
                     break;
                 }
                 case BuildingDefinition.BuildingInteractions.SellResources:
@@ -1081,22 +1081,22 @@ public class FarmShopHud : BaseShopHud
         itemPreviewPanel.previewGO = Instantiate(prefab);
         // Particles, lights and sounds on the preview copy are stopped so the shop shows a still,
         // silent model.
-        var ip = itemPreviewPanel.previewGO.GetComponentsInChildren<ParticleSystem>();
-        foreach (var i in ip)
+        var particleSystems = itemPreviewPanel.previewGO.GetComponentsInChildren<ParticleSystem>();
+        foreach (var emitter in particleSystems)
         {
-            i.Stop();
+            emitter.Stop();
         }
-        var il = itemPreviewPanel.previewGO.GetComponentsInChildren<Light>();
-        foreach (var i in il)
+        var lights = itemPreviewPanel.previewGO.GetComponentsInChildren<Light>();
+        foreach (var lightSource in lights)
         {
-            i.enabled = false;
+            lightSource.enabled = false;
         }
 
-        var ias = itemPreviewPanel.previewGO.GetComponentsInChildren<AudioSource>();
-        foreach (var i in ias)
+        var audioSources = itemPreviewPanel.previewGO.GetComponentsInChildren<AudioSource>();
+        foreach (var audioSource in audioSources)
         {
-            i.Stop();
-            i.volume = 0;
+            audioSource.Stop();
+            audioSource.volume = 0;
         }
 
         UnlockState unlockState = StageScript.Instance.FarmData.IsUnlocked(farmItem);
@@ -1161,9 +1161,9 @@ public class FarmShopHud : BaseShopHud
             itemPreviewPanel.camera.Pitch = 10;
             itemPreviewPanel.cameraTarget.transform.localPosition = new Vector3(0, 1, 0);
 
-            BaseBuildingView bv = itemPreviewPanel.previewGO.GetComponent<BaseBuildingView>();
-            if (bv != null)
-                bv.Init(null, null);
+            BaseBuildingView buildingView = itemPreviewPanel.previewGO.GetComponent<BaseBuildingView>();
+            if (buildingView != null)
+                buildingView.Init(null, null);
         }
         else if (item is PondDefinition)
         {
@@ -1268,15 +1268,15 @@ public class FarmShopHud : BaseShopHud
             // texture.
             int albedoId = Shader.PropertyToID("_MainTex");
 
-            MeshRenderer[] ren1 = itemPreviewPanel.previewGO.GetComponentsInChildren<MeshRenderer>();
-            foreach (var i in ren1)
+            MeshRenderer[] meshRenderers = itemPreviewPanel.previewGO.GetComponentsInChildren<MeshRenderer>();
+            foreach (var meshRenderer in meshRenderers)
             {
                 // Reading .materials returns per-renderer copies, and the edited array has to be
                 // assigned back for the change to show.
-                Material[] mats = i.materials;
+                Material[] mats = meshRenderer.materials;
                 for (int j = 0; j < mats.Length; ++j)
                 {
-                    Material m1 = new Material(LockedMaterial);
+                    Material lockedCopy = new Material(LockedMaterial);
                     if (mats[j].HasProperty(albedoId))
                     {
                         var tex = mats[j].GetTexture(albedoId);
@@ -1284,21 +1284,21 @@ public class FarmShopHud : BaseShopHud
                         {
                             Debug.LogWarning("Albedo is null!");
                         }
-                        m1.SetTexture(albedoId, tex);
+                        lockedCopy.SetTexture(albedoId, tex);
                     }
-                    mats[j] = m1;
+                    mats[j] = lockedCopy;
                 }
-                i.materials = mats;
+                meshRenderer.materials = mats;
             }
 
             // Skinned meshes such as animals are handled the same way as plain meshes.
-            SkinnedMeshRenderer[] ren2 = itemPreviewPanel.previewGO.GetComponentsInChildren<SkinnedMeshRenderer>();
-            foreach (var i in ren2)
+            SkinnedMeshRenderer[] skinnedRenderers = itemPreviewPanel.previewGO.GetComponentsInChildren<SkinnedMeshRenderer>();
+            foreach (var skinnedRenderer in skinnedRenderers)
             {
-                Material[] mats = i.materials;
+                Material[] mats = skinnedRenderer.materials;
                 for (int j = 0; j < mats.Length; ++j)
                 {
-                    Material m1 = new Material(LockedMaterial);
+                    Material lockedCopy = new Material(LockedMaterial);
                     if (mats[j].HasProperty(albedoId))
                     {
                         var tex = mats[j].GetTexture(albedoId);
@@ -1306,11 +1306,11 @@ public class FarmShopHud : BaseShopHud
                         {
                             Debug.LogWarning("Albedo is null!");
                         }
-                        m1.SetTexture(albedoId, tex);
+                        lockedCopy.SetTexture(albedoId, tex);
                     }
-                    mats[j] = m1;
+                    mats[j] = lockedCopy;
                 }
-                i.materials = mats;
+                skinnedRenderer.materials = mats;
             }
         }
 
@@ -1401,10 +1401,10 @@ public class FarmShopHud : BaseShopHud
 
             // Shadows are switched off on the surrounding grass only; the item's own floor tiles
             // keep theirs.
-            Renderer[] rens = root.GetComponentsInChildren<Renderer>();
-            foreach (var i in rens)
+            Renderer[] grassRenderers = root.GetComponentsInChildren<Renderer>();
+            foreach (var grassRenderer in grassRenderers)
             {
-                i.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+                grassRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
             }
         }
 
