@@ -405,9 +405,9 @@ public class RecipeSelectPanel : MilkPanel
             // text stays readable.
             if (!canBePlanted || !isUnlocked)
             {
-                var c = priceBackgroundImage.color;
-                c.a = 1f;
-                priceBackgroundImage.color = c;
+                var priceBackgroundColor = priceBackgroundImage.color;
+                priceBackgroundColor.a = 1f;
+                priceBackgroundImage.color = priceBackgroundColor;
             }
         }
         else
@@ -438,10 +438,10 @@ public class RecipeSelectPanel : MilkPanel
         // Identical references compare equal without looking up unlock state.
         if (t1 == t2) return 0;
 
-        UnlockState res1 = StageScript.Instance.FarmData.IsUnlocked(t1);
-        UnlockState res2 = StageScript.Instance.FarmData.IsUnlocked(t2);
+        UnlockState unlockState1 = StageScript.Instance.FarmData.IsUnlocked(t1);
+        UnlockState unlockState2 = StageScript.Instance.FarmData.IsUnlocked(t2);
         // Unlock state decides first, in the declaration order of UnlockState.
-        if (res1 != res2) return res1.CompareTo(res2);
+        if (unlockState1 != unlockState2) return unlockState1.CompareTo(unlockState2);
 
         int diff = CompareShopItemsAvailable(t1, t2);
         if (diff != 0) return diff;
@@ -452,11 +452,11 @@ public class RecipeSelectPanel : MilkPanel
 
     protected virtual int CompareShopItemsAvailable(RecipeDefinition t1, RecipeDefinition t2)
     {
-        bool b1 = CanBuy(t1, out _);
-        bool b2 = CanBuy(t2, out _);
+        bool canBuy1 = CanBuy(t1, out _);
+        bool canBuy2 = CanBuy(t2, out _);
         // Startable recipes sort before ones that cannot start now, because true compares greater
         // than false.
-        if (b1 != b2) return b2.CompareTo(b1);
+        if (canBuy1 != canBuy2) return canBuy2.CompareTo(canBuy1);
 
         return CompareShopItemsBySortIndex(t1, t2);
     }
