@@ -47,18 +47,18 @@ public static class FarmHelper
 		if (stringBuilder.Length == text.Length)
 		{
 			int length = stringBuilder.Length;
-			int num = 0;
-			bool flag = true;
-			while (num < length)
+			int index = 0;
+			bool unchanged = true;
+			while (index < length)
 			{
-				if (stringBuilder[num] != text[num])
+				if (stringBuilder[index] != text[index])
 				{
-					flag = false;
+					unchanged = false;
 					break;
 				}
-				num++;
+				index++;
 			}
-			if (flag)
+			if (unchanged)
 			{
 				return;
 			}
@@ -90,17 +90,17 @@ public static class FarmHelper
 
 	public static void FormatWinnings(FarmMoney money, uint xp, StringBuilder builder, bool showPlusIcon = false, bool hideZeroMoney = false)
 	{
-		bool flag = false;
+		bool moneyShown = false;
 		// Money is skipped only when hideZeroMoney is set and the amount is zero; XP is shown only
 		// when above zero.
 		if (!hideZeroMoney || money != FarmMoney.zero)
 		{
 			money.ToString(builder, showPlusIcon);
-			flag = true;
+			moneyShown = true;
 		}
 		if (xp > 0L)
 		{
-			if (flag)
+			if (moneyShown)
 			{
 				builder.Append(' ');
 			}
@@ -137,78 +137,78 @@ public static class FarmHelper
 	/// </summary>
 	public static void FormatTime(uint time, StringBuilder builder, bool clockIconBefore = false)
 	{
-		bool flag = true;
+		bool isFirstUnit = true;
 		if (clockIconBefore)
 		{
 			builder.Append(Localization.GetSnippet("{Clock}"));
 		}
 		// 86400 seconds per day, 3600 per hour.
-		uint num = time / 86400;
-		if (num > 0L)
+		uint days = time / 86400;
+		if (days > 0L)
 		{
-			builder.AppendNumber(num);
+			builder.AppendNumber(days);
 			builder.Append(Localization.Get("TimeDays"));
-			flag = false;
+			isFirstUnit = false;
 		}
 		time %= 86400u;
-		uint num2 = time / 3600u;
-		if (num2 > 0L)
+		uint hours = time / 3600u;
+		if (hours > 0L)
 		{
-			if (num > 0L)
+			if (days > 0L)
 			{
 				builder.Append(' ');
 			}
 			// The first unit shown has no padding; later units are padded to two digits.
-			if (flag)
+			if (isFirstUnit)
 			{
-				builder.AppendNumber(num2);
+				builder.AppendNumber(hours);
 			}
 			else
 			{
-				builder.AppendNumber(num2, 2, AppendNumberOptions.StartWithComma);
+				builder.AppendNumber(hours, 2, AppendNumberOptions.StartWithComma);
 			}
 			builder.Append(Localization.Get("TimeHours"));
-			flag = false;
+			isFirstUnit = false;
 		}
 		// Minutes and seconds are shown only when there are no days.
-		if (num <= 0)
+		if (days <= 0)
 		{
 			time %= 3600u;
-			uint num3 = time / 60;
-			if (num3 > 0L)
+			uint minutes = time / 60;
+			if (minutes > 0L)
 			{
-				if (num2 > 0L)
+				if (hours > 0L)
 				{
 					builder.Append(' ');
 				}
-				if (flag)
+				if (isFirstUnit)
 				{
-					builder.AppendNumber(num3);
+					builder.AppendNumber(minutes);
 				}
 				else
 				{
-					builder.AppendNumber(num3, 2, AppendNumberOptions.StartWithComma);
+					builder.AppendNumber(minutes, 2, AppendNumberOptions.StartWithComma);
 				}
 				builder.Append(Localization.Get("TimeMinutes"));
-				flag = false;
+				isFirstUnit = false;
 			}
 			// Seconds are shown only when there are no hours either.
-			if (num2 <= 0)
+			if (hours <= 0)
 			{
-				uint num4 = time % 60;
-				if (num4 > 0L)
+				uint seconds = time % 60;
+				if (seconds > 0L)
 				{
-					if (num3 > 0L)
+					if (minutes > 0L)
 					{
 						builder.Append(' ');
 					}
-					if (flag)
+					if (isFirstUnit)
 					{
-						builder.AppendNumber(num4);
+						builder.AppendNumber(seconds);
 					}
 					else
 					{
-						builder.AppendNumber(num4, 2, AppendNumberOptions.StartWithComma);
+						builder.AppendNumber(seconds, 2, AppendNumberOptions.StartWithComma);
 					}
 					builder.Append(Localization.Get("TimeSeconds"));
 				}
@@ -226,32 +226,32 @@ public static class FarmHelper
 	/// </summary>
 	public static void FormatTimeSingle(uint time, StringBuilder builder)
 	{
-		uint num = time / 86400;
-		if (num > 0L)
+		uint days = time / 86400;
+		if (days > 0L)
 		{
-			builder.AppendNumber(num);
+			builder.AppendNumber(days);
 			builder.Append(Localization.Get("TimeDays"));
 			return;
 		}
 		time %= 86400u;
-		uint num2 = time / 3600u;
-		if (num2 > 0L)
+		uint hours = time / 3600u;
+		if (hours > 0L)
 		{
-			builder.AppendNumber(num2);
+			builder.AppendNumber(hours);
 			builder.Append(Localization.Get("TimeHours"));
 			return;
 		}
 		time %= 3600u;
-		uint num3 = time / 60;
-		if (num3 > 0L)
+		uint minutes = time / 60;
+		if (minutes > 0L)
 		{
-			builder.AppendNumber(num3);
+			builder.AppendNumber(minutes);
 			builder.Append(Localization.Get("TimeMinutes"));
 		}
 		else
 		{
-			uint num4 = time % 60;
-			builder.AppendNumber(num4);
+			uint seconds = time % 60;
+			builder.AppendNumber(seconds);
 			builder.Append(Localization.Get("TimeSeconds"));
 		}
 	}
