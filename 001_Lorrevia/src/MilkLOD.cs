@@ -60,8 +60,8 @@ public partial class MilkLOD : MonoBehaviour
 		Renderer[] renderers = GetComponentsInChildren<Renderer>(true);
 		if (!AlwaysCenterOnPivot)
 		{
-			Vector3 vector = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
-			Vector3 vector2 = new Vector3(float.MinValue, float.MinValue, float.MinValue);
+			Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
+			Vector3 max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
 			bool foundRenderer = false;
 			for (int i = 0; i < renderers.Length; i++)
 			{
@@ -74,17 +74,17 @@ public partial class MilkLOD : MonoBehaviour
 				}
 				foundRenderer = true;
 				Bounds bounds = renderer.bounds;
-				vector = Vector3.Min(vector, bounds.min);
-				vector2 = Vector3.Max(vector2, bounds.max);
+				min = Vector3.Min(min, bounds.min);
+				max = Vector3.Max(max, bounds.max);
 			}
-			Vector3 vector3 = (vector2 - vector) * 0.5f;
-			Vector3 vector4 = vector + vector3;
+			Vector3 extents = (max - min) * 0.5f;
+			Vector3 center = min + extents;
 			// With no mesh renderer the min/max stay at the float extremes, so a unit radius on
 			// the pivot is used instead.
 			if (foundRenderer)
 			{
-				boundingDistance = vector3.magnitude / Math.Max(1E-07f, transform.lossyScale.magnitude / SquareRoot3);
-				boundingOffset = vector4 - transform.position;
+				boundingDistance = extents.magnitude / Math.Max(1E-07f, transform.lossyScale.magnitude / SquareRoot3);
+				boundingOffset = center - transform.position;
 			}
 			else
 			{
@@ -94,19 +94,19 @@ public partial class MilkLOD : MonoBehaviour
 		}
 		else
 		{
-			Bounds bounds2 = new Bounds(transform.position, new Vector3(0.001f, 0.001f, 0.001f));
+			Bounds combinedBounds = new Bounds(transform.position, new Vector3(0.001f, 0.001f, 0.001f));
 			for (int j = 0; j < renderers.Length; j++)
 			{
-				Renderer renderer2 = renderers[j];
-				if (renderer2 is ParticleSystemRenderer)
+				Renderer renderer = renderers[j];
+				if (renderer is ParticleSystemRenderer)
 				{
 					continue;
 				}
-				bounds2.Encapsulate(renderer2.bounds);
+				combinedBounds.Encapsulate(renderer.bounds);
 			}
 			// Radius reaches the far corner of the bounds as seen from the pivot, so the pivot
 			// sphere covers every renderer.
-			boundingDistance = Vector3.Magnitude(GameMath.VectorAbs(bounds2.center - transform.position) + bounds2.extents) / Math.Max(1E-07f, transform.lossyScale.magnitude / SquareRoot3);
+			boundingDistance = Vector3.Magnitude(GameMath.VectorAbs(combinedBounds.center - transform.position) + combinedBounds.extents) / Math.Max(1E-07f, transform.lossyScale.magnitude / SquareRoot3);
 		}
 	}
 
@@ -128,8 +128,8 @@ public partial class MilkLOD : MonoBehaviour
 	public void OnForceUpdateLOD()
 	{
 		Transform camera = null;
-		float num;
-		UpdateLOD(ref camera, out num);
+		float distanceFactor;
+		UpdateLOD(ref camera, out distanceFactor);
 	}
 
 	/// <summary>
@@ -137,27 +137,27 @@ public partial class MilkLOD : MonoBehaviour
 	/// </summary>
 	private bool UpdateLOD(ref Transform camera, out float distanceFactor)
 	{
-		bool flag = camera == null;
-		if (flag && Camera.main != null)
+		bool noCamera = camera == null;
+		if (noCamera && Camera.main != null)
 		{
 			camera = Camera.main.transform;
-			flag = (camera == null);
+			noCamera = (camera == null);
 		}
 		distanceFactor = 1f;
-		if (!flag)
+		if (!noCamera)
 		{
-			float num = CalculateDistance(camera);
+			float lodDistance = CalculateDistance(camera);
 			distanceFactor = MaxExtraWait;
 			int count = Groups.Count;
 			for (int i = 0; i < count; i++)
 			{
 				MilkLODGroup milkLODGroup = Groups[i];
-				bool flag2 = num < milkLODGroup.Distance;
+				bool inRange = lodDistance < milkLODGroup.Distance;
 				// Ratio of distance to the nearest group threshold; e.g. 40 against a Distance of
 				// 10 gives 4, clamped to MaxExtraWait.
-				distanceFactor = Math.Min(distanceFactor, num / milkLODGroup.Distance);
-				int count2 = milkLODGroup.gameObjects.Count;
-				for (int j = 0; j < count2; j++)
+				distanceFactor = Math.Min(distanceFactor, lodDistance / milkLODGroup.Distance);
+				int objectCount = milkLODGroup.gameObjects.Count;
+				for (int j = 0; j < objectCount; j++)
 				{
 					GameObject gameObject = milkLODGroup.gameObjects[j];
 					if (gameObject == null)
@@ -165,7 +165,7 @@ public partial class MilkLOD : MonoBehaviour
 						// Destroyed objects are dropped, and the index and count step back so the
 						// next entry is not skipped.
 						milkLODGroup.gameObjects.RemoveAt(j--);
-						count2--;
+						objectCount--;
 						if (milkLODGroup.gameObjects.Count == 0)
 						{
 							Groups.RemoveAt(i--);
@@ -176,9 +176,9 @@ public partial class MilkLOD : MonoBehaviour
 							}
 						}
 					}
-					else if (gameObject.activeSelf != flag2)
+					else if (gameObject.activeSelf != inRange)
 					{
-						gameObject.SetActive(flag2);
+						gameObject.SetActive(inRange);
 					}
 				}
 			}
@@ -212,28 +212,28 @@ public partial class MilkLOD : MonoBehaviour
 		Transform transform = base.transform;
 		Vector3 position = camera.position;
 		Vector3 objectCenter = transform.position + boundingOffset;
-		Vector3 vector = objectCenter - position;
-		float num = vector.magnitude;
+		Vector3 toObject = objectCenter - position;
+		float cameraDistance = toObject.magnitude;
 		// Dividing by sqrt(3) makes a unit scale (magnitude sqrt(3)) count as 1; the floor
 		// prevents division by zero.
-		float num2 = Math.Max(1E-07f, transform.lossyScale.magnitude / SquareRoot3);
-		num -= boundingDistance * num2;
-		if (num <= 0f)
+		float scale = Math.Max(1E-07f, transform.lossyScale.magnitude / SquareRoot3);
+		cameraDistance -= boundingDistance * scale;
+		if (cameraDistance <= 0f)
 		{
 			return 0f;
 		}
 		// Objects up to slightly behind the view direction count as in front; others appear
 		// farther by dividing by BackDistanceFactor, e.g. 3 / 0.3 = 10.
-		bool inCameraFront = Vector3.Dot(camera.forward, vector.normalized) >= -0.3f;
-		float num3 = inCameraFront ? num : (num / BackDistanceFactor);
+		bool inCameraFront = Vector3.Dot(camera.forward, toObject.normalized) >= -0.3f;
+		float lodDistance = inCameraFront ? cameraDistance : (cameraDistance / BackDistanceFactor);
 		if (UseLODBias)
 		{
 			// Full bias divides the distance by lodBias; LODBiasFactor 0 ignores it.
-			num3 = Mathf.Lerp(num3, num3 / QualitySettings.lodBias, LODBiasFactor);
+			lodDistance = Mathf.Lerp(lodDistance, lodDistance / QualitySettings.lodBias, LODBiasFactor);
 		}
 		// The distance is returned in local units so it compares with unscaled group Distances.
-		num3 /= num2;
-		return num3;
+		lodDistance /= scale;
+		return lodDistance;
 	}
 
 	private static float SquareRoot3 = (float)Math.Sqrt(3.0);
