@@ -49,28 +49,28 @@ public partial class MilkLODLight : MonoBehaviour
 		for (; ; )
 		{
 			Transform camera = null;
-			bool flag = camera == null;
-			if (flag && Camera.main != null)
+			bool noCamera = camera == null;
+			if (noCamera && Camera.main != null)
 			{
 				camera = Camera.main.transform;
-				flag = (camera == null);
+				noCamera = (camera == null);
 			}
 			float distanceFactor = 0;
-			if (!flag)
+			if (!noCamera)
 			{
-				Vector3 position = camera.position;
-				Vector3 position2 = transform.position;
-				float num = Vector3.Distance(position2, position);
-				bool flag2 = Vector3.Dot(camera.rotation * ForwardVector, position2 - position) >= 0f;
-				float num2 = flag2 ? num : (num / BackDistanceFactor);
+				Vector3 cameraPosition = camera.position;
+				Vector3 lightPosition = transform.position;
+				float distance = Vector3.Distance(lightPosition, cameraPosition);
+				bool inCameraFront = Vector3.Dot(camera.rotation * ForwardVector, lightPosition - cameraPosition) >= 0f;
+				float lodDistance = inCameraFront ? distance : (distance / BackDistanceFactor);
 				if (UseLODBias)
 				{
-					num2 = Mathf.Lerp(num2, num2 / QualitySettings.lodBias, LODBiasFactor);
+					lodDistance = Mathf.Lerp(lodDistance, lodDistance / QualitySettings.lodBias, LODBiasFactor);
 				}
 				// The culling distance scales with the light range; e.g. range 5 times 8 gives 40.
 				float cullRange = light.range * CullRange;
-				enable = (num2 < cullRange);
-				distanceFactor = num2 / cullRange;
+				enable = (lodDistance < cullRange);
+				distanceFactor = lodDistance / cullRange;
 				// A light faded to zero intensity is disabled, so a later fade in is detected.
 				if (light.intensity <= 0f)
 				{
