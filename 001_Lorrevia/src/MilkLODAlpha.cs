@@ -59,17 +59,16 @@ public class MilkLODAlpha : MonoBehaviour
 			}
 			if (camera != null)
 			{
-				Vector3 position = camera.transform.position;
-				Vector3 position2 = transform.position;
-				float num = Vector3.Distance(position2, position);
-				bool flag = Vector3.Dot(camera.transform.forward, position2 - position) >= 0f;
-				float num2 = flag ? num : (num / BackDistanceFactor);
+				Vector3 cameraPosition = camera.transform.position;
+				Vector3 objectPosition = transform.position;
+				float distance = Vector3.Distance(objectPosition, cameraPosition);
+				bool inCameraFront = Vector3.Dot(camera.transform.forward, objectPosition - cameraPosition) >= 0f;
+				float lodDistance = inCameraFront ? distance : (distance / BackDistanceFactor);
 				if (UseLODBias)
 				{
-					num2 = Mathf.Lerp(num2, num2 / QualitySettings.lodBias, LODBiasFactor);
+					lodDistance = Mathf.Lerp(lodDistance, lodDistance / QualitySettings.lodBias, LODBiasFactor);
 				}
-				float cullRange = CullRange;
-				enable = (num2 < cullRange);
+				enable = (lodDistance < CullRange);
 				// Once fully faded out the renderer is hidden, so the enabled state no longer
 				// matches and a fade in can start.
 				if (alpha <= 0f)
