@@ -1918,12 +1918,12 @@ namespace Logic.Farm
 
     public static FarmTileId GetPosToTile(Vector3 position)
     {
-      return new FarmTileId(new Int2(Mathf.FloorToInt(position.x / 2f), Mathf.FloorToInt(position.z / 2f)));
+      return new FarmTileId(new Int2(Mathf.FloorToInt(position.x / GameGlobals.TileSize), Mathf.FloorToInt(position.z / GameGlobals.TileSize)));
     }
 
     public static FarmTileId GetPosToTile(Vector2 position)
     {
-      return new FarmTileId(new Int2(Mathf.FloorToInt(position.x / 2f), Mathf.FloorToInt(position.y / 2f)));
+      return new FarmTileId(new Int2(Mathf.FloorToInt(position.x / GameGlobals.TileSize), Mathf.FloorToInt(position.y / GameGlobals.TileSize)));
     }
 
     public FarmTileId GetBuildingPlacementTile(BaseBuildingDefinition definition, Vector3 position, int rotation)
@@ -1934,7 +1934,7 @@ namespace Logic.Farm
       {
         size = new Int2(-size.y, size.x);
       }
-      Vector2 offset = (Vector2)size * 2f * 0.5f;
+      Vector2 offset = (Vector2)size * GameGlobals.TileSize * 0.5f;
       FarmTileId result = GetPosToTile(position - new Vector3(offset.x, 0, offset.y));
       return result;
     }
@@ -2362,20 +2362,20 @@ namespace Logic.Farm
       {
         return;
       }
-      var ac = ft.Contents as Contents.AnimalFieldContents;
-      if (ac == null)
+      var animalContents = ft.Contents as Contents.AnimalFieldContents;
+      if (animalContents == null)
       {
         return;
       }
-      if (fields.Contains(ac.Field))
+      if (fields.Contains(animalContents.Field))
       {
         return;
       }
-      if (ac.Definition.Race != definition.Race)
+      if (animalContents.Definition.Race != definition.Race)
       {
         return;
       }
-      fields.Add(ac.Field);
+      fields.Add(animalContents.Field);
     }
 
     public bool PlacePond(PondDefinition definition, FarmTileId tile, out FailedActionReason failReason)
@@ -2457,20 +2457,20 @@ namespace Logic.Farm
       {
         return;
       }
-      var ac = ft.Contents as Contents.PondContents;
-      if (ac == null)
+      var pondContents = ft.Contents as Contents.PondContents;
+      if (pondContents == null)
       {
         return;
       }
-      if (ponds.Contains(ac.Pond))
+      if (ponds.Contains(pondContents.Pond))
       {
         return;
       }
-      if (ac.Definition.Race != definition.Race)
+      if (pondContents.Definition.Race != definition.Race)
       {
         return;
       }
-      ponds.Add(ac.Pond);
+      ponds.Add(pondContents.Pond);
     }
 
     public void CheckAnimalFieldAdjacency(AnimalField field)
@@ -2641,67 +2641,67 @@ namespace Logic.Farm
 
     bool CanPlaceFence(FarmFence fence, FarmTileId tile, Border border, out FailedActionReason failReason)
     {
-      FarmTile tile1 = GetTile(tile);
-      FarmTileId tile2 = tile;
-      FarmTile tile2q = null;
+      FarmTile ownTile = GetTile(tile);
+      FarmTileId neighbourTileId = tile;
+      FarmTile neighbourTile = null;
       switch (border)
       {
         case Border.Bottom:
-          tile2 += Int2.Down;
-          tile2q = GetTile(tile2);
+          neighbourTileId += Int2.Down;
+          neighbourTile = GetTile(neighbourTileId);
           break;
         case Border.Top:
-          tile2 += Int2.Up;
-          tile2q = GetTile(tile2);
+          neighbourTileId += Int2.Up;
+          neighbourTile = GetTile(neighbourTileId);
           break;
         case Border.Left:
-          tile2 += Int2.Left;
-          tile2q = GetTile(tile2);
+          neighbourTileId += Int2.Left;
+          neighbourTile = GetTile(neighbourTileId);
           break;
         case Border.Right:
-          tile2 += Int2.Right;
-          tile2q = GetTile(tile2);
+          neighbourTileId += Int2.Right;
+          neighbourTile = GetTile(neighbourTileId);
           break;
       }
 
-      if (tile2.Chunk != tile.Chunk)
+      if (neighbourTileId.Chunk != tile.Chunk)
       {
-        FarmChunk chunk1 = GetChunk(tile.Chunk);
-        FarmChunk chunk2 = GetChunk(tile2.Chunk);
-        if (chunk1 == null || chunk2 == null)
+        FarmChunk ownChunk = GetChunk(tile.Chunk);
+        FarmChunk neighbourChunk = GetChunk(neighbourTileId.Chunk);
+        if (ownChunk == null || neighbourChunk == null)
         {
           failReason = FailedActionReason.NoTile;
           return false;
         }
-        if (!chunk1.IsUnlocked)
+        if (!ownChunk.IsUnlocked)
         {
           failReason = FailedActionReason.ChunkLocked;
           return false;
         }
-        if (!chunk2.IsUnlocked)
+        if (!neighbourChunk.IsUnlocked)
         {
           failReason = FailedActionReason.ChunkLocked;
           return false;
         }
       }
 
-      if (tile1 == null && tile2q == null)
+      if (ownTile == null && neighbourTile == null)
       {
         failReason = FailedActionReason.NoTile;
         return false;
       }
 
-      if (tile1 != null && tile1.Contents != null)
+      if (ownTile != null && ownTile.Contents != null)
       {
-        switch (tile1.Contents.Category)
+        switch (ownTile.Contents.Category)
         {
           case FarmTileContentsType.Building:
           case FarmTileContentsType.House:
           case FarmTileContentsType.Decoration:
           case FarmTileContentsType.InternalBuilding:
             //No fence between tiles of the same building
-            if (tile2q != null && tile2q.Contents is Contents.BaseBuildingTileContents &&
-                ((Contents.BaseBuildingTileContents)tile2q.Contents).BaseBuilding == ((Contents.BaseBuildingTileContents)tile1.Contents).BaseBuilding)
+            if (neighbourTile != null && neighbourTile.Contents is Contents.BaseBuildingTileContents &&
+                ((Contents.BaseBuildingTileContents)neighbourTile.Contents).BaseBuilding == ((Contents.BaseBuildingTileContents)ownTile.Contents).BaseBuilding)
             {
               failReason = FailedActionReason.NotEnoughSpace;
               return false;
@@ -2709,8 +2709,8 @@ namespace Logic.Farm
             break;
           case FarmTileContentsType.Animal:
             //No fence between tiles of the same animal
-            if (tile2q != null && tile2q.Contents is Contents.AnimalFieldContents &&
-                ((Contents.AnimalFieldContents)tile2q.Contents).Field == ((Contents.AnimalFieldContents)tile1.Contents).Field)
+            if (neighbourTile != null && neighbourTile.Contents is Contents.AnimalFieldContents &&
+                ((Contents.AnimalFieldContents)neighbourTile.Contents).Field == ((Contents.AnimalFieldContents)ownTile.Contents).Field)
             {
               failReason = FailedActionReason.NotEnoughSpace;
               return false;
@@ -2718,8 +2718,8 @@ namespace Logic.Farm
             break;
           case FarmTileContentsType.Pond:
             //No fence between tiles of the same pond
-            if (tile2q != null && tile2q.Contents is Contents.PondContents &&
-                ((Contents.PondContents)tile2q.Contents).Pond == ((Contents.PondContents)tile1.Contents).Pond)
+            if (neighbourTile != null && neighbourTile.Contents is Contents.PondContents &&
+                ((Contents.PondContents)neighbourTile.Contents).Pond == ((Contents.PondContents)ownTile.Contents).Pond)
             {
               failReason = FailedActionReason.NotEnoughSpace;
               return false;
@@ -2965,12 +2965,12 @@ namespace Logic.Farm
     public FarmTileId GetPosToBorder(Vector3 position, int orientation, float threshold, out Border? fenceBorder)
     {
       Vector2 posxz = GameMath._XZ(position);
-      Vector2 tilexz = new Vector2(posxz.x / 2f, posxz.y / 2f);
+      Vector2 tilexz = new Vector2(posxz.x / GameGlobals.TileSize, posxz.y / GameGlobals.TileSize);
       Int2 tilef = new Int2(Mathf.FloorToInt(tilexz.x), Mathf.FloorToInt(tilexz.y));
       Vector2 border = (tilexz - (Vector2)tilef);
       border = new Vector2(border.x - .5f, border.y - .5f);
-      var sigma = Math.Max(Math.Abs(border.x), Math.Abs(border.y));
-      if (sigma < threshold)
+      var distanceFromCenter = Math.Max(Math.Abs(border.x), Math.Abs(border.y));
+      if (distanceFromCenter < threshold)
       {
         fenceBorder = null;
       }
@@ -3421,10 +3421,10 @@ namespace Logic.Farm
     void OnSaveComplete(object parameters, Exception exception)
     {
       savePending = false;
-      long farmoffset = DateTime.Now.Ticks;
-      float ss = (farmoffset - lastSave) / 10000000.0f;
-      Debug.Log("Save complete. Took " + ss);
-      if (ss > 5)
+      long nowTicks = DateTime.Now.Ticks;
+      float saveSeconds = (nowTicks - lastSave) / 10000000.0f;
+      Debug.Log("Save complete. Took " + saveSeconds);
+      if (saveSeconds > 5)
       {
         Debug.LogError("Save took longer than 5 seconds!");
       }
@@ -3554,21 +3554,21 @@ namespace Logic.Farm
 
     public static FarmData LoadFarm(LocalFarmHeader header, Action<FarmData, bool> callback)
     {
-      FarmData f = new FarmData();
-      f.localHeader = header;
-      f.farmHeader = header;
+      FarmData farmData = new FarmData();
+      farmData.localHeader = header;
+      farmData.farmHeader = header;
       long ticks = DateTime.Now.Ticks;
-      f.versionBeingLoaded = header.Version;
-      f.Load(b =>
+      farmData.versionBeingLoaded = header.Version;
+      farmData.Load(b =>
         {
-          long farmoffset = DateTime.Now.Ticks;
-          Debug.Log("Load complete. Took " + (farmoffset - ticks) / 10000000.0f);
+          long nowTicks = DateTime.Now.Ticks;
+          Debug.Log("Load complete. Took " + (nowTicks - ticks) / 10000000.0f);
           if (callback != null)
           {
-            callback(f, b);
+            callback(farmData, b);
           }
         });
-      return f;
+      return farmData;
     }
 
     void Load(Action<bool> callback)
