@@ -33,30 +33,30 @@ public class FarmDetailsScreen : MilkPanel
 		// Option order must match the PlayMode values, since the selector index is cast straight
 		// to and from PlayMode.
 		visibilitySelector = base.gameObject.GetComponentInChildWithSuffix<MilkUISelector>("Visibility");
-		List<string> list = new List<string>();
-		list.Add(Localization.Get("VisibilityLocal"));
-		list.Add(Localization.Get("VisibilityPrivate"));
-		list.Add(Localization.Get("VisibilityPublic"));
-		visibilitySelector.Options = list;
+		List<string> visibilityOptions = new List<string>();
+		visibilityOptions.Add(Localization.Get("VisibilityLocal"));
+		visibilityOptions.Add(Localization.Get("VisibilityPrivate"));
+		visibilityOptions.Add(Localization.Get("VisibilityPublic"));
+		visibilitySelector.Options = visibilityOptions;
 		// Friend options run from none to full and are cast to PlayerPermissions by index, so
 		// order matters.
-		List<String> list2 = new List<string>();
-		list2.Add(Localization.Get("PermissionNone"));
-		list2.Add(Localization.Get("PermissionHarvest"));
-		list2.Add(Localization.Get("PermissionQuests"));
-		list2.Add(Localization.Get("PermissionPlant"));
-		list2.Add(Localization.Get("PermissionBuild"));
-		list2.Add(Localization.Get("PermissionFull"));
+		List<String> friendPermissionOptions = new List<string>();
+		friendPermissionOptions.Add(Localization.Get("PermissionNone"));
+		friendPermissionOptions.Add(Localization.Get("PermissionHarvest"));
+		friendPermissionOptions.Add(Localization.Get("PermissionQuests"));
+		friendPermissionOptions.Add(Localization.Get("PermissionPlant"));
+		friendPermissionOptions.Add(Localization.Get("PermissionBuild"));
+		friendPermissionOptions.Add(Localization.Get("PermissionFull"));
 		friendPermissionsSelector = base.gameObject.GetComponentInChildWithSuffix<MilkUISelector>("FriendPermissions");
-		friendPermissionsSelector.Options = list2;
+		friendPermissionsSelector.Options = friendPermissionOptions;
 		guestPermissionsSelector = base.gameObject.GetComponentInChildWithSuffix<MilkUISelector>("GuestPermissions");
 		// Guests get only the first four levels, so a guest value above plant has no option here.
-		List<String> list3 = new List<string>();
-		list3.Add(Localization.Get("PermissionNone"));
-		list3.Add(Localization.Get("PermissionHarvest"));
-		list3.Add(Localization.Get("PermissionQuests"));
-		list3.Add(Localization.Get("PermissionPlant"));
-		guestPermissionsSelector.Options = list3;
+		List<String> guestPermissionOptions = new List<string>();
+		guestPermissionOptions.Add(Localization.Get("PermissionNone"));
+		guestPermissionOptions.Add(Localization.Get("PermissionHarvest"));
+		guestPermissionOptions.Add(Localization.Get("PermissionQuests"));
+		guestPermissionOptions.Add(Localization.Get("PermissionPlant"));
+		guestPermissionsSelector.Options = guestPermissionOptions;
 		// Delete and load are removed while a stage is running.
 		if (BaseStageScript.HasInstance)
 		{
