@@ -126,38 +126,38 @@ public class NetworkMenuScript : MilkPanel
 	/// </summary>
 	public static int CompareSessions(IAvailableSession s1, IAvailableSession s2)
 	{
-		int currentGamerCount = s1.CurrentGamerCount;
-		int num = s2.CurrentGamerCount;
-		int num2 = num.CompareTo(currentGamerCount);
-		float num3 = (!s1.IsAverageRoundtripTimeAvailable) ? 0.5f : s1.AverageRoundtripTime;
-		float num4 = (!s2.IsAverageRoundtripTimeAvailable) ? 0.5f : s2.AverageRoundtripTime;
+		int gamerCount1 = s1.CurrentGamerCount;
+		int gamerCount2 = s2.CurrentGamerCount;
+		int gamerCountOrder = gamerCount2.CompareTo(gamerCount1);
+		float roundtrip1 = (!s1.IsAverageRoundtripTimeAvailable) ? 0.5f : s1.AverageRoundtripTime;
+		float roundtrip2 = (!s2.IsAverageRoundtripTimeAvailable) ? 0.5f : s2.AverageRoundtripTime;
 		// Ping bucket: 0 under 75 ms, 1 from 75 ms to under 200 ms, 2 from 200 ms. Example: 0.12 s
 		// is 120 ms, bucket 1.
-		int num5 = (num3 * 1000f >= 75f) ? ((num3 * 1000f >= 200f) ? 2 : 1) : 0;
-		int num6 = (num4 * 1000f >= 75f) ? ((num4 * 1000f >= 200f) ? 2 : 1) : 0;
-		int num7 = num5.CompareTo(num6);
-		return num2 * 10 + num7 * 2;
+		int pingBucket1 = (roundtrip1 * 1000f >= GameGlobals.Ping_Good) ? ((roundtrip1 * 1000f >= GameGlobals.Ping_Medium) ? 2 : 1) : 0;
+		int pingBucket2 = (roundtrip2 * 1000f >= GameGlobals.Ping_Good) ? ((roundtrip2 * 1000f >= GameGlobals.Ping_Medium) ? 2 : 1) : 0;
+		int pingOrder = pingBucket1.CompareTo(pingBucket2);
+		return gamerCountOrder * 10 + pingOrder * 2;
 	}
 
 	private IEnumerator CreateGame(bool isPublic, bool isDedicated = false)
 	{
 		Future<MilkNetworkManager, ConnectionError> networkManager = new Future<MilkNetworkManager, ConnectionError>();
-		List<ISignedInGamer> l = new List<ISignedInGamer>();
+		List<ISignedInGamer> gamers = new List<ISignedInGamer>();
 		ISignedInGamer localGamer = PlatformInterface.Instance.GetGamer(GameManager.MainPlayerIndex.Value);
-		l.Add(localGamer);
-		ISessionProperties isp = NetworkInterface.Instance.CreateSessionProperties();
+		gamers.Add(localGamer);
+		ISessionProperties sessionProperties = NetworkInterface.Instance.CreateSessionProperties();
 		// Property slot 0 carries the network version. Joiners compare it with the same constant
 		// and leave the session on a mismatch, so this number and the check in the join paths must
 		// change together.
-		isp[0] = new int?(79);
-		FarmWithFriendsGameData wnpgd;
-		if (!GameManager.TryGetGameData<FarmWithFriendsGameData>(out wnpgd))
+		sessionProperties[0] = new int?(GameGlobals.NETWORK_VERSION);
+		FarmWithFriendsGameData gameData;
+		if (!GameManager.TryGetGameData<FarmWithFriendsGameData>(out gameData))
 		{
 			Debug.LogError("Persistent game data not found");
 			yield break;
 		}
-		LocalFarmHeader farmHeader = wnpgd.Farm as LocalFarmHeader;
-		farmHeader.FillSessionProperties(isp);
+		LocalFarmHeader farmHeader = gameData.Farm as LocalFarmHeader;
+		farmHeader.FillSessionProperties(sessionProperties);
 		this.MessageLabel.text = Localization.Get("CreatingLobby", true);
 		Debug.Log("Creating session");
 		Future<ISession, SessionJoinError, long> created = new Future<ISession, SessionJoinError, long>();
@@ -167,11 +167,11 @@ public class NetworkMenuScript : MilkPanel
 		{
 			// The dedicated host takes one extra slot, so a dedicated lobby holds 17 members and a
 			// normal one 16.
-			yield return NetworkInterface.Instance.Create(SessionType.Multiplayer, visibility, l, 16 + ((!isDedicated) ? 0 : 1), isp, false, created);
+			yield return NetworkInterface.Instance.Create(SessionType.Multiplayer, visibility, gamers, GameGlobals.MaxPlayerCount + ((!isDedicated) ? 0 : 1), sessionProperties, false, created);
 		}
 		else
 		{
-			yield return NetworkInterface.Instance.CreateAsParty(SessionType.Multiplayer, visibility, MilkParty.Instance.Party, 16 + ((!isDedicated) ? 0 : 1), isp, false, created);
+			yield return NetworkInterface.Instance.CreateAsParty(SessionType.Multiplayer, visibility, MilkParty.Instance.Party, GameGlobals.MaxPlayerCount + ((!isDedicated) ? 0 : 1), sessionProperties, false, created);
 		}
 		// A null session means the lobby could not be created. The reason code from the result is
 		// not read here, so the player always sees the generic error text.
@@ -204,8 +204,8 @@ public class NetworkMenuScript : MilkPanel
 		}
 		else
 		{
-			string error2 = this.GetJoinError(networkManager.Value2);
-			PanelManager.Instance.ShowMessageBox(Localization.Get("CreateErrorTitle", true).ToUpper(), string.Format(Localization.Get("CreateErrorText", true), error2), delegate(bool b)
+			string error = this.GetJoinError(networkManager.Value2);
+			PanelManager.Instance.ShowMessageBox(Localization.Get("CreateErrorTitle", true).ToUpper(), string.Format(Localization.Get("CreateErrorText", true), error), delegate(bool b)
 			{
 				PanelManager.Instance.Pop();
 			});
@@ -228,13 +228,13 @@ public class NetworkMenuScript : MilkPanel
 		}
 		Future<MilkNetworkManager, ConnectionError> networkManager = new Future<MilkNetworkManager, ConnectionError>();
 		this.MessageLabel.text = Localization.Get("JoiningLobby", true);
-		List<ISignedInGamer> l = new List<ISignedInGamer>();
-		l.Add(localGamer);
+		List<ISignedInGamer> gamers = new List<ISignedInGamer>();
+		gamers.Add(localGamer);
 		Future<ISession, SessionJoinError, long> joined = new Future<ISession, SessionJoinError, long>();
 		bool asParty = MilkParty.HasParty;
 		if (!asParty)
 		{
-			yield return NetworkInterface.Instance.Join(l, joinSession, joined);
+			yield return NetworkInterface.Instance.Join(gamers, joinSession, joined);
 		}
 		else
 		{
@@ -244,7 +244,7 @@ public class NetworkMenuScript : MilkPanel
 		{
 			int? version = joined.Value.SessionProperties[0];
 			// A missing version property reads as 0, which is treated as a mismatch.
-			if (version.GetValueOrDefault() != 79)
+			if (version.GetValueOrDefault() != GameGlobals.NETWORK_VERSION)
 			{
 				Debug.LogError("Tried to join a game with a different network version!");
 				joined.Value.Leave();
@@ -319,14 +319,14 @@ public class NetworkMenuScript : MilkPanel
 	{
 		Future<MilkNetworkManager, ConnectionError> networkManager = new Future<MilkNetworkManager, ConnectionError>();
 		this.MessageLabel.text = Localization.Get("JoiningLobby", true);
-		List<ISignedInGamer> l = new List<ISignedInGamer>();
-		l.Add(localGamer);
+		List<ISignedInGamer> gamers = new List<ISignedInGamer>();
+		gamers.Add(localGamer);
 		Future<ISession, SessionJoinError, long> joined = new Future<ISession, SessionJoinError, long>();
-		yield return NetworkInterface.Instance.JoinInvited(l, parameters, joined);
+		yield return NetworkInterface.Instance.JoinInvited(gamers, parameters, joined);
 		if (joined.Value != null)
 		{
 			int? version = joined.Value.SessionProperties[0];
-			if (version.GetValueOrDefault() != 79)
+			if (version.GetValueOrDefault() != GameGlobals.NETWORK_VERSION)
 			{
 				Debug.LogError("Tried to join a game with a different network version!");
 				joined.Value.Leave();
@@ -376,7 +376,7 @@ public class NetworkMenuScript : MilkPanel
 		if (joined.Value != null)
 		{
 			int? version = joined.Value.SessionProperties[0];
-			if (version.GetValueOrDefault() != 79)
+			if (version.GetValueOrDefault() != GameGlobals.NETWORK_VERSION)
 			{
 				Debug.LogError("Tried to join a game with a different network version!");
 				joined.Value.Leave();
@@ -464,8 +464,8 @@ public class NetworkMenuScript : MilkPanel
 
 	private IEnumerator JoinServer(ISession session, Future<MilkNetworkManager, ConnectionError> result)
 	{
-		FarmWithFriendsGameData wnpgd;
-		if (!GameManager.TryGetGameData<FarmWithFriendsGameData>(out wnpgd))
+		FarmWithFriendsGameData gameData;
+		if (!GameManager.TryGetGameData<FarmWithFriendsGameData>(out gameData))
 		{
 			Debug.LogError("Persistent game data not found");
 			result.Value2 = ConnectionError.UnexpectedError;
@@ -473,7 +473,7 @@ public class NetworkMenuScript : MilkPanel
 		}
 		// Stop any previous online state and tear down leftover UNET server and client objects
 		// before building a new manager. Each shutdown gets a short wait to finish.
-		if (wnpgd.StopOnline())
+		if (gameData.StopOnline())
 		{
 			yield return new WaitForSeconds(0.25f);
 		}
@@ -505,8 +505,8 @@ public class NetworkMenuScript : MilkPanel
 			result.Value2 = ConnectionError.UnexpectedError;
 			yield break;
 		}
-		GameObject go = Resources.Load<GameObject>("Network/MilkNetworkManager");
-		GameObject instance = UnityEngine.Object.Instantiate<GameObject>(go);
+		GameObject managerPrefab = Resources.Load<GameObject>("Network/MilkNetworkManager");
+		GameObject instance = UnityEngine.Object.Instantiate<GameObject>(managerPrefab);
 		// The manager must survive the scene change into the stage, where it keeps running the
 		// connection.
 		UnityEngine.Object.DontDestroyOnLoad(instance);
@@ -519,7 +519,7 @@ public class NetworkMenuScript : MilkPanel
 		}
 		nm.SetSession(session);
 		this.SetupConnection(nm);
-		wnpgd.SetOnline(nm);
+		gameData.SetOnline(nm);
 		float time = Time.realtimeSinceStartup;
 		EndPoint serverEndPoint = null;
 		bool connected = false;
@@ -639,13 +639,13 @@ public class NetworkMenuScript : MilkPanel
 		this.MessageLabel.text = Localization.Get("ReceivingFarmData", true);
 		// Wait up to 30 s for the host's farm header. Cancel also ends the wait, and the header
 		// then counts as unsuccessful.
-		while (!wnpgd.NetworkLogic.RemoteFarmHeader.Finished && Time.realtimeSinceStartup - time < 30f && !this.cancel.Value)
+		while (!gameData.NetworkLogic.RemoteFarmHeader.Finished && Time.realtimeSinceStartup - time < 30f && !this.cancel.Value)
 		{
 			yield return null;
 		}
 		// This branch also runs on cancel or timeout, since the header is not finished. The
 		// connection is torn down and a server error is reported.
-		if (!wnpgd.NetworkLogic.RemoteFarmHeader.Success)
+		if (!gameData.NetworkLogic.RemoteFarmHeader.Success)
 		{
 			if (NetworkClient.active)
 			{
@@ -659,7 +659,7 @@ public class NetworkMenuScript : MilkPanel
 			nm = null;
 			yield return null;
 			result.Value2 = ConnectionError.ServerError;
-			if (wnpgd.NetworkLogic.RemoteFarmHeader.Error)
+			if (gameData.NetworkLogic.RemoteFarmHeader.Error)
 			{
 				Debug.LogError("Disconnecting because an error was found while processing the remote farm header");
 			}
@@ -696,14 +696,14 @@ public class NetworkMenuScript : MilkPanel
 
 	private IEnumerator SetupServer(string name, ISession session, bool isDedicated, Future<MilkNetworkManager, ConnectionError> result)
 	{
-		FarmWithFriendsGameData wnpgd;
-		if (!GameManager.TryGetGameData<FarmWithFriendsGameData>(out wnpgd))
+		FarmWithFriendsGameData gameData;
+		if (!GameManager.TryGetGameData<FarmWithFriendsGameData>(out gameData))
 		{
 			Debug.LogError("Persistent game data not found");
 			result.Value2 = ConnectionError.UnexpectedError;
 			yield break;
 		}
-		if (wnpgd.StopOnline())
+		if (gameData.StopOnline())
 		{
 			yield return new WaitForSeconds(0.25f);
 		}
@@ -726,7 +726,7 @@ public class NetworkMenuScript : MilkPanel
 		if (MilkNetworkManager.singleton != null)
 		{
 			Debug.LogWarning("Server still alive!");
-			if (wnpgd.StopOnline())
+			if (gameData.StopOnline())
 			{
 				yield return new WaitForSeconds(0.25f);
 			}
@@ -737,10 +737,10 @@ public class NetworkMenuScript : MilkPanel
 			{
 				Debug.LogError("Client scene has a readyconnection");
 			}
-			GameObject go = Resources.Load<GameObject>("Network/MilkNetworkManager");
-			GameObject go2 = UnityEngine.Object.Instantiate<GameObject>(go);
-			UnityEngine.Object.DontDestroyOnLoad(go2);
-			nm = go2.GetComponent<MilkNetworkManager>();
+			GameObject managerPrefab = Resources.Load<GameObject>("Network/MilkNetworkManager");
+			GameObject managerObject = UnityEngine.Object.Instantiate<GameObject>(managerPrefab);
+			UnityEngine.Object.DontDestroyOnLoad(managerObject);
+			nm = managerObject.GetComponent<MilkNetworkManager>();
 			nm.SetSession(session);
 		}
 		catch (Exception ex)
@@ -753,7 +753,7 @@ public class NetworkMenuScript : MilkPanel
 				ex.StackTrace
 			}));
 		}
-		wnpgd.SetOnline(nm);
+		gameData.SetOnline(nm);
 		this.SetupConnection(nm);
 		float time = Time.realtimeSinceStartup;
 		bool finishedMatch = false;
@@ -776,9 +776,9 @@ public class NetworkMenuScript : MilkPanel
 				success = (networkClient != null);
 			}
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			Debug.LogError("StartHostAll Exception: " + ex2.Message + " - " + ex2.StackTrace);
+			Debug.LogError("StartHostAll Exception: " + ex.Message + " - " + ex.StackTrace);
 			result.Value = null;
 			result.Value2 = ConnectionError.ServerError;
 			UnityEngine.Object.Destroy(nm.gameObject);
@@ -858,7 +858,7 @@ public class NetworkMenuScript : MilkPanel
 		}
 	}
 
-	private static void OnMatchCreated(bool success, MatchInfo m)
+	private static void OnMatchCreated(bool success, MatchInfo matchInfo)
 	{
 		MilkNetworkManager milkNetworkManager = NetworkManager.singleton as MilkNetworkManager;
 		if (milkNetworkManager == null)
