@@ -680,13 +680,13 @@ public class LocalPlayerScript : PlayerScript
 			{
 				float offsetZ = j - (toolSize.y - 1) * 0.5f;
 				// Each offset step is scaled by 2 world units before it is mapped to a tile id.
-				FarmTileId posToTile = FarmData.GetPosToTile(base.transform.position + new Vector3(offsetX, 0f, offsetZ) * 2f);
-				FarmChunk chunk = farmData.GetChunk(posToTile.Chunk);
+				FarmTileId toolTileId = FarmData.GetPosToTile(base.transform.position + new Vector3(offsetX, 0f, offsetZ) * GameGlobals.TileSize);
+				FarmChunk chunk = farmData.GetChunk(toolTileId.Chunk);
 				if (chunk == null || !chunk.IsUnlocked)
 				{
 					continue;
 				}
-				FarmTile tile = farmData.GetTile(posToTile);
+				FarmTile tile = farmData.GetTile(toolTileId);
 				// Skips the player's own tile, which is already in the list, and any tile the
 				// vehicle cannot work together with the current one. Recycling uses its own
 				// compatibility rule.
@@ -714,9 +714,9 @@ public class LocalPlayerScript : PlayerScript
 			{
 				// Places items 0.3 units in front of the player. If that point is off the house
 				// grid, the player's own position is used instead.
-				Vector3 placement = base.transform.position + base.transform.forward * 0.3f;
-				Int2 posToTile = HouseData.GetPosToTile(placement);
-				HouseTile tile = house.HouseData.GetTile(posToTile);
+				Vector3 placement = base.transform.position + base.transform.forward * GameGlobals.House_SelectedTile_ForwardDistance;
+				Int2 placementTileId = HouseData.GetPosToTile(placement);
+				HouseTile tile = house.HouseData.GetTile(placementTileId);
 				if (tile != null)
 				{
 					return placement;
@@ -749,26 +749,26 @@ public class LocalPlayerScript : PlayerScript
 		// each time the tile changes.
 		if (currentTile != null && currentTile.Contents is FarmRoad && ((FarmRoad)currentTile.Contents).Definition.SpeedUp)
 		{
-			controller.BaseSpeed *= 1.4f;
-			controller.SprintSpeed *= 1.4f;
+			controller.BaseSpeed *= GameGlobals.PlayerSpeedBoostOnRoad;
+			controller.SprintSpeed *= GameGlobals.PlayerSpeedBoostOnRoad;
 		}
 	}
 
-	private int SortWorkableTiles(FarmTile t1, FarmTile t2)
+	private int SortWorkableTiles(FarmTile first, FarmTile second)
 	{
-		FarmTileId tileId = t1.TileId;
-		FarmTileId tileId2 = t2.TileId;
+		FarmTileId firstId = first.TileId;
+		FarmTileId secondId = second.TileId;
 		// Orders tiles by Manhattan distance from the current tile, then by tile X, then by tile
 		// Y. The order is total and stable between frames, so the same tiles survive the fuel cut
 		// each time.
-		int result = FarmTileId.ManhattanDistance(tileId, currentTileId).CompareTo(FarmTileId.ManhattanDistance(tileId2, currentTileId));
+		int result = FarmTileId.ManhattanDistance(firstId, currentTileId).CompareTo(FarmTileId.ManhattanDistance(secondId, currentTileId));
 		if (result == 0)
 		{
-			result = tileId._TileX.CompareTo(tileId2._TileX);
+			result = firstId._TileX.CompareTo(secondId._TileX);
 		}
 		if (result == 0)
 		{
-			result = tileId._TileY.CompareTo(tileId2._TileY);
+			result = firstId._TileY.CompareTo(secondId._TileY);
 		}
 		return result;
 	}
@@ -830,8 +830,8 @@ public class LocalPlayerScript : PlayerScript
 		StartCoroutine(Coroutines.DelayOneFrame(delegate
 		{
 			GameObject panel = PanelManager.Instance.Push("UI/Game/Teleport");
-			TeleportPanel component = panel.GetComponent<TeleportPanel>();
-			component.CurrentTeleportIndex = teleportIndex;
+			TeleportPanel teleportPanel = panel.GetComponent<TeleportPanel>();
+			teleportPanel.CurrentTeleportIndex = teleportIndex;
 		}, false));
 	}
 
@@ -851,8 +851,8 @@ public class LocalPlayerScript : PlayerScript
 		StartCoroutine(Coroutines.DelayOneFrame(delegate
 		{
 			GameObject panel = PanelManager.Instance.Push("UI/Game/SellGold");
-			SellGoldScreen component = panel.GetComponent<SellGoldScreen>();
-			component.SetBuilding(building);
+			SellGoldScreen sellGoldScreen = panel.GetComponent<SellGoldScreen>();
+			sellGoldScreen.SetBuilding(building);
 		}, false));
 	}
 
@@ -905,15 +905,15 @@ public class LocalPlayerScript : PlayerScript
 	public bool ContextualAction(bool pressed, bool released)
 	{
 		FailedActionReason failReason;
-		bool flag = ((!base.IsInHouse) ? ContextualAction(pressed, released, out failReason, out availableAction) : HouseContextualAction(pressed, released, out failReason, out availableAction));
+		bool succeeded = ((!base.IsInHouse) ? ContextualAction(pressed, released, out failReason, out availableAction) : HouseContextualAction(pressed, released, out failReason, out availableAction));
 		// Reports a failure only on an actual press. A reason of None, which is 0, counts as a
 		// silent refusal.
-		if (pressed && !flag && failReason != 0)
+		if (pressed && !succeeded && failReason != 0)
 		{
 			FailedAction(failReason);
 			Debug.Log("Failed contextual action: " + failReason);
 		}
-		return flag;
+		return succeeded;
 	}
 
 	/// <summary>
@@ -952,25 +952,25 @@ public class LocalPlayerScript : PlayerScript
 	public bool Recycle()
 	{
 		FailedActionReason failReason;
-		bool flag = Recycle(doIt: true, out failReason);
-		if (!flag)
+		bool recycled = Recycle(doIt: true, out failReason);
+		if (!recycled)
 		{
 			FailedAction(failReason);
 			Debug.Log("Failed recycle action: " + failReason);
 		}
-		return flag;
+		return recycled;
 	}
 
 	public bool RecycleHouse()
 	{
 		FailedActionReason failReason;
-		bool flag = RecycleHouse(doIt: true, out failReason);
-		if (!flag)
+		bool recycled = RecycleHouse(doIt: true, out failReason);
+		if (!recycled)
 		{
 			FailedAction(failReason);
 			Debug.Log("Failed recycle action: " + failReason);
 		}
-		return flag;
+		return recycled;
 	}
 
 	private void RotateItemBeingPlaced()
@@ -995,11 +995,11 @@ public class LocalPlayerScript : PlayerScript
 			return false;
 		}
 		Border border;
-		FarmTileId posToBorder = StageScript.Instance.FarmData.GetPosToBorder(base.transform.position, base.OrientationRotation, out border);
-		FarmFence fence = StageScript.Instance.FarmData.GetFence(posToBorder, border);
+		FarmTileId borderTileId = StageScript.Instance.FarmData.GetPosToBorder(base.transform.position, base.OrientationRotation, out border);
+		FarmFence fence = StageScript.Instance.FarmData.GetFence(borderTileId, border);
 		// At most 50 items can be queued, and the same fence cannot be added twice. The recycle
 		// hook drops the fence from the queue if it disappears.
-		if (fence != null && !CheckMoveItemsContains(fence, out var _) && moveItems.Count < 50)
+		if (fence != null && !CheckMoveItemsContains(fence, out var _) && moveItems.Count < GameGlobals.MoveItemQueueSize)
 		{
 			ControlState = ControlStates.Moving;
 			fence.OnRecycle += OnMoveFenceRecycle;
@@ -1025,11 +1025,11 @@ public class LocalPlayerScript : PlayerScript
 		{
 			if (currentTile.Contents.CanBeMoved)
 			{
-				if (!CheckMoveItemsContains(currentTile, out var _) && moveItems.Count < 50)
+				if (!CheckMoveItemsContains(currentTile, out var _) && moveItems.Count < GameGlobals.MoveItemQueueSize)
 				{
 					ControlState = ControlStates.Moving;
-					MoveItemData item2 = new MoveItemData(currentTile);
-					moveItems.Add(item2);
+					MoveItemData item = new MoveItemData(currentTile);
+					moveItems.Add(item);
 					if (this.OnAddMovingItem != null)
 					{
 						this.OnAddMovingItem();
@@ -1040,7 +1040,7 @@ public class LocalPlayerScript : PlayerScript
 						extraRotation = 0;
 						if (this.OnStartMovingItem != null)
 						{
-							this.OnStartMovingItem(item2);
+							this.OnStartMovingItem(item);
 						}
 					}
 					return true;
@@ -1083,7 +1083,7 @@ public class LocalPlayerScript : PlayerScript
 				{
 					// On a surface decoration, the nearest used appliance slot is picked before
 					// the decoration itself.
-					if (!CheckMoveItemsContains(closestUsedAppliance, out var _) && moveItems.Count < 50)
+					if (!CheckMoveItemsContains(closestUsedAppliance, out var _) && moveItems.Count < GameGlobals.MoveItemQueueSize)
 					{
 						ControlState = ControlStates.Moving;
 						closestUsedAppliance.OnRemoved += OnMoveApplianceRecycle;
@@ -1109,11 +1109,11 @@ public class LocalPlayerScript : PlayerScript
 			}
 			if (contentsAny.CanBeMoved)
 			{
-				if (!CheckMoveItemsContains(currentHouseTile, out var _) && moveItems.Count < 50)
+				if (!CheckMoveItemsContains(currentHouseTile, out var _) && moveItems.Count < GameGlobals.MoveItemQueueSize)
 				{
 					ControlState = ControlStates.Moving;
-					MoveItemData item2 = new MoveItemData(currentHouseTile);
-					moveItems.Add(item2);
+					MoveItemData item = new MoveItemData(currentHouseTile);
+					moveItems.Add(item);
 					if (this.OnAddMovingItem != null)
 					{
 						this.OnAddMovingItem();
@@ -1124,7 +1124,7 @@ public class LocalPlayerScript : PlayerScript
 						extraRotation = 0;
 						if (this.OnStartMovingItem != null)
 						{
-							this.OnStartMovingItem(item2);
+							this.OnStartMovingItem(item);
 						}
 					}
 					return true;
@@ -1139,12 +1139,12 @@ public class LocalPlayerScript : PlayerScript
 		return false;
 	}
 
-	private bool CheckMoveItemsContains(FarmTile ft, out int index)
+	private bool CheckMoveItemsContains(FarmTile tile, out int index)
 	{
 		for (int i = 0; i < moveItems.Count; i++)
 		{
 			MoveItemData moveItemData = moveItems[i];
-			if (moveItemData.itemType != MoveItemData.ItemType.FarmTile || moveItemData.farmTile != ft)
+			if (moveItemData.itemType != MoveItemData.ItemType.FarmTile || moveItemData.farmTile != tile)
 			{
 				continue;
 			}
@@ -1155,12 +1155,12 @@ public class LocalPlayerScript : PlayerScript
 		return false;
 	}
 
-	private bool CheckMoveItemsContains(HouseTile ft, out int index)
+	private bool CheckMoveItemsContains(HouseTile tile, out int index)
 	{
 		for (int i = 0; i < moveItems.Count; i++)
 		{
 			MoveItemData moveItemData = moveItems[i];
-			if (moveItemData.itemType != MoveItemData.ItemType.HouseTile || moveItemData.houseTile != ft)
+			if (moveItemData.itemType != MoveItemData.ItemType.HouseTile || moveItemData.houseTile != tile)
 			{
 				continue;
 			}
@@ -1171,12 +1171,12 @@ public class LocalPlayerScript : PlayerScript
 		return false;
 	}
 
-	private bool CheckMoveItemsContains(FarmFence ft, out int index)
+	private bool CheckMoveItemsContains(FarmFence fence, out int index)
 	{
 		for (int i = 0; i < moveItems.Count; i++)
 		{
 			MoveItemData moveItemData = moveItems[i];
-			if (moveItemData.itemType != MoveItemData.ItemType.Fence || moveItemData.fence != ft)
+			if (moveItemData.itemType != MoveItemData.ItemType.Fence || moveItemData.fence != fence)
 			{
 				continue;
 			}
@@ -1228,11 +1228,11 @@ public class LocalPlayerScript : PlayerScript
 		moveItems.RemoveAt(index);
 	}
 
-	private void OnMoveTileChangeContents(FarmTile arg1, FarmTileContents arg2)
+	private void OnMoveTileChangeContents(FarmTile tile, FarmTileContents contents)
 	{
 		// A contents change on a queued tile removes it from the queue. Outside moving mode, the
 		// handler only detaches itself.
-		if (ControlState == ControlStates.Moving && CheckMoveItemsContains(arg1, out var index))
+		if (ControlState == ControlStates.Moving && CheckMoveItemsContains(tile, out var index))
 		{
 			RemoveMoveItem(index);
 			if (moveItems.Count == 0)
@@ -1242,13 +1242,13 @@ public class LocalPlayerScript : PlayerScript
 		}
 		else
 		{
-			arg1.OnChangeContents -= OnMoveTileChangeContents;
+			tile.OnChangeContents -= OnMoveTileChangeContents;
 		}
 	}
 
-	private void OnMoveTileChangeContents(HouseTile arg1, HouseTileContents arg2)
+	private void OnMoveTileChangeContents(HouseTile tile, HouseTileContents contents)
 	{
-		if (ControlState == ControlStates.Moving && CheckMoveItemsContains(arg1, out var index))
+		if (ControlState == ControlStates.Moving && CheckMoveItemsContains(tile, out var index))
 		{
 			RemoveMoveItem(index);
 			if (moveItems.Count == 0)
@@ -1258,7 +1258,7 @@ public class LocalPlayerScript : PlayerScript
 		}
 		else
 		{
-			arg1.OnChangeContents -= OnMoveTileChangeContents;
+			tile.OnChangeContents -= OnMoveTileChangeContents;
 		}
 	}
 
@@ -1278,9 +1278,9 @@ public class LocalPlayerScript : PlayerScript
 		}
 	}
 
-	private void OnMoveFenceRecycle(FarmFence arg1)
+	private void OnMoveFenceRecycle(FarmFence fence)
 	{
-		if (ControlState == ControlStates.Moving && CheckMoveItemsContains(arg1, out var index))
+		if (ControlState == ControlStates.Moving && CheckMoveItemsContains(fence, out var index))
 		{
 			RemoveMoveItem(index);
 			if (moveItems.Count == 0)
@@ -1290,7 +1290,7 @@ public class LocalPlayerScript : PlayerScript
 		}
 		else
 		{
-			arg1.OnRecycle -= OnMoveFenceRecycle;
+			fence.OnRecycle -= OnMoveFenceRecycle;
 		}
 	}
 
@@ -1568,29 +1568,29 @@ public class LocalPlayerScript : PlayerScript
 				BuildingTileContents buildingTileContents = farmTile.Contents as BuildingTileContents;
 				if (CheckPermissions(buildingTileContents.Building.RequiredPermissions, out failReason))
 				{
-					bool result = buildingTileContents.Building.CanInteract(this, out failReason);
+					bool canInteract = buildingTileContents.Building.CanInteract(this, out failReason);
 					switch (buildingTileContents.Building.Definition.Interaction)
 					{
 					case BuildingDefinition.BuildingInteractions.PurchaseResources:
 					case BuildingDefinition.BuildingInteractions.ExchangeCurrency:
 					case BuildingDefinition.BuildingInteractions.ExchangeResources:
-						availableAction = ((!result) ? PlayerAvailableAction.MakeRecipeDenied : PlayerAvailableAction.MakeRecipe);
+						availableAction = ((!canInteract) ? PlayerAvailableAction.MakeRecipeDenied : PlayerAvailableAction.MakeRecipe);
 						break;
 					case BuildingDefinition.BuildingInteractions.RefillFuel:
-						availableAction = ((!result) ? PlayerAvailableAction.FillFuelDenied : PlayerAvailableAction.FillFuel);
+						availableAction = ((!canInteract) ? PlayerAvailableAction.FillFuelDenied : PlayerAvailableAction.FillFuel);
 						break;
 					case BuildingDefinition.BuildingInteractions.SellResources:
 					case BuildingDefinition.BuildingInteractions.SellGold:
-						availableAction = ((!result) ? PlayerAvailableAction.SellResourcesDenied : PlayerAvailableAction.SellResources);
+						availableAction = ((!canInteract) ? PlayerAvailableAction.SellResourcesDenied : PlayerAvailableAction.SellResources);
 						break;
 					case BuildingDefinition.BuildingInteractions.Teleport:
-						availableAction = ((!result) ? PlayerAvailableAction.TeleportDenied : PlayerAvailableAction.Teleport);
+						availableAction = ((!canInteract) ? PlayerAvailableAction.TeleportDenied : PlayerAvailableAction.Teleport);
 						break;
 					default:
-						availableAction = ((!result) ? PlayerAvailableAction.InteractDenied : PlayerAvailableAction.Interact);
+						availableAction = ((!canInteract) ? PlayerAvailableAction.InteractDenied : PlayerAvailableAction.Interact);
 						break;
 					}
-					if (result)
+					if (canInteract)
 					{
 						if (buildingTileContents.Building.Definition.Interaction == BuildingDefinition.BuildingInteractions.Teleport)
 						{
@@ -1638,8 +1638,7 @@ public class LocalPlayerScript : PlayerScript
 						}
 						else
 						{
-							bool flag = decorationTileContents.Decoration.Interact(this, performWork, openShop);
-							if (flag && this.OnDecorationInteract != null)
+							if (decorationTileContents.Decoration.Interact(this, performWork, openShop) && this.OnDecorationInteract != null)
 							{
 								this.OnDecorationInteract(decorationTileContents.Decoration);
 							}
@@ -1703,16 +1702,16 @@ public class LocalPlayerScript : PlayerScript
 				{
 					FarmMoney price;
 					Border border;
-					FarmTileId posToBorder = StageScript.Instance.FarmData.GetPosToBorder(base.transform.position, base.OrientationRotation, out border);
+					FarmTileId borderTileId = StageScript.Instance.FarmData.GetPosToBorder(base.transform.position, base.OrientationRotation, out border);
 					bool flip = extraRotation % 2 == 1;
-					if (StageScript.Instance.FarmData.CanBuy(this, selectedShopItem, out price, out failReason) && StageScript.Instance.FarmData.CanPlaceFence(posToBorder, border, out failReason))
+					if (StageScript.Instance.FarmData.CanBuy(this, selectedShopItem, out price, out failReason) && StageScript.Instance.FarmData.CanPlaceFence(borderTileId, border, out failReason))
 					{
 						availableAction = PlayerAvailableAction.BuyShopItem;
 						if (farmTile == null)
 						{
 							// With no tile under the player, a nearby tile is used to carry the
 							// fence. The border is re-expressed relative to that tile.
-							farmTile = StageScript.Instance.FarmData.GetFenceSafeTile(posToBorder, border, out border);
+							farmTile = StageScript.Instance.FarmData.GetFenceSafeTile(borderTileId, border, out border);
 						}
 						if (performWork)
 						{
@@ -1891,9 +1890,9 @@ public class LocalPlayerScript : PlayerScript
 					{
 						availableAction = PlayerAvailableAction.Move;
 						Border fenceBorder;
-						FarmTileId posToBorder2 = StageScript.Instance.FarmData.GetPosToBorder(base.transform.position, base.OrientationRotation, out fenceBorder);
-						bool flip2 = extraRotation % 2 == 1;
-						if (StageScript.Instance.FarmData.CanMoveFence(this, moveItemData.fence, posToBorder2, fenceBorder, out failReason))
+						FarmTileId borderTileId = StageScript.Instance.FarmData.GetPosToBorder(base.transform.position, base.OrientationRotation, out fenceBorder);
+						bool flip = extraRotation % 2 == 1;
+						if (StageScript.Instance.FarmData.CanMoveFence(this, moveItemData.fence, borderTileId, fenceBorder, out failReason))
 						{
 							availableAction = PlayerAvailableAction.Move;
 							if (performWork)
@@ -1906,7 +1905,7 @@ public class LocalPlayerScript : PlayerScript
 								{
 									// Only the head of the queue is placed. The next item is
 									// announced from EndWork.
-									StartMoving(moveItemData.fence, farmTile, fenceBorder, flip2);
+									StartMoving(moveItemData.fence, farmTile, fenceBorder, flip);
 									RemoveMoveItem(0);
 									if (moveItems.Count == 0)
 									{
@@ -2036,8 +2035,8 @@ public class LocalPlayerScript : PlayerScript
 		}
 		Border fenceBorder;
 		// A fence on the border the player faces takes priority over whatever sits on the tile.
-		FarmTileId posToBorder = StageScript.Instance.FarmData.GetPosToBorder(base.transform.position, base.OrientationRotation, out fenceBorder);
-		FarmFence fence = StageScript.Instance.FarmData.GetFence(posToBorder, fenceBorder);
+		FarmTileId borderTileId = StageScript.Instance.FarmData.GetPosToBorder(base.transform.position, base.OrientationRotation, out fenceBorder);
+		FarmFence fence = StageScript.Instance.FarmData.GetFence(borderTileId, fenceBorder);
 		if (fence != null)
 		{
 			if (CheckPermissions(PlayerPermissions.Full, out failReason))
@@ -2095,10 +2094,10 @@ public class LocalPlayerScript : PlayerScript
 					{
 						if (UsingVehicle && WorkableTiles.Count > 1)
 						{
-							List<FarmTile> workableTilesCopy2 = new List<FarmTile>(WorkableTiles);
-							ShowRecycleConfirmationDialog(workableTilesCopy2.Count, delegate
+							List<FarmTile> workableTilesCopy = new List<FarmTile>(WorkableTiles);
+							ShowRecycleConfirmationDialog(workableTilesCopy.Count, delegate
 							{
-								StartWorking(WorkType.Recycle, workableTilesCopy2, -1);
+								StartWorking(WorkType.Recycle, workableTilesCopy, -1);
 							});
 						}
 						else
@@ -2217,13 +2216,13 @@ public class LocalPlayerScript : PlayerScript
 			}
 			else if (itemDefinition is FarmItemDefinition)
 			{
-				FarmItemDefinition it = itemDefinition as FarmItemDefinition;
-				ShowConfirmationDialog(Localization.Get("RecycleConfirmTitle", true), string.Format(Localization.Get("RecycleConfirmItemText", true), "<color=#AB1836>" + FarmHelper.GetSnippet(it.Category).Replace("/>", " tint=1/>") + " " + Localization.Get(itemDefinition.FullId, true) + "</color>"), recycleAction);
+				FarmItemDefinition farmItemDefinition = itemDefinition as FarmItemDefinition;
+				ShowConfirmationDialog(Localization.Get("RecycleConfirmTitle", true), string.Format(Localization.Get("RecycleConfirmItemText", true), "<color=#AB1836>" + FarmHelper.GetSnippet(farmItemDefinition.Category).Replace("/>", " tint=1/>") + " " + Localization.Get(itemDefinition.FullId, true) + "</color>"), recycleAction);
 			}
 			else if (itemDefinition is HouseItemDefinition)
 			{
-				HouseItemDefinition it2 = itemDefinition as HouseItemDefinition;
-				ShowConfirmationDialog(Localization.Get("RecycleConfirmTitle", true), string.Format(Localization.Get("RecycleConfirmItemText", true), "<color=#AB1836>" + FarmHelper.GetSnippet(it2.Category).Replace("/>", " tint=1/>") + " " + Localization.Get(itemDefinition.FullId, true) + "</color>"), recycleAction);
+				HouseItemDefinition houseItemDefinition = itemDefinition as HouseItemDefinition;
+				ShowConfirmationDialog(Localization.Get("RecycleConfirmTitle", true), string.Format(Localization.Get("RecycleConfirmItemText", true), "<color=#AB1836>" + FarmHelper.GetSnippet(houseItemDefinition.Category).Replace("/>", " tint=1/>") + " " + Localization.Get(itemDefinition.FullId, true) + "</color>"), recycleAction);
 			}
 			else
 			{
@@ -2334,8 +2333,7 @@ public class LocalPlayerScript : PlayerScript
 							}
 							else
 							{
-								bool flag = houseDecorationTileContents.Decoration.Interact(this, performWork, released);
-								if (flag && this.OnDecorationInteract != null)
+								if (houseDecorationTileContents.Decoration.Interact(this, performWork, released) && this.OnDecorationInteract != null)
 								{
 									this.OnDecorationInteract(houseDecorationTileContents.Decoration);
 								}
@@ -2358,8 +2356,7 @@ public class LocalPlayerScript : PlayerScript
 						availableAction = PlayerAvailableAction.AdvanceJobDenied;
 						return false;
 					}
-					bool flag2 = houseToolTileContents.Tool.CanInteract(this, out failReason);
-					if (flag2)
+					if (houseToolTileContents.Tool.CanInteract(this, out failReason))
 					{
 						if (houseToolTileContents.Tool.IsReadyToHarvest)
 						{
@@ -2513,7 +2510,7 @@ public class LocalPlayerScript : PlayerScript
 				{
 					if (CheckPermissions(PlayerPermissions.Full, out failReason))
 					{
-						if (House.HouseData.CanMoveAppliance(this, moveItems[0].appliance, currentHouseTileId, base.transform.position, out var slotIndex2, out failReason))
+						if (House.HouseData.CanMoveAppliance(this, moveItems[0].appliance, currentHouseTileId, base.transform.position, out var slotIndex, out failReason))
 						{
 							availableAction = PlayerAvailableAction.Move;
 							if (performWork)
@@ -2524,7 +2521,7 @@ public class LocalPlayerScript : PlayerScript
 								}
 								else
 								{
-									StartMoving(moveItems[0].appliance, currentHouseTile, slotIndex2, extraRotation % 4);
+									StartMoving(moveItems[0].appliance, currentHouseTile, slotIndex, extraRotation % 4);
 									RemoveMoveItem(0);
 									if (moveItems.Count == 0)
 									{
