@@ -119,7 +119,7 @@ public class FarmChunkView : MonoBehaviour
             }
     }
 
-    void FarmData_OnChunkUnlocked(FarmChunk obj)
+    void FarmData_OnChunkUnlocked(FarmChunk unlockedChunk)
     {
         CheckLimits();
     }
@@ -173,19 +173,19 @@ public class FarmChunkView : MonoBehaviour
         chunkData.FarmData.OnChunkUnlocked -= FarmData_OnChunkUnlocked;
     }
 
-    private void ChunkData_OnFencePlaced(FarmFence obj)
+    private void ChunkData_OnFencePlaced(FarmFence fence)
     {
-        fences.Add(FarmFenceView.Create(this, obj));
+        fences.Add(FarmFenceView.Create(this, fence));
     }
     /// <summary>
     /// Finds the view by its fence; a fence with no view is ignored.
     /// </summary>
-    private void ChunkData_OnFenceRemoved(FarmFence obj)
+    private void ChunkData_OnFenceRemoved(FarmFence removedFence)
     {
         FarmFenceView fence = null;
         foreach (var item in fences)
         {
-            if ( item.Fence== obj)
+            if ( item.Fence== removedFence)
             {
                 fence = item;
                 break;
@@ -231,7 +231,7 @@ public class FarmChunkView : MonoBehaviour
                     GameObject newTile = Instantiate(tilePrefab, root);
                     // Tiles are 2 world units wide and centred in their cell: tile (3, 0) sits at
                     // x 7, z 1.
-                    newTile.transform.localPosition = new Vector3(x * 2f + 1, def.Height, y * 2f + 1);
+                    newTile.transform.localPosition = new Vector3(x * GameGlobals.TileSize + 1, def.Height, y * GameGlobals.TileSize + 1);
 
                     FarmTileView newView = newTile.GetComponent<FarmTileView>();
                     floorTiles[x, y] = newView;
