@@ -67,13 +67,13 @@ public abstract class CharacterAnimator : MonoBehaviour
                 this.ikScript = this.animator.GetComponent<FullBodyBipedIK>();
                 // Props are spawned only when the rig has a bone named ArmRight_hand; without it
                 // props stays null, so callers must check props before use.
-                GameObject child = SceneUtils.GetChild(this.animator.gameObject, "ArmRight_hand", true, false);
-                if (child != null)
+                GameObject handBone = SceneUtils.GetChild(this.animator.gameObject, "ArmRight_hand", true, false);
+                if (handBone != null)
                 {
-                    GameObject gameObject = ShopManager.LoadResourceGameObject("base", "CharacterProps", "Characters/");
+                    GameObject propsPrefab = ShopManager.LoadResourceGameObject("base", "CharacterProps", "Characters/");
                     // The props object is parented to the hand bone so held tools follow the hand.
-                    GameObject gameObject2 = Object.Instantiate<GameObject>(gameObject, child.transform);
-                    this.props = gameObject2.GetComponent<CharacterProps>();
+                    GameObject propsObject = Object.Instantiate<GameObject>(propsPrefab, handBone.transform);
+                    this.props = propsObject.GetComponent<CharacterProps>();
                 }
                 // Each newly assigned animator gets its own random cycle offset so characters
                 // sharing clips do not move in lockstep.
@@ -93,10 +93,10 @@ public abstract class CharacterAnimator : MonoBehaviour
         this.clearDynamics();
         if (this.cloths != null && this.cloths.Length > 0)
         {
-            Cloth[] array = this.cloths;
-            for (int i = 0; i < array.Length; i++)
+            Cloth[] clothArray = this.cloths;
+            for (int i = 0; i < clothArray.Length; i++)
             {
-                Cloth cloth = array[i];
+                Cloth cloth = clothArray[i];
                 // At quality 1 or below, cloth is switched off to save cost; at higher quality it
                 // keeps whatever enabled state the prefab had, and this method never turns it back
                 // on.
@@ -106,13 +106,13 @@ public abstract class CharacterAnimator : MonoBehaviour
                 }
             }
         }
-        DynamicBone[] componentsInChildren = this.animator.GetComponentsInChildren<DynamicBone>();
-        if (componentsInChildren != null && componentsInChildren.Length > 0)
+        DynamicBone[] dynamicBones = this.animator.GetComponentsInChildren<DynamicBone>();
+        if (dynamicBones != null && dynamicBones.Length > 0)
         {
-            DynamicBone[] array2 = componentsInChildren;
-            for (int j = 0; j < array2.Length; j++)
+            DynamicBone[] dynamicBoneArray = dynamicBones;
+            for (int j = 0; j < dynamicBoneArray.Length; j++)
             {
-                DynamicBone dynamicBone = array2[j];
+                DynamicBone dynamicBone = dynamicBoneArray[j];
                 // Dynamic bones follow the same quality rule as cloth: disabled at quality 1 or
                 // below, otherwise untouched.
                 if (GlobalConfig.GraphicsConfig.Quality <= 1)
@@ -130,10 +130,10 @@ public abstract class CharacterAnimator : MonoBehaviour
     {
         if (this.cloths != null && this.cloths.Length > 0)
         {
-            Cloth[] array = this.cloths;
-            for (int i = 0; i < array.Length; i++)
+            Cloth[] clothArray = this.cloths;
+            for (int i = 0; i < clothArray.Length; i++)
             {
-                Cloth cloth = array[i];
+                Cloth cloth = clothArray[i];
                 if (cloth.enabled)
                 {
                     cloth.ClearTransformMotion();
@@ -180,9 +180,9 @@ public abstract class CharacterAnimator : MonoBehaviour
         CharacterAnimator.InitHashes();
         // Random.value is between 0 and 1, so the offset ranges from 0 to 5; for example, 0.4
         // gives an offset of 2.
-        float value = UnityEngine.Random.value * 5f;
-        anim.SetFloat(CharacterAnimator.CYCLEOFFSET_HASH, value);
-        return value;
+        float cycleOffset = UnityEngine.Random.value * 5f;
+        anim.SetFloat(CharacterAnimator.CYCLEOFFSET_HASH, cycleOffset);
+        return cycleOffset;
     }
 
     /// <summary>
