@@ -114,7 +114,7 @@ class InputMappings : MilkPanel
 			GameControllerBinds gameControllerInputCode = gameControllerInputCodeList[i];
 
 			// Skip voice controls if voice chat is not supported
-			if (gameControllerInputCode.Id == 11 && (NetworkInterface.Instance == null || NetworkInterface.Instance.VoiceSupport == VoiceSupportMode.None))
+			if (gameControllerInputCode.Id == MilkNetworkManager.VoiceInput && (NetworkInterface.Instance == null || NetworkInterface.Instance.VoiceSupport == VoiceSupportMode.None))
 			{
 				continue;
 			}
@@ -174,14 +174,14 @@ class InputMappings : MilkPanel
 	/// <summary>
 	/// Sorts by Order, and by Id when Order is equal, so the row order is stable.
 	/// </summary>
-	int CompareBinds(GameControllerBinds b1, GameControllerBinds b2)
+	int CompareBinds(GameControllerBinds first, GameControllerBinds second)
 	{
-		if (b1.Order != b2.Order)
+		if (first.Order != second.Order)
 		{
-			return b1.Order.CompareTo(b2.Order);
+			return first.Order.CompareTo(second.Order);
 		}
 		
-		return b1.Id.CompareTo(b2.Id);
+		return first.Id.CompareTo(second.Id);
 	}
 
 	void OnInputControl(int inputId, int buttonIndex)
@@ -476,12 +476,12 @@ class InputMappings : MilkPanel
 	{
 		// Localization key is BIND_ followed by the bind name in upper case, so a bind named jump
 		// uses BIND_JUMP.
-		string text = ControllerBindsText.GetInputText(gameControllerInputCode, Controller);
+		string inputText = ControllerBindsText.GetInputText(gameControllerInputCode, Controller);
 
 		TextMeshProUGUI actionText = SceneUtils.GetChildWithSuffix(button, "Text").GetComponent<TextMeshProUGUI>();
 		TextMeshProUGUI inputKey = SceneUtils.GetChildWithSuffix(button, "Key").GetComponent<TextMeshProUGUI>();
 
 		actionText.text = Localization.Get("BIND_" + gameControllerInputCode.Name.ToUpperInvariant());
-		inputKey.text = text;
+		inputKey.text = inputText;
 	}
 }
