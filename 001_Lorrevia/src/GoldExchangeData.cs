@@ -31,34 +31,34 @@ public struct GoldExchangeData
 
 	public short EncodeToShort()
 	{
-		byte b = (byte)ExchangeType;
-		byte b2;
+		byte typeByte = (byte)ExchangeType;
+		byte valueByte;
 		switch (ExchangeType)
 		{
 		default:
-			b2 = (byte)MoneyType;
+			valueByte = (byte)MoneyType;
 			break;
 		case ExchangeTypes.Resource:
-			b2 = (byte)ResourceType;
+			valueByte = (byte)ResourceType;
 			break;
 		}
-		return (short)(b + (b2 << 8));
+		return (short)(typeByte + (valueByte << 8));
 	}
 
 	public static GoldExchangeData DecodeFromShort(short value)
 	{
-		byte b = (byte)(value & 0xFF);
-		byte value2 = (byte)(((int)value & 0xFF00) >> 8);
+		byte typeByte = (byte)(value & 0xFF);
+		byte valueByte = (byte)(((int)value & 0xFF00) >> 8);
 		// The field not chosen by the type keeps its default, not the value the constructors set.
 		GoldExchangeData result = default(GoldExchangeData);
-		result.ExchangeType = (ExchangeTypes)b;
+		result.ExchangeType = (ExchangeTypes)typeByte;
 		if (result.ExchangeType == ExchangeTypes.Money)
 		{
-			result.MoneyType = (MoneyTypes)value2;
+			result.MoneyType = (MoneyTypes)valueByte;
 		}
 		else
 		{
-			result.ResourceType = (FarmResourceType)value2;
+			result.ResourceType = (FarmResourceType)valueByte;
 		}
 		return result;
 	}
