@@ -201,15 +201,15 @@ public class CharacterProps : MonoBehaviour {
     /// </summary>
     private System.Collections.IEnumerator WaitWork( float time ) {
         // Scale up prop over some time
-        float t0 = Time.time;
+        float startTime = Time.time;
         // The grow and shrink steps take 0.15 s each. Scale goes 0 to 1 from Time.time, so at
         // 0.075 s the scale is 0.5.
-        float s = 0;
+        float progress = 0;
         currentProp.transform.localScale = Vector3.zero;
         currentProp.SetActive( true );
-        while ( s < 1 ) {
-            s = Mathf.Clamp01( ( Time.time - t0 ) / 0.15f );
-            currentProp.transform.localScale = new Vector3( s, s, s );
+        while ( progress < 1 ) {
+            progress = Mathf.Clamp01( ( Time.time - startTime ) / 0.15f );
+            currentProp.transform.localScale = new Vector3( progress, progress, progress );
             yield return null;
         }
 
@@ -221,15 +221,15 @@ public class CharacterProps : MonoBehaviour {
         yield return new WaitForSeconds( time - 0.3f );
 
         // Scale down prop over some time
-        t0 = Time.time;
-        s = 1;
+        startTime = Time.time;
+        progress = 1;
         // This is a do-while so the shrink always writes at least one frame, even if no time has
         // passed.
         do {
-            s = Mathf.Clamp01( ( Time.time - t0 ) / 0.15f );
-            currentProp.transform.localScale = new Vector3( 1 - s, 1 - s, 1 - s );
+            progress = Mathf.Clamp01( ( Time.time - startTime ) / 0.15f );
+            currentProp.transform.localScale = new Vector3( 1 - progress, 1 - progress, 1 - progress );
             yield return null;
-        } while ( s < 1 );
+        } while ( progress < 1 );
 
         // Wait till character finished the action
         currentProp.transform.localScale = Vector3.zero;
