@@ -119,8 +119,8 @@ namespace Lorrevia.Game.Steam.Network
                 else if (IsHost)
                 {
                     bool inLobby = false;
-                    int num = SteamMatchmaking.GetNumLobbyMembers(lobby);
-                    for (int ii = 0; ii < num; ++ii)
+                    int lobbyMemberCount = SteamMatchmaking.GetNumLobbyMembers(lobby);
+                    for (int ii = 0; ii < lobbyMemberCount; ++ii)
                     {
                         CSteamID smemberId = SteamMatchmaking.GetLobbyMemberByIndex(lobby, ii);
                         if ((ulong)smemberId == kickId)
@@ -159,32 +159,32 @@ namespace Lorrevia.Game.Steam.Network
             // The member list is rebuilt from the lobby on each refresh. memberDict keeps gamer
             // objects for members who left, so a returning member gets the same instance back.
             members.Clear();
-            int num2 = SteamMatchmaking.GetNumLobbyMembers(lobby);
-            for (int ii = 0; ii < num2; ++ii)
+            int memberCount = SteamMatchmaking.GetNumLobbyMembers(lobby);
+            for (int ii = 0; ii < memberCount; ++ii)
             {
                 CSteamID memberId = SteamMatchmaking.GetLobbyMemberByIndex(lobby, ii);
-                SteamGamer g = null;
-                if (!memberDict.TryGetValue((ulong)memberId, out g))
+                SteamGamer member = null;
+                if (!memberDict.TryGetValue((ulong)memberId, out member))
                 {
                     if (memberId == gamer.SteamID)
                     {
-                        g = gamer;
+                        member = gamer;
                     }
                     else
                     {
-                        g = new SteamFriendGamer(memberId, null, false);
+                        member = new SteamFriendGamer(memberId, null, false);
                     }
-                    memberDict.Add((ulong)memberId, g);
+                    memberDict.Add((ulong)memberId, member);
                 }
-                members.Add(g);
+                members.Add(member);
             }
 
             {
                 ulong hostId = (ulong)SteamMatchmaking.GetLobbyOwner(lobby);
-                SteamGamer g;
-                if (memberDict.TryGetValue(hostId, out g))
+                SteamGamer host;
+                if (memberDict.TryGetValue(hostId, out host))
                 {
-                    hostGamertag = g.Gamertag;
+                    hostGamertag = host.Gamertag;
                 }
             }
         }
@@ -269,13 +269,13 @@ namespace Lorrevia.Game.Steam.Network
             if (!IsHost)
                 return;
 
-            SteamGamer g = gamer as SteamGamer;
-            if (g == null)
+            SteamGamer steamGamer = gamer as SteamGamer;
+            if (steamGamer == null)
                 return;
 
             // The host writes the target's id into lobby data; each member's refresh then acts on
             // it.
-            SteamMatchmaking.SetLobbyData(lobby, SteamNetworkInterface.LobbyPartyKickPlayer, GameMath.ULongToString((ulong)g.SteamID));
+            SteamMatchmaking.SetLobbyData(lobby, SteamNetworkInterface.LobbyPartyKickPlayer, GameMath.ULongToString((ulong)steamGamer.SteamID));
         }
 
         public void Leave()
