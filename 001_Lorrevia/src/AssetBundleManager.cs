@@ -29,11 +29,11 @@ public static class AssetBundleManager
         // A cached null entry marks a package that failed earlier; LoadBundle returns it again
         // without retrying.
         if (loadedBundles.TryGetValue(bundleId, out ab) && ab != null) {
-            T t = ab.LoadAsset<T>(assetName);
-            if (t == null) {
+            T asset = ab.LoadAsset<T>(assetName);
+            if (asset == null) {
                 Debug.LogError("Could not load asset " + bundleId + "." + assetName + ", asset not found");
             }
-            return t;
+            return asset;
         }
 
         ab = LoadBundle(bundleId);
@@ -42,11 +42,11 @@ public static class AssetBundleManager
             return null;
         }
 
-        T t2 = ab.LoadAsset<T>(assetName);
-        if (t2 == null) {
+        T loadedAsset = ab.LoadAsset<T>(assetName);
+        if (loadedAsset == null) {
             Debug.LogError("Could not load asset " + bundleId + "." + assetName + ", asset not found");
         }
-        return t2;
+        return loadedAsset;
     }
 
     public static AssetBundle GetBundle(string bundleId) {
