@@ -311,7 +311,7 @@ public class RecipeSelectPanel : MilkPanel
             GameObject buttonInstance = Instantiate(ButtonPrefab, ButtonRoot.transform);
             var newButton = buttonInstance.GetComponent<Button>();
 
-            // The first listed button is the default selection; the check at 292 overrides it when
+            // The first listed button is the default selection; the check below overrides it when
             // the previously chosen recipe is still in the list.
             if (first)
             {
