@@ -839,6 +839,19 @@ namespace Logic.Farm.House
             return jo;
         }
 
+        /// <summary>
+        /// Rooms that the loaded data does not hold, such as one added to the definition since it
+        /// was saved, start new.
+        /// </summary>
+        private void AddMissingRooms()
+        {
+            for (int i = 0; i < rooms.Length; i++)
+            {
+                if (rooms[i] == null)
+                    rooms[i] = new HouseRoom(this, i, ChunkDefinition.Rooms[i]);
+            }
+        }
+
         public static HouseData FromJson(HouseBuilding houseBuilding, JObject json)
         {
             var houseData = new HouseData(houseBuilding, false);
@@ -851,11 +864,7 @@ namespace Logic.Farm.House
                     houseData.rooms[i] = HouseRoom.FromJson(houseData, joRooms[i] as JObject);
                 }
             }
-            for (int i = 0; i < houseData.rooms.Length; i++)
-            {
-                if (houseData.rooms[i] == null)
-                    houseData.rooms[i] = new HouseRoom(houseData, i, houseData.ChunkDefinition.Rooms[i]);
-            }
+            houseData.AddMissingRooms();
 
             if (json.GetValue(JSON_FURNITURE) is JArray joFurnitures)
             {
@@ -940,10 +949,7 @@ namespace Logic.Farm.House
             {
                 houseData.rooms[i] = HouseRoom.FromBinary(houseData, i, reader);
             }
-            for (int i = roomCount; i < houseData.rooms.Length; i++)
-            {
-                houseData.rooms[i] = new HouseRoom(houseData, i, houseData.ChunkDefinition.Rooms[i]);
-            }
+            houseData.AddMissingRooms();
 
             int furnitureCount = reader.ReadInt16();
             for (int i = 0; i < furnitureCount; i++)
