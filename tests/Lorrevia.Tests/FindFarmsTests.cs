@@ -41,7 +41,7 @@ namespace Lorrevia.Tests
 			properties[(int)SessionProperties.PublicPermissions] = (int)permissions;
 			List<ISignedInGamer> players = new List<ISignedInGamer> { PlatformInterface.Instance.GetGamer(PlayerIndex.One) };
 			Future<ISession, SessionJoinError, long> created = new Future<ISession, SessionJoinError, long>();
-			PlayerRun.RunCoroutine(new GameObject("Runner").AddComponent<Runner>(), NetworkInterface.Instance.Create(SessionType.Multiplayer, SessionVisibility.Private, players, 16, properties, true, created));
+			PlayerRun.RunCoroutine(new GameObject("Runner").AddComponent<Runner>(), NetworkInterface.Instance.Create(SessionType.Multiplayer, SessionVisibility.Public, players, 16, properties, true, created));
 			Assert.NotNull(created.Value);
 		}
 

@@ -176,8 +176,8 @@ namespace Lorrevia.Tests
 			return row.transform.Find(child).GetComponent<TextMeshProUGUI>().text;
 		}
 
-		// The farm plays online as the host, in a friends-only Steam lobby (found through the host's presence) of
-		// 16 slots with network version 79 and the farm's badges, which the server object rewrites every 20 s.
+		// The farm plays online as the host, in a public Steam lobby (found through the host's presence and by the
+		// search) of 16 slots with network version 79 and the farm's badges, which the server object rewrites every 20 s.
 		[Fact]
 		public void PublicFarmIsHostedWithItsLobbyOpen()
 		{
@@ -191,6 +191,8 @@ namespace Lorrevia.Tests
 			Assert.Equal(15, lobby.OpenPublicGamerSlots);
 			Assert.Equal(79, lobby.SessionProperties[(int)SessionProperties.Version]);
 			Assert.Equal((int)PlayerPermissions.Quests, lobby.SessionProperties[(int)SessionProperties.PublicPermissions]);
+			PlayerRun.RunCoroutine(stage, NetworkInterface.Instance.Find(SessionType.Multiplayer, SearchRange.Far, new List<ISignedInGamer> { PlatformInterface.Instance.GetGamer(Lorrevia.PlayerIndex.One) }, new SessionFindProperties(), found));
+			Assert.Single(found.Value);
 
 			stage.FarmData.EarnMoney(new FarmMoney(2000000), stage.LocalPlayer);
 			EngineLoop.Run(20 * 60);
@@ -404,7 +406,7 @@ namespace Lorrevia.Tests
 		public void JoiningAnotherNetworkVersionLeavesTheLobby()
 		{
 			PressStart();
-			CreateLobby(SessionVisibility.Private, 78);
+			CreateLobby(SessionVisibility.Public, 78);
 			SteamAvailableSession session = Assert.Single(FindLobbies(78));
 
 			PanelManager.Instance.Push("UI/Menu/NetworkStatus").GetComponent<NetworkMenuScript>().SetJoinGame(session);

@@ -119,9 +119,12 @@ namespace Lorrevia.Tests
 			properties[0] = 79;
 			properties[1] = 12;
 			Future<ISession, SessionJoinError, long> created = new Future<ISession, SessionJoinError, long>();
-			RunCoroutine(NetworkInterface.Instance.Create(SessionType.Multiplayer, SessionVisibility.Private, players, 16, properties, true, created));
+			RunCoroutine(NetworkInterface.Instance.Create(SessionType.Multiplayer, SessionVisibility.Public, players, 16, properties, true, created));
 			Assert.NotNull(created.Value);
 			Assert.True(created.Value.IsHost);
+			// A private lobby with the same properties is found through friends only, not by the search.
+			Future<ISession, SessionJoinError, long> hidden = new Future<ISession, SessionJoinError, long>();
+			RunCoroutine(NetworkInterface.Instance.Create(SessionType.Multiplayer, SessionVisibility.Private, players, 16, properties, true, hidden));
 
 			SessionFindProperties find = new SessionFindProperties();
 			find[0] = new FindCondition(FindCondition.Conditions.Equals, 79);
@@ -129,8 +132,14 @@ namespace Lorrevia.Tests
 			Future<IAvailableSessionCollection> found = new Future<IAvailableSessionCollection>();
 			RunCoroutine(NetworkInterface.Instance.Find(SessionType.Multiplayer, SearchRange.Far, players, find, found));
 			IAvailableSession session = Assert.Single(found.Value);
+			Assert.Equal(((SteamSession)created.Value).Lobby, ((SteamAvailableSession)session).Lobby);
 			Assert.Equal(12, ((SteamAvailableSession)session).SessionProperties[1]);
 			Assert.Equal("Tester", ((SteamAvailableSession)session).HostGamer.Gamertag);
+
+			// Made fully public by its host, the private lobby is found as well.
+			((SteamSession)hidden.Value).ChangeVisibility(SessionVisibility.PublicPublic);
+			RunCoroutine(NetworkInterface.Instance.Find(SessionType.Multiplayer, SearchRange.Far, players, find, found));
+			Assert.Equal(2, found.Value.Count());
 
 			// A condition the lobby does not meet leaves it out.
 			find[1] = new FindCondition(FindCondition.Conditions.Greater, 12);

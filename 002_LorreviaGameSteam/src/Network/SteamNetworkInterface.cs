@@ -383,6 +383,7 @@ namespace Lorrevia.Game.Steam.Network
 					if ((Time.realtimeSinceStartup - startTime) > 5f)
 					{
 						OnLobbyDataUpdated -= onDataUpdate;
+						SteamMatchmaking.LeaveLobby(lobbyId);
 						Debug.LogWarning("Lobby Data not received after 5 seconds!");
 						result.Value2 = SessionJoinError.SessionNotFound;
 						result.Value3 = ErrorCode_TimeoutReceivingData;
@@ -552,6 +553,7 @@ namespace Lorrevia.Game.Steam.Network
 				yield return null;
 				if ((Time.realtimeSinceStartup - startTime) > 5f) break;
 			}
+			OnLobbyDataUpdated -= l_LobbyDataUpdated;
 			#endregion
 
 			List<IAvailableSession> availableLobbies = new List<IAvailableSession>();
@@ -698,6 +700,7 @@ namespace Lorrevia.Game.Steam.Network
 				yield return null;
 				if ((Time.realtimeSinceStartup - startTime) > 5f) break;
 			}
+			OnLobbyDataUpdated -= l_LobbyDataUpdated;
 			#endregion
 
 			List<IAvailableSession> availableLobbies = new List<IAvailableSession>();
@@ -937,12 +940,13 @@ namespace Lorrevia.Game.Steam.Network
 			float startTime = Time.realtimeSinceStartup;
 
 			// The search gives up after 5 s. Lobbies whose data has not arrived by then are simply
-			// left out of the result rather than failing it.
+			// left out of the result rather than failing it, and their late updates are not counted.
 			while (!finishedLobbyList)
 			{
 				yield return null;
 				if ((Time.realtimeSinceStartup - startTime) > 5f) break;
 			}
+			OnLobbyDataUpdated -= l_LobbyDataUpdated;
 			#endregion
 
 			List<IAvailableSession> availableLobbies = new List<IAvailableSession>();
@@ -1158,17 +1162,16 @@ namespace Lorrevia.Game.Steam.Network
 			chatRoomEnterResponse = EChatRoomEnterResponse.k_EChatRoomEnterResponseDoesntExist;
 
 			ELobbyType lobbyType;
-			// Public and OnlyFriends both map to a friends-only lobby, while Private and any
-			// unlisted value map to a public lobby. FindLobbies depends on this mapping to see
-			// sessions, so change both places together.
+			// Private and FriendsOnly both map to a friends-only lobby, found through friends,
+			// while Public and any unlisted value map to a public lobby, which FindLobbies lists.
 			switch (visibility)
 			{
-			case SessionVisibility.Public:
+			case SessionVisibility.Private:
 			case SessionVisibility.FriendsOnly:
 				lobbyType = ELobbyType.k_ELobbyTypeFriendsOnly;
 				break;
 			default:
-			case SessionVisibility.Private:
+			case SessionVisibility.Public:
 				lobbyType = ELobbyType.k_ELobbyTypePublic;
 				break;
 			case SessionVisibility.Systemlink:

@@ -364,14 +364,13 @@ namespace Lorrevia.Game.Steam.Network
                     case SessionVisibility.FriendsOnly:
                         lt = ELobbyType.k_ELobbyTypeFriendsOnly;
                         break;
-                    // PublicPrivate and any unlisted value map to a public lobby; PublicPublic
-                    // maps to an invisible one.
+                    // PublicPrivate, PublicPublic and any unlisted value map to a public lobby.
                     case SessionVisibility.PublicPrivate:
                     default:
                         lt = ELobbyType.k_ELobbyTypePublic;
                         break;
                     case SessionVisibility.PublicPublic:
-                        lt = ELobbyType.k_ELobbyTypeInvisible;
+                        lt = ELobbyType.k_ELobbyTypePublic;
                         break;
 
                 }
