@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using Lorrevia.Utils;
 using UnityEngine;
@@ -91,6 +92,9 @@ public class UIGridGroupNavigation : MonoBehaviour
 	private MoveDirection toPrevRowDir;
 
 	private int lastThreshold;
+
+	// The active children in order; rows and columns count these alone.
+	private readonly List<Transform> activeChildren = new List<Transform>();
 	
 	void Awake()
 	{
@@ -172,6 +176,7 @@ public class UIGridGroupNavigation : MonoBehaviour
 		var childCount = transform.childCount;
 		var activeChildCount = 0;
 		var last = 0;
+		activeChildren.Clear ();
 		
 		for (var i = 0; i < childCount; i++)
 		{
@@ -179,7 +184,8 @@ public class UIGridGroupNavigation : MonoBehaviour
 
 			if (t.gameObject.activeSelf)
 			{
-				last = i;
+				last = activeChildCount;
+				activeChildren.Add (t);
 				++activeChildCount;
 			}
 			
@@ -203,7 +209,7 @@ public class UIGridGroupNavigation : MonoBehaviour
 		// Start index of the last row; for example 10 items in rows of 4 gives 9 / 4 * 4 = 8.
 		this.lastThreshold = (activeChildCount - 1) / groupCount * groupCount;
 		
-		var navigatorFirst = transform.GetChild (0).gameObject.AddMissingComponent<UIGridGroupNavigator> ();
+		var navigatorFirst = activeChildren[0].gameObject.AddMissingComponent<UIGridGroupNavigator> ();
 		
 		// The first item wraps backward to the last active item and up to the start of the last
 		// row.
@@ -211,40 +217,40 @@ public class UIGridGroupNavigation : MonoBehaviour
 		{
 			if (direction == toPreviousDir)
 			{
-				EventSystem.current.SetSelectedGameObject (transform.GetChild(last).gameObject);
+				EventSystem.current.SetSelectedGameObject (activeChildren[last].gameObject);
 			}
 
 			if (direction == toNextDir && last > 0)
 			{
-				EventSystem.current.SetSelectedGameObject (transform.GetChild (1).gameObject);
+				EventSystem.current.SetSelectedGameObject (activeChildren[1].gameObject);
 			}
 
 			if (direction == toPrevRowDir)
 			{
 				var actualLastThreshold = lastThreshold >= activeChildCount ? activeChildCount - 1 : lastThreshold;
 			
-				EventSystem.current.SetSelectedGameObject (transform.GetChild (actualLastThreshold).gameObject);
+				EventSystem.current.SetSelectedGameObject (activeChildren[actualLastThreshold].gameObject);
 			}
 		};
 
-		var navigatorLast = transform.GetChild (last).gameObject.AddMissingComponent<UIGridGroupNavigator> ();
+		var navigatorLast = activeChildren[last].gameObject.AddMissingComponent<UIGridGroupNavigator> ();
 		
 		// The last item wraps forward to the first item and down to the start of the last row.
 		navigatorLast.OnMoveAction += (direction) =>
 		{
 			if (direction == toNextDir)
 			{
-				EventSystem.current.SetSelectedGameObject (transform.GetChild (0).gameObject);
+				EventSystem.current.SetSelectedGameObject (activeChildren[0].gameObject);
 			}
 
 			if (direction == toPreviousDir && last > 0)
 			{
-				EventSystem.current.SetSelectedGameObject (transform.GetChild (last - 1).gameObject);
+				EventSystem.current.SetSelectedGameObject (activeChildren[last - 1].gameObject);
 			}
 
 			if (direction == toNextRowDir)
 			{
-				EventSystem.current.SetSelectedGameObject (transform.GetChild (lastThreshold).gameObject);
+				EventSystem.current.SetSelectedGameObject (activeChildren[lastThreshold].gameObject);
 			}
 		};
 		
@@ -301,7 +307,7 @@ public class UIGridGroupNavigation : MonoBehaviour
 
 	private void setNavigator(int index, int activeChildCount, bool goToPreviousRow, bool goToNextRow, bool wrapToFirstRow, bool wrapToLastItem, int indexInRow = 0)
 	{
-		var child = base.transform.GetChild (index).gameObject;
+		var child = activeChildren[index].gameObject;
 		var navigator = child.AddMissingComponent<UIGridGroupNavigator> ();
 			
 		if (goToPreviousRow)
@@ -310,7 +316,7 @@ public class UIGridGroupNavigation : MonoBehaviour
 			{
 				if (direction == toPreviousDir)
 				{
-					EventSystem.current.SetSelectedGameObject (transform.GetChild (index - 1).gameObject);
+					EventSystem.current.SetSelectedGameObject (activeChildren[index - 1].gameObject);
 				}
 			};
 		}
@@ -320,7 +326,7 @@ public class UIGridGroupNavigation : MonoBehaviour
 			{
 				if (direction == toNextDir)
 				{
-					EventSystem.current.SetSelectedGameObject (transform.GetChild (index + 1).gameObject);
+					EventSystem.current.SetSelectedGameObject (activeChildren[index + 1].gameObject);
 				}
 			};
 		}
@@ -331,7 +337,7 @@ public class UIGridGroupNavigation : MonoBehaviour
 			{
 				if (direction == toNextRowDir)
 				{
-					EventSystem.current.SetSelectedGameObject (transform.GetChild (indexInRow).gameObject);
+					EventSystem.current.SetSelectedGameObject (activeChildren[indexInRow].gameObject);
 				}
 			};
 		}
@@ -345,7 +351,7 @@ public class UIGridGroupNavigation : MonoBehaviour
 					// lastThreshold 8 and 10 items selects 9.
 					var item = Math.Min(lastThreshold + indexInRow, activeChildCount - 1);
 					
-					EventSystem.current.SetSelectedGameObject (transform.GetChild (item).gameObject);
+					EventSystem.current.SetSelectedGameObject (activeChildren[item].gameObject);
 				}
 			};
 		}

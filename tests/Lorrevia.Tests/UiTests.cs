@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -34,6 +35,29 @@ namespace Lorrevia.Tests
 			slider.value = 0.46f;
 			Assert.Equal(5f, slider.Slider.value);
 			Assert.Equal("0.5", label.text);
+		}
+
+		// A grid counts its shown items alone, as when a shop category hides a locked item between shown ones.
+		[Fact]
+		public void GridNavigationStepsOverHiddenItems()
+		{
+			EventSystem events = new GameObject("EventSystem").AddComponent<EventSystem>();
+			GameObject grid = new GameObject("Grid");
+			grid.AddComponent<GridLayoutGroup>().constraintCount = 2;
+			GameObject[] items = new GameObject[4];
+			for (int i = 0; i < items.Length; i++)
+			{
+				items[i] = new GameObject("Item" + i);
+				items[i].transform.SetParent(grid.transform);
+			}
+			items[1].SetActive(false);
+			grid.AddComponent<UIGridGroupNavigation>().Refresh();
+			EngineLoop.Run(2);
+
+			items[0].GetComponent<UIGridGroupNavigator>().OnMove(new AxisEventData(events) { moveDir = MoveDirection.Right });
+			Assert.Same(items[2], events.currentSelectedGameObject);
+			items[3].GetComponent<UIGridGroupNavigator>().OnMove(new AxisEventData(events) { moveDir = MoveDirection.Right });
+			Assert.Same(items[0], events.currentSelectedGameObject);
 		}
 
 		[Fact]
