@@ -174,16 +174,16 @@ public static class ControllerBindsText {
                             // IdUp picks the direction; each maps to the label shown here.
                             switch ((StickDirection)bind.IdUp) {
                                 case (StickDirection.XPlus):
-                                    str += "<color=#ffdc7f>Y+</color>";
+                                    str += "<color=#ffdc7f>X+</color>";
                                     break;
                                 case (StickDirection.XMinus):
-                                    str += "<color=#ffdc7f>Y-</color>";
-                                    break;
-                                case (StickDirection.YPlus):
                                     str += "<color=#ffdc7f>X-</color>";
                                     break;
+                                case (StickDirection.YPlus):
+                                    str += "<color=#ffdc7f>Y+</color>";
+                                    break;
                                 case (StickDirection.YMinus):
-                                    str += "<color=#ffdc7f>X+</color>";
+                                    str += "<color=#ffdc7f>Y-</color>";
                                     break;
                             }
                             break;

@@ -95,6 +95,7 @@ namespace Lorrevia.Tests
 			Assert.Equal(GameControllerBind.InputCodeTypes.digital2DPad, bind.InputCodeType);
 			Assert.Equal((int)Stick.Left, bind.IdDown);
 			Assert.Equal((int)StickDirection.YPlus, bind.IdUp);
+			Assert.EndsWith("<color=#ffdc7f>Y+</color>", ControllerBindsText.GetInputText(interact, Controller.Gamepad));
 			Assert.Empty(Binds(CharacterInput.InputActions.Move).GetBindList(Controller.Gamepad));
 		}
 
