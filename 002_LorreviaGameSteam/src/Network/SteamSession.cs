@@ -366,10 +366,8 @@ namespace Lorrevia.Game.Steam.Network
                         break;
                     // PublicPrivate, PublicPublic and any unlisted value map to a public lobby.
                     case SessionVisibility.PublicPrivate:
-                    default:
-                        lt = ELobbyType.k_ELobbyTypePublic;
-                        break;
                     case SessionVisibility.PublicPublic:
+                    default:
                         lt = ELobbyType.k_ELobbyTypePublic;
                         break;
 
